@@ -1,0 +1,19 @@
+using Assets.shared.Script.gamelogic.audio;
+using QuateVia.adaptation;
+using QuateVia.configuration;
+using QuateVia.dictionary;
+using QuateVia.game;
+using QuateVia.game.Logging;
+using QuateVia.ingame.eventtrigger;
+using School;
+using UnityEngine;
+using Vector2 = UnityEngine.Vector2;
+
+namespace QuateVia.ingame {
+    /// <summary>
+    /// Values equal the horizontal step: Left is -1, Right is 1, and Down is 0.
+    /// </summary>
+    public enum DigStep {
+        Left = -1, Down = 0, Right = 1
+    }
+}
