@@ -10,7 +10,12 @@ public enum CardCategory {
     USE_ON_ACQUIRE = 1 << 2,
     INVENTORY = 1 << 3,
     WEARABLE = 1 << 4,
-    PETS = 1 << 5
+    PETS = 1 << 5,
+    ABC_CURRENT = 1 << 6,
+    ABC_LEARNED = 1 << 7,
+    randomChallenge = 1 << 8,
+    NONE = 0,
+    ALL = ~0
 }
 
 [Flags]
@@ -32,7 +37,8 @@ public enum CardFeature {
     /// Bits 13 and 14 are unused. NotForSale is bit 15, value 32768.
     /// </summary>
     NotForSale = 1 << 15,
-    Colorable = 1 << 16
+    Colorable = 1 << 16,
+    ALL = ~0
 }
 
 public enum CardPermanentType {

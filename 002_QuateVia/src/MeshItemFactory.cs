@@ -20,7 +20,7 @@ public class MeshItemFactory : PositioningItemFactory {
             TrialItem item = trialItems [i];
             // Only these types take part in the grid; models and postviews use fixed positions
             // below.
-            if (item.itemType == ItemType.TARGET || 
+            if (item.itemType == ItemType.SELECTION || 
 				item.itemType == ItemType.TEXT || 
 				item.itemType == ItemType.DISTRACTOR) {
                 itemsToPlace.Add(item);
@@ -105,7 +105,7 @@ public class MeshItemFactory : PositioningItemFactory {
 
 		trialItem.tag = GameObjectType.INGAME.tag;
 
-		if (item.itemType == ItemType.TARGET || item.itemType == ItemType.DISTRACTOR) {
+		if (item.itemType == ItemType.SELECTION || item.itemType == ItemType.DISTRACTOR) {
 			// The highlighter is added on each call, so a reused pool item can gain one more every
 			// time.
 			if (item.canClick && item.GetShowItemBackground()) {

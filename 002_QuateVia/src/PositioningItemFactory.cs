@@ -212,7 +212,7 @@ public abstract class PositioningItemFactory : ItemFactory {
 			}
 
 			bool fitHorizontal;
-			if (layout.orientation == LayoutOrientation.NONE) {
+			if (layout.orientation == LayoutOrientation.AUTOMATIC) {
 				// With no fixed orientation, whichever search gives larger items wins.
 				fitHorizontal = calcItemWidthX >= calcItemWidthY;
 			} else {

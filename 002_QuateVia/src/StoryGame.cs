@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using QuateVia.adaptation;
 using System.Text;
-using QuateVia.Ekapeli;
+using static QuateVia.Ekapeli;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.levels;

@@ -334,7 +334,7 @@ namespace QuateVia.adaptation
 
 		public override void EndAdaptation(ProtoMiniLog log, LevelResult result)
 		{
-			if (result == LevelResult.Completed)
+			if (result == LevelResult.Passed || result == LevelResult.Failed)
 			{
 				// A first completed play moves progress from 0 to 1 whatever the performance.
 				if (ProgressIndex == 0)

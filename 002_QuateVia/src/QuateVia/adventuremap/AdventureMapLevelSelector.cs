@@ -342,7 +342,7 @@ namespace QuateVia.adventuremap {
 
             // Giant mode is on only when the whole body is scaled up on all three axes.
             AvatarAnimationAudio.GiantMode =
-                bodyPart == AvatarBodyPart.ALL &&
+                bodyPart == AvatarBodyPart.Avatar &&
                 scaleMul.x > 1f &&
                 scaleMul.y > 1f &&
                 scaleMul.z > 1f;

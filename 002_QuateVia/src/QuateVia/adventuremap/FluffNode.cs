@@ -62,10 +62,10 @@ namespace QuateVia.adventuremap
                     var gemSpawner = GetComponent<GemSpawner>();
                     if (gemSpawner != null)
                     {
-                        // Price stays 0 for any price system other than StaticEU or Adaptive, so
+                        // Price stays 0 for any price system other than Fixed or Adaptive, so
                         // no gems are worth anything then.
                         var price = 0;
-                        if (game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.StaticEU)
+                        if (game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.Fixed)
                         {
                             price = ingame.BaseTrialGame.ConvertRewardCoins(rewardGems);
                         }

@@ -247,7 +247,7 @@ namespace QuateVia.adventuremap
 
             foreach (var emptyNodePath in connectingEmptyPaths)
             {
-                if (emptyNodePath.type != MapPathType.ClosedPath)
+                if (emptyNodePath.type != MapPathType.LevelPath)
                 {
                     continue;
                 }
@@ -549,7 +549,7 @@ namespace QuateVia.adventuremap
                 
                 var pathLine = Instantiate(pathLinePrefab, path.from.transform.position, pathLinePrefab.transform.rotation);
                 pathLine.transform.SetParent(pathLineHolder, true);
-                pathLine.endColor = pathLine.startColor = path.type == MapPathType.ClosedPath
+                pathLine.endColor = pathLine.startColor = path.type == MapPathType.LevelPath
                     ? MapPath.CLOSED_PATH_COLOR
                     : MapPath.OPEN_PATH_COLOR;
 
@@ -685,7 +685,7 @@ namespace QuateVia.adventuremap
                     
                 var pathBlockingObject = connectingNode.GetComponent<IPathBlockingObject>();
 
-                if (connectingNode.Type == NodeType.EmptyMapNode ||
+                if (connectingNode.Type == NodeType.EmptyNode ||
                     (pathBlockingObject != null && !pathBlockingObject.BlocksPathUntilActivated()))
                 {
                     var nodePaths1 = new List<MapPath>();

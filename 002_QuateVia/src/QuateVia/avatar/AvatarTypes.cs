@@ -17,6 +17,7 @@ namespace QuateVia.avatar {
     /// </summary>
     [Flags]
     public enum AvatarSlot {
+        none = 0,
         hair = 1 << 0,
         hat = 1 << 1,
         shirt = 1 << 2,
@@ -61,7 +62,8 @@ namespace QuateVia.avatar {
     }
 
     public enum ExpressionName {
-        Normal, Laugh, Smile, Sad, Disappointed, Angry, Surprised, Nervous, Furious
+        Normal, Laugh, Smile, Sad, Disappointed, Angry, Surprised, Nervous, Furious,
+        Happy, Happy1, Happy2, Sad1, Sad2, Grr, Glad, HappyJump, Impressed
     }
 
     public enum EyeBrowModel {

@@ -1047,7 +1047,7 @@ namespace QuateVia.avatar
 			{
 				SkinnedMeshRenderer component = headModel.GetComponent<SkinnedMeshRenderer>();
 				LegacyAvatarResources legacyAvatarResources = (LegacyAvatarResources)avatarResources;
-				if (avatarCustomization.Gender == Gender.Male)
+				if (avatarCustomization.Gender == Gender.boy)
 				{
 					// Legacy head blend shape 5 is set to 0 for male and to 100 for female, and
 					// the head material is swapped to match.

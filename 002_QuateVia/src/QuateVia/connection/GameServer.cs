@@ -197,7 +197,7 @@ namespace QuateVia.connection
 
                         var groupRights = new ProtoPlayerGroupRights();
                         groupRights.groupID = groupID;
-                        groupRights.rightsType = (int)GroupRightsType.owner;
+                        groupRights.rightsType = (int)GroupRightsType.OWNER;
                         // The rights entry gets no user ID here, unlike entries built from the
                         // server list.
                         UserHandler.Instance.CurrentUser.playerGroupRights.Add(groupRights);

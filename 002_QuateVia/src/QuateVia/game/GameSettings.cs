@@ -1225,11 +1225,11 @@ namespace QuateVia.game
           cardSettings.availableCardCategories |= CardCategory.PETS;
           rewardSettings.levelSummary = LevelSummaryType.Stars;
           rewardSettings.hideLevelSummaryDetails = true;
-          ReadAllLevelChooser levelChooser = new ReadAllLevelChooser();
-          levelChooser.GiveRandomLevelsAtEnd = true;
-          levelChooser.UseCustomPretests = false;
-          levelChooser.GiveRandomLevelsAtEnd = true;
-          levelSelection = new Quatevia.levels.LevelSelectionSettings(LevelSelectorType.ADVENTURE_MAP, levelChooser: levelChooser);
+          ReadAllLevelChooser readAllLevelChooser = new ReadAllLevelChooser();
+          readAllLevelChooser.GiveRandomLevelsAtEnd = true;
+          readAllLevelChooser.UseCustomPretests = false;
+          readAllLevelChooser.GiveRandomLevelsAtEnd = true;
+          levelSelection = new Quatevia.levels.LevelSelectionSettings(LevelSelectorType.ADVENTURE_MAP, levelChooser: readAllLevelChooser);
           // An empty ResearchSettings is created here, replacing the default value of the type.
           researchSettings = new ResearchSettings();
           generalSettings.limitExtraActivitySecondsPerLevel = 120f;

@@ -27,8 +27,8 @@ namespace QuateVia.game {
         internal CardSettings() {
             // Flag enums. The constructor starts from all categories and features enabled, then
             // clears bits.
-            this.availableCardCategories = CardCategory.All;
-            this.availableCardFeatures = CardFeature.All;
+            this.availableCardCategories = CardCategory.ALL;
+            this.availableCardFeatures = CardFeature.ALL;
 
             // No random challenge cards.
             this.availableCardCategories &= ~CardCategory.randomChallenge;

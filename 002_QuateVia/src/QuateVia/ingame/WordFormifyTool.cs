@@ -76,7 +76,7 @@ namespace QuateVia.ingame
           ListPool<string>.Release(jumbledItemList);
           return trial;
         }
-        if (item.itemType == adaptation.ItemType.STANDARD)
+        if (item.itemType == adaptation.ItemType.SELECTION)
         {
           // This is a component of the jumbled up string
           jumbledItemList.Add(item.PlainText);
@@ -123,7 +123,7 @@ namespace QuateVia.ingame
           for (int i = 0; i < trial.Items.Count; i++)
           {
             var item = trial.Items[i];
-            if (item.itemType == adaptation.ItemType.STANDARD)
+            if (item.itemType == adaptation.ItemType.SELECTION)
             {
               // This is a component of the jumbled up string
               trial.Items.RemoveAt(i);

@@ -22,10 +22,10 @@ namespace Quatevia.levels {
         public LevelSelectionSettings() {}
 
         public LevelSelectionSettings(LevelSelectorType levelSelectorType, 
-            string levelStream, 
-            string assessmentStream, 
-            int repeatAssessmentAfterLevels,
-            bool loopLevels,
+            string levelStream = null, 
+            string assessmentStream = null, 
+            int repeatAssessmentAfterLevels = -1,
+            bool loopLevels = false,
             LevelChooser levelChooser=null) {
             this.levelSelector = levelSelectorType;
             this.levelStreamName = levelStream;

@@ -676,9 +676,9 @@ public static class LevelSettingsExtensions {
             case GameID.ComicImpro31:
             case GameID.ComicImpro32:
                 // The edition default adaptation is filled in only when the level left it
-                // NOT_DEFINED. This is why base or level values win here, and why the two extra
+                // UNDEFINED. This is why base or level values win here, and why the two extra
                 // LetterAdaptation settings go only with the default.
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.LetterAdaptation;
                     // Only correct trials count toward ending the level, and only when the edition
@@ -717,7 +717,7 @@ public static class LevelSettingsExtensions {
                 break;
             case GameID.Word2Game:
             case GameID.ComicImpro14:
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                 }
@@ -751,7 +751,7 @@ public static class LevelSettingsExtensions {
             case GameID.EarlySpellingSkillsEnglish:
             case GameID.EarlySpellingSkillsFinnish:
             case GameID.EarlySpellingSkillsSwedish:
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                 }
@@ -780,7 +780,7 @@ public static class LevelSettingsExtensions {
                 break;
 
             case GameID.GuessTheWord:
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.GroupedSetsAdaptation;
                 }
@@ -842,7 +842,7 @@ public static class LevelSettingsExtensions {
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.CorrectItemSound, "sound/effects/pop0.wav");
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.CorrectOnFirstItemSound, "sound/effects/pop0.wav");
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.WrongItemSound, "sound/effects/wrong.wav");
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                 }
@@ -864,7 +864,7 @@ public static class LevelSettingsExtensions {
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.CorrectItemSound, "sound/effects/pop0.wav");
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.CorrectOnFirstItemSound, "sound/effects/pop0.wav");
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.WrongItemSound, "sound/effects/wrong.wav");
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                 }
@@ -930,7 +930,7 @@ public static class LevelSettingsExtensions {
                 // Adaptation, trial count and the 50 pass threshold come as one package that
                 // applies only when the level has no adaptation of its own. Replay time and case
                 // locking always apply.
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED)
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED)
                 {
                     settings.adaptationSettings.adaptation = AdaptationType.GeneralDimensionAdaptation;
                     settings.adaptationSettings.trialCount = 10;
@@ -957,7 +957,7 @@ public static class LevelSettingsExtensions {
 
             case GameID.MinimalPair:
             case GameID.HeadTrauma:
-                if (settings.adaptationSettings.adaptation == AdaptationType.NOT_DEFINED) {
+                if (settings.adaptationSettings.adaptation == AdaptationType.UNDEFINED) {
                     settings.adaptationSettings.adaptation = AdaptationType.PseudoRandomAdaptation;
                 }
                 settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.ScoreBarIgnoresPracticeTrials, true);

@@ -457,14 +457,14 @@ namespace QuateVia.levelselector
 	}
 
 	/// <summary>
-	/// Assigns a concrete module to levels whose module is NONE by picking from their possible
+	/// Assigns a concrete module to levels whose module is Generic by picking from their possible
 	/// modules.
 	/// </summary>
 	public class DefaultGenericModuleChooser : IGenericModuleChooser
 	{
 		public virtual void ChooseGenericModule(GameLevel level, Random random = null)
 		{
-			if (level.settings.moduleSettings.gameModule == IngameModule.NONE)
+			if (level.settings.moduleSettings.gameModule == IngameModule.Generic)
 			{
 				var possibleModules = level.settings.moduleSettings.possibleGameModules;
 				// Throws if possibleGameModules is empty.
@@ -487,7 +487,7 @@ namespace QuateVia.levelselector
 			{
 				GameLevel level = availableLevels[i];
 				IngameModule module = level.settings.moduleSettings.gameModule;
-				if (module == IngameModule.NONE)
+				if (module == IngameModule.Generic)
 				{
 					List<IngameModule> possibleModules = new List<IngameModule>(level.settings.moduleSettings.possibleGameModules);
 					possibleModules.Shuffle();

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Assets.shared.Script.compatibility;
-using Assets.shared.Scripts.user;
 using QuateVia.adaptation;
 using QuateVia.adaptation.dimension;
-using QuateVia.dictionary;
 using QuateVia.game;
-using QuateVia.ZalnenorTools.serialization;
 using QuateVia.ingame;
 using UnityEngine;
 

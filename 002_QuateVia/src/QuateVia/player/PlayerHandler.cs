@@ -1,7 +1,7 @@
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.connection;
-using QuateVia.connection.GraphoServerConnection;
+using static QuateVia.connection.GraphoServerConnection;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.levelselector.map;

@@ -24,7 +24,7 @@ namespace QuateVia.avatar.items
                 case AvatarSlot.feet:
                     return DEFAULT_FEET;
                 case AvatarSlot.hair:
-                    if (gender == player.Gender.male)
+                    if (gender == player.Gender.boy)
                         return DEFAULT_HAIR_MALE;
                     else
                         return DEFAULT_HAIR_FEMALE;
@@ -33,7 +33,7 @@ namespace QuateVia.avatar.items
                 case AvatarSlot.pants:
                     return DEFAULT_PANTS;
                 case AvatarSlot.shirt:
-                    if (gender == player.Gender.male)
+                    if (gender == player.Gender.boy)
                         return DEFAULT_SHIRT;
                     else
                         return DEFAULT_SHIRT;

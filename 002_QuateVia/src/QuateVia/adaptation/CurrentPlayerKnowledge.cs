@@ -1,0 +1,106 @@
+using System.Collections.Generic;
+using QuateVia.player;
+using QuateVia.player.stats;
+using QuateVia.Protobuf.Logging;
+
+namespace QuateVia.adaptation
+{
+	/// <summary>
+	/// What the current player knows of the game's letters, learned from the answers of the
+	/// played levels (and from tests that store knowledge directly). A letter is known after
+	/// MIN_ANSWERS answers with at least KNOWN_SHARE of them right. The last instance created is
+	/// the one that the static queries use.
+	/// </summary>
+	public class CurrentPlayerKnowledge : IPlayerDataListener
+	{
+		public const int MIN_ANSWERS = 3;
+		public const float KNOWN_SHARE = 0.75f;
+
+		private static CurrentPlayerKnowledge instance;
+		private readonly HashSet<string> letters = new HashSet<string>();
+		private readonly Dictionary<long, TrialCounts> countsByPlayer = new Dictionary<long, TrialCounts>();
+
+		public CurrentPlayerKnowledge(string[] letters)
+		{
+			foreach (string letter in letters)
+			{
+				this.letters.Add(letter.ToLowerInvariant());
+			}
+			instance = this;
+		}
+
+		private TrialCounts Counts(long playerID)
+		{
+			TrialCounts counts;
+			if (!countsByPlayer.TryGetValue(playerID, out counts))
+			{
+				counts = new TrialCounts();
+				countsByPlayer[playerID] = counts;
+			}
+			return counts;
+		}
+
+		public void ResetPlayerData(Player player)
+		{
+			countsByPlayer.Remove(player.playerID);
+		}
+
+		public void ProcessMiniLog(Player player, ProtoMiniLog miniLog)
+		{
+			if (miniLog.trials == null)
+			{
+				return;
+			}
+			foreach (ProtoMiniLogTrial trial in miniLog.trials)
+			{
+				Record(player.playerID, trial.target, trial.answerWasCorrect);
+			}
+		}
+
+		private void Record(long playerID, string item, bool correct)
+		{
+			if (item != null && letters.Contains(item.ToLowerInvariant()))
+			{
+				Counts(playerID).Add(item.ToLowerInvariant(), correct);
+			}
+		}
+
+		/// <summary>Whether the player knows the letter.</summary>
+		public bool Knows(long playerID, string letter)
+		{
+			TrialCounts counts = Counts(playerID);
+			string key = letter.ToLowerInvariant();
+			return counts.GetTotal(key) >= MIN_ANSWERS && counts.GetFraction(key) >= KNOWN_SHARE;
+		}
+
+		/// <summary>The game's letters that the player knows.</summary>
+		public List<string> GetKnownLetters(long playerID)
+		{
+			List<string> known = new List<string>();
+			foreach (string letter in letters)
+			{
+				if (Knows(playerID, letter))
+				{
+					known.Add(letter);
+				}
+			}
+			return known;
+		}
+
+		/// <summary>Whether the current player knows the item (a letter of the game).</summary>
+		public static bool IsItemKnown(string item)
+		{
+			return instance != null && PlayerHandler.CurrentPlayer != null && item != null &&
+			       instance.Knows(PlayerHandler.CurrentPlayer.playerID, item);
+		}
+
+		/// <summary>Records one answer of the current player about the item.</summary>
+		public static void SetItemKnown(string item, bool correct)
+		{
+			if (instance != null && PlayerHandler.CurrentPlayer != null)
+			{
+				instance.Record(PlayerHandler.CurrentPlayer.playerID, item, correct);
+			}
+		}
+	}
+}

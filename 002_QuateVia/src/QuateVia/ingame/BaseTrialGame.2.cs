@@ -1,0 +1,852 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using QuateVia.adaptation;
+using QuateVia.game;
+using QuateVia.game.Logging;
+using QuateVia.ingame.bubblegame;
+using QuateVia.ingame.hurdling;
+using QuateVia.ingame.segmentation;
+using QuateVia.ingame.sentenceforming;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.player;
+using QuateVia.Protobuf.Logging;
+using QuateVia.sound;
+using TMPro;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace QuateVia.ingame
+{
+    /// <summary>
+    /// The trial loop, the answers, the instructions and the level's end of BaseTrialGame.
+    /// </summary>
+    public abstract partial class BaseTrialGame
+    {
+        /// <summary>
+        /// Starts the next trial (called by trialBehaviour). Ends the level when the adaptation
+        /// has no trial left; a level that has no trial at all is an error of its content: it is
+        /// reported and left as quit, without counting as played.
+        /// </summary>
+        internal void BeginNextTrial()
+        {
+            if (levelEnding)
+            {
+                return;
+            }
+            Trial trial = null;
+            if (adaptation != null && !levelTimedOut)
+            {
+                try
+                {
+                    trial = adaptation.GetNextTrial();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            if (trial == null)
+            {
+                if (trialsPlayed == 0)
+                {
+                    Debug.LogError("Level " + (currentLevel != null ? currentLevel.FullName : "(none)") + " has no trial content");
+                    EndLevelWithResult(LevelResult.Quit, LevelResultParams.LevelEndType.Aborted, true);
+                }
+                else
+                {
+                    EndLevel();
+                }
+                return;
+            }
+
+            trialsPlayed++;
+            activeTrial = trial;
+            trialResult = TrialResult.Undetermined;
+            trialResultBefore = TrialResult.Undetermined;
+            correctAnswerClickedTimesOnTrial = 0;
+            wrongAnswerClickedTimesOnTrial = 0;
+            trialStartTime = Time.time;
+            trialSelectableTime = 0f;
+            idleTime = 0f;
+            lastAnswer = null;
+            if (itemBehaviour != null)
+            {
+                itemBehaviour.OnTrialStarted();
+            }
+            trialBehaviour.trialState = BaseTrialBehaviour.TrialState.Active;
+            if (GameLogger.instance != null)
+            {
+                GameLogger.instance.LogTrialEvent(GameLogEventType.TrialStart,
+                    new LogEventParameter("target", trial.firstTarget != null ? trial.firstTarget.loggingName : string.Empty));
+            }
+            GenerateTrial();
+            trialBehaviour.trialEvents.InvokeTrialStarted();
+        }
+
+        /// <summary>
+        /// Takes in the end of the running trial (called by trialBehaviour before its end
+        /// animation): the adaptation, the score bar and the level's log get its result.
+        /// </summary>
+        internal void FinishTrial()
+        {
+            if (trialResult == TrialResult.Undetermined)
+            {
+                trialResult = TrialResult.Skipped;
+            }
+            if (adaptation != null)
+            {
+                try
+                {
+                    adaptation.TrialFinished(trialResult, correctAnswerClickedTimesOnTrial + wrongAnswerClickedTimesOnTrial);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            if (trialResult != TrialResult.Canceled && activeTrial != null && !activeTrial.practiceTrial)
+            {
+                ProtoMiniLogTrial logTrial = new ProtoMiniLogTrial();
+                logTrial.target = activeTrial.firstTarget != null ? activeTrial.firstTarget.loggingName : string.Empty;
+                logTrial.answer = lastAnswer;
+                logTrial.answerWasCorrect = trialResult == TrialResult.CorrectOnFirst;
+                logTrial.trialTime = Time.time - trialStartTime;
+                logTrial.trialSelectableTime = trialSelectableTime;
+                miniLog.trials.Add(logTrial);
+            }
+            if (trialBehaviour != null)
+            {
+                scoreBar.EndTrial(trialResult, activeTrial != null && activeTrial.Items.Count > 1,
+                    trialBehaviour.feedback.correctFeedback, trialBehaviour.feedback.wrongFeedback, trialCountBehaviour.GetTrialsLeft());
+            }
+            if (GameLogger.instance != null)
+            {
+                GameLogger.instance.LogTrialEvent(GameLogEventType.TrialEnd, new LogEventParameter("result", trialResult.ToString()));
+            }
+        }
+
+        /// <summary>
+        /// Clears the trial after its end animation (called by trialBehaviour): its objects go back
+        /// to the pool and a wrong trial is counted.
+        /// </summary>
+        internal void ClearTrial()
+        {
+            bool wrong = trialResult == TrialResult.Wrong && activeTrial != null && !activeTrial.practiceTrial;
+            ResetTrialObjects();
+            activeTrial = null;
+            if (wrong)
+            {
+                wrongTrialsInLevel++;
+            }
+        }
+
+        /// <summary>Returns the objects of the trial to the pool.</summary>
+        protected virtual void ResetTrialObjects()
+        {
+            if (trialItemFactory != null)
+            {
+                trialItemFactory.ResetTrialItems();
+            }
+        }
+
+        /// <summary>Seconds between two trials, as the level sets it.</summary>
+        internal float TimeBetweenTrials
+        {
+            get { return currentLevel != null ? currentLevel.settings.passSettings.trialPauseTimeout : 0f; }
+        }
+
+        /// <summary>Ends the running trial without a result (the level ends or is left).</summary>
+        protected virtual void CancelTrial()
+        {
+            if (activeTrial == null || trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active)
+            {
+                return;
+            }
+            // Both are set, so a behaviour that works out its own result still sees the cancel.
+            trialResultBefore = TrialResult.Canceled;
+            trialResult = TrialResult.Canceled;
+            if (trialSoundEngine != null)
+            {
+                trialSoundEngine.ClearQueue(true);
+            }
+            trialBehaviour.EndTrial();
+        }
+
+        /// <summary>Skips the running trial: it ends as skipped.</summary>
+        internal virtual void SkipTrial()
+        {
+            if (activeTrial == null)
+            {
+                return;
+            }
+            trialResultBefore = trialResult;
+            trialResult = TrialResult.Skipped;
+            trialBehaviour.EndTrial();
+        }
+
+        /// <summary>Plays the trial's instruction again (the replay button), unless sounds are queued.</summary>
+        protected internal virtual void ReplayStimuli()
+        {
+            if (activeTrial != null && trialSoundEngine != null && trialSoundEngine.IsQueueEmpty())
+            {
+                PlayTrialInstruction(0f);
+            }
+        }
+
+        /// <summary>
+        /// One answer of the player: the adaptation is told, and the trial's result and the score
+        /// bar follow it.
+        /// </summary>
+        protected internal void RegisterAnswer(string answer, bool correct)
+        {
+            lastAnswer = answer;
+            idleTime = 0f;
+            if (adaptation != null)
+            {
+                List<string> correctVisible = new List<string>();
+                List<string> wrongVisible = new List<string>();
+                foreach (BaseTrialObject trialObject in ActiveTrialObjects)
+                {
+                    if (trialObject != null && trialObject.Item != null && trialObject.ItemState == BaseTrialObject.TrialItemState.ACTIVE)
+                    {
+                        (trialObject.Item.isTarget ? correctVisible : wrongVisible).Add(trialObject.Item.loggingName);
+                    }
+                }
+                try
+                {
+                    adaptation.PlayerSelectedAnswer(answer, correct, 1f, correctVisible, wrongVisible, trialSelectableTime);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            UpdateTrialResult(correct);
+            if (correct)
+            {
+                scoreBar.CorrectClick(trialResultBefore, trialResult);
+            }
+            else
+            {
+                scoreBar.WrongClick(trialResultBefore, trialResult);
+            }
+            if (GameLogger.instance != null)
+            {
+                GameLogger.instance.LogTrialEvent(GameLogEventType.TrialSelection,
+                    new LogEventParameter("answer", answer ?? string.Empty), new LogEventParameter("correct", correct.ToString()));
+            }
+        }
+
+        /// <summary>
+        /// Moves the trial's result on by one answer: right on the first try while every answer was
+        /// right, wrong from the first wrong answer on.
+        /// </summary>
+        protected internal void UpdateTrialResult(bool correct)
+        {
+            trialResultBefore = trialResult;
+            if (!correct)
+            {
+                trialResult = TrialResult.Wrong;
+            }
+            else if (trialResult == TrialResult.Undetermined)
+            {
+                trialResult = TrialResult.CorrectOnFirst;
+            }
+        }
+
+        /// <summary>
+        /// A whole answer made of the trial's items (a formed word or sentence): it is registered,
+        /// and a right answer ends the trial. After a wrong one the game lets the player try
+        /// again or ends the trial.
+        /// </summary>
+        private void OnTrialAnswerSelected(string answer, bool correct)
+        {
+            if (activeTrial == null || trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active)
+            {
+                return;
+            }
+            if (correct)
+            {
+                correctAnswerClickedTimesOnTrial++;
+                GiveCoinsForCoinsReward();
+            }
+            else
+            {
+                wrongAnswerClickedTimesOnTrial++;
+                RecordItemMistake();
+            }
+            RegisterAnswer(answer, correct);
+        }
+
+        /// <summary>Counts a mistake against the trial's target (practice trials are not counted).</summary>
+        protected virtual void RecordItemMistake()
+        {
+            if (activeTrial == null || activeTrial.practiceTrial || activeTrial.firstTarget == null)
+            {
+                return;
+            }
+            string key = activeTrial.firstTarget.loggingName;
+            int mistakes;
+            itemMistakes.TryGetValue(key, out mistakes);
+            itemMistakes[key] = mistakes + 1;
+        }
+
+        /// <summary>Counts a wrong answer of the trial as the game counts its mistakes (for the item behaviour).</summary>
+        internal void RecordItemMistakeOfTrial()
+        {
+            RecordItemMistake();
+        }
+
+        /// <summary>
+        /// A right answer of a level whose reward is coins (Coins or CollectCoins) gives the player
+        /// its coin at once; practice trials give none.
+        /// </summary>
+        protected internal void GiveCoinsForCoinsReward()
+        {
+            if (currentLevel == null || (activeTrial != null && activeTrial.practiceTrial) || PlayerHandler.CurrentPlayer == null)
+            {
+                return;
+            }
+            QuateVia.game.Reward.RewardType rewardType = currentLevel.settings.rewardSettings.rewardType;
+            if (rewardType == QuateVia.game.Reward.RewardType.GameDefault && QuateVia.game.GameSettings.rewardSettings != null)
+            {
+                rewardType = QuateVia.game.GameSettings.rewardSettings.defaultReward;
+            }
+            if (rewardType == QuateVia.game.Reward.RewardType.Coins || rewardType == QuateVia.game.Reward.RewardType.CollectCoins)
+            {
+                PlayerHandler.CurrentPlayer.progress.ChangeCoinCount(ConvertRewardCoins(1));
+            }
+        }
+
+        // ---- Instructions ----
+
+        /// <summary>Plays the level's instructions, then starts the first trial.</summary>
+        protected internal virtual void PlayLevelInstructionsAndStartTrial(float delay = 0.2f)
+        {
+            playingLevelInstructions = true;
+            StartCoroutine(PlayLevelInstructionsAndStartTrialRoutine(delay));
+        }
+
+        private IEnumerator PlayLevelInstructionsAndStartTrialRoutine(float delay)
+        {
+            if (delay > 0f)
+            {
+                yield return new WaitForSeconds(delay);
+            }
+            PlayLevelInstructions(() =>
+            {
+                if (playingLevelInstructions && GameLogger.instance != null && QuateVia.game.GameSettings.logging != null
+                    && QuateVia.game.GameSettings.logging.fullLogs)
+                {
+                    GameLogger.instance.LogLevelEvent(GameLogEventType.LevelInstructionEnd);
+                }
+                playingLevelInstructions = false;
+                trialBehaviour.StartTrial(0f);
+            });
+        }
+
+        /// <summary>
+        /// Plays the level's instruction sounds one after another through the trial's queue and
+        /// calls onFinished when they are over (at once when the level has none).
+        /// </summary>
+        protected void PlayLevelInstructions(Action onFinished)
+        {
+            playingLevelInstructions = true;
+            if (GameLogger.instance != null)
+            {
+                GameLogger.instance.LogLevelEvent(GameLogEventType.LevelInstructionStart);
+            }
+            List<AudioClip> clips = new List<AudioClip>();
+            if (levelSounds.levelInstructions != null)
+            {
+                foreach (AudioClip clip in levelSounds.levelInstructions)
+                {
+                    if (clip != null)
+                    {
+                        clips.Add(clip);
+                    }
+                }
+            }
+            if (clips.Count == 0 || trialSoundEngine == null)
+            {
+                if (onFinished != null)
+                {
+                    onFinished();
+                }
+                return;
+            }
+            for (int i = 0; i < clips.Count; i++)
+            {
+                SoundListener listener = null;
+                if (i == clips.Count - 1 && onFinished != null)
+                {
+                    listener = sound => onFinished();
+                }
+                trialSoundEngine.QueueSound(clips[i], 0f, listener);
+            }
+        }
+
+        /// <summary>
+        /// Shows the trial's text instruction and, when the trial has no sound instruction of its
+        /// own, makes its target's sound the instruction.
+        /// </summary>
+        protected void SetTrialInstruction()
+        {
+            if (activeTrial == null)
+            {
+                return;
+            }
+            if (trialInstructionText != null)
+            {
+                trialInstructionText.text = activeTrial.TextInstruction ?? string.Empty;
+                trialInstructionText.gameObject.SetActive(!string.IsNullOrEmpty(activeTrial.TextInstruction));
+            }
+            TrialItem target = activeTrial.firstTarget;
+            if (!activeTrial.HasInstructions() && target != null && target.HasItemSound)
+            {
+                activeTrial.AddSoundInstruction(new List<RandomSound> { target.FirstItemSound });
+            }
+        }
+
+        /// <summary>
+        /// Queues the trial's instruction (its first sound instruction, else its target's sound)
+        /// after the delay. The listener is told when it is over; at once when there is nothing
+        /// to play. clearQueue drops the sounds still queued first.
+        /// </summary>
+        protected void PlayTrialInstruction(float delay, SoundListener listener = null, bool clearQueue = true)
+        {
+            List<RandomSound> sounds = activeTrial != null ? activeTrial.GetSoundInstruction(0) : null;
+            if ((sounds == null || sounds.Count == 0) && activeTrial != null && activeTrial.firstTarget != null
+                && activeTrial.firstTarget.HasItemSound)
+            {
+                sounds = new List<RandomSound> { activeTrial.firstTarget.FirstItemSound };
+            }
+            if (clearQueue && trialSoundEngine != null)
+            {
+                trialSoundEngine.ClearQueue(false);
+            }
+            if (sounds == null || sounds.Count == 0 || trialSoundEngine == null)
+            {
+                if (listener != null)
+                {
+                    listener(null);
+                }
+                return;
+            }
+            if (GameLogger.instance != null && QuateVia.game.GameSettings.logging != null && QuateVia.game.GameSettings.logging.fullLogs)
+            {
+                GameLogger.instance.LogTrialEvent(GameLogEventType.TrialSoundStart);
+            }
+            trialSoundEngine.QueueSounds(sounds, delay, listener);
+        }
+
+        // ---- Feedback on objects ----
+
+        /// <summary>
+        /// Marks the point of an answer on the object: a green or red burst of the level's
+        /// highlight particles, and with shake a wrong object shakes.
+        /// </summary>
+        protected void HighlightPoint(GameObject itemObject, bool correct, bool shake = false)
+        {
+            if (itemObject == null)
+            {
+                return;
+            }
+            if (levelSounds.highlightParticles != null)
+            {
+                ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
+                emitParams.position = itemObject.transform.position;
+                emitParams.startColor = correct ? Color.green : Color.red;
+                levelSounds.highlightParticles.Emit(emitParams, 1);
+            }
+            if (shake)
+            {
+                itemObject.AddOrGetComponent<Shake>().enabled = true;
+            }
+        }
+
+        /// <summary>Fades the object's sprites and texts in or out over the duration, after the delay.</summary>
+        protected void FadeItem(GameObject itemObject, bool fadeIn, float duration, float delay)
+        {
+            if (itemObject != null)
+            {
+                StartCoroutine(FadeItemRoutine(itemObject, fadeIn, duration, delay));
+            }
+        }
+
+        private IEnumerator FadeItemRoutine(GameObject itemObject, bool fadeIn, float duration, float delay)
+        {
+            if (delay > 0f)
+            {
+                yield return new WaitForSeconds(delay);
+            }
+            SpriteRenderer[] sprites = itemObject.GetComponentsInChildren<SpriteRenderer>(true);
+            TMP_Text[] texts = itemObject.GetComponentsInChildren<TMP_Text>(true);
+            float t = 0f;
+            while (itemObject != null)
+            {
+                t += Time.deltaTime;
+                float alpha = duration > 0f ? Mathf.Clamp01(t / duration) : 1f;
+                if (!fadeIn)
+                {
+                    alpha = 1f - alpha;
+                }
+                foreach (SpriteRenderer sprite in sprites)
+                {
+                    Color c = sprite.color;
+                    c.a = alpha;
+                    sprite.color = c;
+                }
+                foreach (TMP_Text text in texts)
+                {
+                    Color c = text.color;
+                    c.a = alpha;
+                    text.color = c;
+                }
+                if (t >= duration)
+                {
+                    yield break;
+                }
+                yield return null;
+            }
+        }
+
+        /// <summary>Returns the object to its factory's pool after the delay.</summary>
+        protected void ResetTrialItemAfterDelay(GameObject itemObject, float delay)
+        {
+            if (itemObject != null)
+            {
+                StartCoroutine(ResetTrialItemAfterDelayRoutine(itemObject, delay));
+            }
+        }
+
+        private IEnumerator ResetTrialItemAfterDelayRoutine(GameObject itemObject, float delay)
+        {
+            if (delay > 0f)
+            {
+                yield return new WaitForSeconds(delay);
+            }
+            BaseTrialObject trialObject = itemObject != null ? itemObject.GetComponent<BaseTrialObject>() : null;
+            if (trialObject != null && trialItemFactory != null)
+            {
+                trialItemFactory.ResetItemObject(trialObject);
+            }
+        }
+
+        /// <summary>
+        /// The trial's objects at its end: with showCorrect the right ones are marked; after the
+        /// delay they all go back to the pool.
+        /// </summary>
+        internal virtual IEnumerator HideTrialItemsAfterDelay(bool showCorrect, float delay)
+        {
+            if (itemBehaviour != null)
+            {
+                itemBehaviour.SetItemsClickable(false);
+                if (showCorrect)
+                {
+                    itemBehaviour.ShowCorrectItems();
+                }
+            }
+            if (delay > 0f)
+            {
+                yield return new WaitForSeconds(delay);
+            }
+            ResetTrialObjects();
+        }
+
+        // ---- The level's end ----
+
+        /// <summary>Skips the whole level: it ends as passed by skipping.</summary>
+        public void SkipLevel()
+        {
+            if (levelEnding)
+            {
+                return;
+            }
+            levelWasSkipped = true;
+            CancelTrial();
+            EndLevel(0f);
+        }
+
+        /// <summary>
+        /// Ends the level after the running trial: its result is worked out and saved, the ending
+        /// animation plays, and after waitTime the level selector starts.
+        /// </summary>
+        protected internal virtual void EndLevel(float waitTime = 0.5f)
+        {
+            if (levelEnding)
+            {
+                return;
+            }
+            CancelTrial();
+            LevelResult result = levelWasSkipped || IsLevelPassed() ? LevelResult.Passed : LevelResult.Failed;
+            EndLevelWithResult(result, LevelResultParams.LevelEndType.Finished, true, waitTime);
+        }
+
+        /// <summary>Leaves the level unfinished (the player is leaving): it ends as quit and is not counted.</summary>
+        public void AbortLevel()
+        {
+            if (levelEnding)
+            {
+                return;
+            }
+            CancelTrial();
+            EndLevelWithResult(LevelResult.Quit, LevelResultParams.LevelEndType.Aborted, false);
+        }
+
+        /// <summary>The module's cheat: the level ends at once as passed by cheating.</summary>
+        public override void ProcessModuleCheat()
+        {
+            if (levelEnding)
+            {
+                return;
+            }
+            CancelTrial();
+            EndLevelWithResult(LevelResult.Cheated, LevelResultParams.LevelEndType.Cheated, true, 0f);
+        }
+
+        /// <summary>The exit button leaves the level (as quit) for the level selector.</summary>
+        public override bool ExitModule()
+        {
+            AbortLevel();
+            DisableGUIButtons();
+            BaseLevelSelector.StartLevelSelector();
+            return true;
+        }
+
+        /// <summary>Whether the level's trials reach what the level's pass rule asks.</summary>
+        protected virtual bool IsLevelPassed()
+        {
+            if (adaptation == null || currentLevel == null)
+            {
+                return false;
+            }
+            PassSettings pass = currentLevel.settings.passSettings;
+            int correct = adaptation.correctTrials;
+            int wrong = adaptation.wrongTrials;
+            switch (pass.levelPassType)
+            {
+                case LevelPassType.Always:
+                    return true;
+                case LevelPassType.NeverPass:
+                    return false;
+                case LevelPassType.CorrectAnswersCount:
+                case LevelPassType.CorrectAnswersCountAtEnd:
+                    return correct >= pass.levelPassParameter;
+                case LevelPassType.CorrectPercentage:
+                    return correct + wrong > 0 && correct * 100 >= pass.levelPassParameter * (correct + wrong);
+                case LevelPassType.MaxMistakes:
+                    return wrong <= pass.levelPassParameter;
+                default:
+                    return adaptation.IsLevelPassed();
+            }
+        }
+
+        /// <summary>Plays when the level has ended, before the level selector starts.</summary>
+        protected virtual IEnumerator PlayEndingAnimationRoutine()
+        {
+            yield break;
+        }
+
+        private void EndLevelWithResult(LevelResult result, LevelResultParams.LevelEndType endType, bool returnToSelector, float waitTime = 0.5f)
+        {
+            levelEnding = true;
+            Debug.Log("Level " + miniLog.levelName + " ended: " + result);
+            miniLog.levelTime = levelTime;
+            if (adaptation != null)
+            {
+                try
+                {
+                    adaptation.EndAdaptation(miniLog, result);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+
+            List<LogEventParameter> resultParams = new List<LogEventParameter>();
+            resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelResult.ToString(), result.ToString()));
+            resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelEndType.ToString(), endType.ToString()));
+            if (currentLevel != null)
+            {
+                PassSettings pass = currentLevel.settings.passSettings;
+                resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelPassType.ToString(), pass.levelPassType.ToString()));
+                resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PassParameter.ToString(), pass.levelPassParameter.ToString()));
+            }
+            if (adaptation != null)
+            {
+                resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PassValue.ToString(), adaptation.correctTrials.ToString()));
+            }
+            if (LevelResultEvent != null)
+            {
+                LevelResultEvent(result, resultParams);
+            }
+            if (GameLogger.instance != null)
+            {
+                GameLogger.instance.LogLevelEvent(GameLogEventType.LevelEnd, resultParams.ToArray());
+            }
+            scoreBar.LevelFinished();
+
+            if (result != LevelResult.Quit)
+            {
+                SaveLevelResult(result);
+            }
+            if (returnToSelector)
+            {
+                StartCoroutine(ReturnToLevelSelectorRoutine(waitTime));
+            }
+        }
+
+        /// <summary>
+        /// Gives the result to the player's data: a try of the level (and a pass, when passed or
+        /// cheated), and the level's log to the player's stats and alerts.
+        /// </summary>
+        private void SaveLevelResult(LevelResult result)
+        {
+            Player player = PlayerHandler.CurrentPlayer;
+            if (player == null || currentLevel == null)
+            {
+                Debug.LogWarning("No player to save the level result to");
+                return;
+            }
+            bool passed = result == LevelResult.Passed || result == LevelResult.Cheated;
+            player.progress.playedLevels.AddTimes(currentLevel.FullName, 1, passed ? 1 : 0);
+            if (QuateVia.game.GameSettings.PlayerDataProcessor != null)
+            {
+                try
+                {
+                    QuateVia.game.GameSettings.PlayerDataProcessor.ProcessLevelResult(player, miniLog);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+            if (GameHandler.Instance != null)
+            {
+                GameHandler.Instance.LevelFinished(currentLevel, result);
+            }
+        }
+
+        private IEnumerator ReturnToLevelSelectorRoutine(float waitTime)
+        {
+            yield return StartCoroutine(PlayEndingAnimationRoutine());
+            if (waitTime > 0f)
+            {
+                yield return new WaitForSeconds(waitTime);
+            }
+            if (trialSoundEngine != null)
+            {
+                trialSoundEngine.StopAllSounds(false);
+            }
+            BaseLevelSelector.StartLevelSelector();
+        }
+
+        // ---- The scene's parts ----
+
+        /// <summary>
+        /// The behaviours each mini-game's scene holds besides the module, for a scene that only
+        /// holds the module.
+        /// </summary>
+        private static readonly Dictionary<Type, Type[]> defaultSceneParts = new Dictionary<Type, Type[]>
+        {
+            { typeof(BubbleGame), new[] { typeof(BubbleGameTrialBehaviour), typeof(BubbleGameItemBehaviour), typeof(BubbleTrialObject) } },
+            { typeof(HurdlingGame), new[] { typeof(HurdlingTrialBehaviour) } },
+            { typeof(SegmentationTask), new[] { typeof(SegmentationTrialBehaviour), typeof(SentenceItemBehaviour) } },
+            { typeof(TempleGame), new[] { typeof(TempleGameTrialBehaviour), typeof(TempleGameItemBehaviour) } },
+            { typeof(BaseWritingGame), new[] { typeof(WordFormingItemBehaviour), typeof(WordFormingItem) } },
+        };
+
+        /// <summary>
+        /// Completes a scene that lacks a part the loop needs (a scene opened from its module
+        /// alone): the main camera, the trial and item behaviours, the item factory with its item
+        /// template, and the trial's sound engine.
+        /// </summary>
+        private void AddMissingSceneParts()
+        {
+            if (Camera.main == null)
+            {
+                GameObject cameraObject = new GameObject("Main Camera");
+                cameraObject.tag = "MainCamera";
+                cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+                cameraObject.AddComponent<Camera>();
+            }
+            if (trialBehaviour == null)
+            {
+                trialBehaviour = GetComponentInChildren<BaseTrialBehaviour>(true)
+                                 ?? (BaseTrialBehaviour)gameObject.AddComponent(DefaultPart(typeof(BaseTrialBehaviour)));
+            }
+            if (itemBehaviour == null)
+            {
+                itemBehaviour = GetComponentInChildren<BaseItemBehaviour>(true)
+                                ?? (BaseItemBehaviour)gameObject.AddComponent(DefaultPart(typeof(BaseItemBehaviour)));
+            }
+            if (trialItemFactory == null)
+            {
+                trialItemFactory = GetComponentInChildren<BaseItemFactory>(true) ?? AddDefaultItemFactory();
+            }
+            if (trialSoundEngine == null)
+            {
+                trialSoundEngine = gameObject.AddOrGetComponent<SoundEngine>();
+            }
+        }
+
+        private Type DefaultPart(Type baseType)
+        {
+            for (Type type = GetType(); type != null && type != typeof(BaseTrialGame); type = type.BaseType)
+            {
+                Type[] parts;
+                if (defaultSceneParts.TryGetValue(type, out parts))
+                {
+                    foreach (Type part in parts)
+                    {
+                        if (baseType.IsAssignableFrom(part))
+                        {
+                            return part;
+                        }
+                    }
+                }
+            }
+            return baseType == typeof(BaseTrialObject) ? typeof(TrialObject) : baseType;
+        }
+
+        /// <summary>
+        /// A MeshItemFactory whose item template is an inactive object of the game's item type
+        /// with a sprite body and a "Text" child, as the item prefab holds them.
+        /// </summary>
+        private BaseItemFactory AddDefaultItemFactory()
+        {
+            GameObject template = new GameObject("ItemObject");
+            template.SetActive(false);
+            template.transform.SetParent(transform, false);
+            SpriteRenderer body = template.AddComponent<SpriteRenderer>();
+            body.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f), 64f);
+            GameObject textObject = new GameObject("Text");
+            textObject.transform.SetParent(template.transform, false);
+            textObject.AddComponent<TextMeshPro>();
+
+            Type itemType = DefaultPart(typeof(BaseTrialObject));
+            if (itemType == typeof(WordFormingItem))
+            {
+                // The block's physics, which WordFormingItem reads in its Awake.
+                WordFormingItem block = template.AddComponent<WordFormingItem>();
+                block.rb2D = template.AddComponent<Rigidbody2D>();
+                block.joint2D = template.AddComponent<SpringJoint2D>();
+                block.joint2D.enabled = false;
+                block.coll2D = template.AddComponent<BoxCollider2D>();
+            }
+            else
+            {
+                template.AddComponent(itemType);
+            }
+
+            MeshItemFactory factory = gameObject.AddComponent<MeshItemFactory>();
+            typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(factory, template.GetComponent<BaseTrialObject>());
+            return factory;
+        }
+    }
+}

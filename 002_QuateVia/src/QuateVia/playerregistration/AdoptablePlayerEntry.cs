@@ -1,0 +1,67 @@
+using QuateVia.player;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuateVia.playerregistration
+{
+    /// <summary>
+    /// A row of the player adopter: an unregistered player of this device with a toggle that
+    /// chooses it for adoption.
+    /// </summary>
+    public class AdoptablePlayerEntry : MonoBehaviour
+    {
+        [SerializeField]
+        private Toggle selectionToggle;
+        [SerializeField]
+        private TMP_Text nameText;
+        [SerializeField]
+        private TMP_Text infoText;
+
+        private Player player;
+
+        /// <summary>
+        /// The toggle on this row's object (made when the prefab has none).
+        /// </summary>
+        public Toggle toggle
+        {
+            get
+            {
+                if (selectionToggle == null)
+                {
+                    selectionToggle = gameObject.AddOrGetComponent<Toggle>();
+                }
+                return selectionToggle;
+            }
+        }
+
+        /// <summary>
+        /// The player of the row; setting it shows its name and when it was last played.
+        /// </summary>
+        public Player Player
+        {
+            get { return player; }
+            set
+            {
+                player = value;
+                ui.UIElements.EnsureText(ref nameText, this, "Name").text = player != null ? player.playerName : string.Empty;
+                string info = string.Empty;
+                if (player != null)
+                {
+                    if (player.progressOverview == null)
+                    {
+                        player.LoadLocalProgressOverview(false);
+                    }
+                    System.DateTime played = player.progressOverview != null ? player.progressOverview.lastPlayedTimeStamp : System.DateTime.MinValue;
+                    info = (played > System.DateTime.MinValue ? played : player.createdTimeStamp).ToLocalTime().ToString("d");
+                }
+                ui.UIElements.EnsureText(ref infoText, this, "Info").text = info;
+            }
+        }
+
+        public long PlayerID
+        {
+            get { return player != null ? player.playerID : 0; }
+        }
+    }
+}

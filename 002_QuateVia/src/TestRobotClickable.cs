@@ -1,0 +1,24 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks an object that the trial robot may click when it clicks a random clickable
+/// (TestRobot.ClickRandomClickable). When its turn comes it is clicked with the chance
+/// <see cref="ClickProbability"/>, and only while it takes clicks.
+/// </summary>
+public class TestRobotClickable : MonoBehaviour
+{
+    /// <summary>Chance (0..1) that the object is clicked when the robot tries it.</summary>
+    public float ClickProbability = 1f;
+
+    /// <summary>
+    /// Clicks the object with the chance ClickProbability; true when it was clicked.
+    /// </summary>
+    public bool TryClick()
+    {
+        if (!gameObject.IsClickable() || Random.value >= ClickProbability)
+        {
+            return false;
+        }
+        return Robot.Click(gameObject);
+    }
+}

@@ -1,0 +1,121 @@
+// Stand-in for Unity's Color, Color32 and ColorUtility, written for this project.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    /// <summary>RGBA colour with float channels in [0, 1].</summary>
+    public struct Color : IEquatable<Color>
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+        public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+        public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+        public static Color grey { get { return gray; } }
+        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
+
+        public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+
+        public static Color LerpUnclamped(Color a, Color b, float t)
+        {
+            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
+        }
+
+        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
+        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+        public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
+        public static Color operator *(float f, Color a) { return a * f; }
+        public static Color operator /(Color a, float f) { return new Color(a.r / f, a.g / f, a.b / f, a.a / f); }
+
+        /// <summary>Approximate equality, as Unity (compared as a 4D vector).</summary>
+        public static bool operator ==(Color x, Color y)
+        {
+            float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a;
+            return dr * dr + dg * dg + db * db + da * da < 9.99999944E-11f;
+        }
+
+        public static bool operator !=(Color x, Color y) { return !(x == y); }
+
+        public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
+        public override bool Equals(object other) { return other is Color && Equals((Color)other); }
+        public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
+
+        public override string ToString()
+        {
+            CultureInfo c = CultureInfo.InvariantCulture;
+            return "RGBA(" + r.ToString("F3", c) + ", " + g.ToString("F3", c) + ", " + b.ToString("F3", c) + ", " + a.ToString("F3", c) + ")";
+        }
+    }
+
+    /// <summary>RGBA colour with byte channels; converts to and from Color.</summary>
+    public struct Color32
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+
+        public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
+        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+
+        public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
+    }
+
+    /// <summary>Conversions between colours and HTML hex strings.</summary>
+    public static class ColorUtility
+    {
+        /// <summary>"RRGGBB" in upper-case hex.</summary>
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
+        }
+
+        /// <summary>"RRGGBBAA" in upper-case hex.</summary>
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return ToHtmlStringRGB(color) + c.a.ToString("X2");
+        }
+
+        /// <summary>Reads "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".</summary>
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0f, 0f, 0f, 1f);
+            if (htmlString == null || htmlString.Length < 4 || htmlString[0] != '#') return false;
+            string hex = htmlString.Substring(1);
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                string wide = "";
+                foreach (char ch in hex) wide += new string(ch, 2);
+                hex = wide;
+            }
+            if (hex.Length != 6 && hex.Length != 8) return false;
+            uint v;
+            if (!uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
+            if (hex.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+    }
+}

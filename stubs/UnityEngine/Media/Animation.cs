@@ -1,0 +1,188 @@
+// Stand-in for Unity's animation (Animator, its state info, controllers, state machine behaviours), written for this project: it keeps its state and draws/plays/simulates nothing.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
+
+    public class Avatar : Object { }
+
+    public class AnimationClip : Object
+    {
+        public float length = 1f;
+        public float frameRate = 30f;
+    }
+
+    /// <summary>An animator controller asset; its states and clips are not rebuilt.</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get { return new AnimationClip[0]; } }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; internal set; }
+        public float weight { get; internal set; }
+    }
+
+    /// <summary>The state an Animator is in: its hashes and how far it has played.</summary>
+    public struct AnimatorStateInfo
+    {
+        public int shortNameHash { get; internal set; }
+        public int fullPathHash { get; internal set; }
+        public int nameHash { get { return fullPathHash; } }
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+        public float speed { get; internal set; }
+        public bool loop { get; internal set; }
+
+        public bool IsName(string name)
+        {
+            int h = Animator.StringToHash(name);
+            return h == shortNameHash || h == fullPathHash;
+        }
+
+        public bool IsTag(string tag) { return false; }
+    }
+
+    /// <summary>
+    /// Keeps the parameters (by hash; names are hashed) and the current state set by Play/CrossFade,
+    /// whose normalized time runs on Time (one second per loop, as no clips are known).
+    /// </summary>
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> _ints = new Dictionary<int, int>();
+        readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
+        readonly HashSet<int> _knownStates = new HashSet<int>();
+        int _stateHash, _fullPathHash;
+        float _stateStart, _stateOffset, _manualTime;
+
+        public float speed = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public Avatar avatar;
+        public bool applyRootMotion;
+        public AnimatorCullingMode cullingMode;
+        public AnimatorUpdateMode updateMode;
+        public bool fireEvents = true;
+        public bool logWarnings = true;
+        public bool keepAnimatorControllerStateOnDisable;
+
+        /// <summary>Ready when enabled on an active object.</summary>
+        public bool isInitialized { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
+
+        /// <summary>Unity's name hash (CRC-32 of the UTF-8 name).</summary>
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return (int)(crc ^ 0xFFFFFFFFu);
+        }
+
+        public void SetFloat(string name, float value) { _floats[StringToHash(name)] = value; }
+        public void SetFloat(int id, float value) { _floats[id] = value; }
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { float v; return _floats.TryGetValue(id, out v) ? v : 0f; }
+
+        public void SetInteger(string name, int value) { _ints[StringToHash(name)] = value; }
+        public void SetInteger(int id, int value) { _ints[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id) { int v; return _ints.TryGetValue(id, out v) ? v : 0; }
+
+        public void SetBool(string name, bool value) { _bools[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { _bools[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { bool v; return _bools.TryGetValue(id, out v) && v; }
+
+        /// <summary>A trigger is a bool that stays set until reset.</summary>
+        public void SetTrigger(string name) { _bools[StringToHash(name)] = true; }
+        public void SetTrigger(int id) { _bools[id] = true; }
+        public void ResetTrigger(string name) { _bools[StringToHash(name)] = false; }
+        public void ResetTrigger(int id) { _bools[id] = false; }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime, stateName); }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(stateNameHash, layer, normalizedTime, null); }
+
+        void Play(int hash, int layer, float normalizedTime, string name)
+        {
+            bool same = hash == _stateHash;
+            _stateHash = hash;
+            _fullPathHash = name != null ? StringToHash("Base Layer." + name) : hash;
+            _knownStates.Add(hash);
+            if (!float.IsNegativeInfinity(normalizedTime)) Restart(normalizedTime);
+            else if (!same) Restart(0f);
+        }
+
+        void Restart(float normalizedTime)
+        {
+            _stateStart = Time.time;
+            _manualTime = 0f;
+            _stateOffset = normalizedTime;
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+        {
+            Play(stateName, layer, normalizedTimeOffset);
+        }
+
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+        {
+            Play(stateHashName, layer, normalizedTimeOffset);
+        }
+
+        /// <summary>True for a state this animator has been told to play (the controller's states are not known).</summary>
+        public bool HasState(int layerIndex, int stateID) { return _knownStates.Contains(stateID); }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo
+            {
+                shortNameHash = _stateHash,
+                fullPathHash = _fullPathHash,
+                normalizedTime = _stateOffset + ((Time.time - _stateStart) + _manualTime) * speed,
+                length = 1f,
+                speed = speed,
+                loop = true
+            };
+        }
+
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
+
+        /// <summary>Steps the animator by hand: the state's time moves on by deltaTime.</summary>
+        public void Update(float deltaTime) { _manualTime += deltaTime; }
+
+        /// <summary>Back to the default state with cleared parameters.</summary>
+        public void Rebind()
+        {
+            _floats.Clear(); _ints.Clear(); _bools.Clear();
+            _stateHash = _fullPathHash = 0;
+            Restart(0f);
+        }
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
+        public void SetLookAtPosition(Vector3 lookAtPosition) { }
+        public void SetLookAtWeight(float weight, float bodyWeight = 0f, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
+    }
+
+    /// <summary>Script on an animator state; the callbacks are there to override.</summary>
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+}

@@ -1,0 +1,184 @@
+// Stand-in for Unity's audio (clips, sources, listener, mixers), written for this project: it keeps its state and draws/plays/simulates nothing.
+// A source "plays" for its clip's length of unscaled time, so code that waits for a sound to end goes on.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+
+    /// <summary>Sound data: its length and format (no samples are kept unless set).</summary>
+    public class AudioClip : Object
+    {
+        float[] _data;
+
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+        public AudioDataLoadState loadState { get; private set; }
+        public bool preloadAudioData = true;
+
+        /// <summary>Length in seconds.</summary>
+        public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
+
+        /// <summary>A placeholder clip (what a missing sound resource becomes): one second of silence.</summary>
+        public AudioClip() : this("", 44100, 1, 44100) { }
+
+        AudioClip(string name, int lengthSamples, int channels, int frequency)
+        {
+            this.name = name; samples = lengthSamples; this.channels = channels; this.frequency = frequency;
+            loadState = AudioDataLoadState.Loaded;
+        }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip(name, lengthSamples, Math.Max(1, channels), frequency);
+        }
+
+        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
+        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            if (_data == null) _data = new float[samples * channels];
+            Array.Copy(data, 0, _data, offsetSamples * channels, Math.Min(data.Length, _data.Length - offsetSamples * channels));
+            return true;
+        }
+
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            if (_data == null) Array.Clear(data, 0, data.Length);
+            else Array.Copy(_data, offsetSamples * channels, data, 0, Math.Min(data.Length, _data.Length - offsetSamples * channels));
+            return true;
+        }
+    }
+
+    /// <summary>A sound player: keeps its settings; isPlaying holds from Play until clip.length/pitch seconds of unscaled time later.</summary>
+    public class AudioSource : Behaviour
+    {
+        bool _playing, _paused;
+        float _startTime, _pausedPosition, _oneShotEnd = float.MinValue;
+
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        public float spatialBlend;
+        public int priority = 128;
+        public bool ignoreListenerPause;
+        public AudioMixerGroup outputAudioMixerGroup;
+
+        static float Now { get { return Time.unscaledTime; } }
+
+        /// <summary>Seconds of the clip played so far (at the source's pitch).</summary>
+        float Position { get { return _paused ? _pausedPosition : (Now - _startTime) * Math.Abs(pitch); } }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (Now < _oneShotEnd) return true;
+                if (!_playing || _paused) return false;
+                if (clip == null) { _playing = false; return false; }
+                if (!loop && Position >= clip.length) { _playing = false; return false; }
+                return true;
+            }
+        }
+
+        /// <summary>Playback position in seconds within the clip.</summary>
+        public float time
+        {
+            get
+            {
+                if (!_playing || clip == null || clip.length <= 0f) return 0f;
+                float p = Math.Max(0f, Position);
+                return loop ? p % clip.length : Math.Min(p, clip.length);
+            }
+            set
+            {
+                if (_paused) _pausedPosition = value;
+                else _startTime = Now - value / Math.Max(1e-6f, Math.Abs(pitch));
+            }
+        }
+
+        public void Play() { PlayDelayed(0f); }
+
+        /// <summary>Starts after the delay (in seconds); isPlaying is true from now on.</summary>
+        public void PlayDelayed(float delay)
+        {
+            _playing = true;
+            _paused = false;
+            _startTime = Now + Math.Max(0f, delay);
+        }
+
+        public void PlayScheduled(double time) { PlayDelayed((float)(time - Now)); }
+
+        /// <summary>Plays the clip once beside the current sound; isPlaying stays true until it ends.</summary>
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        {
+            if (clip == null) return;
+            _oneShotEnd = Math.Max(_oneShotEnd, Now + clip.length / Math.Max(1e-6f, Math.Abs(pitch)));
+        }
+
+        public void Stop() { _playing = false; _paused = false; _oneShotEnd = float.MinValue; }
+
+        public void Pause()
+        {
+            if (!_playing || _paused) return;
+            _pausedPosition = Position;
+            _paused = true;
+        }
+
+        public void UnPause()
+        {
+            if (!_paused) return;
+            _paused = false;
+            _startTime = Now - _pausedPosition / Math.Max(1e-6f, Math.Abs(pitch));
+        }
+
+        /// <summary>Plays a clip at a point through a temporary source that is destroyed when it ends.</summary>
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
+        {
+            if (clip == null) return;
+            var go = new GameObject("One shot audio");
+            go.transform.position = position;
+            var source = go.AddComponent<AudioSource>();
+            source.clip = clip;
+            source.volume = volume;
+            source.Play();
+            Destroy(go, clip.length);
+        }
+    }
+
+    /// <summary>The ear of the scene: global volume and pause.</summary>
+    public class AudioListener : Behaviour
+    {
+        public static float volume = 1f;
+        public static bool pause;
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    /// <summary>A mixer: exposed parameters kept by name.</summary>
+    public class AudioMixer : Object
+    {
+        readonly Dictionary<string, float> _values = new Dictionary<string, float>();
+
+        public bool SetFloat(string name, float value) { _values[name] = value; return true; }
+        public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
+        public bool ClearFloat(string name) { return _values.Remove(name); }
+    }
+
+    /// <summary>An output group of a mixer.</summary>
+    public class AudioMixerGroup : Object
+    {
+        AudioMixer _mixer;
+
+        /// <summary>The group's mixer (one is made for a group that has none).</summary>
+        public AudioMixer audioMixer { get { return _mixer ?? (_mixer = new AudioMixer()); } set { _mixer = value; } }
+    }
+}

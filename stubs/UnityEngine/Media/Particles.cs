@@ -1,0 +1,157 @@
+// Stand-in for Unity's ParticleSystem, written for this project: it keeps its state and draws/plays/simulates nothing.
+// It counts emitted particles until their lifetime runs out on Time; none move or draw.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+
+    public class ParticleSystemRenderer : Renderer { }
+
+    /// <summary>A particle system: play state, modules' settings and the count of live particles.</summary>
+    public class ParticleSystem : Component
+    {
+        readonly List<float> _deaths = new List<float>();
+        bool _playing, _paused;
+        float _playStart;
+
+        internal float duration = 5f, startLifetimeMultiplier = 1f, startSizeMultiplier = 1f, simulationSpeed = 1f;
+        internal bool loop = true, playOnAwake = true, emissionEnabled = true;
+        internal int maxParticles = 1000;
+        internal MinMaxCurve startLifetime = 5f, startSize = 1f, startSpeed = 5f, rateOverTime = 10f;
+        internal MinMaxGradient startColor = Color.white;
+        internal ParticleSystemSimulationSpace simulationSpace;
+
+        public MainModule main { get { return new MainModule(this); } }
+        public EmissionModule emission { get { return new EmissionModule(this); } }
+
+        /// <summary>Playing from Play until Stop, or (not looping) until its duration and last particle are over.</summary>
+        public bool isPlaying
+        {
+            get
+            {
+                if (_playing && !_paused && !loop && Time.time - _playStart >= duration && particleCount == 0) _playing = false;
+                return _playing && !_paused;
+            }
+        }
+
+        public bool isPaused { get { return _paused; } }
+        public bool isStopped { get { return !isPlaying && !_paused && particleCount == 0; } }
+        public bool isEmitting { get { return isPlaying && (loop || Time.time - _playStart < duration); } }
+
+        public int particleCount
+        {
+            get
+            {
+                _deaths.RemoveAll(d => d <= Time.time);
+                return _deaths.Count;
+            }
+        }
+
+        /// <summary>Runs the action on this system and, when asked, on those of the children.</summary>
+        void ForAll(bool withChildren, Action<ParticleSystem> action)
+        {
+            if (!withChildren) { action(this); return; }
+            foreach (var ps in GetComponentsInChildren<ParticleSystem>()) action(ps);
+        }
+
+        public void Play(bool withChildren = true)
+        {
+            ForAll(withChildren, ps =>
+            {
+                if (!ps._paused) ps._playStart = Time.time;
+                ps._playing = true;
+                ps._paused = false;
+            });
+        }
+
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+            ForAll(withChildren, ps =>
+            {
+                ps._playing = false;
+                ps._paused = false;
+                if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps._deaths.Clear();
+            });
+        }
+
+        public void Pause(bool withChildren = true) { ForAll(withChildren, ps => ps._paused = true); }
+        public void Clear(bool withChildren = true) { ForAll(withChildren, ps => ps._deaths.Clear()); }
+
+        public void Emit(int count) { Emit(count, startLifetime.constant * startLifetimeMultiplier); }
+
+        /// <summary>Emits with the given overrides; a lifetime set in the parameters replaces the system's.</summary>
+        public void Emit(EmitParams emitParams, int count)
+        {
+            Emit(count, emitParams.startLifetime > 0f ? emitParams.startLifetime : startLifetime.constant * startLifetimeMultiplier);
+        }
+
+        void Emit(int count, float lifetime)
+        {
+            for (int i = 0; i < count && particleCount < maxParticles; i++) _deaths.Add(Time.time + lifetime);
+        }
+
+        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
+
+        /// <summary>A constant or a range (curves are not evaluated here).</summary>
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode;
+            public float constant, constantMin, constantMax, curveMultiplier;
+            public MinMaxCurve(float constant) : this() { this.constant = constant; constantMin = constantMax = constant; curveMultiplier = 1f; }
+            public MinMaxCurve(float min, float max) : this() { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; constant = max; curveMultiplier = 1f; }
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
+        }
+
+        /// <summary>A colour (gradients are not evaluated here).</summary>
+        public struct MinMaxGradient
+        {
+            public Color color, colorMin, colorMax;
+            public MinMaxGradient(Color color) { this.color = colorMin = colorMax = color; }
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+        }
+
+        /// <summary>The main settings; each property writes through to the system.</summary>
+        public struct MainModule
+        {
+            readonly ParticleSystem _ps;
+            internal MainModule(ParticleSystem ps) { _ps = ps; }
+
+            public float duration { get { return _ps.duration; } set { _ps.duration = value; } }
+            public bool loop { get { return _ps.loop; } set { _ps.loop = value; } }
+            public bool playOnAwake { get { return _ps.playOnAwake; } set { _ps.playOnAwake = value; } }
+            public int maxParticles { get { return _ps.maxParticles; } set { _ps.maxParticles = value; } }
+            public MinMaxCurve startLifetime { get { return _ps.startLifetime; } set { _ps.startLifetime = value; } }
+            public float startLifetimeMultiplier { get { return _ps.startLifetimeMultiplier; } set { _ps.startLifetimeMultiplier = value; } }
+            public MinMaxCurve startSize { get { return _ps.startSize; } set { _ps.startSize = value; } }
+            public float startSizeMultiplier { get { return _ps.startSizeMultiplier; } set { _ps.startSizeMultiplier = value; } }
+            public MinMaxCurve startSpeed { get { return _ps.startSpeed; } set { _ps.startSpeed = value; } }
+            public MinMaxGradient startColor { get { return _ps.startColor; } set { _ps.startColor = value; } }
+            public float simulationSpeed { get { return _ps.simulationSpeed; } set { _ps.simulationSpeed = value; } }
+            public ParticleSystemSimulationSpace simulationSpace { get { return _ps.simulationSpace; } set { _ps.simulationSpace = value; } }
+        }
+
+        public struct EmissionModule
+        {
+            readonly ParticleSystem _ps;
+            internal EmissionModule(ParticleSystem ps) { _ps = ps; }
+
+            public bool enabled { get { return _ps.emissionEnabled; } set { _ps.emissionEnabled = value; } }
+            public MinMaxCurve rateOverTime { get { return _ps.rateOverTime; } set { _ps.rateOverTime = value; } }
+        }
+
+        /// <summary>Overrides for particles emitted by Emit(EmitParams, count).</summary>
+        public struct EmitParams
+        {
+            public Vector3 position;
+            public Vector3 velocity;
+            public Color startColor;
+            public float startSize;
+            public float startLifetime;
+            public bool applyShapeToPosition;
+        }
+    }
+}
