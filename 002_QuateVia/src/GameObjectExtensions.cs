@@ -57,6 +57,14 @@ public static class GameObjectExtensions
     }
 
     /// <summary>
+    /// Tells whether the object has a listener of T events.
+    /// </summary>
+    public static bool ExistsEventListener<T>(this GameObject gameObject) where T : BaseEvent
+    {
+        return EventDispatcher.ExistsEventListener<T>(gameObject);
+    }
+
+    /// <summary>
     /// Makes the object take clicks or ignore them.
     /// </summary>
     public static void SetClickable(this GameObject gameObject, bool clickable)

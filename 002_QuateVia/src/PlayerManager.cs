@@ -1,10 +1,8 @@
 using QuateVia;
 using QuateVia.connection;
 using QuateVia.files;
-using QuateVia.flow.state;
 using QuateVia.game;
 using QuateVia.player;
-using QuateVia.takari;
 using QuateVia.user;
 using QuateVia.ui.menus;
 using Prime31.GoKitLite;
@@ -893,18 +891,18 @@ public class PlayerManager : GameModule
     /// size, the dialog closes and the current group is reloaded. If the current group was deleted,
     /// it falls back to the default group. Any failures are reported together in one dialog.
     /// </summary>
-    private void RemoveGroupsCallback(GraphoStatusCode result, PlayerGroup group)
+    private void RemoveGroupsCallback(GraphoStatusCode result, PlayerGroup removedGroup)
     {
         elementsProcessed++;
 
         if (result != GraphoStatusCode.GRAPHO_SUCCESS)
         {
-            Debug.LogError("Failed to remove player group " + group.groupName + "," + group.groupID + " on the server: " + result);
+            Debug.LogError("Failed to remove player group " + removedGroup.groupName + "," + removedGroup.groupID + " on the server: " + result);
             elementsProcessedWithErrors++;
         }
         else
         {
-            Debug.Log(" - Removed group " + group.groupName + ", " + elementsProcessed + "/" + elementsBeingProcessed.Count);
+            Debug.Log(" - Removed group " + removedGroup.groupName + ", " + elementsProcessed + "/" + elementsBeingProcessed.Count);
         }
 
         // Uses >= so a stray extra callback still runs the final step.

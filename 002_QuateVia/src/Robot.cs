@@ -107,7 +107,8 @@ public class Robot : MonoBehaviour
         }
     }
 
-    private static object MemberOf(object owner, string name)
+    /// <summary>The value of the owner's field or property of that name, or null.</summary>
+    internal static object MemberOf(object owner, string name)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         for (Type type = owner.GetType(); type != null; type = type.BaseType)

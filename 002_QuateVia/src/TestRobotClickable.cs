@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Marks an object that the trial robot may click when it clicks a random clickable
@@ -11,11 +12,13 @@ public class TestRobotClickable : MonoBehaviour
     public float ClickProbability = 1f;
 
     /// <summary>
-    /// Clicks the object with the chance ClickProbability; true when it was clicked.
+    /// Clicks the object with the chance ClickProbability; true when it was clicked. A button or
+    /// other control that is not interactable now is not tried.
     /// </summary>
     public bool TryClick()
     {
-        if (!gameObject.IsClickable() || Random.value >= ClickProbability)
+        Selectable control = GetComponent<Selectable>();
+        if (!gameObject.IsClickable() || (control != null && !control.IsInteractable()) || Random.value >= ClickProbability)
         {
             return false;
         }

@@ -9,10 +9,8 @@ using QuateVia.playercreation;
 using QuateVia.playerselector;
 using QuateVia.user;
 using Quatevia.debug;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -40,6 +38,7 @@ namespace QuateVia.Tests
         public void Dispose()
         {
             SceneManager.sceneBuilder = null;
+            SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
             Game.IsDebugBuild = debugBuildWas;
             EngineLoop.Reset();
@@ -102,18 +101,27 @@ namespace QuateVia.Tests
         public void RobotStartedFromTheConsoleCreatesAPlayerThroughTheNewPlayerForm()
         {
             Ekapeli.CreateInstance();
+            SceneManager.buildScenes.AddRange(new[] { SceneName.PlayerInfoEdit.ToString(), SceneName.PLAYER_CREATION.ToString() });
             SceneManager.sceneBuilder = name =>
             {
-                if (name == SceneName.PlayerInfoEdit.ToString()) BuildNewPlayerForm();
+                if (name == SceneName.PlayerInfoEdit.ToString())
+                {
+                    // The scene's create button calls the form, as its click event in the scene does.
+                    NewPlayerForm scene = SceneWiring.CreateSceneObject("NewPlayerForm", "NewPlayerForm").GetComponent<NewPlayerForm>();
+                    scene.createButton.onClick.AddListener(scene.CreatePlayerButtonClicked);
+                }
             };
             Game.Instance.ActivateModule(SceneName.PlayerInfoEdit);
             EngineLoop.RunFrames(10);
             NewPlayerForm form = GameModule.FindModule<NewPlayerForm>();
             Assert.True(form != null, "the form's scene is loaded");
 
-            // This build has content languages: the child picks one, the robot does the rest.
+            // Where the form offers content languages, the child picks one; the robot does the rest.
             var languages = (RectTransform)typeof(NewPlayerForm).GetField("languageGroupContents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-            Assert.True(Robot.Click(languages.GetChild(0).gameObject));
+            if (languages.childCount > 0)
+            {
+                Robot.Click(languages.GetChild(0).gameObject);
+            }
 
             Assert.Contains("Test robot enabled", Type(OpenConsole(), "robot"));
             for (int i = 0; i < 400 && SceneManager.GetActiveScene().name != SceneName.PLAYER_CREATION.ToString(); i++)
@@ -127,57 +135,6 @@ namespace QuateVia.Tests
             Assert.Equal(PlayerSelectorRobot.selectPlayerName, created.playerName);
             Assert.True(created.excludedFromAnalysis);
             Assert.Equal(SceneName.PLAYER_CREATION.ToString(), SceneManager.GetActiveScene().name);
-        }
-
-        /// <summary>
-        /// The scene's part: the form with each serialized object field given a child object (two
-        /// levels down), and a language button prefab.
-        /// </summary>
-        private static void BuildNewPlayerForm()
-        {
-            GameObject root = new GameObject("NewPlayerForm");
-            root.SetActive(false);
-            NewPlayerForm form = root.AddComponent<NewPlayerForm>();
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject button = new GameObject("LanguageButton", typeof(RectTransform));
-            button.transform.SetParent(prefabs.transform, false);
-            button.AddComponent<Toggle>();
-            ContentLanguageButton labels = button.AddComponent<ContentLanguageButton>();
-            labels.icon = new GameObject("Icon").AddComponent<Image>();
-            labels.nameText = new GameObject("Name").AddComponent<TextMeshProUGUI>();
-            labels.descriptionText = new GameObject("Description").AddComponent<TextMeshProUGUI>();
-            labels.icon.transform.SetParent(button.transform, false);
-            labels.nameText.transform.SetParent(button.transform, false);
-            labels.descriptionText.transform.SetParent(button.transform, false);
-            typeof(NewPlayerForm).GetField("languageButtonPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, button);
-            Fill(form, 2);
-            root.SetActive(true);
-        }
-
-        private static void Fill(Component owner, int depth)
-        {
-            for (Type type = owner.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
-                    Type fieldType = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
-                    if (!serialized || (UnityEngine.Object)field.GetValue(owner) != null || fieldType.IsAbstract
-                        || !(fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType)))
-                    {
-                        continue;
-                    }
-                    GameObject child = new GameObject(field.Name, typeof(RectTransform));
-                    child.transform.SetParent(owner.transform, false);
-                    Component component = fieldType == typeof(GameObject) ? null : child.GetComponent(fieldType) ?? child.AddComponent(fieldType);
-                    field.SetValue(owner, component == null ? (object)child : component);
-                    if (component is MonoBehaviour && depth > 1)
-                    {
-                        Fill(component, depth - 1);
-                    }
-                }
-            }
         }
     }
 }

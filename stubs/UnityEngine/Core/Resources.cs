@@ -49,9 +49,11 @@ namespace UnityEngine
     /// <summary>
     /// Loads assets by path (no extension) from <see cref="rootPath"/>. A .txt/.json/.bytes/.csv/.xml
     /// file is a TextAsset; a .json file asked as a ScriptableObject type fills a new instance of
-    /// it. Without a file: a template GameObject (prefab) for GameObject or untyped loads, one
-    /// holding the asked component for component types, a fresh instance for ScriptableObjects
-    /// and other classes with a parameterless constructor; else null. Loaded assets are cached.
+    /// it; a "&lt;path&gt;.prefab.txt" file describes a prefab (SceneWiring). Without a file: null
+    /// for a TextAsset, a template GameObject (prefab) for GameObject or untyped loads, one
+    /// holding the asked component (its references filled by SceneWiring) for component types, a
+    /// fresh instance for ScriptableObjects and other classes with a parameterless constructor;
+    /// else null. Loaded assets are cached.
     /// </summary>
     public static class Resources
     {
@@ -125,10 +127,25 @@ namespace UnityEngine
                 return so;
             }
 
+            // A missing text is null, as in Unity (callers test for it).
+            if (file == null && type == typeof(TextAsset)) return null;
+
+            bool prefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+            string description = prefab ? FindFile(path + ".prefab") : null;
+            if (description != null)
+            {
+                var root = SceneWiring.LoadPrefabFile(description, assetName);
+                return type == typeof(Object) || type == typeof(GameObject) ? root : (Object)root.GetComponentInChildren(type, true);
+            }
+
             if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.NewAsset(assetName);
 
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
-                return GameObject.NewAsset(assetName).AddComponent(type);
+            {
+                var component = GameObject.NewAsset(assetName).AddComponent(type);
+                if (component != null) SceneWiring.WireTree(component.transform);
+                return component;
+            }
 
             if (typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null)
             {

@@ -257,6 +257,34 @@ namespace UnityEngine
             Array.Copy(_positions, positions, n);
             return n;
         }
+
+        /// <summary>Drops the points that lie within tolerance of the line between their neighbours (Ramer-Douglas-Peucker).</summary>
+        public void Simplify(float tolerance)
+        {
+            if (_positions.Length < 3) return;
+            var keep = new bool[_positions.Length];
+            keep[0] = keep[_positions.Length - 1] = true;
+            MarkKept(0, _positions.Length - 1, tolerance, keep);
+            var kept = new System.Collections.Generic.List<Vector3>();
+            for (int i = 0; i < _positions.Length; i++) if (keep[i]) kept.Add(_positions[i]);
+            _positions = kept.ToArray();
+        }
+
+        void MarkKept(int first, int last, float tolerance, bool[] keep)
+        {
+            float max = 0f; int index = -1;
+            Vector3 a = _positions[first], ab = _positions[last] - a;
+            for (int i = first + 1; i < last; i++)
+            {
+                Vector3 ap = _positions[i] - a;
+                float d = ab.sqrMagnitude > 0f ? Vector3.Cross(ab, ap).magnitude / ab.magnitude : ap.magnitude;
+                if (d > max) { max = d; index = i; }
+            }
+            if (index < 0 || max <= tolerance) return;
+            keep[index] = true;
+            MarkKept(first, index, tolerance, keep);
+            MarkKept(index, last, tolerance, keep);
+        }
     }
 
     /// <summary>A shader by name; property names map to ids.</summary>

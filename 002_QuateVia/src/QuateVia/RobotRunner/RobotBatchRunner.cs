@@ -25,15 +25,18 @@ namespace QuateVia.RobotRunner
         /// </summary>
         public static bool isRunning { get; private set; }
 
-        /// <summary>Screen class → its robot; the first screen found in the scene wins.</summary>
-        private static readonly Type[][] robots =
+        /// <summary>
+        /// Screen class, its robot, then the screen's members that its prefab marks with a
+        /// TestRobotClickable; the first screen found in the scene wins.
+        /// </summary>
+        private static readonly object[][] robots =
         {
-            new[] { typeof(PlayerSelector), typeof(PlayerSelectorRobot) },
-            new[] { typeof(BasePlayerCreationForm), typeof(NewPlayerFormRobot) },
-            new[] { typeof(PlayerAvatarCustomization), typeof(PlayerAvatarCustomizationRobot) },
-            new[] { typeof(DeskLevelSelector), typeof(RobotDeskLevelSelector) },
-            new[] { typeof(BaseWritingGame), typeof(TestRobotBaseWriting) },
-            new[] { typeof(BaseTrialGame), typeof(TestRobot) },
+            new object[] { typeof(PlayerSelector), typeof(PlayerSelectorRobot) },
+            new object[] { typeof(BasePlayerCreationForm), typeof(NewPlayerFormRobot) },
+            new object[] { typeof(PlayerAvatarCustomization), typeof(PlayerAvatarCustomizationRobot) },
+            new object[] { typeof(DeskLevelSelector), typeof(RobotDeskLevelSelector) },
+            new object[] { typeof(BaseWritingGame), typeof(TestRobotBaseWriting), "applyButton" },
+            new object[] { typeof(BaseTrialGame), typeof(TestRobot) },
         };
 
         private readonly List<LogEntry> entries = new List<LogEntry>();
@@ -69,27 +72,38 @@ namespace QuateVia.RobotRunner
         }
 
         /// <summary>
-        /// Enables the robot of the current screen, making it first when the scene has none.
+        /// Enables the robot of the current screen, making it first when the scene has none, and
+        /// marks the screen's clickables (they may be made after the robot).
         /// </summary>
         private static void GiveRobot()
         {
-            foreach (Type[] pair in robots)
+            foreach (object[] entry in robots)
             {
-                Component screen = FindObjectOfType(pair[0]) as Component;
+                Type screenType = (Type)entry[0], robotType = (Type)entry[1];
+                Component screen = FindObjectOfType(screenType) as Component;
                 if (screen == null)
                 {
                     continue;
                 }
-                Robot robot = FindObjectOfType(pair[1], true) as Robot;
+                for (int i = 2; i < entry.Length; i++)
+                {
+                    object member = Robot.MemberOf(screen, (string)entry[i]);
+                    GameObject clickable = member is Component ? ((Component)member).gameObject : member as GameObject;
+                    if (clickable != null)
+                    {
+                        clickable.AddOrGetComponent<TestRobotClickable>();
+                    }
+                }
+                Robot robot = FindObjectOfType(robotType, true) as Robot;
                 if (robot == null)
                 {
-                    GameObject robotObject = new GameObject(pair[1].Name);
+                    GameObject robotObject = new GameObject(robotType.Name);
                     robotObject.SetActive(false);
-                    robot = (Robot)robotObject.AddComponent(pair[1]);
+                    robot = (Robot)robotObject.AddComponent(robotType);
                     robot.AssignFrom(screen);
                     robotObject.AddComponent<Watchdog>();
                     robotObject.SetActive(true);
-                    Debug.Log("Robot " + pair[1].Name + " plays " + pair[0].Name);
+                    Debug.Log("Robot " + robotType.Name + " plays " + screenType.Name);
                 }
                 else if (!robot.enabled)
                 {

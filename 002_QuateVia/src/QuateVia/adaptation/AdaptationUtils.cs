@@ -1,13 +1,9 @@
-using QuateVia.configuration;
-using QuateVia.dictionary;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.levelselector;
 using QuateVia.levels;
-using QuateVia.levels.events;
 using QuateVia.player;
 using Localization;
-using School;
 
 namespace QuateVia.adaptation {
     /// <summary>

@@ -1,11 +1,8 @@
-using Assets.shared.Script.gamelogic.audio;
 using QuateVia.adaptation.dimension;
-using QuateVia.configuration;
 using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.player;
-using QuateVia.ZalnenorTools.serialization;
 using SaveDataSerializer;
 using UnityEngine;
 

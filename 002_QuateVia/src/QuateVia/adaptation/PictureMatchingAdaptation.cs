@@ -1,5 +1,4 @@
 using System;
-using GraphoUnity.Tools;
 
 using System.Collections;
 using System.Collections.Generic;

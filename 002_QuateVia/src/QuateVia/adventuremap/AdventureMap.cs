@@ -65,7 +65,7 @@ namespace QuateVia.adventuremap
 		{
 			get
 			{
-				if (nodeManager == null)
+				if (ReferenceEquals(nodeManager, null))
 				{
 					nodeManager = gameObject.AddOrGetComponent<MapNodeManager>();
 				}
@@ -77,7 +77,7 @@ namespace QuateVia.adventuremap
 		{
 			get
 			{
-				if (pathManager == null)
+				if (ReferenceEquals(pathManager, null))
 				{
 					pathManager = gameObject.AddOrGetComponent<MapPathManager>();
 				}
@@ -113,11 +113,30 @@ namespace QuateVia.adventuremap
 		private void Awake()
 		{
 			_instance = this;
-			// Objects that woke before the map could not register; they do it now.
-			foreach (var mapObject in GetComponentsInChildren<IdentifiableMapObject>(true))
+			// Objects of the map scene that woke before the map could not register; they do it now.
+			foreach (var mapObject in SceneComponents<IdentifiableMapObject>())
 			{
 				mapObject.RegisterToMap();
 			}
+		}
+
+		/// <summary>
+		/// The components of the type in the map's scene (the map's own children when it is in no
+		/// scene), inactive ones too.
+		/// </summary>
+		private List<T> SceneComponents<T>()
+		{
+			var found = new List<T>();
+			if (!gameObject.scene.IsValid())
+			{
+				found.AddRange(GetComponentsInChildren<T>(true));
+				return found;
+			}
+			foreach (GameObject root in gameObject.scene.GetRootGameObjects())
+			{
+				found.AddRange(root.GetComponentsInChildren<T>(true));
+			}
+			return found;
 		}
 
 		private void OnDestroy()
@@ -344,7 +363,7 @@ namespace QuateVia.adventuremap
 			saves[SaveName] = data;
 			progress.SetSetting(ProgressID.AdventureMapSaves, saves, DataChangeImportance.Normal);
 
-			foreach (var callback in GetComponentsInChildren<IAdventureMapCallback>(true))
+			foreach (var callback in SceneComponents<IAdventureMapCallback>())
 			{
 				callback.OnMapSaved();
 			}
@@ -365,7 +384,7 @@ namespace QuateVia.adventuremap
 			DeserializeContent(data);
 			PathManager.BakeNavMesh(false);
 
-			foreach (var callback in GetComponentsInChildren<IAdventureMapCallback>(true))
+			foreach (var callback in SceneComponents<IAdventureMapCallback>())
 			{
 				callback.OnMapLoaded();
 			}

@@ -10,7 +10,6 @@ using QuateVia.player;
 using QuateVia.pets;
 using QuateVia.sound;
 using QuateVia.ui.menus;
-using QuateVia.ui.menus.dynamicpages;
 using Quatevia.debug;
 using Prime31.GoKitLite;
 using System;

@@ -226,7 +226,7 @@ namespace QuateVia.adventuremap {
         /// <summary>
         /// Add a delay (in seconds) until this fella activates automatically
         /// </summary>
-        public void ActivateDelayed(float delay) {
+        public void ActivateDelayed(float delay = 1f) {
             delayToActivate = delay;
         }
 

@@ -891,7 +891,7 @@ namespace QuateVia.avatar
 			}
 			if (wearableItem is WearableHairItem wearableHairItem)
 			{
-				wearableHairItem.WearHairWithHat(wearHairWithHat: false);
+				wearableHairItem.WearHairWithHat(hatWorn: false);
 			}
 			SkinnedMeshRenderer componentInChildren = wearableItem.GetComponentInChildren<SkinnedMeshRenderer>(includeInactive: false);
 			if (componentInChildren != null && componentInChildren.sharedMesh.blendShapeCount > 0)

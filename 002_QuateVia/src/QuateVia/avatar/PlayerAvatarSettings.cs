@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Ekapeli;
+using static QuateVia.Ekapeli;
 
 using QuateVia.files;
 using QuateVia.GraphoTools.serialization;

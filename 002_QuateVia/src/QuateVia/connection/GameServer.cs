@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using QuateVia.Analysis;
 using QuateVia.compression;
 using QuateVia.user;
 using UnityEngine;

@@ -12,7 +12,6 @@ using QuateVia.NetworkPacket;
 using Priority_Queue;
 using System.Threading;
 using UnityEngine;
-using QuateVia.Localization;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using System.Security.Cryptography.X509Certificates;
@@ -32,7 +31,7 @@ namespace QuateVia.connection
 
         public bool ForceSingleThreaded = false;
 
-        private SimplePriorityQueue<Action> processQueue = new SimplePriorityQueue<Action>();
+        private SimplePriorityQueue<Action, double> processQueue = new SimplePriorityQueue<Action, double>();
 
         public volatile bool shouldRun = true;
 

@@ -1,4 +1,5 @@
 using System;
+using QuateVia.RobotRunner;
 using UnityEngine;
 
 namespace QuateVia.debug
@@ -17,15 +18,16 @@ namespace QuateVia.debug
         private readonly KeyCode[] modifiers;
 
         /// <summary>
-        /// Registering the commands is the start of the debug layer, so this also makes sure its
-        /// prefabs and the robot runner are there (DebugAssets.Ensure).
+        /// Registering the commands starts the debug layer, so this also puts the robot runner
+        /// on the persistent object (once): the test robot that the hotkeys and the console switch
+        /// on is run by it.
         /// </summary>
         public BaseDebugCommand(Action action, KeyCode key, params KeyCode[] modifiers)
         {
             this.action = action;
             this.key = key;
             this.modifiers = modifiers;
-            DebugAssets.Ensure();
+            Game.PersistentObject.AddOrGetComponent<RobotBatchRunner>();
         }
 
         public void Update()

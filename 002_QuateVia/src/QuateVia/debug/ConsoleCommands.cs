@@ -5,7 +5,6 @@ using System.Text;
 using QuateVia;
 using QuateVia.files;
 using QuateVia.game;
-using QuateVia.level;
 using QuateVia.player;
 using QuateVia.playerselector;
 using QuateVia.user;

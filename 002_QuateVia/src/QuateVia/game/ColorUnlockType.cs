@@ -1,9 +1,6 @@
-using Assets.shared.Script.gamelogic.audio;
 using QuateVia.adaptation;
-using QuateVia.dictionary;
 using QuateVia.game;
 using QuateVia.game.Logging;
-using QuateVia.ingame.eventtrigger;
 using Localization;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,11 +1,6 @@
-using Assets.shared.Script.gamelogic.audio;
 using QuateVia.adaptation;
-using QuateVia.configuration;
-using QuateVia.dictionary;
 using QuateVia.game;
 using QuateVia.game.Logging;
-using QuateVia.ingame.eventtrigger;
-using School;
 using UnityEngine;
 using Vector2 = UnityEngine.Vector2;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuateVia.ingame.eventtrigger;
 
 namespace QuateVia.ingame {
 

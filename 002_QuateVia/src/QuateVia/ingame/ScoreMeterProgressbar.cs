@@ -1,6 +1,4 @@
-using QuateVia.levels.events;
 using QuateVia.ingame;
-using QuateVia.ingame.selection;
 using UnityEngine;
 using QuateVia.adaptation;
 using QuateVia.game.Logging;

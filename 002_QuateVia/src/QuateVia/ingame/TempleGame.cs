@@ -329,7 +329,7 @@ namespace QuateVia.ingame
         /// <summary>Lays the floor's tiles in a grid around the holder, all sunk until a trial raises them.</summary>
         private void BuildFloor()
         {
-            if (tilePrefab == null)
+            if (tilePrefab == null || tilePrefab.tileMesh == null)
             {
                 tilePrefab = BuildTileTemplate();
             }

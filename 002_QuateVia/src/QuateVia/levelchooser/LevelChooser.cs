@@ -1,5 +1,4 @@
 using QuateVia.adaptation;
-using QuateVia.dictionary;
 using QuateVia.levelselector;
 using QuateVia.levels;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace QuateVia.levelchooser {
          * This returns the list of free availabe levels, typically used when returning
          * from map screen. May return null.
          */
-        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels);
+        List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels = null);
 
         /*
          *This is called when a new levelChooser is created by level Selector because the levelSets are changed

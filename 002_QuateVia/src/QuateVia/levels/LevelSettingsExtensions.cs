@@ -8,10 +8,7 @@ using QuateVia.ingame.flashingwords;
 using QuateVia.ingame.freestyleforming;
 using QuateVia.ingame.laddergame;
 using QuateVia.game.Logging;
-using QuateVia.localization;
 using UnityEngine;
-using QuateVia.ingame.learningtaskui;
-using QuateVia.progress;
 
 namespace QuateVia.levels {
 public static class LevelSettingsExtensions {

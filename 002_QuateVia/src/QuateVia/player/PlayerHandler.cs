@@ -6,7 +6,6 @@ using QuateVia.files;
 using QuateVia.game;
 using QuateVia.levelselector.map;
 using QuateVia.playerselector;
-using QuateVia.stringutils;
 using QuateVia.ui.menus;
 using QuateVia.user;
 using System;

@@ -1,4 +1,3 @@
-using GraphoPlatform.Sound;
 using QuateVia.player;
 using UnityEngine;
 

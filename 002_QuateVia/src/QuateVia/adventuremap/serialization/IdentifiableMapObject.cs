@@ -16,13 +16,14 @@ namespace QuateVia.adventuremap.serialization
 		private bool registered;
 
 		/// <summary>
-		/// The map holding this object: the AdventureMap above it, else the current map.
+		/// The map holding this object: the AdventureMap above it, else the current map. Once
+		/// found it is kept, so the object can still leave it while the map is being destroyed.
 		/// </summary>
 		public AdventureMap ParentMap
 		{
 			get
 			{
-				if (parentMap == null)
+				if (ReferenceEquals(parentMap, null))
 				{
 					parentMap = GetComponentInParent<AdventureMap>(true);
 					if (parentMap == null && AdventureMap.HasInstance)
@@ -77,7 +78,7 @@ namespace QuateVia.adventuremap.serialization
 		{
 			if (!registered) { return; }
 			registered = false;
-			if (parentMap != null)
+			if (!ReferenceEquals(parentMap, null))
 			{
 				parentMap.UnregisterMapObject(this);
 			}

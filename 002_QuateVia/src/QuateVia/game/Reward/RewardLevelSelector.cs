@@ -2,10 +2,7 @@ using UnityEngine;
 using QuateVia.levels;
 using QuateVia.ingame;
 using QuateVia.adaptation;
-using QuateVia.dictionary;
 using QuateVia.adaptation.dimension;
-using QuateVia.ingame.prompt;
-using ingame.game.loader;
 using Localization;
 
 namespace QuateVia.game.Reward {

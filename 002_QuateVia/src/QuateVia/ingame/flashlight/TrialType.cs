@@ -1,8 +1,6 @@
 using UnityEngine;
 using QuateVia.levels;
-using QuateVia.ingame.eventtrigger;
 using QuateVia.game;
-using ingame.game.loader;
 using Localization;
 using QuateVia.adaptation.dimension;
 

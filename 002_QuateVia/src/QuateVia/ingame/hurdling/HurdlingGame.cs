@@ -7,11 +7,9 @@ using QuateVia.avatar.items;
 using QuateVia.levels;
 using QuateVia.sound;
 using QuateVia.adaptation;
-using QuateVia.levels.trial;
 using QuateVia.player;
 using QuateVia.game;
 using QuateVia.game.Logging;
-using QuateVia.stats;
 
 namespace QuateVia.ingame.hurdling {
     /// <summary>

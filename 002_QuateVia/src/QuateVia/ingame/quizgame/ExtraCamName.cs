@@ -1,10 +1,7 @@
-using Assets.shared.Script.compatibility;
 using QuateVia.adaptation.dimension;
 using QuateVia.connection;
 using QuateVia.ingame;
 using QuateVia.game;
-using QuateVia.ingame.selection;
-using QuateVia.levels.events;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using QuateVia.dictionary;
 using QuateVia.levels;
 using UnityEngine;
 

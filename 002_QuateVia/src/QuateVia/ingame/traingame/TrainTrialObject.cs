@@ -1,4 +1,3 @@
-using Assets.shared.Script.compatibility;
 using QuateVia.adaptation.dimension;
 using QuateVia.ingame;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using QuateVia.ingame;
 using QuateVia.game;
-using QuateVia.game.analytics;
 using QuateVia.levels;
 using QuateVia.player;
 using System.Linq;

@@ -71,6 +71,16 @@ namespace QuateVia.levelselector.map
             return pawns;
         }
 
+        /// <summary>
+        /// The ids this factory makes pawns of: the full names of the game's levels.
+        /// </summary>
+        public override List<string> GetIds()
+        {
+            var ids = new List<string>();
+            foreach (GameLevel level in GameLevels.Instance.AllLevels) { ids.Add(level.FullName); }
+            return ids;
+        }
+
         public override MapPawn CreatePawn<T>(T id)
         {
             // Compares exact runtime types, so subclasses of GameLevel return null.
