@@ -227,6 +227,8 @@ namespace QuateVia.Tests
                 hurdle.transform.SetParent(templates.transform, false);
                 hurdle.AddComponent<Hurdle>();
                 SetField(module, "hurdlePrefab", hurdle);
+                // The scene spaces the hurdles so that a trial can be shown before each one.
+                SetField(module, "hurdleSpacing", 12f);
             });
             bool wrongGiven = false;
             PlayUntilLevelEnds(game, () =>
@@ -245,8 +247,13 @@ namespace QuateVia.Tests
         [Fact]
         public void SegmentationTaskLevelIsPlayedToItsEnd()
         {
-            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask", null, module =>
+            // A right segmentation is only shown (and the level goes on) with the correct-answer
+            // feedback, which the game's own test level has too.
+            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask", BaseTrialGame.ApplyFeedbackTestSettings, module =>
             {
+                Camera guiCamera = new GameObject("GUI Camera").AddComponent<Camera>();
+                guiCamera.orthographic = true;
+                guiCamera.transform.position = new Vector3(0f, 0f, -10f);
                 module.trialText.rectTransform.sizeDelta = new Vector2(4000f, 400f);
                 module.pinContainer = new GameObject("Pins").AddComponent<RectTransform>();
                 module.pinContainer.SetParent(module.transform, false);
@@ -254,7 +261,9 @@ namespace QuateVia.Tests
                 module.pinContainer.gameObject.AddComponent<ContentSizeFitter>();
                 module.wordClickListener.segmentationModule = module;
                 module.applyButton.onClick.AddListener(module.ApplyPins);
-                GetField<Button>(module, "continueFinishingButton").onClick.AddListener(module.ContinueFinishingTrial);
+                Button continueButton = GetField<Button>(module, "continueFinishingButton");
+                continueButton.onClick.AddListener(module.ContinueFinishingTrial);
+                continueButton.gameObject.SetActive(false);
                 GameObject pinHolder = new GameObject("PinTemplates");
                 pinHolder.SetActive(false);
                 module.pinPrefab = new GameObject("Pin").AddComponent<Pin>();
@@ -280,7 +289,10 @@ namespace QuateVia.Tests
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.adaptation.wrongTrials);
-            AssertLevelSaved(1, 1);
+            // A segmentation level allows no mistakes, so the wrong sentence fails it.
+            Assert.Equal(LevelPassType.MaxMistakes, game.levelSettings.passSettings.levelPassType);
+            Assert.Equal(0, game.levelSettings.passSettings.levelPassParameter);
+            AssertLevelSaved(1, 0);
         }
 
         [Fact]
@@ -325,8 +337,8 @@ namespace QuateVia.Tests
             TempleGame game = StartLevel<TempleGame>("Testing:TempleGame", level => level.settings.adaptationSettings.trialCount = 5,
                 module =>
                 {
-                    SetField(module, "tilePrefab", null);
-                    SetField(module, "symbolPrefab", null);
+                    RemovePlaceholder(module, "tilePrefab");
+                    RemovePlaceholder(module, "symbolPrefab");
                 });
             bool wrongGiven = false;
             PlayUntilLevelEnds(game, () =>
@@ -340,15 +352,16 @@ namespace QuateVia.Tests
             }, 6000);
 
             Assert.True(wrongGiven);
-            Assert.Equal(1, game.adaptation.wrongTrials);
-            Assert.Equal(4, game.adaptation.correctTrials);
+            Assert.Equal(1, game.wrongTrialsInLevel);
+            Assert.Equal(4, game.correctTrialsInLevel);
             AssertLevelSaved(1, 1);
         }
 
         [Fact]
         public void WordFormingLevelIsPlayedToItsEnd()
         {
-            BaseWritingGame game = StartLevel<BaseWritingGame>("Testing:WordForming");
+            // The game makes plain answer slots when its scene holds no slot prefab.
+            BaseWritingGame game = StartLevel<BaseWritingGame>("Testing:WordForming", null, module => RemovePlaceholder(module, "slotPrefab"));
             bool wrongGiven = false;
             PlayUntilLevelEnds(game, () =>
             {
@@ -388,28 +401,39 @@ namespace QuateVia.Tests
 
         // ---- Segmentation: pins placed through the word click listener ----
 
+        /// <summary>A pin in the first space of the sentence that has none.</summary>
         private static bool PlaceRightPin(SegmentationTask game)
         {
-            GameObject clickable;
-            Vector3 clickPos;
-            if (!game.GetRobotClickPosition(out clickable, out clickPos) || clickable != game.trialText.gameObject) return false;
-            game.wordClickListener.OnPointerClick(new PointerEventData(null) { position = clickPos });
-            return true;
+            string text = game.trialText.text;
+            List<int> pinned = game.usedPinsContainer.GetComponentsInChildren<Pin>().Select(p => p.pinIndex).ToList();
+            for (int j = 1; j < text.Length - 1; j++)
+            {
+                if (text[j] != ' ' || pinned.Contains(j)) continue;
+                ClickText(game, j - 1, j + 1);
+                return true;
+            }
+            return false;
         }
 
         /// <summary>A pin between the second and the third letter of the sentence (inside its first word).</summary>
         private static bool PlaceWrongPin(SegmentationTask game)
         {
+            int pinsBefore = game.usedPinsContainer.childCount;
+            ClickText(game, 1, 2);
+            return game.usedPinsContainer.childCount > pinsBefore;
+        }
+
+        /// <summary>A click on the sentence between the middles of two of its characters, through the word click listener.</summary>
+        private static void ClickText(SegmentationTask game, int left, int right)
+        {
             TMP_TextInfo info = game.trialText.textInfo;
-            TMP_LineInfo line = info.lineInfo[0];
+            TMP_LineInfo line = info.lineInfo.First(l => l.firstCharacterIndex <= left && l.lastCharacterIndex >= right);
             Transform t = game.trialText.transform;
-            float x1 = (t.TransformPoint(info.characterInfo[1].vertex_BL.position).x + t.TransformPoint(info.characterInfo[1].vertex_BR.position).x) * 0.5f;
-            float x2 = (t.TransformPoint(info.characterInfo[2].vertex_BL.position).x + t.TransformPoint(info.characterInfo[2].vertex_BR.position).x) * 0.5f;
+            float x1 = (t.TransformPoint(info.characterInfo[left].vertex_BL.position).x + t.TransformPoint(info.characterInfo[left].vertex_BR.position).x) * 0.5f;
+            float x2 = (t.TransformPoint(info.characterInfo[right].vertex_BL.position).x + t.TransformPoint(info.characterInfo[right].vertex_BR.position).x) * 0.5f;
             float y = (t.TransformPoint(line.lineExtents.min).y + t.TransformPoint(line.lineExtents.max).y) * 0.5f;
             Vector3 screen = Game.GetGUICamera().WorldToScreenPoint(new Vector3((x1 + x2) * 0.5f, y, 0f));
-            int pinsBefore = game.usedPinsContainer.childCount;
             game.wordClickListener.OnPointerClick(new PointerEventData(null) { position = screen });
-            return game.usedPinsContainer.childCount > pinsBefore;
         }
 
         // ---- The scene's part ----
@@ -443,6 +467,14 @@ namespace QuateVia.Tests
             {
                 Expression = expressionName;
             }
+        }
+
+        /// <summary>Takes a placeholder out of the scene, for a part that the game makes itself when the scene has none.</summary>
+        private static void RemovePlaceholder(object target, string name)
+        {
+            Component placeholder = GetField<Component>(target, name);
+            Object.DestroyImmediate(placeholder.gameObject);
+            SetField(target, name, null);
         }
 
         private static void SetField(object target, string name, object value)

@@ -31,6 +31,9 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
 
+        /// <summary>A component on this object, never supplied by SceneWiring (the stand-in's own lookups).</summary>
+        internal T Existing<T>() { return m_GameObject.Existing<T>(); }
+
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }

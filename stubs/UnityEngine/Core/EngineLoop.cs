@@ -291,6 +291,7 @@ namespace UnityEngine
             if (!b.m_Awoken)
             {
                 b.m_Awoken = true;
+                SceneWiring.BeforeAwake(b);
                 CallMessage(b, Msg.Awake);
             }
             if (b.enabled && !b.m_Destroyed && b.m_GameObject.activeInHierarchy) CallEnable(b);

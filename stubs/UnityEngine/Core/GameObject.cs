@@ -25,6 +25,14 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         /// <summary>The scene of a root object; null for assets. Children use their root's.</summary>
         internal SceneData m_Scene;
+        /// <summary>
+        /// Made by SceneWiring for content that no scene or prefab gives here: it carries any
+        /// component that the game asks of it (GetComponent, GetComponentInChildren).
+        /// </summary>
+        internal bool m_Placeholder;
+        /// <summary>Of a placeholder object: its level below the scene object or prefab copy, and the scene's module class.</summary>
+        internal int m_WireDepth;
+        internal Type m_WireContext;
 
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
@@ -99,7 +107,7 @@ namespace UnityEngine
                 Debug.LogError("AddComponent: cannot add " + componentType.Name + " to " + name);
                 return null;
             }
-            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
+            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && Existing(componentType) != null)
             {
                 Debug.LogError("Can't add component '" + componentType.Name + "' to " + name + " because it doesn't allow multiple instances of the same type.");
                 return null;
@@ -109,7 +117,7 @@ namespace UnityEngine
             {
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
+                    if (t != null && !t.IsAbstract && Existing(t) == null) AddComponent(t);
                 }
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
@@ -153,12 +161,21 @@ namespace UnityEngine
 
         public Component GetComponent(Type type)
         {
+            var found = Existing(type);
+            return found == null && m_Placeholder ? SceneWiring.Supply(this, type) : found;
+        }
+
+        /// <summary>The first component of the type on this object, never supplied (the stand-in's own lookups).</summary>
+        internal Component Existing(Type type)
+        {
             foreach (var c in m_Components)
             {
                 if (type.IsInstanceOfType(c)) return c;
             }
             return null;
         }
+
+        internal T Existing<T>() { return (T)(object)Existing(typeof(T)); }
 
         public T[] GetComponents<T>() { return Cast<T>(Collect(typeof(T), false, 0)); }
 
@@ -173,7 +190,7 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var found = Collect(type, includeInactive, 1, true);
-            return found.Count > 0 ? found[0] : null;
+            return found.Count > 0 ? found[0] : m_Placeholder ? SceneWiring.Supply(this, type) : null;
         }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

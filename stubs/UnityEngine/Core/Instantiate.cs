@@ -76,6 +76,8 @@ namespace UnityEngine
             go.tag = srcGo.tag;
             go.hideFlags = srcGo.hideFlags;
             go.m_ActiveSelf = srcGo.m_ActiveSelf;
+            go.m_Placeholder = srcGo.m_Placeholder;
+            go.m_WireContext = srcGo.m_WireContext;
             var t = go.m_Transform;
             map[srcGo] = go;
             map[src] = t;

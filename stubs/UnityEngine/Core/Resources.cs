@@ -122,6 +122,7 @@ namespace UnityEngine
                     using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
                         JsonFill.Fill(so, doc.RootElement);
                 }
+                SceneWiring.Wire(so, null, 0);
                 EngineLoop.CallMessage(so, EngineLoop.Msg.Awake);
                 EngineLoop.CallMessage(so, EngineLoop.Msg.OnEnable);
                 return so;
@@ -138,11 +139,11 @@ namespace UnityEngine
                 return type == typeof(Object) || type == typeof(GameObject) ? root : (Object)root.GetComponentInChildren(type, true);
             }
 
-            if (type == typeof(Object) || type == typeof(GameObject)) return GameObject.NewAsset(assetName);
+            if (type == typeof(Object) || type == typeof(GameObject)) return SceneWiring.NewAsset(assetName, null);
 
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
             {
-                var component = GameObject.NewAsset(assetName).AddComponent(type);
+                var component = SceneWiring.NewAsset(assetName, null).AddComponent(type);
                 if (component != null) SceneWiring.WireTree(component.transform);
                 return component;
             }

@@ -1,24 +1,40 @@
 // Stand-in for what Unity's scenes and prefabs hold, written for this project. No scene or prefab
-// is written here, so their objects are made from class names, and their references are blank
-// placeholders. This is the one mechanism for it; two paths use it:
+// is written here, so their objects are made from class names and their references are blank
+// placeholders. This is the one mechanism for it; these paths use it:
 //  - scene objects: SceneWiring.CreateSceneObject(name, classNames), which the host's
-//    SceneManager.sceneBuilder calls for the classes that a scene holds;
-//  - prefabs from Resources: a component asked from Resources.Load without a file, and a prefab
-//    described by a file "<path>.prefab.txt" under the resources folder (format below).
-// After a component of a game class (a class not of this stand-in) is created on one of these
-// paths, and before its Awake, each of its serialized fields (public or [SerializeField], not
-// static, readonly or [NonSerialized]) that is null gets what Unity's serializer would give it:
-//  - a Component type: a child object named after the field carrying that component (a UI type
-//    gets a RectTransform; for an abstract type a concrete one: Graphic -> Image, TMP_Text ->
-//    TextMeshProUGUI, else the first concrete class of its assembly; an interface gets nothing);
-//    a child of that name already holding the type (from a prefab file) is used instead;
-//  - a GameObject: a blank active child object named after the field;
-//  - a field whose name says "prefab" or "template": an asset instead (an object in no scene, not
-//    updated, used only to be copied by Instantiate), holding the component for a Component type;
-//  - ScriptableObject, AudioClip, Sprite, Texture, Material and other assets: a blank instance;
-//  - arrays and List<T>: empty; strings: ""; [Serializable] classes: a new instance, filled too.
-// Placeholders of game classes are filled in turn, down to MaxDepth; placeholders of the stand-in's
-// own classes (Image, Text, ...) keep their defaults. Missing art is a blank placeholder.
+//    SceneManager.sceneBuilder calls with the classes that a scene holds;
+//  - prefabs from Resources: a blank prefab or component asked from Resources.Load without a
+//    file, and a prefab described by a file "<path>.prefab.txt" under the resources folder;
+//  - ScriptableObjects that Resources makes (from JSON or blank): their object references are
+//    blank assets.
+// Every object made here is a placeholder object: it stands for content that is not written.
+//  - Before a component of a game class (a class not of this stand-in) on a placeholder object
+//    wakes (Awake), each of its serialized fields (public or [SerializeField], not static,
+//    readonly or [NonSerialized]) that is null gets what Unity's serializer would have put there:
+//    * a Component type: a child object named after the field carrying that component. For a
+//      game type its class is the subclass named like the field, its owner or the scene's module
+//      if there is one (BubbleGame's BaseTrialBehaviour is a BubbleGameTrialBehaviour: 6 leading
+//      letters or more shared), else the type itself; an abstract game type without such a
+//      subclass, and an interface, get nothing. An abstract type of the stand-in gets a concrete
+//      one (Graphic -> Image, TMP_Text -> TextMeshProUGUI, ...). A child of that name already
+//      holding the type (from a prefab file) is used instead;
+//    * a GameObject: a blank active child object named after the field;
+//    * a field whose name says "prefab" or "template": an asset instead (an object in no scene,
+//      not updated, only copied by Instantiate), holding the component for a Component type;
+//    * ScriptableObject, AudioClip, Sprite, Texture, Material and other assets: a blank instance;
+//    * arrays: one blank element as above (a default value for value types), as scenes give
+//      arrays their content; empty for strings and when no element can be made;
+//    * List<T>: empty; strings: ""; [Serializable] classes: a new instance, filled too.
+//    Objects are made down to MaxDepth placeholder levels (a copy made by Instantiate starts
+//    again at 0); below that only lists, strings, plain classes and arrays of values are filled.
+//    The fields are filled when the object is made too, so a prefab read without being copied
+//    has them. Components of the stand-in itself keep their defaults, but blank art (sprite,
+//    texture, clip, mesh) is put where they show it: missing art is a blank placeholder.
+//  - What the game asks of a placeholder object, it has: GetComponent/GetComponentInChildren of
+//    a component that it lacks adds a blank one (its class chosen as above, the object's name
+//    being the hint: a blank "LoginFailDialog" asked for its BaseMenu gets a LoginFailDialog);
+//    transform.Find of a missing child and GetChild past the last child add blank children.
+//    Objects that the game makes itself, and the stand-in's own lookups, never get this.
 //
 // Prefab description file "<resource path>.prefab.txt": one entry per line, '#' starts a comment.
 //   ClassName           a component on the current object (full or short class name)
@@ -36,23 +52,30 @@ namespace UnityEngine
     /// <summary>Makes scene objects and prefabs from class names and fills their references with placeholders.</summary>
     public static class SceneWiring
     {
-        /// <summary>How deep placeholders of game classes are filled in turn (the created components are depth 0).</summary>
-        public const int MaxDepth = 2;
+        /// <summary>How many levels of placeholder objects are made below a scene object or a prefab copy.</summary>
+        public const int MaxDepth = 3;
 
         const BindingFlags Declared = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static readonly Assembly s_StandIn = typeof(Object).Assembly;
+        static readonly Type[] s_Art = { typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(AudioClip), typeof(Mesh) };
         static readonly Dictionary<string, Type> s_Types = new Dictionary<string, Type>();
+        static readonly Dictionary<Assembly, Type[]> s_AssemblyTypes = new Dictionary<Assembly, Type[]>();
 
         /// <summary>
         /// Creates a root object in the scene being loaded (else the active one) holding the named
-        /// classes in order, fills their references, then activates it (Awake, OnEnable). A class
-        /// not in the build is logged and left out.
+        /// classes in order, then activates it: the references are filled before each Awake. The
+        /// last class found is the scene's module. A class not in the build is logged and left out.
         /// </summary>
         public static GameObject CreateSceneObject(string name, params string[] classNames)
         {
             var go = new GameObject(name, SceneManager.SceneForNewObjects);
             go.m_ActiveSelf = false;
-            foreach (var className in classNames) AddNamed(go, className, name);
+            go.m_Placeholder = true;
+            foreach (var className in classNames)
+            {
+                var c = AddNamed(go, className, name);
+                if (c != null) go.m_WireContext = c.GetType();
+            }
             WireTree(go.m_Transform);
             go.SetActive(true);
             return go;
@@ -71,11 +94,7 @@ namespace UnityEngine
                 Type t = asm.GetType(name, false);
                 if (t == null)
                 {
-                    try
-                    {
-                        foreach (var e in asm.GetTypes()) if (e.Name == name && !e.IsNested) { t = e; break; }
-                    }
-                    catch (ReflectionTypeLoadException) { }
+                    foreach (var e in TypesOf(asm)) if (e.Name == name && !e.IsNested) { t = e; break; }
                 }
                 if (t == null) continue;
                 if (asm == s_StandIn) standIn = t;
@@ -86,7 +105,7 @@ namespace UnityEngine
             return found;
         }
 
-        /// <summary>The loaded assemblies that may hold components (the game's references loaded first).</summary>
+        /// <summary>The loaded assemblies that may hold components (the program's references loaded first).</summary>
         static IEnumerable<Assembly> Assemblies()
         {
             var entry = Assembly.GetEntryAssembly();
@@ -105,21 +124,35 @@ namespace UnityEngine
             }
         }
 
-        static void AddNamed(GameObject go, string className, string where)
+        static Type[] TypesOf(Assembly asm)
+        {
+            lock (s_AssemblyTypes)
+            {
+                if (s_AssemblyTypes.TryGetValue(asm, out var types)) return types;
+                try { types = asm.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+                s_AssemblyTypes[asm] = types;
+                return types;
+            }
+        }
+
+        static Component AddNamed(GameObject go, string className, string where)
         {
             Type t = FindType(className);
             if (t == null || !typeof(Component).IsAssignableFrom(t) || t.IsAbstract)
             {
                 Debug.LogWarning(where + ": class " + className + " is not in the build; left out");
-                return;
+                return null;
             }
-            go.AddComponent(t);
+            var c = go.AddComponent(t);
+            if (c != null) FillArt(c);
+            return c;
         }
 
         /// <summary>Reads a prefab description file into a template object (an asset in no scene).</summary>
         internal static GameObject LoadPrefabFile(string file, string assetName)
         {
-            var root = GameObject.NewAsset(assetName);
+            var root = NewAsset(assetName, null);
             var stack = new List<(int indent, GameObject go)> { (-1, root) };
             foreach (var raw in File.ReadAllLines(file))
             {
@@ -131,20 +164,26 @@ namespace UnityEngine
                 while (stack.Count > 1 && stack[stack.Count - 1].indent >= indent) stack.RemoveAt(stack.Count - 1);
                 var owner = stack[stack.Count - 1].go;
                 if (entry.StartsWith("-"))
-                    stack.Add((indent, NewChild(owner, entry.Substring(1).Trim(), owner.m_Transform is RectTransform)));
+                {
+                    var child = NewChild(owner, entry.Substring(1).Trim());
+                    child.m_WireDepth = 0;
+                    stack.Add((indent, child));
+                }
                 else
+                {
                     AddNamed(owner, entry, "Prefab " + assetName);
+                }
             }
             WireTree(root.m_Transform);
             return root;
         }
 
-        /// <summary>Fills the references of every game component that the hierarchy holds now (depth 0).</summary>
+        /// <summary>Fills the references of every game component that the hierarchy holds now.</summary>
         internal static void WireTree(Transform t)
         {
             var found = new List<Component>();
             Collect(t, found);
-            foreach (var c in found) Wire(c, c.m_GameObject, 0);
+            foreach (var c in found) Wire(c, c.m_GameObject, c.m_GameObject.m_WireDepth);
         }
 
         static void Collect(Transform t, List<Component> found)
@@ -155,7 +194,65 @@ namespace UnityEngine
 
         static bool IsGameClass(Type t) { return t.Assembly != s_StandIn; }
 
-        /// <summary>Fills the null serialized fields of the object (a component or a serializable value).</summary>
+        /// <summary>Called before a behaviour's Awake: a game component on a placeholder object gets its references.</summary>
+        internal static void BeforeAwake(Behaviour b)
+        {
+            var go = b.m_GameObject;
+            if (go != null && go.m_Placeholder && IsGameClass(b.GetType())) Wire(b, go, go.m_WireDepth);
+        }
+
+        /// <summary>A blank prefab asset (in no scene): a placeholder object.</summary>
+        internal static GameObject NewAsset(string name, GameObject owner)
+        {
+            var go = GameObject.NewAsset(name);
+            go.m_Placeholder = true;
+            if (owner != null)
+            {
+                go.m_WireDepth = owner.m_WireDepth + 1;
+                go.m_WireContext = owner.m_WireContext;
+            }
+            return go;
+        }
+
+        /// <summary>A placeholder child (in the parent's scene, or an asset child) linked under the parent; a RectTransform.</summary>
+        static GameObject NewChild(GameObject parent, string name)
+        {
+            var scene = parent.RootScene;
+            var go = new GameObject(name, (SceneData)null, true);
+            go.m_Placeholder = true;
+            go.m_WireDepth = parent.m_WireDepth + 1;
+            go.m_WireContext = parent.m_WireContext;
+            go.m_Transform.m_Parent = parent.m_Transform;
+            parent.m_Transform.m_Children.Add(go.m_Transform);
+            if (scene != null) EngineLoop.Register(go);
+            return go;
+        }
+
+        /// <summary>
+        /// The component that the game asks of a placeholder object and that it lacks: added blank
+        /// (a concrete class for an abstract one). Null for interfaces.
+        /// </summary>
+        internal static Component Supply(GameObject go, Type type)
+        {
+            Type concrete = typeof(Component).IsAssignableFrom(type) ? Concrete(type, go.name.Replace("(Clone)", ""), go.m_WireContext?.Name) : null;
+            if (concrete == null || concrete == typeof(Component)) return null;
+            var c = go.AddComponent(concrete);
+            if (c == null) return null;
+            FillArt(c);
+            if (IsGameClass(concrete)) Wire(c, go, go.m_WireDepth);
+            return c;
+        }
+
+        /// <summary>The child that the game looks for on a placeholder object: a blank placeholder child.</summary>
+        internal static Transform SupplyChild(Transform parent, string name)
+        {
+            return NewChild(parent.m_GameObject, name).m_Transform;
+        }
+
+        /// <summary>
+        /// Fills the null serialized fields of the object (a component, a ScriptableObject or a
+        /// serializable value). Without an owner object, object placeholders are assets.
+        /// </summary>
         internal static void Wire(object target, GameObject owner, int depth)
         {
             for (var t = target.GetType(); t != null && t.Assembly != s_StandIn && t != typeof(object); t = t.BaseType)
@@ -165,19 +262,19 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0 || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
                     object value = f.GetValue(target);
                     if (value != null && !(value is Object o && !o)) continue;
-                    object blank = Blank(f.FieldType, f.Name, owner, depth);
+                    object blank = Blank(f.FieldType, f.Name, target.GetType(), owner, depth);
                     if (blank != null) f.SetValue(target, blank);
                 }
             }
         }
 
         /// <summary>What the serializer gives a field of this type that nothing set; null for types it does not keep.</summary>
-        static object Blank(Type type, string fieldName, GameObject owner, int depth)
+        static object Blank(Type type, string fieldName, Type ownerType, GameObject owner, int depth)
         {
             if (type == typeof(string)) return "";
-            if (type.IsArray) return type.GetArrayRank() == 1 ? Array.CreateInstance(type.GetElementType(), 0) : null;
+            if (type.IsArray) return type.GetArrayRank() == 1 ? BlankArray(type.GetElementType(), fieldName, ownerType, owner, depth) : null;
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-            if (typeof(Object).IsAssignableFrom(type)) return Placeholder(type, fieldName, owner, depth);
+            if (typeof(Object).IsAssignableFrom(type)) return depth >= MaxDepth ? null : Placeholder(type, fieldName, ownerType, owner, depth);
             if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
                 && !typeof(IEnumerable).IsAssignableFrom(type) && !type.Assembly.GetName().Name.StartsWith("System") && type.Assembly != typeof(object).Assembly
                 && type.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)
@@ -191,76 +288,130 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>An array holding one blank element, as scenes give arrays their content; empty when no element can be made.</summary>
+        static Array BlankArray(Type element, string fieldName, Type ownerType, GameObject owner, int depth)
+        {
+            object item = element.IsValueType ? Activator.CreateInstance(element) : element == typeof(string) ? null : Blank(element, fieldName, ownerType, owner, depth);
+            var array = Array.CreateInstance(element, item == null ? 0 : 1);
+            if (item != null) array.SetValue(item, 0);
+            return array;
+        }
+
         static bool LooksLikePrefab(string fieldName)
         {
             return fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || fieldName.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        static Object Placeholder(Type type, string fieldName, GameObject owner, int depth)
+        static Object Placeholder(Type type, string fieldName, Type ownerType, GameObject owner, int depth)
         {
             string name = fieldName.TrimStart('_');
+            bool asset = owner == null || LooksLikePrefab(fieldName);
             if (type == typeof(GameObject) || type == typeof(Object))
-                return LooksLikePrefab(fieldName) ? GameObject.NewAsset(name) : NewChild(owner, name, owner.m_Transform is RectTransform);
+                return asset ? NewAsset(name, owner) : NewChild(owner, name);
 
             if (typeof(Component).IsAssignableFrom(type))
             {
-                Type concrete = Concrete(type);
+                Type concrete = Concrete(type, fieldName, ownerType.Name, owner?.m_WireContext?.Name);
                 if (concrete == null) return null;
-                var existing = owner.m_Transform.Find(name);
-                if (existing != null && existing.m_GameObject.GetComponent(concrete) is Component found) return found;
-                bool rect = type == typeof(RectTransform) || owner.m_Transform is RectTransform;
-                var go = LooksLikePrefab(fieldName) ? GameObject.NewAsset(name) : NewChild(owner, name, rect);
+                if (owner != null)
+                {
+                    foreach (var child in owner.m_Transform.m_Children)
+                    {
+                        if (string.Equals(child.name, name, StringComparison.OrdinalIgnoreCase) && child.m_GameObject.Existing(concrete) is Component found) return found;
+                    }
+                }
+                var go = asset ? NewAsset(name, owner) : NewChild(owner, name);
                 var c = go.AddComponent(concrete);
-                if (c != null && IsGameClass(concrete) && depth < MaxDepth) Wire(c, go, depth + 1);
+                if (c == null) return null;
+                FillArt(c);
+                if (IsGameClass(concrete)) Wire(c, go, go.m_WireDepth);
                 return c;
             }
 
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                Type concrete = Concrete(type);
+                Type concrete = Concrete(type, fieldName, ownerType.Name);
                 if (concrete == null) return null;
                 var so = ScriptableObject.CreateInstance(concrete);
                 so.name = name;
-                if (IsGameClass(concrete) && depth < MaxDepth) Wire(so, owner, depth + 1);
+                if (IsGameClass(concrete)) Wire(so, null, depth + 1);
                 return so;
             }
-
-            Object asset = null;
-            if (type == typeof(Material)) asset = new Material((Shader)null);
-            else if (type == typeof(Texture)) asset = new Texture2D();
-            else if (!type.IsAbstract && type.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)
-                asset = (Object)Activator.CreateInstance(type, true);
-            if (asset != null) asset.name = name;
-            return asset;
+            return BlankAsset(type, name);
         }
 
-        /// <summary>The type itself, or for an abstract class the first concrete class of its assembly deriving from it.</summary>
-        static Type Concrete(Type type)
+        /// <summary>A blank asset of a plain asset type (texture, sprite, clip, material, ...), or null.</summary>
+        static Object BlankAsset(Type type, string name)
+        {
+            Object blank = null;
+            if (type == typeof(Material)) blank = new Material((Shader)null);
+            else if (type == typeof(Texture)) blank = new Texture2D();
+            else if (!type.IsAbstract && type.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)
+                blank = (Object)Activator.CreateInstance(type, true);
+            if (blank != null) blank.name = name;
+            return blank;
+        }
+
+        /// <summary>Puts blank art into the public sprite/texture/clip/mesh fields and properties of a stand-in component that are empty.</summary>
+        static void FillArt(Component c)
+        {
+            for (var t = c.GetType(); t != null && t.Assembly == s_StandIn && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(Declared))
+                {
+                    if (f.IsPublic && Array.IndexOf(s_Art, f.FieldType) >= 0 && f.GetValue(c) == null) f.SetValue(c, BlankAsset(f.FieldType, f.Name));
+                }
+                foreach (var p in t.GetProperties(Declared))
+                {
+                    if (p.GetIndexParameters().Length > 0 || Array.IndexOf(s_Art, p.PropertyType) < 0 || p.GetSetMethod() == null || p.GetGetMethod() == null) continue;
+                    if (p.GetValue(c) == null) p.SetValue(c, BlankAsset(p.PropertyType, p.Name));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The class of a placeholder of this type. A game type: its concrete subclass named like
+        /// one of the hints (the field, its owner's class, the scene's module; or the object's
+        /// name), else the type itself unless it is abstract. A type of the stand-in: itself, or a
+        /// concrete one for an abstract type (Graphic -> Image, TMP_Text -> TextMeshProUGUI, else
+        /// the first of the stand-in). Null for interfaces.
+        /// </summary>
+        static Type Concrete(Type type, params string[] hints)
         {
             if (type.IsInterface) return null;
+            if (IsGameClass(type))
+            {
+                foreach (var hint in hints)
+                {
+                    Type named = type.IsSealed ? null : Named(type, hint);
+                    if (named != null) return named;
+                }
+                return type.IsAbstract ? null : type;
+            }
             if (!type.IsAbstract) return type;
             if (type == typeof(TMPro.TMP_Text)) return typeof(TMPro.TextMeshProUGUI);
             if (type == typeof(UI.Graphic) || type == typeof(UI.MaskableGraphic)) return typeof(UI.Image);
-            try
+            foreach (var t in TypesOf(s_StandIn))
             {
-                foreach (var t in type.Assembly.GetTypes())
-                {
-                    if (!t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t)) return t;
-                }
+                if (!t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t)) return t;
             }
-            catch (ReflectionTypeLoadException) { }
             return null;
         }
 
-        /// <summary>A child object (in the parent's scene, or an asset child) linked under the parent.</summary>
-        static GameObject NewChild(GameObject parent, string name, bool rect)
+        /// <summary>The concrete class of the type (or a subclass) sharing the most leading letters, 6 or more, with the name (case ignored).</summary>
+        static Type Named(Type type, string name)
         {
-            var scene = parent.RootScene;
-            var go = new GameObject(name, (SceneData)null, rect);
-            go.m_Transform.m_Parent = parent.m_Transform;
-            parent.m_Transform.m_Children.Add(go.m_Transform);
-            if (scene != null) EngineLoop.Register(go);
-            return go;
+            if (string.IsNullOrEmpty(name)) return null;
+            Type best = null;
+            int bestLength = 5;
+            foreach (var t in TypesOf(type.Assembly))
+            {
+                if (t.IsAbstract || t.IsGenericTypeDefinition || !type.IsAssignableFrom(t)) continue;
+                int n = 0;
+                while (n < t.Name.Length && n < name.Length && char.ToLowerInvariant(t.Name[n]) == char.ToLowerInvariant(name[n])) n++;
+                if (n > bestLength || n == bestLength && n > 5 && best != null && t.Name.Length < best.Name.Length) { best = t; bestLength = n; }
+            }
+            return best;
         }
     }
 }

@@ -139,7 +139,12 @@ namespace UnityEngine
 
         public int childCount { get { return m_Children.Count; } }
 
-        public Transform GetChild(int index) { return m_Children[index]; }
+        /// <summary>The child at the index; a placeholder object (SceneWiring) gets blank children up to it.</summary>
+        public Transform GetChild(int index)
+        {
+            while (index >= m_Children.Count && index >= 0 && m_GameObject.m_Placeholder) SceneWiring.SupplyChild(this, "Child " + m_Children.Count);
+            return m_Children[index];
+        }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
 
@@ -194,7 +199,11 @@ namespace UnityEngine
                 {
                     if (c.name == part) { next = c; break; }
                 }
-                if (next == null) return null;
+                if (next == null)
+                {
+                    if (!t.m_GameObject.m_Placeholder) return null;
+                    next = SceneWiring.SupplyChild(t, part);
+                }
                 t = next;
             }
             return t;

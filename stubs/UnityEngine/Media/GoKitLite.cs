@@ -108,7 +108,7 @@ namespace Prime31.GoKitLite
             Material mat = null;
             t.prepare = () =>
             {
-                var r = trans.GetComponent<Renderer>();
+                var r = trans.Existing<Renderer>();
                 if (r == null) return;
                 mat = useSharedMaterial ? r.sharedMaterial : r.material;
                 if (mat == null) return;

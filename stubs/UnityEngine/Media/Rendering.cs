@@ -191,7 +191,7 @@ namespace UnityEngine
         {
             get
             {
-                var f = GetComponent<MeshFilter>();
+                var f = Existing<MeshFilter>();
                 return f != null && f.sharedMesh != null ? f.sharedMesh.bounds : base.LocalBounds;
             }
         }

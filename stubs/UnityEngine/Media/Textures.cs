@@ -37,7 +37,7 @@ namespace UnityEngine
         }
 
         /// <summary>A blank placeholder (what a missing texture resource becomes).</summary>
-        public Texture2D() : this(2, 2) { }
+        public Texture2D() : this(64, 64) { }
 
         public override int width { get { return _w; } set { } }
         public override int height { get { return _h; } set { } }
@@ -280,7 +280,7 @@ namespace UnityEngine
         public float pixelsPerUnit { get; private set; }
 
         /// <summary>A blank placeholder sprite (what a missing sprite resource becomes).</summary>
-        public Sprite() : this(new Texture2D(), new Rect(0, 0, 2, 2), new Vector2(1, 1), 100f) { }
+        public Sprite() : this(new Texture2D(), new Rect(0, 0, 64, 64), new Vector2(32, 32), 100f) { }
 
         Sprite(Texture2D texture, Rect rect, Vector2 pivotPixels, float pixelsPerUnit)
         {

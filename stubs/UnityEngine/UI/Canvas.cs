@@ -33,7 +33,7 @@ namespace UnityEngine
                 Canvas root = this;
                 for (var t = transform.parent; t != null; t = t.parent)
                 {
-                    var c = t.GetComponent<Canvas>();
+                    var c = t.Existing<Canvas>();
                     if (c != null) root = c;
                 }
                 return root;

@@ -29,7 +29,7 @@ namespace UnityEngine.UI
                 {
                     var rt = t as RectTransform;
                     if (rt == null || !t.gameObject.activeInHierarchy) continue;
-                    var le = t.GetComponent<LayoutElement>();
+                    var le = t.Existing<LayoutElement>();
                     if (le == null || !le.enabled || !le.ignoreLayout) list.Add(rt);
                 }
                 return list;
@@ -168,9 +168,9 @@ namespace UnityEngine.UI
                 var rt = child as RectTransform;
                 if (rt != null) ForceRebuildLayoutImmediate(rt);
             }
-            var fitter = layoutRoot.GetComponent<ContentSizeFitter>();
+            var fitter = layoutRoot.Existing<ContentSizeFitter>();
             if (fitter != null && fitter.enabled) fitter.SetLayout();
-            var group = layoutRoot.GetComponent<LayoutGroup>();
+            var group = layoutRoot.Existing<LayoutGroup>();
             if (group != null && group.enabled) group.SetLayout();
         }
 
@@ -187,17 +187,17 @@ namespace UnityEngine.UI
         public static float GetPreferredSize(RectTransform rect, int axis)
         {
             if (rect == null) return 0f;
-            var le = rect.GetComponent<LayoutElement>();
+            var le = rect.Existing<LayoutElement>();
             if (le != null && le.enabled && !le.ignoreLayout)
             {
                 float p = axis == 0 ? le.preferredWidth : le.preferredHeight;
                 if (p >= 0f) return p;
             }
-            var group = rect.GetComponent<LayoutGroup>();
+            var group = rect.Existing<LayoutGroup>();
             if (group != null && group.enabled) return group.GetPreferredSize(axis);
-            var tmp = rect.GetComponent<TMPro.TMP_Text>();
+            var tmp = rect.Existing<TMPro.TMP_Text>();
             if (tmp != null && tmp.enabled) return axis == 0 ? tmp.preferredWidth : tmp.preferredHeight;
-            var text = rect.GetComponent<Text>();
+            var text = rect.Existing<Text>();
             if (text != null && text.enabled)
             {
                 Vector2 size = TMPro.TMP_Text.Measure(text.text, text.fontSize, axis == 0 ? 0f : rect.rect.width);

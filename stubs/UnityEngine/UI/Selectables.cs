@@ -49,7 +49,7 @@ namespace UnityEngine.UI
 
         public virtual bool IsInteractable() { return m_Interactable && CanvasGroup.GroupsAllowInteraction(transform); }
 
-        protected override void Awake() { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); }
+        protected override void Awake() { if (targetGraphic == null) targetGraphic = Existing<Graphic>(); }
         protected override void OnEnable() { ApplyTint(); }
 
         /// <summary>Tints the target graphic for the current state, as the ColorTint transition does.</summary>

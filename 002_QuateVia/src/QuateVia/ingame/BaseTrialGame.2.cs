@@ -129,16 +129,20 @@ namespace QuateVia.ingame
 
         /// <summary>
         /// Clears the trial after its end animation (called by trialBehaviour): its objects go back
-        /// to the pool and a wrong trial is counted.
+        /// to the pool and the trial is counted as right or wrong.
         /// </summary>
         internal void ClearTrial()
         {
-            bool wrong = trialResult == TrialResult.Wrong && activeTrial != null && !activeTrial.practiceTrial;
+            bool counted = activeTrial != null && !activeTrial.practiceTrial;
             ResetTrialObjects();
             activeTrial = null;
-            if (wrong)
+            if (counted && trialResult == TrialResult.Wrong)
             {
                 wrongTrialsInLevel++;
+            }
+            else if (counted && trialResult == TrialResult.CorrectOnFirst)
+            {
+                correctTrialsInLevel++;
             }
         }
 
@@ -325,6 +329,7 @@ namespace QuateVia.ingame
         /// <summary>Plays the level's instructions, then starts the first trial.</summary>
         protected internal virtual void PlayLevelInstructionsAndStartTrial(float delay = 0.2f)
         {
+            levelStartRequested = true;
             playingLevelInstructions = true;
             StartCoroutine(PlayLevelInstructionsAndStartTrialRoutine(delay));
         }
@@ -353,6 +358,7 @@ namespace QuateVia.ingame
         /// </summary>
         protected void PlayLevelInstructions(Action onFinished)
         {
+            levelStartRequested = true;
             playingLevelInstructions = true;
             if (GameLogger.instance != null)
             {
@@ -624,8 +630,8 @@ namespace QuateVia.ingame
                 return false;
             }
             PassSettings pass = currentLevel.settings.passSettings;
-            int correct = adaptation.correctTrials;
-            int wrong = adaptation.wrongTrials;
+            int correct = correctTrialsInLevel;
+            int wrong = wrongTrialsInLevel;
             switch (pass.levelPassType)
             {
                 case LevelPassType.Always:
@@ -676,10 +682,7 @@ namespace QuateVia.ingame
                 resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelPassType.ToString(), pass.levelPassType.ToString()));
                 resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PassParameter.ToString(), pass.levelPassParameter.ToString()));
             }
-            if (adaptation != null)
-            {
-                resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PassValue.ToString(), adaptation.correctTrials.ToString()));
-            }
+            resultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PassValue.ToString(), correctTrialsInLevel.ToString()));
             if (LevelResultEvent != null)
             {
                 LevelResultEvent(result, resultParams);
@@ -772,7 +775,7 @@ namespace QuateVia.ingame
                 GameObject cameraObject = new GameObject("Main Camera");
                 cameraObject.tag = "MainCamera";
                 cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-                cameraObject.AddComponent<Camera>();
+                cameraObject.AddComponent<Camera>().orthographic = true;
             }
             if (trialBehaviour == null)
             {

@@ -82,6 +82,9 @@ namespace QuateVia.ingame
         /// <summary>Finished trials of the level answered wrong (practice trials left out).</summary>
         public int wrongTrialsInLevel { get; protected set; }
 
+        /// <summary>Finished trials of the level answered right on the first try (practice trials left out).</summary>
+        public int correctTrialsInLevel { get; protected set; }
+
         /// <summary>Raised once when the level ends, with its result and the parameters logged with it.</summary>
         public event Action<LevelResult, List<LogEventParameter>> LevelResultEvent;
 
@@ -102,6 +105,7 @@ namespace QuateVia.ingame
         private float idleTime;
         private bool levelTimedOut;
         private bool levelEnding;
+        private bool levelStartRequested;
         private int trialsPlayed;
         private string lastAnswer;
 
@@ -225,6 +229,22 @@ namespace QuateVia.ingame
             if (GameLogger.instance != null)
             {
                 GameLogger.instance.LogLevelEvent(GameLogEventType.LevelStart, new LogEventParameter("level", miniLog.levelName));
+            }
+            StartCoroutine(StartLevelUnlessStartedRoutine());
+        }
+
+        /// <summary>
+        /// Most games start their level from Start (PlayLevelInstructionsAndStartTrial, or their own
+        /// start that holds the level timer meanwhile); a game that does neither has its level
+        /// started one frame later.
+        /// </summary>
+        private IEnumerator StartLevelUnlessStartedRoutine()
+        {
+            yield return null;
+            if (!levelStartRequested && !pauseTimeOutTimer && !playingLevelInstructions && !levelEnding
+                && trialBehaviour.trialState == BaseTrialBehaviour.TrialState.NotStarted)
+            {
+                PlayLevelInstructionsAndStartTrial();
             }
         }
 

@@ -297,11 +297,8 @@ namespace QuateVia.ingame
                     return pooled;
                 }
             }
-            if (symbolPrefab == null)
-            {
-                symbolPrefab = BuildSymbolTemplate();
-            }
-            TempleTrialObject symbol = Instantiate(symbolPrefab, floorHolder != null ? floorHolder : transform);
+            Transform holder = floorHolder != null ? floorHolder : transform;
+            TempleTrialObject symbol = symbolPrefab != null ? Instantiate(symbolPrefab, holder) : BuildSymbol(holder);
             // Awake runs once before the symbol waits in the pool, so it is set up when used.
             symbol.gameObject.SetActive(true);
             symbol.ResetTrialObject();
@@ -329,10 +326,6 @@ namespace QuateVia.ingame
         /// <summary>Lays the floor's tiles in a grid around the holder, all sunk until a trial raises them.</summary>
         private void BuildFloor()
         {
-            if (tilePrefab == null || tilePrefab.tileMesh == null)
-            {
-                tilePrefab = BuildTileTemplate();
-            }
             Transform holder = floorHolder != null ? floorHolder : transform;
             for (int row = 0; row < floorRows; row++)
             {
@@ -340,7 +333,7 @@ namespace QuateVia.ingame
                 {
                     Vector3 pos = holder.position + new Vector3((column - (floorColumns - 1) * 0.5f) * tileSpacing, 0f,
                         (row - (floorRows - 1) * 0.5f) * tileSpacing);
-                    TempleTile tile = Instantiate(tilePrefab, pos, Quaternion.identity, holder);
+                    TempleTile tile = tilePrefab != null ? Instantiate(tilePrefab, pos, Quaternion.identity, holder) : BuildTile(holder, pos);
                     tile.gameObject.SetActive(true);
                     tile.TileHeight = pos.y;
                     tile.Usable = false;
@@ -353,12 +346,13 @@ namespace QuateVia.ingame
             }
         }
 
-        /// <summary>A tile as the tile prefab holds it: the stone's mesh under the tile.</summary>
-        private TempleTile BuildTileTemplate()
+        /// <summary>A tile as the tile prefab holds it (the stone's mesh under the tile), still inactive.</summary>
+        private static TempleTile BuildTile(Transform holder, Vector3 position)
         {
             GameObject template = new GameObject("TempleTile");
             template.SetActive(false);
-            template.transform.SetParent(transform, false);
+            template.transform.SetParent(holder, false);
+            template.transform.position = position;
             GameObject mesh = new GameObject("Mesh");
             mesh.transform.SetParent(template.transform, false);
             mesh.AddComponent<MeshFilter>();
@@ -369,14 +363,14 @@ namespace QuateVia.ingame
         }
 
         /// <summary>
-        /// A symbol as the symbol prefab holds it: its animator, the symbol's sprite, the
-        /// billboard that faces the camera and takes clicks, and the text of text mode.
+        /// A symbol as the symbol prefab holds it, still inactive: its animator, the symbol's
+        /// sprite, the billboard that faces the camera and takes clicks, and the text of text mode.
         /// </summary>
-        private TempleTrialObject BuildSymbolTemplate()
+        private static TempleTrialObject BuildSymbol(Transform holder)
         {
             GameObject template = new GameObject("TempleSymbol");
             template.SetActive(false);
-            template.transform.SetParent(transform, false);
+            template.transform.SetParent(holder, false);
             template.AddComponent<Animator>();
 
             SpriteRenderer symbolRenderer = new GameObject("Symbol").AddComponent<SpriteRenderer>();
