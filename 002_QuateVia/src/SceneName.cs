@@ -44,5 +44,7 @@ public enum SceneName
     LetterSoundTest,
     LetterSoundTestGrouped,
     SegmentationTask,
-    StoryGame
+    StoryGame,
+    TempleGame,
+    BaseWritingGame
 }

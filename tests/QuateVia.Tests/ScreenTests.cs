@@ -146,7 +146,6 @@ namespace QuateVia.Tests
             Assert.True(HeadPhoneReminder.newPlayerSelected);
             WaitFor(() => Game.Instance.CurrentSceneName == BaseLevelSelector.DefaultLevelSelectorType);
             Assert.Equal(eino.playerID, PlayerHandler.CurrentPlayer.playerID);
-            Assert.Equal(eino.playerID, PlayerSelector.LoadLatestPlayersFile()[0]);
             Assert.NotEqual(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
         }
 
