@@ -7,8 +7,10 @@
 extern alias standin;
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using QuateVia;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -35,6 +37,7 @@ namespace QuateVia.Host
             { "PlayerSelector", "QuateVia.playerselector.PlayerSelector" },
             { "PlayerSelectorScene", "QuateVia.playerselector.PlayerSelector" },
             { "PlayerManager", "PlayerManager" },
+            { "PlayerManagerExpandedCard", "PlayerManagerExpandedElement" },
             { "PlayerInfoEdit", "QuateVia.playercreation.NewPlayerForm" },
             { "PLAYER_CREATION", "QuateVia.avatar.customization.PlayerAvatarCustomization" },
             { "InfoScreen", "InfoScreen" },
@@ -50,6 +53,7 @@ namespace QuateVia.Host
             { "SegmentationTask", "QuateVia.ingame.segmentation.SegmentationTask" },
             { "StoryGame", "StoryGame" },
             { "TempleGame", "QuateVia.ingame.TempleGame" },
+            { "BaseWritingGame", "QuateVia.ingame.BaseWritingGame" },
             { "ConnectionTest", "ConnectionTest" },
         };
 
@@ -84,12 +88,61 @@ namespace QuateVia.Host
     }
 
     /// <summary>
-    /// dotnet run --project host -- [first scene] [frames] [--server] [--data DIR]
-    /// Without a frame count it runs until the game quits. --server starts the stand-in server on
-    /// a loopback port and points the game's servers at it (QUATEVIA_SERVER_URL).
+    /// dotnet run --project host -- [first scene] [frames] [--server] [--debug-build] [--data DIR]
+    /// Without a frame count it runs in real time until the game quits; with one, as fast as it can. --server starts the stand-in server on
+    /// a loopback port and points the game's servers at it (QUATEVIA_SERVER_URL); --debug-build
+    /// runs it as Unity's development build (the debug console's robot and scene commands). The keyboard is
+    /// the standard input: each line is typed and then submitted (Enter); a line "[LeftControl+F6]"
+    /// presses those keys (KeyCode names) together for a frame.
     /// </summary>
     public static class Program
     {
+        static readonly ConcurrentQueue<string> s_Lines = new ConcurrentQueue<string>();
+        static readonly List<KeyCode> s_Held = new List<KeyCode>();
+        static bool s_Submit;
+
+        /// <summary>Before a frame: releases the keys of the last one, then gives the game the next key or line.</summary>
+        static void Keyboard()
+        {
+            foreach (var key in s_Held) Input.SetKeyUp(key);
+            s_Held.Clear();
+            if (s_Submit)
+            {
+                s_Submit = false;
+                Input.SetButtonDown("Submit");
+                Press(KeyCode.Return);
+                return;
+            }
+            string line;
+            if (!s_Lines.TryDequeue(out line)) return;
+            if (line.StartsWith("[") && line.EndsWith("]"))
+            {
+                foreach (var name in line.Trim('[', ']').Split('+'))
+                {
+                    KeyCode key;
+                    if (Enum.TryParse(name.Trim(), true, out key)) Press(key);
+                    else Console.WriteLine("host: no key " + name);
+                }
+            }
+            else
+            {
+                Input.TypeText(line);
+                s_Submit = true;
+            }
+        }
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKeyDown(key);
+            s_Held.Add(key);
+        }
+
+        static void ReadKeyboard()
+        {
+            string line;
+            while ((line = Console.In.ReadLine()) != null) s_Lines.Enqueue(line);
+        }
+
         public static int Main(string[] args)
         {
             string scene = GameStart.FirstScene;
@@ -99,6 +152,7 @@ namespace QuateVia.Host
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--server") server = true;
+                else if (args[i] == "--debug-build") Debug.isDebugBuild = true;
                 else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
                 else if (int.TryParse(args[i], out int count)) frames = count;
                 else scene = args[i];
@@ -115,11 +169,20 @@ namespace QuateVia.Host
                 + (standIn != null ? ", stand-in server " + standIn.Url : "") + ", " + (frames < 0 ? "until the game quits" : frames + " frames"));
 
             GameStart.Prepare(data);
+            new Thread(ReadKeyboard) { IsBackground = true }.Start();
             SceneManager.LoadScene(scene);
-            if (frames >= 0) EngineLoop.RunFrames(frames);
-            else while (!EngineLoop.Exited) EngineLoop.RunFrames(1000);
+            // A bounded run goes as fast as it can; an open one keeps to the clock, for the keyboard.
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; (frames < 0 || i < frames) && !EngineLoop.Exited; i++)
+            {
+                Keyboard();
+                EngineLoop.RunFrames(1);
+                int ahead = (int)((i + 1) * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
+                if (frames < 0 && ahead > 0) Thread.Sleep(ahead);
+            }
 
-            Console.WriteLine("host: stopped at frame " + Time.frameCount + (EngineLoop.Exited ? ", the game quit" : ""));
+            Console.WriteLine("host: stopped at frame " + Time.frameCount + " in scene " + SceneManager.GetActiveScene().name
+                + (EngineLoop.Exited ? ", the game quit" : ""));
             standIn?.Stop();
             return 0;
         }

@@ -24,7 +24,7 @@ public class ServerFixture : IDisposable
     {
         server.Start();
         Environment.SetEnvironmentVariable(LaunchConfig.SERVER_URL_VARIABLE, server.Url);
-        LaunchConfig.Instance = new LaunchConfig(GameID.Ekapeli);
+        QuateVia.game.GameSettings.LoadSettings(GameID.Ekapeli);
         GraphoServerConnection.InitServers(GameID.Ekapeli);
     }
 

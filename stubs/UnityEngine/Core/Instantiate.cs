@@ -161,7 +161,7 @@ namespace UnityEngine
 
         static bool IsOtherCollection(Type t)
         {
-            return typeof(IEnumerable).IsAssignableFrom(t) && t != typeof(string) && !t.IsArray
+            return typeof(IEnumerable).IsAssignableFrom(t) && t != typeof(string) && !t.IsArray && !typeof(Object).IsAssignableFrom(t)
                 && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>));
         }
 

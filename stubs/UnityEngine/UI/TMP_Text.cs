@@ -98,6 +98,13 @@ namespace TMPro
         public TMP_FontAsset font;
         public Material fontSharedMaterial;
         public VertexGradient colorGradient = new VertexGradient(Color.white);
+
+        /// <summary>The alpha of the text's colour.</summary>
+        public float alpha
+        {
+            get { return color.a; }
+            set { Color c = color; c.a = value; color = c; }
+        }
         public TMP_ColorGradient colorGradientPreset;
         public TextRenderFlags renderMode = TextRenderFlags.Render;
         public int maxVisibleCharacters = 99999;

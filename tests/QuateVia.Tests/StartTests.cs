@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuateVia.Host;
+using QuateVia.ingame;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.playerselector;
+using QuateVia.ui.menus;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    /// <summary>
+    /// The start as the host does it (GameStart: the build's scenes and the scene table), run
+    /// through the game's own calls from SponsorScreen to a mini-game level and back. The test
+    /// project references host/host.csproj for GameStart.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "QuateViaStartTests", Guid.NewGuid().ToString("N"));
+        private readonly List<string> exceptions = new List<string>();
+
+        public StartTests()
+        {
+            EngineLoop.Reset();
+            GameStart.Prepare(dataPath);
+            Application.logMessageReceived += OnLog;
+        }
+
+        private void OnLog(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception)
+            {
+                exceptions.Add(message + "\n" + stackTrace);
+            }
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            SceneManager.sceneBuilder = null;
+            SceneManager.buildScenes.Clear();
+            EngineLoop.Reset();
+        }
+
+        /// <summary>Runs frames until the module of the given kind runs (Start done); fails after the limit.</summary>
+        private static T RunUntilModule<T>(int maxFrames = 3000) where T : GameModule
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                EngineLoop.RunFrames(1);
+                T module = GameModule.FindModule<T>();
+                if (module != null && !Game.IsLoadingNextModule)
+                {
+                    EngineLoop.RunFrames(2);
+                    return module;
+                }
+            }
+            throw new Xunit.Sdk.XunitException("No " + typeof(T).Name + " after " + maxFrames + " frames; scene " + SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheGameRunsFromSponsorScreenThroughPlayerSelectionToAMiniGameLevelAndBack()
+        {
+            // A returning user: the licence was accepted before, so player selection shows at once.
+            new GameObject("EULA").AddComponent<EULAForm>().AcceptEULA();
+
+            SceneManager.LoadScene(GameStart.FirstScene);
+            Assert.True(UnityEngine.Object.FindObjectOfType<SponsorScreen>() != null);
+            Assert.True(UnityEngine.Object.FindObjectOfType<EkapeliInitializer>() != null);
+
+            // SponsorScreen initializes the game and, with no servers set, opens player selection.
+            PlayerSelector selector = RunUntilModule<PlayerSelector>();
+            Assert.True(Ekapeli.EkapeliInstance != null);
+            Assert.Equal(SceneName.PlayerSelector, Game.Instance.CurrentSceneName);
+
+            // Player selection: the test player, confirmed in its dialog, goes to the level selector.
+            selector.StartTestPlayer();
+            ConfirmDialog confirm = UnityEngine.Object.FindObjectOfType<ConfirmDialog>();
+            Assert.True(confirm != null, "the test player asks for confirmation");
+            confirm.Accept();
+            BaseLevelSelector levelSelector = RunUntilModule<BaseLevelSelector>();
+            SceneName selectorScene = Game.Instance.CurrentSceneName;
+            Assert.True(QuateVia.player.PlayerHandler.CurrentPlayer != null);
+
+            // A level of a mini-game, started from the level selector.
+            GameLevel level = null;
+            foreach (GameLevel candidate in GameLevels.Instance.AllLevels)
+            {
+                if (candidate.moduleSettings.gameModule == IngameModule.BubbleGame)
+                {
+                    level = candidate;
+                    break;
+                }
+            }
+            Assert.True(level != null, "the levels hold a BubbleGame level");
+            levelSelector.StartLevel(level);
+            BaseTrialGame miniGame = RunUntilModule<BaseTrialGame>();
+            Assert.Equal("BubbleGame", SceneManager.GetActiveScene().name);
+            Assert.Equal(level.FullName, GameHandler.Instance.CurrentLevel.FullName);
+            Assert.Equal(SceneName.level, Game.Instance.CurrentSceneName);
+
+            // The exit button leaves the level for the level selector.
+            Assert.True(miniGame.ExitModule());
+            RunUntilModule<BaseLevelSelector>();
+            Assert.Equal(selectorScene, Game.Instance.CurrentSceneName);
+            Assert.Null(GameHandler.Instance.CurrentLevel);
+            Assert.True(exceptions.Count == 0, "the game logged exceptions:\n" + string.Join("\n", exceptions));
+        }
+    }
+}
