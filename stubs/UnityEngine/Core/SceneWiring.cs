@@ -352,21 +352,32 @@ namespace UnityEngine
             return blank;
         }
 
-        /// <summary>Puts blank art into the public sprite/texture/clip/mesh fields and properties of a stand-in component that are empty.</summary>
+        /// <summary>
+        /// Puts blank art into the public sprite/texture/clip/mesh fields and properties of a
+        /// stand-in component that are empty, and a blank child into its empty RectTransform ones
+        /// (a scroll view's content and viewport).
+        /// </summary>
         static void FillArt(Component c)
         {
             for (var t = c.GetType(); t != null && t.Assembly == s_StandIn && t != typeof(Component); t = t.BaseType)
             {
                 foreach (var f in t.GetFields(Declared))
                 {
-                    if (f.IsPublic && Array.IndexOf(s_Art, f.FieldType) >= 0 && f.GetValue(c) == null) f.SetValue(c, BlankAsset(f.FieldType, f.Name));
+                    if (f.IsPublic && f.GetValue(c) == null) f.SetValue(c, BlankReference(f.FieldType, f.Name, c));
                 }
                 foreach (var p in t.GetProperties(Declared))
                 {
-                    if (p.GetIndexParameters().Length > 0 || Array.IndexOf(s_Art, p.PropertyType) < 0 || p.GetSetMethod() == null || p.GetGetMethod() == null) continue;
-                    if (p.GetValue(c) == null) p.SetValue(c, BlankAsset(p.PropertyType, p.Name));
+                    if (p.GetIndexParameters().Length > 0 || p.GetSetMethod() == null || p.GetGetMethod() == null) continue;
+                    if (p.GetValue(c) == null) p.SetValue(c, BlankReference(p.PropertyType, p.Name, c));
                 }
             }
+        }
+
+        static Object BlankReference(Type type, string name, Component owner)
+        {
+            if (Array.IndexOf(s_Art, type) >= 0) return BlankAsset(type, name);
+            if (type == typeof(RectTransform)) return (RectTransform)NewChild(owner.gameObject, name).m_Transform;
+            return null;
         }
 
         /// <summary>
