@@ -336,7 +336,7 @@ public class StoryGame : BaseTrialGame
     
     IEnumerator PlaySoundsRoutine() {
         StoryReplayButton.SetActive(false);
-        if (game.GameSettings.logging.fullLogs)
+        if (QuateVia.game.GameSettings.logging.fullLogs)
             GameLogger.instance.LogTrialEvent(GameLogEventType.TrialSoundStart);
 
         // Waits one frame so the laid-out words are visible before narration starts.
@@ -345,7 +345,7 @@ public class StoryGame : BaseTrialGame
             var holder = textItems[i];
             yield return StartCoroutine(HighlightAndPlayText(false, holder.text, holder.item));
         }
-        if (game.GameSettings.logging.fullLogs)
+        if (QuateVia.game.GameSettings.logging.fullLogs)
             GameLogger.instance.LogTrialEvent(GameLogEventType.TrialSoundEnd);
 
         highlightPanel.gameObject.SetActive(false);

@@ -43,17 +43,6 @@ namespace QuateVia.ingame
             [Template(typeof(bool))] EnableAudioIndicatorInteraction,
         }
 
-        /// <summary>
-        /// The game settings as a mini-game outside the QuateVia namespaces names them
-        /// (game.GameSettings).
-        /// </summary>
-        protected static class game
-        {
-            public class GameSettings : QuateVia.game.GameSettings
-            {
-            }
-        }
-
         [Header("BaseTrialGame")]
         public BaseTrialBehaviour trialBehaviour;
         public BaseItemBehaviour itemBehaviour;
