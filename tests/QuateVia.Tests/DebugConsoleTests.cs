@@ -40,8 +40,11 @@ namespace QuateVia.Tests
             SceneManager.sceneBuilder = null;
             SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
+            PlayerHandler.ExitPlayer();
             Game.IsDebugBuild = debugBuildWas;
             EngineLoop.Reset();
+            PlayerHandler.ClearLoadedPlayerCache();
+            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }

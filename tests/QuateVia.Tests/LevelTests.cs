@@ -1,10 +1,14 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using QuateVia.adaptation;
 using QuateVia.adaptation.dimension;
 using QuateVia.game;
 using QuateVia.ingame;
+using QuateVia.files;
 using QuateVia.levels;
 using QuateVia.player;
+using UnityEngine;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -13,12 +17,25 @@ namespace QuateVia.Tests
 	/// Levels built from templates and the levels file, the Ekapeli level chooser, and the
 	/// dimension adaptation, through the game's own code.
 	/// </summary>
-	public class LevelTests
+	public class LevelTests : IDisposable
 	{
+		private readonly string dataPath = Path.Combine(Path.GetTempPath(), "QuateViaLevelTests_" + Guid.NewGuid().ToString("N"));
+
 		public LevelTests()
 		{
+			Application.persistentDataPath = dataPath;
+			DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
 			GameSettings.LoadSettings(GameID.Ekapeli);
 			GameLevels.CreateInstance();
+		}
+
+		public void Dispose()
+		{
+			// The player made here, and its changed progress, stay out of the next tests.
+			PlayerHandler.ExitPlayer();
+			PlayerHandler.ClearLoadedPlayerCache();
+			Application.persistentDataPath = null;
+			if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
 		}
 
 		[Fact]

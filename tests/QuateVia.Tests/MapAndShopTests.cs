@@ -7,6 +7,7 @@ using QuateVia.files;
 using QuateVia.game;
 using QuateVia.pets;
 using QuateVia.player;
+using QuateVia.user;
 using UnityEngine;
 using Xunit;
 
@@ -39,7 +40,10 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
+            PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
+            PlayerHandler.ClearLoadedPlayerCache();
+            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }

@@ -33,6 +33,7 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
+            PlayerHandler.ExitPlayer();
             PlayerDataSaver.Instance.SaveToDisk();
             PlayerHandler.ClearLoadedPlayerCache();
             UserHandler.Reload();

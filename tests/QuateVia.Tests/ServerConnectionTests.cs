@@ -35,6 +35,9 @@ public class ServerFixture : IDisposable
         LogServer.Instance?.ShutDownAndWaitToFinish();
         Environment.SetEnvironmentVariable(LaunchConfig.SERVER_URL_VARIABLE, null);
         server.Stop();
+        // The users logged in here and their players stay out of the next tests.
+        PlayerHandler.ClearLoadedPlayerCache();
+        UserHandler.Reload();
     }
 }
 

@@ -5,8 +5,10 @@ using QuateVia.Host;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
+using QuateVia.player;
 using QuateVia.playerselector;
 using QuateVia.ui.menus;
+using QuateVia.user;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -27,6 +29,9 @@ namespace QuateVia.Tests
         {
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
+            // A fresh start reads its users and players from the new data folder, not from memory.
+            UserHandler.Reload();
+            PlayerHandler.ClearLoadedPlayerCache();
             Application.logMessageReceived += OnLog;
         }
 
@@ -43,7 +48,13 @@ namespace QuateVia.Tests
             Application.logMessageReceived -= OnLog;
             SceneManager.sceneBuilder = null;
             SceneManager.buildScenes.Clear();
+            PlayerHandler.ExitPlayer();
+            PlayerDataSaver.Instance.SaveToDisk();
             EngineLoop.Reset();
+            PlayerHandler.ClearLoadedPlayerCache();
+            UserHandler.Reload();
+            Application.persistentDataPath = null;
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
         /// <summary>Runs frames until the module of the given kind runs (Start done); fails after the limit.</summary>

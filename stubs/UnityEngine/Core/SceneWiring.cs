@@ -18,6 +18,8 @@
 //      subclass, and an interface, get nothing. An abstract type of the stand-in gets a concrete
 //      one (Graphic -> Image, TMP_Text -> TextMeshProUGUI, ...). A child of that name already
 //      holding the type (from a prefab file) is used instead;
+//      A field that the scene's module fits gets that module of the object's scene instead (none
+//      on a prefab, which cannot refer to a scene object): the module is not made twice;
 //    * a GameObject: a blank active child object named after the field;
 //    * a field whose name says "prefab" or "template": an asset instead (an object in no scene,
 //      not updated, only copied by Instantiate), holding the component for a Component type;
@@ -311,6 +313,17 @@ namespace UnityEngine
 
             if (typeof(Component).IsAssignableFrom(type))
             {
+                if (owner != null && owner.m_WireContext != null && IsGameClass(type) && type.IsAssignableFrom(owner.m_WireContext))
+                {
+                    // A reference to the scene's module is to the one the scene holds; a prefab
+                    // (in no scene) cannot hold one, so the game sets it after copying.
+                    var scene = owner.RootScene;
+                    if (scene == null) return null;
+                    foreach (var o in EngineLoop.FindObjects(owner.m_WireContext, true, false))
+                    {
+                        if (o is Component module && module.m_GameObject.RootScene == scene) return module;
+                    }
+                }
                 Type concrete = Concrete(type, fieldName, ownerType.Name, owner?.m_WireContext?.Name);
                 if (concrete == null) return null;
                 if (owner != null)
