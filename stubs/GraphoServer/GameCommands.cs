@@ -63,6 +63,25 @@ namespace GraphoServer
             rights.Add(entry);
         }
 
+        /// <summary>
+        /// The user's default group, named as the game names it (User.GetDefaultPlayerGroupName),
+        /// made with owner rights when missing: every player that the user registers is in it.
+        /// </summary>
+        private GroupRecord DefaultGroupOf(UserRecord user)
+        {
+            foreach (GroupRecord g in GroupsOf(user.id))
+            {
+                if (g.name == "#default" && RightsOf(user.id, g.id) == RIGHTS_OWNER)
+                    return g;
+            }
+            GroupRecord group = new GroupRecord();
+            group.id = nextGroupID++;
+            group.name = "#default";
+            groups[group.id] = group;
+            SetRights(user.id, group.id, RIGHTS_OWNER);
+            return group;
+        }
+
         private List<GroupRecord> GroupsOf(long userID)
         {
             List<GroupRecord> list = new List<GroupRecord>();
@@ -244,7 +263,8 @@ namespace GraphoServer
         }
 
         // auth, name, gender, player ID, excluded, research code, avatar, first played, created,
-        // created ticks, pass code, group count (byte), group IDs → player ID
+        // created ticks, pass code, group count (byte), group IDs → player ID; the user's own
+        // player is in the user's default group too
         private GraphoResponsePacket RegisterPlayer(GraphoRequestPacket p, UserRecord user)
         {
             int groupCount = p.GetParameter<byte>(11);
@@ -276,6 +296,8 @@ namespace GraphoServer
             player.avatar = p.GetParameter<byte[]>(6);
             player.createdTicks = p.GetParameter<long>(9);
             player.passCode = p.GetParameter<string>(10);
+            if (player.ownerUserID == user.id)
+                toGroups.Add(DefaultGroupOf(user));
             foreach (GroupRecord g in toGroups)
             {
                 if (!g.players.Contains(player.id))
@@ -306,10 +328,11 @@ namespace GraphoServer
             return Reply(p, GraphoStatusCode.success);
         }
 
-        // auth → status byte (bit 0: shares wait for the user), group count, and per group:
-        // ID, name, rights, shared, player count, player IDs
+        // auth → status byte (bit 0: shares wait for the user), group count, and per group
+        // (the default group always among them): ID, name, rights, shared, player count, player IDs
         private GraphoResponsePacket GetPlayerGroups(GraphoRequestPacket p, UserRecord user)
         {
+            DefaultGroupOf(user);
             GraphoResponsePacket r = Reply(p, GraphoStatusCode.success);
             r.AddParameter(PendingSharesFor(user).Count > 0 ? (byte)1 : (byte)0);
             List<GroupRecord> list = GroupsOf(user.id);

@@ -55,7 +55,12 @@ namespace QuateVia.Tests
             DataStorage.CreateInstance(LaunchConfig.Instance);
             UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
-            PlayerHandler.CurrentPlayer = null;
+            // A player left selected by an earlier test is left as the game leaves one.
+            PlayerHandler.ExitPlayer();
+            // The build's scenes (every module's scene and the expanded card's).
+            SceneManager.buildScenes.Clear();
+            SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
+            SceneManager.buildScenes.Add(PlayerManager.EXPANDED_CARD_SCENE);
             SceneManager.sceneBuilder = name =>
             {
                 Action build;
@@ -71,9 +76,13 @@ namespace QuateVia.Tests
         {
             Application.logMessageReceived -= OnLog;
             SceneManager.sceneBuilder = null;
+            SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
             BasePlayerCreationForm.AdjustImmigrantContentLanguage = false;
-            PlayerHandler.CurrentPlayer = null;
+            // The mark of a new player to highlight stays for the next player selector (whose scene
+            // these tests do not always build): it goes with the test.
+            typeof(PlayerSelector).GetField("highlightNewPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
             LaunchConfig.Instance = new LaunchConfig(GameID.Ekapeli);
             Application.persistentDataPath = null;
@@ -308,7 +317,9 @@ namespace QuateVia.Tests
             Click(Card(manager, "Class 1B").selectionToggle);
             manager.ConfirmDeleteGroups();
             UnityEngine.Object.FindObjectOfType<ConfirmDialog>().Accept();
-            WaitFor(() => user.playerGroupRights.Find(r => r.groupID == group.groupID) == null && !MenuManager.Instance.InMenus());
+            // The rights go on the connection's thread; the screen updates when the answer reaches
+            // the main thread and the progress dialog closes.
+            WaitFor(() => user.playerGroupRights.Find(r => r.groupID == group.groupID) == null && !MenuManager.Instance.InMenus() && !ProgressDialogUI.progressDialogVisible);
             Assert.Empty(CardNames(manager));
         }
 
@@ -571,7 +582,9 @@ namespace QuateVia.Tests
                 chosen = l;
                 GameHandler.Instance.StartLevel(l);
             });
-            Click(Get<Transform>(picker, "levelButtonsHolder").GetChild(1).GetComponent<Toggle>());
+            // The first stream's second level plays in BubbleGame, a mini-game of this build (its
+            // generic first level may choose a mini-game that has no scene here).
+            Click(Get<Transform>(picker, "levelButtonsHolder").GetChild(2).GetComponent<Toggle>());
             picker.LevelSelectionConfirmed();
             Assert.NotNull(chosen);
             Assert.Equal(chosen.FullName, GameHandler.Instance.CurrentLevel.FullName);
@@ -903,8 +916,10 @@ namespace QuateVia.Tests
             selector.playerPrefab = Child<SelectablePlayer>(prefabs, "Player");
             selector.playerPrefab.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
             GameObject avatar = Child<RectTransform>(prefabs, "Avatar").gameObject;
-            avatar.AddComponent<PlayerAvatar>();
+            // The serializer gives the avatar's list of items to wear.
+            avatar.AddComponent<PlayerAvatar>().itemsToWear = new List<GameObject>();
             avatar.AddComponent<Animator>();
+            avatar.AddComponent<EyeFollower>();
             selector.avatarPrefab = avatar;
 
             // The buttons panel, with the test player button.
@@ -926,6 +941,9 @@ namespace QuateVia.Tests
             PlayerSearchField search = root.AddComponent<PlayerSearchField>();
             Set(search, "playerSelector", selector);
             Fill(search, 1);
+            // The field's background image, which shows the error colour.
+            TMP_InputField input = Get<TMP_InputField>(search, "inputField");
+            input.targetGraphic = input.gameObject.AddComponent<Image>();
             // The prefab calls TextUpdated when the text changes.
             Get<TMP_InputField>(search, "inputField").onValueChanged.AddListener(text => search.TextUpdated());
             root.SetActive(true);
@@ -1090,8 +1108,8 @@ namespace QuateVia.Tests
         }
 
         /// <summary>
-        /// Gives each unset serialized object field a child holding that component (a button on
-        /// objects named as buttons), down to the depth given.
+        /// Gives each unset serialized object field of a game class a child holding that component
+        /// (a button on objects named as buttons), down to the depth given.
         /// </summary>
         private static void Fill(Component owner, int depth)
         {
@@ -1126,7 +1144,8 @@ namespace QuateVia.Tests
                         child.AddComponent<Button>();
                     }
                     field.SetValue(owner, component == null ? (object)child : component);
-                    if (component is MonoBehaviour && depth > 1)
+                    // Components of the stand-in keep their defaults (as a prefab's do).
+                    if (component is MonoBehaviour && depth > 1 && component.GetType().Assembly != typeof(MonoBehaviour).Assembly)
                     {
                         Fill(component, depth - 1);
                     }

@@ -126,7 +126,7 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void Login_succeeds_with_the_password_and_fails_with_a_wrong_one()
+    public void LoginSucceedsWithThePasswordAndFailsWithAWrongOne()
     {
         string email = NewEmail();
         server.AddUser(email, "password1");
@@ -142,7 +142,7 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void A_created_group_is_listed_with_owner_rights()
+    public void ACreatedGroupIsListedWithOwnerRights()
     {
         User user = LoggedInUser();
         long groupID = AddGroup("Class 2B");
@@ -156,7 +156,7 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void A_saved_game_state_is_fetched_back()
+    public void ASavedGameStateIsFetchedBack()
     {
         LoggedInUser();
         long playerID = RegisterPlayer("Aino", AddGroup("Class 3C"));
@@ -182,7 +182,7 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void A_share_is_accepted_with_its_code_and_refused_with_a_wrong_one()
+    public void AShareIsAcceptedWithItsCodeAndRefusedWithAWrongOne()
     {
         User teacher = LoggedInUser();
         long playerID = RegisterPlayer("Eino", AddGroup("Class 4D"));
@@ -214,7 +214,7 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void An_expired_auth_token_is_renewed_through_the_refresh_token()
+    public void AnExpiredAuthTokenIsRenewedThroughTheRefreshToken()
     {
         User user = LoggedInUser();
         AddGroup("Class 5E");

@@ -97,25 +97,5 @@ namespace UnityEngine
             Color32 c = color;
             return ToHtmlStringRGB(color) + c.a.ToString("X2");
         }
-
-        /// <summary>Reads "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".</summary>
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(0f, 0f, 0f, 1f);
-            if (htmlString == null || htmlString.Length < 4 || htmlString[0] != '#') return false;
-            string hex = htmlString.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                string wide = "";
-                foreach (char ch in hex) wide += new string(ch, 2);
-                hex = wide;
-            }
-            if (hex.Length != 6 && hex.Length != 8) return false;
-            uint v;
-            if (!uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
-            if (hex.Length == 6) v = (v << 8) | 0xFF;
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            return true;
-        }
     }
 }

@@ -452,9 +452,9 @@ namespace QuateVia.connection
 
                 if (nextEnumerator != null)//Packet available
                 {
-                    // processingNetwork stays true between back-to-back calls and is cleared only
-                    // when the queue is found empty. This lets IsProcessing report no idle gap
-                    // between calls.
+                    // processingNetwork stays true between back-to-back calls and is cleared
+                    // when the queue is found empty or the thread ends. This lets IsProcessing
+                    // report no idle gap between calls.
                     processingNetwork = true;
                     try
                     {
@@ -471,6 +471,7 @@ namespace QuateVia.connection
                     _wh.WaitOne();//Wait until we get a signal to proceed (new packed added, shut down)                    
                 }
             }
+            processingNetwork = false;
 
             ErrorLog.LogWithoutConsole("<color=olive>Network thread ended " + this.GetType() + "</color>");
         }

@@ -81,9 +81,9 @@ namespace QuateVia.playercreation
             UIElements.Ensure(ref girlToggle, this, "GirlToggle");
             UIElements.Ensure(ref excludeFromAnalysisToggle, this, "ExcludeFromAnalysis");
             UIElements.EnsureButton(ref createButton, this, "CreateButton", CreatePlayerButtonClicked);
-            if (exitButton == null)
+            Button exit = exitButton != null ? exitButton.GetComponent<Button>() : null;
+            if (exitButton == null || exit != null)
             {
-                Button exit = null;
                 exitButton = UIElements.EnsureButton(ref exit, this, "ExitButton", () => ExitModule()).gameObject;
             }
 

@@ -19,6 +19,7 @@ namespace QuateVia.playerregistration
         private TMP_Text infoText;
 
         private Player player;
+        private long playerID;
 
         /// <summary>
         /// The toggle on this row's object (made when the prefab has none).
@@ -44,6 +45,7 @@ namespace QuateVia.playerregistration
             set
             {
                 player = value;
+                playerID = player != null ? player.playerID : 0;
                 ui.UIElements.EnsureText(ref nameText, this, "Name").text = player != null ? player.playerName : string.Empty;
                 string info = string.Empty;
                 if (player != null)
@@ -59,9 +61,13 @@ namespace QuateVia.playerregistration
             }
         }
 
+        /// <summary>
+        /// The player's ID when the row was made: its local ID, kept when registration moves the
+        /// player to the ID the server gives.
+        /// </summary>
         public long PlayerID
         {
-            get { return player != null ? player.playerID : 0; }
+            get { return playerID; }
         }
     }
 }

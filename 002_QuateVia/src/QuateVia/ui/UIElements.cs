@@ -58,13 +58,13 @@ namespace QuateVia.ui
         }
 
         /// <summary>
-        /// A button whose clicks call onClick (added once, when the button is found or made).
+        /// A button whose clicks call onClick. The listener is added whether the button was
+        /// assigned, found or made: the prefab's stand-in wires no click events.
         /// </summary>
         internal static Button EnsureButton(ref Button field, Component owner, string name, UnityEngine.Events.UnityAction onClick)
         {
-            bool existed = field != null;
             Ensure(ref field, owner, name);
-            if (!existed && onClick != null)
+            if (onClick != null)
             {
                 field.onClick.AddListener(onClick);
             }

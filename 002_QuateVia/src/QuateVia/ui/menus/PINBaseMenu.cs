@@ -187,16 +187,22 @@ namespace QuateVia.ui.menus
         }
 
         /// <summary>
-        /// Applies the code when it can be applied (see CanApply) and closes the dialog.
+        /// Applies the code when it can be applied (see CanApply) and closes the dialog; once only.
         /// </summary>
         public void Apply()
         {
-            if (!CanApply())
+            if (applied || !CanApply())
             {
                 return;
             }
             applied = true;
             CloseMenu();
+            // The code is told once the menus are left, so the screen under the pad is back
+            // (a selected player's screen hides its own panels).
+            if (codeAppliedListener != null)
+            {
+                codeAppliedListener(code);
+            }
         }
 
         public void Cancel()
@@ -205,11 +211,14 @@ namespace QuateVia.ui.menus
             CloseMenu();
         }
 
+        /// <summary>
+        /// Closed without applying (canceled, or every menu closed): the listener gets null.
+        /// </summary>
         internal override void CallListeners()
         {
-            if (codeAppliedListener != null)
+            if (!applied && codeAppliedListener != null)
             {
-                codeAppliedListener(applied ? code : null);
+                codeAppliedListener(null);
             }
         }
 
