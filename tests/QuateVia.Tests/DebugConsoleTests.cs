@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using QuateVia.avatar.customization;
 using QuateVia.files;
+using QuateVia.Host;
+using QuateVia.ingame;
+using QuateVia.levelselector;
 using QuateVia.game;
 using QuateVia.player;
 using QuateVia.playercreation;
@@ -11,13 +15,14 @@ using QuateVia.user;
 using Quatevia.debug;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
 {
     /// <summary>
     /// The debug console opened with its hotkey and driven by typing, and the test robot started
-    /// from it playing the new player form.
+    /// from it playing player creation, avatar customization, the desk selector and a level.
     /// </summary>
     public class DebugConsoleTests : IDisposable
     {
@@ -40,8 +45,9 @@ namespace QuateVia.Tests
             SceneManager.sceneBuilder = null;
             SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
+            BaseLevelSelector.OverrideLevelSelector(SceneName.NONE);
             PlayerHandler.ExitPlayer();
-            Game.IsDebugBuild = debugBuildWas;
+            Game.IsDebugBuild = Debug.isDebugBuild = debugBuildWas;
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
             UserHandler.Reload();
@@ -101,19 +107,45 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void RobotStartedFromTheConsoleCreatesAPlayerThroughTheNewPlayerForm()
+        public void RobotStartedFromTheConsolePlaysPlayerCreationAvatarCustomizationTheDeskSelectorAndAWordFormingLevel()
         {
-            Ekapeli.CreateInstance();
-            SceneManager.buildScenes.AddRange(new[] { SceneName.PlayerInfoEdit.ToString(), SceneName.PLAYER_CREATION.ToString() });
+            // The build's scenes as the host fills them; the test does the rest of a scene's part:
+            // the buttons' click events and the word-forming scene without a slot prefab.
+            GameStart.Prepare(dataPath);
+            Player created = null;
             SceneManager.sceneBuilder = name =>
             {
-                if (name == SceneName.PlayerInfoEdit.ToString())
+                GameStart.BuildScene(name);
+                GameModule module = GameModule.FindModule();
+                if (module is PlayerSelector selector)
                 {
-                    // The scene's create button calls the form, as its click event in the scene does.
-                    NewPlayerForm scene = SceneWiring.CreateSceneObject("NewPlayerForm", "NewPlayerForm").GetComponent<NewPlayerForm>();
-                    scene.createButton.onClick.AddListener(scene.CreatePlayerButtonClicked);
+                    // The scroll view's content is the players' holder, the new player button first.
+                    RectTransform holder = (RectTransform)Field(selector, "playersHolder");
+                    ((ScrollRect)Field(selector, "playersScroll")).content = holder;
+                    selector.newPlayerButtonInScroll.transform.SetParent(holder, false);
+                    new GameObject("ButtonsPanel");
+                }
+                else if (module is NewPlayerForm form)
+                {
+                    form.createButton.onClick.AddListener(form.CreatePlayerButtonClicked);
+                }
+                else if (module is PlayerAvatarCustomization customization)
+                {
+                    // The instructor has queued a word-forming level for the new player.
+                    created = BasePlayerCreationForm.newPlayer;
+                    created.progress.SetSetting(ProgressID.levelQueue, new List<string> { "Testing:WordForming" });
+                    ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
+                    customization.applyButton.AddComponent<Button>().onClick.AddListener(apply.OnClick);
+                }
+                else if (module is BaseWritingGame writing && writing.slotPrefab != null)
+                {
+                    UnityEngine.Object.DestroyImmediate(writing.slotPrefab.gameObject);
+                    writing.slotPrefab = null;
                 }
             };
+            Debug.isDebugBuild = true;
+            EkapeliInitializer.Initialize();
+            BaseLevelSelector.OverrideLevelSelector(SceneName.DESK_LEVEL_SELECTOR);
             Game.Instance.ActivateModule(SceneName.PlayerInfoEdit);
             EngineLoop.RunFrames(10);
             NewPlayerForm form = GameModule.FindModule<NewPlayerForm>();
@@ -127,17 +159,31 @@ namespace QuateVia.Tests
             }
 
             Assert.Contains("Test robot enabled", Type(OpenConsole(), "robot"));
-            for (int i = 0; i < 400 && SceneManager.GetActiveScene().name != SceneName.PLAYER_CREATION.ToString(); i++)
-            {
-                EngineLoop.RunFrames(10);
-            }
-
-            Player created = BasePlayerCreationForm.newPlayer;
+            RunUntilScene(SceneName.DESK_LEVEL_SELECTOR);
             Assert.NotNull(created);
             Assert.StartsWith("robot_", created.playerName);
             Assert.Equal(PlayerSelectorRobot.selectPlayerName, created.playerName);
             Assert.True(created.excludedFromAnalysis);
-            Assert.Equal(SceneName.PLAYER_CREATION.ToString(), SceneManager.GetActiveScene().name);
+
+            Assert.Equal(created.playerName, PlayerHandler.CurrentPlayer.playerName);
+            RunUntilScene(SceneName.BaseWritingGame);
+            Assert.Equal("Testing:WordForming", GameHandler.Instance.CurrentLevel.FullName);
+            RunUntilScene(SceneName.DESK_LEVEL_SELECTOR);
+            Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesTriedAllLevels());
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        private static void RunUntilScene(SceneName scene)
+        {
+            for (int i = 0; i < 600 && SceneManager.GetActiveScene().name != scene.ToString(); i++)
+            {
+                EngineLoop.RunFrames(10);
+            }
+            Assert.Equal(scene.ToString(), SceneManager.GetActiveScene().name);
         }
     }
 }

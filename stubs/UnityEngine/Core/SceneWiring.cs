@@ -203,10 +203,10 @@ namespace UnityEngine
             if (go != null && go.m_Placeholder && IsGameClass(b.GetType())) Wire(b, go, go.m_WireDepth);
         }
 
-        /// <summary>A blank prefab asset (in no scene): a placeholder object.</summary>
+        /// <summary>A blank prefab asset (in no scene): a placeholder object with a RectTransform, as a child.</summary>
         internal static GameObject NewAsset(string name, GameObject owner)
         {
-            var go = GameObject.NewAsset(name);
+            var go = new GameObject(name, (SceneData)null, true);
             go.m_Placeholder = true;
             if (owner != null)
             {

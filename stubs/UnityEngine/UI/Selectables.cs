@@ -239,18 +239,21 @@ namespace UnityEngine.UI
             return axis == 0 ? content.rect.width - viewRect.rect.width : content.rect.height - viewRect.rect.height;
         }
 
+        // Layout is not computed here: a content that hides nothing keeps the position it is given.
+        private Vector2 m_Normalized = new Vector2(0f, 1f);
+
         /// <summary>0 = left edge shown, 1 = right edge shown.</summary>
         public float horizontalNormalizedPosition
         {
-            get { float h = Hidden(0); return h <= 0f || content == null ? 0f : -content.anchoredPosition.x / h; }
-            set { SetAxis(0, -Mathf.Clamp01(value) * Mathf.Max(0f, Hidden(0))); }
+            get { float h = Hidden(0); return h <= 0f || content == null ? m_Normalized.x : -content.anchoredPosition.x / h; }
+            set { SetAxis(0, value); }
         }
 
         /// <summary>1 = top shown, 0 = bottom shown.</summary>
         public float verticalNormalizedPosition
         {
-            get { float h = Hidden(1); return h <= 0f || content == null ? 1f : 1f - content.anchoredPosition.y / h; }
-            set { SetAxis(1, (1f - Mathf.Clamp01(value)) * Mathf.Max(0f, Hidden(1))); }
+            get { float h = Hidden(1); return h <= 0f || content == null ? m_Normalized.y : 1f - content.anchoredPosition.y / h; }
+            set { SetAxis(1, value); }
         }
 
         public Vector2 normalizedPosition
@@ -259,14 +262,16 @@ namespace UnityEngine.UI
             set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
         }
 
-        private void SetAxis(int axis, float pos)
+        private void SetAxis(int axis, float value)
         {
             if (content == null) return;
-            Vector2 p = content.anchoredPosition;
-            if (axis == 0) p.x = pos; else p.y = pos;
-            if (p == content.anchoredPosition) return;
+            value = Mathf.Clamp01(value);
+            float hidden = Mathf.Max(0f, Hidden(axis));
+            Vector2 p = content.anchoredPosition, was = normalizedPosition;
+            if (axis == 0) { p.x = -value * hidden; m_Normalized.x = value; }
+            else { p.y = (1f - value) * hidden; m_Normalized.y = value; }
             content.anchoredPosition = p;
-            onValueChanged.Invoke(normalizedPosition);
+            if (normalizedPosition != was) onValueChanged.Invoke(normalizedPosition);
         }
 
         public void StopMovement() { velocity = Vector2.zero; }
