@@ -1,14 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using QuateVia.adventuremap;
 using QuateVia.adventuremap.serialization;
+using QuateVia.avatar;
+using QuateVia.avatar.customization;
 using QuateVia.files;
+using QuateVia.Host;
+using QuateVia.ingame;
 using QuateVia.game;
 using QuateVia.pets;
+using QuateVia.playercreation;
+using QuateVia.playerselector;
 using QuateVia.player;
 using QuateVia.user;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -40,12 +50,20 @@ namespace QuateVia.Tests
 
         public void Dispose()
         {
+            SceneManager.sceneBuilder = null;
+            SceneManager.buildScenes.Clear();
+            BasePlayerCreationForm.newPlayer = null;
             PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
             UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         private static GameObject Child(GameObject parent, string name)
@@ -91,7 +109,6 @@ namespace QuateVia.Tests
 
             map.PathManager.AddPathBetween(a, b, MapPathType.LevelPath);
             root.SetActive(true);
-            EngineLoop.RunFrames(1);
             return map;
         }
 
@@ -110,6 +127,7 @@ namespace QuateVia.Tests
             // Playing on the map: the path from A opens with level nodes, C is used up, the pet
             // comes along and a quest starts.
             AdventureMap map = BuildMap(levelNodePrefab);
+            EngineLoop.RunFrames(1);
             Assert.Equal(1, map.PathManager.CreateLevelNodes(NODE_A));
             map.DeleteMapObject(NODE_C);
             UnityEngine.Object.Destroy(map.NodeManager.FindMapNodeByID(NODE_C).gameObject);
@@ -145,6 +163,7 @@ namespace QuateVia.Tests
             Assert.Equal(NODE_B, AdventureState.Instance.QuestState.ActiveQuest.introObjectID);
 
             AdventureMap loaded = BuildMap(levelNodePrefab);
+            EngineLoop.RunFrames(1);
             loaded.SaveName = saveName;
             Assert.True(loaded.LoadContent());
             EngineLoop.RunFrames(1);
@@ -167,6 +186,132 @@ namespace QuateVia.Tests
             Assert.Equal(cat.cardID, PlayerPets.CurrentPlayerPetID);
             // The path is open, so nothing more opens from A.
             Assert.Equal(0, loaded.PathManager.CreateLevelNodes(NODE_A));
+        }
+
+        [Fact]
+        public void AdventureMapOpensWithThePlayersStateAndALevelNodeStartsItsLevel()
+        {
+            // The build's scenes as the host fills them; the test gives the selector its list of
+            // map scenes and makes the map scene, as the scene assets hold them.
+            GameStart.Prepare(dataPath);
+            GameObject levelNodePrefab = Resources.Load<GameObject>("Test level node");
+            levelNodePrefab.AddComponent<DynamicMapObject>();
+            levelNodePrefab.AddComponent<SpawnableNode>();
+            SceneManager.sceneBuilder = name =>
+            {
+                if (name == SceneName.ADVENTURE_MAP_LEVEL_SELECTOR.ToString())
+                {
+                    GameObject scene = SceneWiring.CreateSceneObject(name, "QuateVia.EkapeliInitializer");
+                    scene.SetActive(false);
+                    scene.AddComponent<Canvas>();
+                    AdventureMapLevelSelector selector = scene.AddComponent<AdventureMapLevelSelector>();
+                    selector.mapScenes = ScriptableObject.CreateInstance<MapScenes>();
+                    SetField(selector.mapScenes, "defaultSceneAssets", new List<SceneField> { new SceneField("Forest") });
+                    SetField(selector.mapScenes, "gameSceneAssets", Array.CreateInstance(typeof(MapScenes).GetNestedType("GameSceneAssets", BindingFlags.NonPublic), 0));
+                    scene.SetActive(true);
+                }
+                else if (name == "Forest")
+                {
+                    AdventureMap map = BuildMap(levelNodePrefab);
+                    SetField(map.PathManager, "navMeshSurf", map.gameObject.AddComponent<UnityEngine.AI.NavMeshSurface>());
+                    SceneWiring.CreateSceneObject("Avatar", "QuateVia.avatar.PlayerAvatar", "QuateVia.adventuremap.AvatarNavigator").tag = "Player";
+                    SceneWiring.CreateSceneObject("Map Camera", "UnityEngine.Camera", "QuateVia.adventuremap.MapCamera").tag = "MainCamera";
+                }
+                else
+                {
+                    GameStart.BuildScene(name);
+                }
+            };
+            SceneManager.buildScenes.Add("Forest");
+            EkapeliInitializer.Initialize();
+            PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
+            PlayerHandler.CurrentPlayer = player;
+            // The player has been on the map before: its saved state names the map and a quest.
+            AdventureState.CreateInstanceForTesting();
+            AdventureState.Instance.Init();
+            AdventureState.Instance.AddMapToHistory("Forest");
+            string saveName = AdventureState.Instance.CurrentMapInstance;
+            QuestAsset quest = ScriptableObject.CreateInstance<QuestAsset>();
+            quest.questID = "lost bird";
+            AdventureState.Instance.QuestState.StartQuest(quest, saveName, NODE_B, 0, 2);
+            AdventureState.Instance.SaveState();
+            AdventureState.CreateInstanceForTesting();
+
+            Game.Instance.ActivateModule(SceneName.ADVENTURE_MAP_LEVEL_SELECTOR);
+            for (int i = 0; i < 600 && !(AdventureMapLevelSelector.HasInstance && AdventureMapLevelSelector.Instance.EnableInputs); i++) EngineLoop.RunFrames(1);
+            Assert.True(AdventureMap.HasInstance, "the map scene is loaded");
+            Assert.True(AdventureMapLevelSelector.Instance.EnableInputs, "the map is ready");
+            Assert.Equal(saveName, AdventureState.Instance.CurrentMapInstance);
+            Assert.Equal("lost bird", AdventureState.Instance.QuestState.ActiveQuest.questID);
+
+            MapLevelNode node = UnityEngine.Object.FindObjectOfType<MapLevelNode>();
+            Assert.True(node != null, "the path from the start has level nodes");
+            // The node's click event in its prefab opens the level menu once the avatar has walked there.
+            MapObjectClickable clickable = node.GetComponent<MapObjectClickable>();
+            clickable.onClick.AddListener(node.ShowLevelMenu);
+            clickable.OnPointerClick(null);
+            RadialLevelMenu menu = AdventureMapLevelSelector.Instance.radialLevelMenu;
+            var levelButtons = (List<GameObject>)typeof(RadialLevelMenu).GetField("levelButtons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+            for (int i = 0; i < 2000 && !(menu.gameObject.activeSelf && levelButtons.Count > 0); i++) EngineLoop.RunFrames(1);
+            Assert.True(levelButtons.Count > 0, "the avatar walks to the node and its level menu opens");
+            EngineLoop.RunFrames(60);
+            Button levelButton = levelButtons[0].GetComponent<Button>();
+            levelButton.onClick.Invoke();
+            for (int i = 0; i < 600 && GameModule.FindModule<BaseTrialGame>() == null; i++) EngineLoop.RunFrames(1);
+            Assert.True(GameModule.FindModule<BaseTrialGame>() != null, "the level's mini-game runs");
+            Assert.NotNull(GameHandler.Instance.CurrentLevel);
+        }
+
+        [Fact]
+        public void AvatarCustomizationSavesTheChosenHairColourWithTheNewPlayer()
+        {
+            GameStart.Prepare(dataPath);
+            EkapeliInitializer.Initialize();
+            Player newPlayer = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            newPlayer.playerName = "Eetu";
+            BasePlayerCreationForm.newPlayer = newPlayer;
+            Game.Instance.ActivateModule(SceneName.PLAYER_CREATION);
+            PlayerAvatarCustomization customization = null;
+            for (int i = 0; i < 100 && customization == null; i++)
+            {
+                EngineLoop.RunFrames(1);
+                customization = GameModule.FindModule<PlayerAvatarCustomization>();
+            }
+            Assert.True(customization != null, "the customization scene is loaded");
+
+            // The scene's hair colour chooser, with its colour button prefab.
+            GameObject chooserObject = new GameObject("Hair colours");
+            chooserObject.SetActive(false);
+            chooserObject.transform.SetParent(customization.colorChoosers.transform, false);
+            HairColorChooser chooser = chooserObject.AddComponent<HairColorChooser>();
+            chooser.avatar = customization.playerAvatar;
+            chooser.playerData = newPlayer;
+            chooser.colorsHolder = Child(chooserObject, "Colours").AddComponent<RectTransform>();
+            chooser.selectionHighlight = Child(chooserObject, "Highlight").AddComponent<Image>().transform;
+            chooser.colorChooseButtonPrefab = Resources.Load<GameObject>("Colour button");
+            chooser.colorChooseButtonPrefab.AddComponent<Image>();
+            chooser.colorChooseButtonPrefab.AddComponent<ColorSelectionButton>();
+            chooserObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            Assert.True(chooser.colorsHolder.childCount > 1, "the unlocked hair colours are offered");
+
+            // Another colour's button clicked (its click event calls OnClick), then Apply.
+            ColorSelectionButton colour = chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>()
+                .First(b => b.colorUnlock.prefabID != newPlayer.avatarSettings.HairColorPrefabID);
+            colour.OnClick();
+            Assert.Equal(colour.colorUnlock.prefabID, newPlayer.avatarSettings.HairColorPrefabID);
+            ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
+            apply.module = customization;
+            apply.OnClick();
+            for (int i = 0; i < 100 && GameModule.FindModule<PlayerSelector>() == null; i++) EngineLoop.RunFrames(1);
+            Assert.True(GameModule.FindModule<PlayerSelector>() != null, "the created player is shown in player selection");
+
+            PlayerHandler.ClearLoadedPlayerCache();
+            UserHandler.Reload();
+            Player loaded = UserHandler.Instance.CurrentUser.GetPlayer(newPlayer.playerID);
+            loaded.LoadLocalData();
+            Assert.Equal("Eetu", loaded.playerName);
+            Assert.Equal(colour.colorUnlock.prefabID, loaded.avatarSettings.HairColorPrefabID);
         }
 
         [Fact]

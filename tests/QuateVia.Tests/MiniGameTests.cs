@@ -211,6 +211,8 @@ namespace QuateVia.Tests
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.itemMistakes.Values.Sum());
+            // The right answers paid the level's coin reward.
+            Assert.True(player.progress.CoinCount > 0);
             AssertLevelSaved(1, 1);
         }
 

@@ -80,6 +80,7 @@ namespace QuateVia.player
             this.playerID = playerID;
             createdTimeStamp = DateTime.UtcNow;
             progress = new PlayerProgress(playerID);
+            avatarColors = new AvatarColors(progress);
             avatarSettings = new PlayerAvatarSettings(playerID, gender);
             analysisData = new AnalysisData(playerID);
         }
