@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.adaptation.dimension;
 using QuateVia.game;
@@ -53,6 +54,11 @@ namespace QuateVia.Tests
 			List<GameLevel> templates = GameLevels.Instance.GetStream("Templates").streamLevels;
 			Assert.True(templates.Count > 100);
 			Assert.All(templates, l => Assert.NotEmpty(l.contentRawData));
+			// Every level of the played streams has a mini-game with a scene in the build.
+			foreach (GameLevel played in GameLevels.Instance.AllLevels.Where(l => !l.FullName.StartsWith("Templates:")))
+			{
+				Assert.True(Enum.TryParse(played.moduleSettings.gameModule.ToString(), out SceneName scene), played.FullName);
+			}
 			GameLevel bubbles = GameLevels.Instance.GetLevel("Testing:BubbleGame");
 			Assert.Equal(IngameModule.BubbleGame, bubbles.moduleSettings.gameModule);
 			Assert.Equal(2, bubbles.settings.adaptationSettings.GetAdaptationParam(PseudoRandomAdaptation.AdaptationParams.itemOccurs, 0));

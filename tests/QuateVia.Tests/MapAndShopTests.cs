@@ -91,6 +91,7 @@ namespace QuateVia.Tests
             var root = new GameObject("Forest map");
             root.SetActive(false);
             AdventureMap map = root.AddComponent<AdventureMap>();
+            SetField(map.PathManager, "navMeshSurf", root.AddComponent<UnityEngine.AI.NavMeshSurface>());
             GameObject navPath = Child(Child(root, "_NavMeshPaths_"), "A-B");
             navPath.AddComponent<MeshRenderer>();
             MapPathID pathID = navPath.AddComponent<MapPathID>();
@@ -213,7 +214,6 @@ namespace QuateVia.Tests
                 else if (name == "Forest")
                 {
                     AdventureMap map = BuildMap(levelNodePrefab);
-                    SetField(map.PathManager, "navMeshSurf", map.gameObject.AddComponent<UnityEngine.AI.NavMeshSurface>());
                     SceneWiring.CreateSceneObject("Avatar", "QuateVia.avatar.PlayerAvatar", "QuateVia.adventuremap.AvatarNavigator").tag = "Player";
                     SceneWiring.CreateSceneObject("Map Camera", "UnityEngine.Camera", "QuateVia.adventuremap.MapCamera").tag = "MainCamera";
                 }
