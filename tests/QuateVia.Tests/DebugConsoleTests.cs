@@ -45,6 +45,8 @@ namespace QuateVia.Tests
             SceneManager.sceneBuilder = null;
             SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
+            // A created player is highlighted in the next player selection, in another test's game.
+            typeof(PlayerSelector).GetField("highlightNewPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             BaseLevelSelector.OverrideLevelSelector(SceneName.NONE);
             PlayerHandler.ExitPlayer();
             Game.IsDebugBuild = Debug.isDebugBuild = debugBuildWas;

@@ -53,6 +53,8 @@ namespace QuateVia.Tests
             SceneManager.sceneBuilder = null;
             SceneManager.buildScenes.Clear();
             BasePlayerCreationForm.newPlayer = null;
+            // A created player is highlighted in the next player selection, in another test's game.
+            typeof(PlayerSelector).GetField("highlightNewPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
@@ -304,7 +306,7 @@ namespace QuateVia.Tests
             apply.module = customization;
             apply.OnClick();
             for (int i = 0; i < 100 && GameModule.FindModule<PlayerSelector>() == null; i++) EngineLoop.RunFrames(1);
-            Assert.True(GameModule.FindModule<PlayerSelector>() != null, "the created player is shown in player selection");
+            Assert.True(GameModule.FindModule<PlayerSelector>() != null, "player selection opens");
 
             PlayerHandler.ClearLoadedPlayerCache();
             UserHandler.Reload();
