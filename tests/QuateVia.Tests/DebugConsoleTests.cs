@@ -112,7 +112,8 @@ namespace QuateVia.Tests
         public void RobotStartedFromTheConsolePlaysPlayerCreationAvatarCustomizationTheDeskSelectorAndAWordFormingLevel()
         {
             // The build's scenes as the host fills them; the test does the rest of a scene's part:
-            // the buttons' click events and the word-forming scene without a slot prefab.
+            // the player list, the Apply button's click event and the word-forming scene without a
+            // slot prefab.
             GameStart.Prepare(dataPath);
             Player created = null;
             SceneManager.sceneBuilder = name =>
@@ -126,10 +127,6 @@ namespace QuateVia.Tests
                     ((ScrollRect)Field(selector, "playersScroll")).content = holder;
                     selector.newPlayerButtonInScroll.transform.SetParent(holder, false);
                     new GameObject("ButtonsPanel");
-                }
-                else if (module is NewPlayerForm form)
-                {
-                    form.createButton.onClick.AddListener(form.CreatePlayerButtonClicked);
                 }
                 else if (module is PlayerAvatarCustomization customization)
                 {
