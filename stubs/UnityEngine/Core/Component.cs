@@ -29,8 +29,6 @@ namespace UnityEngine
             else base.SetName(value);
         }
 
-        public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
-
         /// <summary>A component on this object, never supplied by SceneWiring (the stand-in's own lookups).</summary>
         internal T Existing<T>() { return m_GameObject.Existing<T>(); }
 

@@ -76,12 +76,6 @@ namespace UnityEngine
             SceneManager.ResetScenes();
         }
 
-        /// <summary>Sends OnApplicationPause(paused) to the active behaviours, as a device does.</summary>
-        public static void SendApplicationPause(bool paused) { Broadcast(Msg.OnApplicationPause, paused); }
-
-        /// <summary>Sends OnApplicationFocus(focus) to the active behaviours.</summary>
-        public static void SendApplicationFocus(bool focus) { Broadcast(Msg.OnApplicationFocus, focus); }
-
         internal static bool IsMainThread { get { return Thread.CurrentThread == s_MainThread; } }
 
         /// <summary>Runs the action on the main thread at the start of the next frame (any thread may call).</summary>

@@ -92,8 +92,6 @@ namespace UnityEngine
             if (was != now) EngineLoop.HierarchyActiveChanged(this, now);
         }
 
-        public bool CompareTag(string tag) { return this.tag == tag; }
-
         // ---- Adding components ----
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

@@ -84,9 +84,6 @@ namespace UnityEngine
             if (s_Held.Remove(key)) s_NextUp.Add(key);
         }
 
-        public static void SetMouseButtonDown(int button) { SetKeyDown(KeyCode.Mouse0 + button); }
-        public static void SetMouseButtonUp(int button) { SetKeyUp(KeyCode.Mouse0 + button); }
-
         /// <summary>GetButtonDown(name) is true during the next frame.</summary>
         public static void SetButtonDown(string buttonName) { s_NextButtons.Add(buttonName); }
 

@@ -33,9 +33,6 @@ namespace UnityEngine
             Encapsulate(bounds.max);
         }
 
-        public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-        public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;
@@ -47,8 +44,6 @@ namespace UnityEngine
             Vector3 lo = min, hi = max, olo = bounds.min, ohi = bounds.max;
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
-
-        public Vector3 ClosestPoint(Vector3 point) { return Vector3.Min(Vector3.Max(point, min), max); }
 
         public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
         public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
@@ -91,7 +86,6 @@ namespace UnityEngine
         /// <summary>Signed distance: positive on the side the normal points to.</summary>
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
         public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-        public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
 
         /// <summary>Distance along the ray to the plane; false when the ray is parallel or points away.</summary>
         public bool Raycast(Ray ray, out float enter)

@@ -22,12 +22,8 @@ namespace UnityEngine
         public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
         public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return gray; } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
 
         public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
@@ -89,13 +85,6 @@ namespace UnityEngine
         {
             Color32 c = color;
             return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
-        }
-
-        /// <summary>"RRGGBBAA" in upper-case hex.</summary>
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return ToHtmlStringRGB(color) + c.a.ToString("X2");
         }
     }
 }

@@ -40,12 +40,6 @@ namespace UnityEngine
             set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time)); }
         }
 
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
         /// <summary>The colour at time, blended between the keys on each side of it.</summary>
         public Color Evaluate(float time)
         {

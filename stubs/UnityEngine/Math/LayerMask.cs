@@ -31,18 +31,5 @@ namespace UnityEngine
 
         /// <summary>The layer's number, or -1 for a name not in the table.</summary>
         public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

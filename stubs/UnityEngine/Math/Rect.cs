@@ -16,7 +16,6 @@ namespace UnityEngine
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
         public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
 
         public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
         public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
@@ -30,7 +29,6 @@ namespace UnityEngine
 
         public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
         public bool Contains(Vector3 point) { return Contains((Vector2)point); }
-        public bool Overlaps(Rect other) { return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax; }
 
         public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }

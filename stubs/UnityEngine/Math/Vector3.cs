@@ -46,8 +46,6 @@ namespace UnityEngine
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
-        public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
-        public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
@@ -66,14 +64,11 @@ namespace UnityEngine
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static float Magnitude(Vector3 v) { return v.magnitude; }
-        public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
-        public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) { return inDirection - 2f * Dot(inNormal, inDirection) * inNormal; }
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
@@ -106,11 +101,6 @@ namespace UnityEngine
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
             if (denominator < 1E-15f) return 0f;
             return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f)) * Mathf.Rad2Deg;
-        }
-
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            return Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
         }
 
         /// <summary>Turns the direction of current towards target by at most maxRadiansDelta, and its length by at most maxMagnitudeDelta.</summary>

@@ -6,7 +6,6 @@ using System.Text;
 namespace UnityEngine
 {
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
     public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
 
     public class Avatar : Object { }
@@ -14,13 +13,11 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length = 1f;
-        public float frameRate = 30f;
     }
 
     /// <summary>An animator controller asset; its states and clips are not rebuilt.</summary>
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get { return new AnimationClip[0]; } }
     }
 
     public struct AnimatorClipInfo
@@ -34,19 +31,10 @@ namespace UnityEngine
     {
         public int shortNameHash { get; internal set; }
         public int fullPathHash { get; internal set; }
-        public int nameHash { get { return fullPathHash; } }
         public float normalizedTime { get; internal set; }
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public bool loop { get; internal set; }
-
-        public bool IsName(string name)
-        {
-            int h = Animator.StringToHash(name);
-            return h == shortNameHash || h == fullPathHash;
-        }
-
-        public bool IsTag(string tag) { return false; }
     }
 
     /// <summary>
@@ -67,10 +55,8 @@ namespace UnityEngine
         public Avatar avatar;
         public bool applyRootMotion;
         public AnimatorCullingMode cullingMode;
-        public AnimatorUpdateMode updateMode;
         public bool fireEvents = true;
         public bool logWarnings = true;
-        public bool keepAnimatorControllerStateOnDisable;
 
         /// <summary>Ready when enabled on an active object.</summary>
         public bool isInitialized { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
@@ -95,13 +81,9 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) { _ints[StringToHash(name)] = value; }
         public void SetInteger(int id, int value) { _ints[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { int v; return _ints.TryGetValue(id, out v) ? v : 0; }
 
         public void SetBool(string name, bool value) { _bools[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { _bools[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { bool v; return _bools.TryGetValue(id, out v) && v; }
 
         /// <summary>A trigger is a bool that stays set until reset.</summary>
         public void SetTrigger(string name) { _bools[StringToHash(name)] = true; }
@@ -129,16 +111,6 @@ namespace UnityEngine
             _stateOffset = normalizedTime;
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateName, layer, normalizedTimeOffset);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateHashName, layer, normalizedTimeOffset);
-        }
-
         /// <summary>True for a state this animator has been told to play (the controller's states are not known).</summary>
         public bool HasState(int layerIndex, int stateID) { return _knownStates.Contains(stateID); }
 
@@ -160,14 +132,6 @@ namespace UnityEngine
         /// <summary>Steps the animator by hand: the state's time moves on by deltaTime.</summary>
         public void Update(float deltaTime) { _manualTime += deltaTime; }
 
-        /// <summary>Back to the default state with cleared parameters.</summary>
-        public void Rebind()
-        {
-            _floats.Clear(); _ints.Clear(); _bools.Clear();
-            _stateHash = _fullPathHash = 0;
-            Restart(0f);
-        }
-
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
@@ -180,9 +144,5 @@ namespace UnityEngine
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public AudioDataLoadState loadState { get; private set; }
-        public bool preloadAudioData = true;
 
         /// <summary>Length in seconds.</summary>
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
@@ -35,9 +34,6 @@ namespace UnityEngine
         {
             return new AudioClip(name, lengthSamples, Math.Max(1, channels), frequency);
         }
-
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
 
         public bool SetData(float[] data, int offsetSamples)
         {
@@ -64,11 +60,9 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public float spatialBlend;
         public int priority = 128;
-        public bool ignoreListenerPause;
         public AudioMixerGroup outputAudioMixerGroup;
 
         static float Now { get { return Time.unscaledTime; } }
@@ -114,15 +108,6 @@ namespace UnityEngine
             _startTime = Now + Math.Max(0f, delay);
         }
 
-        public void PlayScheduled(double time) { PlayDelayed((float)(time - Now)); }
-
-        /// <summary>Plays the clip once beside the current sound; isPlaying stays true until it ends.</summary>
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip == null) return;
-            _oneShotEnd = Math.Max(_oneShotEnd, Now + clip.length / Math.Max(1e-6f, Math.Abs(pitch)));
-        }
-
         public void Stop() { _playing = false; _paused = false; _oneShotEnd = float.MinValue; }
 
         public void Pause()
@@ -130,26 +115,6 @@ namespace UnityEngine
             if (!_playing || _paused) return;
             _pausedPosition = Position;
             _paused = true;
-        }
-
-        public void UnPause()
-        {
-            if (!_paused) return;
-            _paused = false;
-            _startTime = Now - _pausedPosition / Math.Max(1e-6f, Math.Abs(pitch));
-        }
-
-        /// <summary>Plays a clip at a point through a temporary source that is destroyed when it ends.</summary>
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)
-        {
-            if (clip == null) return;
-            var go = new GameObject("One shot audio");
-            go.transform.position = position;
-            var source = go.AddComponent<AudioSource>();
-            source.clip = clip;
-            source.volume = volume;
-            source.Play();
-            Destroy(go, clip.length);
         }
     }
 
@@ -170,7 +135,6 @@ namespace UnityEngine.Audio
 
         public bool SetFloat(string name, float value) { _values[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return _values.Remove(name); }
     }
 
     /// <summary>An output group of a mixer.</summary>

@@ -26,8 +26,6 @@ namespace UnityEngine.AI
         public Vector3[] corners { get { return (Vector3[])_corners.Clone(); } }
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
-        public void ClearCorners() { _corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
-
         internal void SetStraight(Vector3 from, Vector3 to)
         {
             _corners = new[] { from, to };
@@ -39,7 +37,6 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
         public static float avoidancePredictionTime = 2f;
-        public static int pathfindingIterationsPerFrame = 100;
 
         static readonly string[] Areas = { "Walkable", "Not Walkable", "Jump" };
 
@@ -70,10 +67,7 @@ namespace UnityEngine.AI
         int _next;
 
         public float speed = 3.5f;
-        public float angularSpeed = 120f;
-        public float acceleration = 8f;
         public float stoppingDistance;
-        public bool autoBraking = true;
         public bool updatePosition = true;
         public bool updateRotation = true;
         public bool isStopped;
@@ -82,7 +76,6 @@ namespace UnityEngine.AI
         public Vector3 velocity;
 
         public bool hasPath { get { return _corners.Length > 0; } }
-        public bool pathPending { get { return false; } }
         public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy; } }
         public NavMeshPathStatus pathStatus { get { return hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
 
@@ -95,7 +88,6 @@ namespace UnityEngine.AI
 
         /// <summary>The corner the agent is heading for.</summary>
         public Vector3 steeringTarget { get { return hasPath ? _corners[Math.Min(_next, _corners.Length - 1)] : transform.position; } }
-        public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
 
         /// <summary>Distance along the rest of the path.</summary>
         public float remainingDistance
@@ -177,7 +169,6 @@ namespace UnityEngine.AI
 
     public class NavMeshObstacle : Behaviour
     {
-        public bool carving;
         public float radius = 0.5f, height = 2f;
         public Vector3 center, size = Vector3.one;
     }
@@ -186,11 +177,9 @@ namespace UnityEngine.AI
     public class NavMeshSurface : MonoBehaviour
     {
         public NavMeshData navMeshData;
-        public int agentTypeID;
         public LayerMask layerMask = -1;
 
         public void BuildNavMesh() { navMeshData = new NavMeshData { name = "NavMesh" }; }
-        public void RemoveData() { navMeshData = null; }
 
         /// <summary>Updates the data in the background: the operation is already done.</summary>
         public AsyncOperation UpdateNavMesh(NavMeshData data)

@@ -50,12 +50,11 @@ namespace UnityEngine.Networking
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE", kHttpVerbHEAD = "HEAD";
+        public const string kHttpVerbGET = "GET";
 
         static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
-        Dictionary<string, string> _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         CancellationTokenSource _cancel;
         volatile bool _aborted;
         Task _task;
@@ -88,18 +87,7 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
 
-        /// <summary>A POST of the text as a URL-encoded form body.</summary>
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            var up = new UploadHandlerRaw(Encoding.UTF8.GetBytes(Uri.EscapeDataString(postData ?? "")));
-            up.contentType = "application/x-www-form-urlencoded";
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
-        }
-
         public void SetRequestHeader(string name, string value) { _headers[name] = value; }
-        public string GetRequestHeader(string name) { string v; return _headers.TryGetValue(name, out v) ? v : null; }
-        public string GetResponseHeader(string name) { string v; return _responseHeaders.TryGetValue(name, out v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { return new Dictionary<string, string>(_responseHeaders); }
 
         /// <summary>Starts the request on a worker thread.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -136,10 +124,6 @@ namespace UnityEngine.Networking
                 using (var resp = await Client.SendAsync(msg, _cancel.Token))
                 {
                     byte[] body = await resp.Content.ReadAsByteArrayAsync(_cancel.Token);
-                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (var h in resp.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                    foreach (var h in resp.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                    _responseHeaders = headers;
                     responseCode = (long)resp.StatusCode;
                     downloadedBytes = (ulong)body.Length;
                     if (downloadHandler != null) downloadHandler.Receive(body);

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
 
@@ -19,14 +18,12 @@ namespace UnityEngine
         float _playStart;
 
         internal float duration = 5f, startLifetimeMultiplier = 1f, startSizeMultiplier = 1f, simulationSpeed = 1f;
-        internal bool loop = true, playOnAwake = true, emissionEnabled = true;
+        internal bool loop = true, playOnAwake = true;
         internal int maxParticles = 1000;
-        internal MinMaxCurve startLifetime = 5f, startSize = 1f, startSpeed = 5f, rateOverTime = 10f;
+        internal MinMaxCurve startLifetime = 5f, startSize = 1f, startSpeed = 5f;
         internal MinMaxGradient startColor = Color.white;
-        internal ParticleSystemSimulationSpace simulationSpace;
 
         public MainModule main { get { return new MainModule(this); } }
-        public EmissionModule emission { get { return new EmissionModule(this); } }
 
         /// <summary>Playing from Play until Stop, or (not looping) until its duration and last particle are over.</summary>
         public bool isPlaying
@@ -38,9 +35,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isPaused { get { return _paused; } }
         public bool isStopped { get { return !isPlaying && !_paused && particleCount == 0; } }
-        public bool isEmitting { get { return isPlaying && (loop || Time.time - _playStart < duration); } }
 
         public int particleCount
         {
@@ -131,16 +126,6 @@ namespace UnityEngine
             public MinMaxCurve startSpeed { get { return _ps.startSpeed; } set { _ps.startSpeed = value; } }
             public MinMaxGradient startColor { get { return _ps.startColor; } set { _ps.startColor = value; } }
             public float simulationSpeed { get { return _ps.simulationSpeed; } set { _ps.simulationSpeed = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get { return _ps.simulationSpace; } set { _ps.simulationSpace = value; } }
-        }
-
-        public struct EmissionModule
-        {
-            readonly ParticleSystem _ps;
-            internal EmissionModule(ParticleSystem ps) { _ps = ps; }
-
-            public bool enabled { get { return _ps.emissionEnabled; } set { _ps.emissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return _ps.rateOverTime; } set { _ps.rateOverTime = value; } }
         }
 
         /// <summary>Overrides for particles emitted by Emit(EmitParams, count).</summary>
@@ -151,7 +136,6 @@ namespace UnityEngine
             public Color startColor;
             public float startSize;
             public float startLifetime;
-            public bool applyShapeToPosition;
         }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider { get; internal set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public struct RaycastHit2D
@@ -35,7 +34,6 @@ namespace UnityEngine
         public float distance;
         public Collider2D collider { get; internal set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
@@ -48,10 +46,6 @@ namespace UnityEngine
         protected virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
 
         public Bounds bounds { get { return Renderer.TransformBounds(transform, LocalBounds); } }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-        public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 
         /// <summary>Casts the ray against this collider only (false while it is disabled).</summary>
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -110,12 +104,10 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public static bool autoSimulation = true;
-        public static bool autoSyncTransforms;
         public static bool queriesHitTriggers = true;
 
         /// <summary>Steps the simulation; there is none, so nothing moves.</summary>
         public static void Simulate(float step) { }
-        public static void SyncTransforms() { }
 
         /// <summary>Slab test of a ray against a box: the entry distance and face normal (0 from inside).</summary>
         internal static bool IntersectRay(Bounds b, Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
@@ -195,15 +187,6 @@ namespace UnityEngine
             RaycastHit h;
             return Raycast(ray.origin, ray.direction, out h, maxDistance, layerMask, queryTriggerInteraction);
         }
-
-        /// <summary>Colliders whose bounds come within the radius of the point.</summary>
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var list = new List<Collider>();
-            foreach (var c in Colliders(layerMask, queryTriggerInteraction))
-                if ((c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius) list.Add(c);
-            return list.ToArray();
-        }
     }
 
     /// <summary>Base of the 2D colliders: a local rectangle that the queries test in world space.</summary>
@@ -215,7 +198,6 @@ namespace UnityEngine
         protected virtual Vector2 LocalSize { get { return Vector2.one; } }
 
         public Bounds bounds { get { return Renderer.TransformBounds(transform, new Bounds(offset, LocalSize)); } }
-        public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
 
         public bool OverlapPoint(Vector2 point)
         {
@@ -287,23 +269,6 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask)) if (c.OverlapPoint(point)) return c;
             return null;
         }
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var list = new List<Collider2D>();
-            foreach (var c in Colliders(layerMask))
-            {
-                Vector2 closest = c.bounds.ClosestPoint(point);
-                if ((closest - point).sqrMagnitude <= radius * radius) list.Add(c);
-            }
-            return list.ToArray();
-        }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var all = OverlapCircleAll(point, radius, layerMask);
-            return all.Length > 0 ? all[0] : null;
-        }
     }
 
     /// <summary>A 3D body: keeps its settings; forces change its velocity, moves set the transform.</summary>
@@ -315,9 +280,6 @@ namespace UnityEngine
         public bool useGravity = true;
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
-        public bool detectCollisions = true;
-        public bool freezeRotation;
         public RigidbodyConstraints constraints;
         public RigidbodyInterpolation interpolation;
 
@@ -336,12 +298,8 @@ namespace UnityEngine
         }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) velocity += Change(force, mode, mass); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) angularVelocity += Change(torque, mode, mass); }
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
         public bool IsSleeping() { return velocity.sqrMagnitude < 1e-6f && angularVelocity.sqrMagnitude < 1e-6f; }
         public void Sleep() { velocity = angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
     }
 
     /// <summary>A 2D body: keeps its settings; forces change its velocity, moves set the transform.</summary>
@@ -354,8 +312,6 @@ namespace UnityEngine
         public float gravityScale = 1f;
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
-        public bool freezeRotation;
 
         public RigidbodyType2D bodyType
         {
@@ -381,20 +337,9 @@ namespace UnityEngine
             velocity += mode == ForceMode2D.Impulse ? force / mass : force * (Time.fixedDeltaTime / mass);
         }
 
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (isKinematic || !simulated) return;
-            angularVelocity += mode == ForceMode2D.Impulse ? torque / mass : torque * (Time.fixedDeltaTime / mass);
-        }
-
-        public void MovePosition(Vector2 position) { this.position = position; }
-        public void MoveRotation(float angle) { rotation = angle; }
-
         /// <summary>A body sleeps when it is not simulated or has come to rest.</summary>
         public bool IsSleeping() { return !simulated || (velocity.sqrMagnitude < 1e-6f && Math.Abs(angularVelocity) < 1e-3f); }
-        public bool IsAwake() { return !IsSleeping(); }
         public void Sleep() { velocity = Vector2.zero; angularVelocity = 0f; }
-        public void WakeUp() { }
     }
 
     /// <summary>A 3D joint: keeps its bodies and anchors.</summary>
@@ -405,9 +350,6 @@ namespace UnityEngine
         public Vector3 connectedAnchor;
         public Vector3 axis = Vector3.right;
         public bool autoConfigureConnectedAnchor = true;
-        public float breakForce = float.PositiveInfinity;
-        public float breakTorque = float.PositiveInfinity;
-        public bool enableCollision;
     }
 
     public class FixedJoint : Joint { }
@@ -416,8 +358,6 @@ namespace UnityEngine
     public class Joint2D : Behaviour
     {
         public Rigidbody2D connectedBody;
-        public bool enableCollision;
-        public float breakForce = float.PositiveInfinity;
     }
 
     public class AnchoredJoint2D : Joint2D
@@ -431,7 +371,5 @@ namespace UnityEngine
     {
         public float distance = 1f;
         public float frequency = 1f;
-        public float dampingRatio;
-        public bool autoConfigureDistance = true;
     }
 }

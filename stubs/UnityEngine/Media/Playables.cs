@@ -54,8 +54,6 @@ namespace UnityEngine.Playables
             if (paused != null) paused(this);
         }
 
-        public void Resume() { if (state == PlayState.Paused) Play(); }
-
         public void Stop()
         {
             bool wasPlaying = state == PlayState.Playing;

@@ -5,7 +5,6 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>A camera: keeps its settings and maps points between world, viewport and screen from its Transform and the Screen size.</summary>
     public class Camera : Behaviour
@@ -19,7 +18,6 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public float depth;
         public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
 
@@ -58,8 +56,6 @@ namespace UnityEngine
             set { _aspect = value; }
         }
 
-        public void ResetAspect() { _aspect = -1f; }
-
         /// <summary>Half the view height at the given distance along the view direction.</summary>
         float HalfHeight(float z) { return orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0) * z; }
 
@@ -89,9 +85,6 @@ namespace UnityEngine
             return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z); }
-
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -120,7 +113,6 @@ namespace UnityEngine
 
         public bool enabled = true;
         public int sortingOrder;
-        public int sortingLayerID;
         public string sortingLayerName = "Default";
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
@@ -205,7 +197,6 @@ namespace UnityEngine
         public Transform rootBone;
 
         public void SetBlendShapeWeight(int index, float value) { _blendShapes[index] = value; }
-        public float GetBlendShapeWeight(int index) { float v; return _blendShapes.TryGetValue(index, out v) ? v : 0f; }
 
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds; } }
     }
@@ -215,8 +206,6 @@ namespace UnityEngine
         Vector2? _size;
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
 
         /// <summary>The drawn size: the sprite's unless set.</summary>
         public Vector2 size
@@ -234,7 +223,6 @@ namespace UnityEngine
         Vector3[] _positions = new Vector3[0];
         public bool useWorldSpace = true;
         public bool loop;
-        public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
         public Color startColor = Color.white, endColor = Color.white;
 
         public int positionCount
@@ -249,13 +237,6 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions)
         {
             Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, _positions.Length);
-            Array.Copy(_positions, positions, n);
-            return n;
         }
 
         /// <summary>Drops the points that lie within tolerance of the line between their neighbours (Ramer-Douglas-Peucker).</summary>
@@ -321,7 +302,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, Color> _colors = new Dictionary<int, Color>();
         readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
-        readonly Dictionary<int, Texture> _textures = new Dictionary<int, Texture>();
         int _renderQueue = -1;
 
         public Shader shader;
@@ -336,11 +316,9 @@ namespace UnityEngine
             _renderQueue = source._renderQueue;
             foreach (var kv in source._colors) _colors[kv.Key] = kv.Value;
             foreach (var kv in source._floats) _floats[kv.Key] = kv.Value;
-            foreach (var kv in source._textures) _textures[kv.Key] = kv.Value;
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         /// <summary>The queue set on the material, else its shader's.</summary>
         public int renderQueue
@@ -361,16 +339,6 @@ namespace UnityEngine
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public int GetInt(string name) { return (int)GetFloat(name); }
 
-        public void SetTexture(string name, Texture value) { _textures[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(int nameID, Texture value) { _textures[nameID] = value; }
-        public Texture GetTexture(string name) { Texture t; return _textures.TryGetValue(Shader.PropertyToID(name), out t) ? t : null; }
-
-        /// <summary>True for a property that was set, or the colour and main texture every material has.</summary>
-        public bool HasProperty(string name)
-        {
-            int id = Shader.PropertyToID(name);
-            return name == "_Color" || name == "_MainTex" || _colors.ContainsKey(id) || _floats.ContainsKey(id) || _textures.ContainsKey(id);
-        }
 
         /// <summary>Activates a pass for immediate drawing; nothing is drawn, so it always succeeds.</summary>
         public bool SetPass(int pass) { return pass >= 0; }
@@ -402,8 +370,6 @@ namespace UnityEngine
             blendShapeCount = source.blendShapeCount;
         }
 
-        public int vertexCount { get { return vertices.Length; } }
-
         public void Clear()
         {
             vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; normals = new Vector3[0];
@@ -416,20 +382,6 @@ namespace UnityEngine
             var b = new Bounds(vertices[0], Vector3.zero);
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
-        }
-
-        /// <summary>Vertex normals as the normalized sum of the face normals around each vertex.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                Vector3 face = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
         }
     }
 
@@ -465,16 +417,12 @@ namespace UnityEngine
     /// <summary>Immediate-mode drawing: the calls are accepted and nothing is kept.</summary>
     public static class GL
     {
-        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+        public const int QUADS = 7;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Color(Color c) { }
         public static void TexCoord2(float x, float y) { }
         public static void Vertex3(float x, float y, float z) { }
-        public static void Vertex(Vector3 v) { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
     }
 }
@@ -487,7 +435,6 @@ namespace UnityEngine.Rendering
     public class SortingGroup : Behaviour
     {
         public int sortingOrder;
-        public int sortingLayerID;
         public string sortingLayerName = "Default";
     }
 }

@@ -8,13 +8,9 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
     {
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
         public virtual int width { get; set; }
         public virtual int height { get; set; }
     }
@@ -75,14 +71,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++)
                 for (int i = 0; i < blockWidth; i++) result[j * blockWidth + i] = GetPixel(x + i, y + j);
             return result;
-        }
-
-        public void SetPixels(Color[] colors) { Array.Copy(colors, Pixels, Math.Min(colors.Length, Pixels.Length)); }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
         public void Apply() { }
@@ -254,7 +242,6 @@ namespace UnityEngine
 
         public bool Create() { _created = true; return true; }
         public void Release() { _created = false; }
-        public bool IsCreated() { return _created; }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {

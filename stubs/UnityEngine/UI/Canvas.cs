@@ -23,7 +23,6 @@ namespace UnityEngine
         public Camera worldCamera;
         public float scaleFactor = 1f;
         public int sortingOrder;
-        public bool overrideSorting;
 
         /// <summary>The outermost canvas above (or this one).</summary>
         public Canvas rootCanvas
@@ -39,7 +38,6 @@ namespace UnityEngine
                 return root;
             }
         }
-        public bool isRootCanvas { get { return rootCanvas == this; } }
     }
 
     /// <summary>Alpha and interaction switches for a UI subtree.</summary>
@@ -93,12 +91,6 @@ namespace UnityEngine
             Vector3 local = rect.InverseTransformPoint(world);
             localPoint = new Vector2(local.x, local.y);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            Vector2 local;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local) && rect.rect.Contains(local);
         }
     }
 }

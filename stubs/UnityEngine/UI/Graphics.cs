@@ -17,8 +17,6 @@ namespace UnityEngine.UI
         /// <summary>The nearest canvas above.</summary>
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-        public virtual void SetAllDirty() { }
-
         /// <summary>The tint that cross-fades apply on top of <see cref="color"/> (Unity's canvas renderer colour); there is no tween, the end value is taken at once.</summary>
         public Color crossFadeColor { get; private set; } = Color.white;
 
@@ -36,7 +34,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Image : MaskableGraphic
@@ -45,15 +42,11 @@ namespace UnityEngine.UI
 
         public Sprite sprite;
         public Type type;
-        public bool preserveAspect;
-        private float m_FillAmount = 1f;
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
     }
 
     /// <summary>Legacy UI text: keeps its string and style.</summary>

@@ -7,7 +7,7 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout;
-        public float minWidth = -1f, minHeight = -1f, preferredWidth = -1f, preferredHeight = -1f, flexibleWidth = -1f, flexibleHeight = -1f;
+        public float preferredWidth = -1f, preferredHeight = -1f;
     }
 
     /// <summary>Places its active children inside its rectangle when the layout is rebuilt.</summary>
@@ -173,9 +173,6 @@ namespace UnityEngine.UI
             var group = layoutRoot.Existing<LayoutGroup>();
             if (group != null && group.enabled) group.SetLayout();
         }
-
-        /// <summary>Layout runs only when forced here, so marking is the same as rebuilding now.</summary>
-        public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
     }
 
     /// <summary>Preferred sizes: a LayoutElement's value, else an enabled layout group's or text's own, else the rectangle's.</summary>

@@ -38,7 +38,6 @@ namespace TMPro
         public bool isFocused { get; private set; }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         private void SetText(string value, bool notify)
         {
@@ -132,7 +131,6 @@ namespace TMPro
         public bool IsExpanded { get; private set; }
 
         public int value { get { return m_Value; } set { SetValue(value, true); } }
-        public void SetValueWithoutNotify(int input) { SetValue(input, false); }
 
         private void SetValue(int v, bool notify)
         {

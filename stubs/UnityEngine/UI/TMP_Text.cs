@@ -65,9 +65,8 @@ namespace TMPro
     {
         public TMP_Text textComponent;
         public int linkTextfirstCharacterIndex, linkTextLength;
-        internal string id, linkText;
+        internal string id;
         public string GetLinkID() { return id ?? string.Empty; }
-        public string GetLinkText() { return linkText ?? string.Empty; }
     }
 
     /// <summary>The laid-out characters, lines and links of a text.</summary>
@@ -107,7 +106,6 @@ namespace TMPro
         }
         public TMP_ColorGradient colorGradientPreset;
         public TextRenderFlags renderMode = TextRenderFlags.Render;
-        public int maxVisibleCharacters = 99999;
 
         private TMP_TextInfo m_textInfo;
         private object m_layoutKey;
@@ -223,7 +221,7 @@ namespace TMPro
                         if (lower.StartsWith("link")) { linkId = tag.Length > 5 ? tag.Substring(5).Trim('"', '\'', ' ') : ""; linkStart = chars.Length; }
                         else if (lower == "/link" && linkStart >= 0)
                         {
-                            links.Add(new TMP_LinkInfo { id = linkId, linkTextfirstCharacterIndex = linkStart, linkTextLength = chars.Length - linkStart, linkText = chars.ToString(linkStart, chars.Length - linkStart) });
+                            links.Add(new TMP_LinkInfo { id = linkId, linkTextfirstCharacterIndex = linkStart, linkTextLength = chars.Length - linkStart });
                             linkStart = -1;
                         }
                         else if (lower == "br") chars.Append('\n');

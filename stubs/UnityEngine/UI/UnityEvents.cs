@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) listeners.Add(d); }
         internal void Remove(Delegate d) { listeners.RemoveAll(x => x.Equals(d)); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
         internal Delegate[] Snapshot() { return listeners.ToArray(); }
     }
 
