@@ -73,20 +73,6 @@ namespace QuateVia.adaptation
 			return counts.GetTotal(key) >= MIN_ANSWERS && counts.GetFraction(key) >= KNOWN_SHARE;
 		}
 
-		/// <summary>The game's letters that the player knows.</summary>
-		public List<string> GetKnownLetters(long playerID)
-		{
-			List<string> known = new List<string>();
-			foreach (string letter in letters)
-			{
-				if (Knows(playerID, letter))
-				{
-					known.Add(letter);
-				}
-			}
-			return known;
-		}
-
 		/// <summary>Whether the current player knows the item (a letter of the game).</summary>
 		public static bool IsItemKnown(string item)
 		{

@@ -48,11 +48,6 @@ namespace QuateVia.adaptation
 			return Items.FindAll(i => !i.isTarget);
 		}
 
-		public List<TrialItem> GetTargets()
-		{
-			return Items.FindAll(i => i.isTarget);
-		}
-
 		public bool HasInstructions()
 		{
 			return soundInstructions.Count > 0;

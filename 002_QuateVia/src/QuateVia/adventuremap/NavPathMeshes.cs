@@ -20,26 +20,5 @@ namespace QuateVia.adventuremap
 
 		[SerializeField]
 		private List<PathMesh> meshes = new List<PathMesh>();
-
-		/// <summary>
-		/// The mesh of the path between the nodes (either way round), or null.
-		/// </summary>
-		public Mesh GetMesh(int nodeA, int nodeB)
-		{
-			foreach (var m in meshes)
-			{
-				if ((m.from == nodeA && m.to == nodeB) || (m.from == nodeB && m.to == nodeA))
-				{
-					return m.mesh;
-				}
-			}
-			return null;
-		}
-
-		public void SetMesh(int nodeA, int nodeB, Mesh mesh)
-		{
-			meshes.RemoveAll(m => (m.from == nodeA && m.to == nodeB) || (m.from == nodeB && m.to == nodeA));
-			meshes.Add(new PathMesh { from = nodeA, to = nodeB, mesh = mesh });
-		}
 	}
 }

@@ -564,18 +564,6 @@ namespace QuateVia.ingame
 
         // ---- The level's end ----
 
-        /// <summary>Skips the whole level: it ends as passed by skipping.</summary>
-        public void SkipLevel()
-        {
-            if (levelEnding)
-            {
-                return;
-            }
-            levelWasSkipped = true;
-            CancelTrial();
-            EndLevel(0f);
-        }
-
         /// <summary>
         /// Ends the level after the running trial: its result is worked out and saved, the ending
         /// animation plays, and after waitTime the level selector starts.

@@ -43,27 +43,6 @@ namespace QuateVia.player
         }
 
         /// <summary>
-        /// Adds time spent in a module to the module's total and to the game time.
-        /// </summary>
-        public void AddModuleTime(string moduleName, long milliseconds)
-        {
-            if (milliseconds <= 0)
-            {
-                return;
-            }
-            lock (protoData)
-            {
-                ProtoModuleTime moduleTime;
-                protoData.moduleTimes.TryGetValue(moduleName, out moduleTime);
-                moduleTime.moduleName = moduleName;
-                moduleTime.totalModuleTime += milliseconds;
-                protoData.moduleTimes[moduleName] = moduleTime;
-                protoData.totalGameTime += milliseconds;
-            }
-            Changed(DataChangeImportance.DoesNotTriggerSaveToServer);
-        }
-
-        /// <summary>
         /// Adds the level and trial times of a finished level.
         /// </summary>
         public void AddLevelTimes(ProtoMiniLog miniLog)

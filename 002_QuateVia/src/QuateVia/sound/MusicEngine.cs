@@ -104,11 +104,6 @@ namespace QuateVia.sound
 			source.Play();
 		}
 
-		public void StopMusic()
-		{
-			PlayMusic(null);
-		}
-
 		/// <summary>The track of a module: "music/menu", "music/map", or "music/" and the mini-game's scene name.</summary>
 		public static string MusicPathFor(string sceneName)
 		{

@@ -44,12 +44,6 @@ namespace QuateVia.adaptation.dimension
             minContentChances[type] = chance;
         }
 
-        public float GetMinContentChance(ContentType type)
-        {
-            float chance;
-            return minContentChances.TryGetValue(type, out chance) ? chance : 0f;
-        }
-
         /// <summary>Whether the named trigger has fired for the current player.</summary>
         public static bool IsTriggered(string triggerName)
         {

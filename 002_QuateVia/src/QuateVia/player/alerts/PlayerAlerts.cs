@@ -60,18 +60,5 @@ namespace QuateVia.player.alerts
             }
         }
 
-        /// <summary>
-        /// The icon of an alert level.
-        /// </summary>
-        public static AlertIconInfo GetIcon(AlertIconsCollection icons, PlayerAlertLevel level)
-        {
-            switch (level)
-            {
-                case PlayerAlertLevel.HighAlert: return icons.highAlert;
-                case PlayerAlertLevel.MediumAlert: return icons.mediumAlert;
-                case PlayerAlertLevel.LowAlert: return icons.lowAlert;
-                default: return icons.noAlert;
-            }
-        }
     }
 }

@@ -53,25 +53,5 @@ namespace QuateVia.player.stats
             counts.Save(player.progressOverview, LETTERS_DATA_KEY);
         }
 
-        /// <summary>
-        /// The letters the player has learned.
-        /// </summary>
-        public List<string> GetLearnedLetters(Player player)
-        {
-            List<string> learned = new List<string>();
-            if (player.progressOverview == null)
-            {
-                return learned;
-            }
-            TrialCounts counts = TrialCounts.Load(player.progressOverview, LETTERS_DATA_KEY);
-            foreach (string letter in counts.Keys)
-            {
-                if (counts.GetTotal(letter) >= LEARNED_MIN_TRIALS && counts.GetFraction(letter) >= LEARNED_FRACTION)
-                {
-                    learned.Add(letter);
-                }
-            }
-            return learned;
-        }
     }
 }
