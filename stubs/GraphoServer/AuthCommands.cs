@@ -65,19 +65,6 @@ namespace GraphoServer
             }
         }
 
-        /// <summary>
-        /// A researcher may list every player ID (GetPlayerIDssForLogQueries).
-        /// </summary>
-        public void SetResearcher(string email, bool researcher)
-        {
-            lock (stateLock)
-            {
-                UserRecord u = FindUser(email);
-                if (u != null)
-                    u.researcher = researcher;
-            }
-        }
-
         private UserRecord CreateUser(string email, string password)
         {
             UserRecord u = new UserRecord();

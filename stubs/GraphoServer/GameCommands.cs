@@ -27,17 +27,6 @@ namespace GraphoServer
         private long nextGroupID = 5000;
         private long nextPlayerID = 10000;
 
-        /// <summary>
-        /// A research code that ValidatePlayerCode accepts.
-        /// </summary>
-        public void AddResearchCode(string code)
-        {
-            lock (stateLock)
-            {
-                researchCodes.Add(code);
-            }
-        }
-
         private int RightsOf(long userID, long groupID)
         {
             foreach (ProtoPlayerGroupRights r in rights)

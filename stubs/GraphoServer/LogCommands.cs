@@ -19,24 +19,6 @@ namespace GraphoServer
         private readonly Dictionary<string, byte[]> downloads = new Dictionary<string, byte[]>();
         private long nextDownloadID = 1;
 
-        /// <summary>
-        /// The names of a player's stored mini logs (kind 0) or game logs (kind 1), oldest first.
-        /// </summary>
-        public List<string> GetLogNames(long playerID, bool gameLogs)
-        {
-            lock (stateLock)
-            {
-                List<string> names = new List<string>();
-                PlayerRecord player;
-                if (players.TryGetValue(playerID, out player))
-                {
-                    foreach (LogEntry e in player.logs[gameLogs ? GAME_LOGS : MINI_LOGS].entries)
-                        names.Add(e.name);
-                }
-                return names;
-            }
-        }
-
         private byte[] GetDownload(string id)
         {
             lock (stateLock)
