@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using QuateVia.avatar.customization;
 using QuateVia.files;
@@ -98,6 +99,18 @@ namespace QuateVia.Tests
             Assert.NotEmpty(cards);
             Assert.Contains("Added cards to player inventory", Type(console, "giveCard " + cards[0].prefabID));
             Assert.True(player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory()).HasCard(cards[0].prefabID));
+
+            Assert.Contains("All pets added to player inventory", Type(console, "allPets"));
+            PlayerInventory inventory = player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
+            List<CardInfo> pets = cards.Where(c => c.cardCategory == CardCategory.PETS).ToList();
+            Assert.NotEmpty(pets);
+            Assert.All(pets, c => Assert.True(inventory.HasCard(c.prefabID)));
+            Assert.Contains("vSync <color=red>off</color>", Type(console, "vSync off"));
+            Assert.False(LocalSettingsManager.Instance.VSyncEnabled);
+            long played = PlayerHandler.CurrentPlayerSessionTimes.SessionPlayTime;
+            Assert.Contains("Increased player's session play time by 90.0 seconds", Type(console, "addSessionTime 90"));
+            Assert.Equal(played + 90000, PlayerHandler.CurrentPlayerSessionTimes.SessionPlayTime);
+            Assert.Contains("giveCard", Type(console, "list"));
 
             Assert.Contains("Time scale set to 2", Type(console, "TIMESCALE 2"));
             Assert.Equal(2f, Time.timeScale);
