@@ -59,36 +59,11 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
-        protected override Bounds LocalBounds { get { return new Bounds(center, size); } }
-    }
-
     public class SphereCollider : Collider
     {
         public Vector3 center;
         public float radius = 0.5f;
         protected override Bounds LocalBounds { get { return new Bounds(center, Vector3.one * (2f * radius)); } }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f, height = 2f;
-        /// <summary>The axis of the height: 0 = x, 1 = y, 2 = z.</summary>
-        public int direction = 1;
-
-        protected override Bounds LocalBounds
-        {
-            get
-            {
-                var size = Vector3.one * (2f * radius);
-                size[direction] = Math.Max(height, 2f * radius);
-                return new Bounds(center, size);
-            }
-        }
     }
 
     public class MeshCollider : Collider
@@ -210,12 +185,6 @@ namespace UnityEngine
     {
         public Vector2 size = Vector2.one;
         protected override Vector2 LocalSize { get { return size; } }
-    }
-
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-        protected override Vector2 LocalSize { get { return Vector2.one * (2f * radius); } }
     }
 
     /// <summary>2D queries against collider bounds; gravity, sleep time and the layer collision matrix are kept.</summary>
