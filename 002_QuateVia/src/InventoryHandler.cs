@@ -62,14 +62,6 @@ public class InventoryHandler : BaseInventory
         }
     }
 
-    /// <summary>
-    /// The owned cards shown in the open tab.
-    /// </summary>
-    public IList<Card> TabCards
-    {
-        get { return tabCards; }
-    }
-
     private static CardCategory TabCategory(InventoryTab tab)
     {
         switch (tab)

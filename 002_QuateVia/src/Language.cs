@@ -19,11 +19,6 @@ public static class Language
 
     private static LanguageCode currentLanguage = LanguageCode.fi;
 
-    public static LanguageCode CurrentLanguage
-    {
-        get { return currentLanguage; }
-    }
-
     public static void SwitchLanguage(LanguageCode language)
     {
         currentLanguage = language;

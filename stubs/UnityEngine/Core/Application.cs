@@ -95,8 +95,6 @@ namespace UnityEngine
         /// <summary>Raises OnApplicationQuit and <see cref="quitting"/>, then stops the frame loop.</summary>
         public static void Quit() { EngineLoop.Quit(); }
 
-        public static void Quit(int exitCode) { EngineLoop.Quit(); }
-
         internal static void RaiseQuitting() { quitting?.Invoke(); }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
@@ -136,12 +134,8 @@ namespace UnityEngine
         }
 
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-        /// <summary>Draws nothing (no renderer here).</summary>
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
 
         static void Write(LogType type, object message)
         {

@@ -76,16 +76,6 @@ namespace UnityEngine
         public override void Reset() { m_WaitUntil = -1f; }
     }
 
-    /// <summary>Waits until the condition is true.</summary>
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
     /// <summary>
     /// An operation that ends later (scene loads, resource requests, web requests). A coroutine
     /// that yields it waits until <see cref="isDone"/>. Derived stand-ins may override isDone or
@@ -109,8 +99,6 @@ namespace UnityEngine
 
         /// <summary>For scene loads: while false, the load stops at progress 0.9 without activating.</summary>
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         /// <summary>
         /// Raised when the operation ends (for an overridden isDone, at the start of the frame

@@ -56,9 +56,6 @@ namespace UnityEngine
             if (scene != null) EngineLoop.Register(this);
         }
 
-        /// <summary>A template object in no scene (a prefab asset): not updated, only copied.</summary>
-        internal static GameObject NewAsset(string name) { return new GameObject(name, (SceneData)null); }
-
         public Transform transform { get { return m_Transform; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
@@ -177,8 +174,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return Cast<T>(Collect(typeof(T), false, 0)); }
 
-        public Component[] GetComponents(Type type) { return Collect(type, false, 0).ToArray(); }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
@@ -211,8 +206,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
 
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
@@ -287,10 +280,7 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
 
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
         {

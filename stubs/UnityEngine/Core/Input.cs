@@ -87,8 +87,6 @@ namespace UnityEngine
         /// <summary>GetButtonDown(name) is true during the next frame.</summary>
         public static void SetButtonDown(string buttonName) { s_NextButtons.Add(buttonName); }
 
-        public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
-
         /// <summary>Text that <see cref="inputString"/> gives during the next frame.</summary>
         public static void TypeText(string text) { s_NextInputString += text; }
 

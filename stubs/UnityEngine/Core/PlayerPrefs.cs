@@ -48,8 +48,6 @@ namespace UnityEngine
             return map.TryGetValue(key, out T v) ? v : defaultValue;
         }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
-
         public static int GetInt(string key, int defaultValue)
         {
             lock (s_Lock) return Get(Values.ints, key, defaultValue);
@@ -59,8 +57,6 @@ namespace UnityEngine
         {
             lock (s_Lock) Values.ints[key] = value;
         }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
 
         public static float GetFloat(string key, float defaultValue)
         {
@@ -77,11 +73,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue)
         {
             lock (s_Lock) return Get(Values.strings, key, defaultValue);
-        }
-
-        public static void SetString(string key, string value)
-        {
-            lock (s_Lock) Values.strings[key] = value;
         }
 
         public static bool HasKey(string key)

@@ -32,7 +32,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Data == null ? 0 : m_Data.handle; } }
         public string name { get { return m_Data?.name; } }
-        public int buildIndex { get { return m_Data == null ? -1 : m_Data.buildIndex; } }
         public bool isLoaded { get { return m_Data != null && m_Data.loaded; } }
 
         /// <summary>True for a scene that is loaded (an unloaded or never-found scene is not valid).</summary>
@@ -140,12 +139,6 @@ namespace UnityEngine.SceneManagement
             return Resolve(ref sceneName, -1, out int index) ? LoadLater(sceneName, index, mode) : null;
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            string sceneName = null;
-            return Resolve(ref sceneName, sceneBuildIndex, out int index) ? LoadLater(sceneName, index, mode) : null;
-        }
-
         static AsyncOperation LoadLater(string sceneName, int index, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
@@ -178,8 +171,6 @@ namespace UnityEngine.SceneManagement
             });
             return op;
         }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
 
         /// <summary>Finds the name and build index; false (with an error) for a scene not in the build.</summary>
         static bool Resolve(ref string sceneName, int buildIndex, out int index)

@@ -28,18 +28,6 @@ namespace UnityEngine
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = (GradientColorKey[])value.Clone(); Array.Sort(m_ColorKeys, (p, q) => p.time.CompareTo(q.time)); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time)); }
-        }
-
         /// <summary>The colour at time, blended between the keys on each side of it.</summary>
         public Color Evaluate(float time)
         {

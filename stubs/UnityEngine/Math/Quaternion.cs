@@ -55,8 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize() { this = normalized; }
-
         /// <summary>Rotation by z degrees around z, then x around x, then y around y.</summary>
         public static Quaternion Euler(float x, float y, float z)
         {
@@ -151,15 +149,6 @@ namespace UnityEngine
                 wb = (float)(Math.Sin(t * theta) / sin);
             }
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float sign = Dot(a, b) < 0f ? -1f : 1f;
-            float u = 1f - t;
-            t *= sign;
-            return new Quaternion(a.x * u + b.x * t, a.y * u + b.y * t, a.z * u + b.z * t, a.w * u + b.w * t).normalized;
         }
 
         public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)

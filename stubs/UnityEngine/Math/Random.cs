@@ -22,16 +22,6 @@ namespace UnityEngine
             return max + 1 + s_Rng.Next(min - max);
         }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector2 p;
-                do p = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (p.sqrMagnitude > 1f);
-                return p;
-            }
-        }
-
         public static Vector3 insideUnitSphere
         {
             get
@@ -39,16 +29,6 @@ namespace UnityEngine
                 Vector3 p;
                 do p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (p.sqrMagnitude > 1f);
                 return p;
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                Vector3 p;
-                do p = insideUnitSphere; while (p.sqrMagnitude < 1E-06f);
-                return p.normalized;
             }
         }
     }

@@ -50,10 +50,7 @@ namespace UnityEngine
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
         public Vector3 normalized { get { return Normalize(this); } }
-
-        public void Normalize() { this = Normalize(this); }
         public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
         public static Vector3 Normalize(Vector3 value)
         {
@@ -123,11 +120,6 @@ namespace UnityEngine
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, Mathf.Infinity, Time.deltaTime);
-        }
-
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         }
 
         /// <summary>Critically damped spring towards target, as Mathf.SmoothDamp on the vector.</summary>

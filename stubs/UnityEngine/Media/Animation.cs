@@ -23,7 +23,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     /// <summary>The state an Animator is in: its hashes and how far it has played.</summary>
@@ -72,14 +71,8 @@ namespace UnityEngine
             }
             return (int)(crc ^ 0xFFFFFFFFu);
         }
-
-        public void SetFloat(string name, float value) { _floats[StringToHash(name)] = value; }
         public void SetFloat(int id, float value) { _floats[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; return _floats.TryGetValue(id, out v) ? v : 0f; }
-
-        public void SetInteger(string name, int value) { _ints[StringToHash(name)] = value; }
         public void SetInteger(int id, int value) { _ints[id] = value; }
 
         public void SetBool(string name, bool value) { _bools[StringToHash(name)] = value; }
@@ -89,7 +82,6 @@ namespace UnityEngine
         public void SetTrigger(string name) { _bools[StringToHash(name)] = true; }
         public void SetTrigger(int id) { _bools[id] = true; }
         public void ResetTrigger(string name) { _bools[StringToHash(name)] = false; }
-        public void ResetTrigger(int id) { _bools[id] = false; }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime, stateName); }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(stateNameHash, layer, normalizedTime, null); }

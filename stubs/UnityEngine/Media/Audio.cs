@@ -11,7 +11,6 @@ namespace UnityEngine
     /// <summary>Sound data: its length and format (no samples are kept unless set).</summary>
     public class AudioClip : Object
     {
-        float[] _data;
 
         public int samples { get; private set; }
         public int channels { get; private set; }
@@ -34,20 +33,6 @@ namespace UnityEngine
         {
             return new AudioClip(name, lengthSamples, Math.Max(1, channels), frequency);
         }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (_data == null) _data = new float[samples * channels];
-            Array.Copy(data, 0, _data, offsetSamples * channels, Math.Min(data.Length, _data.Length - offsetSamples * channels));
-            return true;
-        }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (_data == null) Array.Clear(data, 0, data.Length);
-            else Array.Copy(_data, offsetSamples * channels, data, 0, Math.Min(data.Length, _data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     /// <summary>A sound player: keeps its settings; isPlaying holds from Play until clip.length/pitch seconds of unscaled time later.</summary>
@@ -62,7 +47,6 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
         public float spatialBlend;
-        public int priority = 128;
         public AudioMixerGroup outputAudioMixerGroup;
 
         static float Now { get { return Time.unscaledTime; } }
@@ -109,19 +93,11 @@ namespace UnityEngine
         }
 
         public void Stop() { _playing = false; _paused = false; _oneShotEnd = float.MinValue; }
-
-        public void Pause()
-        {
-            if (!_playing || _paused) return;
-            _pausedPosition = Position;
-            _paused = true;
-        }
     }
 
     /// <summary>The ear of the scene: global volume and pause.</summary>
     public class AudioListener : Behaviour
     {
-        public static float volume = 1f;
         public static bool pause;
     }
 }

@@ -315,8 +315,6 @@ namespace Prime31.GoKitLite
 
         public static class Quadratic
         {
-            public static float EaseIn(float t, float d) { t /= d; return t * t; }
-            public static float EaseOut(float t, float d) { t /= d; return -t * (t - 2f); }
             public static float EaseInOut(float t, float d)
             {
                 t /= d / 2f;
@@ -341,7 +339,6 @@ namespace Prime31.GoKitLite
 
         public static class Exponential
         {
-            public static float EaseIn(float t, float d) { return t <= 0f ? 0f : (float)Math.Pow(2, 10 * (t / d - 1)); }
             public static float EaseOut(float t, float d) { return t >= d ? 1f : 1f - (float)Math.Pow(2, -10 * t / d); }
         }
 

@@ -35,7 +35,6 @@ namespace UnityEngine.AI
 
     public static class NavMesh
     {
-        public const int AllAreas = -1;
         public static float avoidancePredictionTime = 2f;
 
         static readonly string[] Areas = { "Walkable", "Not Walkable", "Jump" };
@@ -46,13 +45,6 @@ namespace UnityEngine.AI
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = areaMask, hit = true };
-            return true;
-        }
-
-        /// <summary>The straight line from source to target.</summary>
-        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
-        {
-            path.SetStraight(sourcePosition, targetPosition);
             return true;
         }
     }
@@ -71,13 +63,11 @@ namespace UnityEngine.AI
         public bool updatePosition = true;
         public bool updateRotation = true;
         public bool isStopped;
-        public float radius = 0.5f, height = 2f, baseOffset;
-        public int areaMask = NavMesh.AllAreas;
+        public float height = 2f;
         public Vector3 velocity;
 
         public bool hasPath { get { return _corners.Length > 0; } }
         public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy; } }
-        public NavMeshPathStatus pathStatus { get { return hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
 
         /// <summary>The end of the path, or the agent's position without one.</summary>
         public Vector3 destination
@@ -144,8 +134,6 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void Move(Vector3 offset) { transform.position += offset; }
-
         /// <summary>One frame of movement toward the next corners at speed, turning to face the way it goes.</summary>
         void Update()
         {
@@ -169,15 +157,14 @@ namespace UnityEngine.AI
 
     public class NavMeshObstacle : Behaviour
     {
-        public float radius = 0.5f, height = 2f;
-        public Vector3 center, size = Vector3.one;
+        public float height = 2f;
+        public Vector3 size = Vector3.one;
     }
 
     /// <summary>Builds the navigation mesh of its objects: the build makes (empty) mesh data at once.</summary>
     public class NavMeshSurface : MonoBehaviour
     {
         public NavMeshData navMeshData;
-        public LayerMask layerMask = -1;
 
         public void BuildNavMesh() { navMeshData = new NavMeshData { name = "NavMesh" }; }
 

@@ -17,25 +17,13 @@ namespace UnityEngine
         bool _playing, _paused;
         float _playStart;
 
-        internal float duration = 5f, startLifetimeMultiplier = 1f, startSizeMultiplier = 1f, simulationSpeed = 1f;
-        internal bool loop = true, playOnAwake = true;
+        internal float duration = 5f, startLifetimeMultiplier = 1f, simulationSpeed = 1f;
+        internal bool loop = true;
         internal int maxParticles = 1000;
-        internal MinMaxCurve startLifetime = 5f, startSize = 1f, startSpeed = 5f;
+        internal MinMaxCurve startLifetime = 5f, startSize = 1f;
         internal MinMaxGradient startColor = Color.white;
 
         public MainModule main { get { return new MainModule(this); } }
-
-        /// <summary>Playing from Play until Stop, or (not looping) until its duration and last particle are over.</summary>
-        public bool isPlaying
-        {
-            get
-            {
-                if (_playing && !_paused && !loop && Time.time - _playStart >= duration && particleCount == 0) _playing = false;
-                return _playing && !_paused;
-            }
-        }
-
-        public bool isStopped { get { return !isPlaying && !_paused && particleCount == 0; } }
 
         public int particleCount
         {
@@ -72,8 +60,6 @@ namespace UnityEngine
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps._deaths.Clear();
             });
         }
-
-        public void Pause(bool withChildren = true) { ForAll(withChildren, ps => ps._paused = true); }
         public void Clear(bool withChildren = true) { ForAll(withChildren, ps => ps._deaths.Clear()); }
 
         public void Emit(int count) { Emit(count, startLifetime.constant * startLifetimeMultiplier); }
@@ -88,8 +74,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < count && particleCount < maxParticles; i++) _deaths.Add(Time.time + lifetime);
         }
-
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
 
         /// <summary>A constant or a range (curves are not evaluated here).</summary>
         public struct MinMaxCurve
@@ -117,13 +101,9 @@ namespace UnityEngine
 
             public float duration { get { return _ps.duration; } set { _ps.duration = value; } }
             public bool loop { get { return _ps.loop; } set { _ps.loop = value; } }
-            public bool playOnAwake { get { return _ps.playOnAwake; } set { _ps.playOnAwake = value; } }
-            public int maxParticles { get { return _ps.maxParticles; } set { _ps.maxParticles = value; } }
             public MinMaxCurve startLifetime { get { return _ps.startLifetime; } set { _ps.startLifetime = value; } }
             public float startLifetimeMultiplier { get { return _ps.startLifetimeMultiplier; } set { _ps.startLifetimeMultiplier = value; } }
             public MinMaxCurve startSize { get { return _ps.startSize; } set { _ps.startSize = value; } }
-            public float startSizeMultiplier { get { return _ps.startSizeMultiplier; } set { _ps.startSizeMultiplier = value; } }
-            public MinMaxCurve startSpeed { get { return _ps.startSpeed; } set { _ps.startSpeed = value; } }
             public MinMaxGradient startColor { get { return _ps.startColor; } set { _ps.startColor = value; } }
             public float simulationSpeed { get { return _ps.simulationSpeed; } set { _ps.simulationSpeed = value; } }
         }

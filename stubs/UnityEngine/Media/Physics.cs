@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum ForceMode2D { Force = 0, Impulse = 1 }
     public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -73,11 +72,10 @@ namespace UnityEngine
         protected override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(); } }
     }
 
-    /// <summary>Scene queries against collider bounds; gravity and the simulation switches are kept.</summary>
+    /// <summary>Scene queries against collider bounds; the simulation switches are kept.</summary>
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1, IgnoreRaycastLayer = 4;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        public const int DefaultRaycastLayers = -5;
         public static bool autoSimulation = true;
         public static bool queriesHitTriggers = true;
 
@@ -133,11 +131,6 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         /// <summary>The nearest collider hit along the ray.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -173,12 +166,6 @@ namespace UnityEngine
         protected virtual Vector2 LocalSize { get { return Vector2.one; } }
 
         public Bounds bounds { get { return Renderer.TransformBounds(transform, new Bounds(offset, LocalSize)); } }
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            Bounds b = bounds;
-            return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
-        }
     }
 
     public class BoxCollider2D : Collider2D
@@ -190,7 +177,7 @@ namespace UnityEngine
     /// <summary>2D queries against collider bounds; gravity, sleep time and the layer collision matrix are kept.</summary>
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = -5, AllLayers = -1;
+        public const int DefaultRaycastLayers = -5;
         static readonly HashSet<int> _ignored = new HashSet<int>();
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         public static float timeToSleep = 0.5f;
@@ -232,12 +219,6 @@ namespace UnityEngine
             }
             return best;
         }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            foreach (var c in Colliders(layerMask)) if (c.OverlapPoint(point)) return c;
-            return null;
-        }
     }
 
     /// <summary>A 3D body: keeps its settings; forces change its velocity, moves set the transform.</summary>
@@ -248,12 +229,10 @@ namespace UnityEngine
         public bool isKinematic;
         public bool useGravity = true;
         public float mass = 1f;
-        public float drag;
         public RigidbodyConstraints constraints;
         public RigidbodyInterpolation interpolation;
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         static Vector3 Change(Vector3 v, ForceMode mode, float mass)
         {
@@ -267,7 +246,6 @@ namespace UnityEngine
         }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { if (!isKinematic) velocity += Change(force, mode, mass); }
-        public bool IsSleeping() { return velocity.sqrMagnitude < 1e-6f && angularVelocity.sqrMagnitude < 1e-6f; }
         public void Sleep() { velocity = angularVelocity = Vector3.zero; }
     }
 
@@ -282,22 +260,10 @@ namespace UnityEngine
         public float mass = 1f;
         public float drag;
 
-        public RigidbodyType2D bodyType
-        {
-            get { return isKinematic ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-            set { isKinematic = value != RigidbodyType2D.Dynamic; }
-        }
-
         public Vector2 position
         {
             get { return transform.position; }
             set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        }
-
-        public float rotation
-        {
-            get { return transform.eulerAngles.z; }
-            set { transform.rotation = Quaternion.Euler(0f, 0f, value); }
         }
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
@@ -315,9 +281,7 @@ namespace UnityEngine
     public class Joint : Component
     {
         public Rigidbody connectedBody;
-        public Vector3 anchor;
         public Vector3 connectedAnchor;
-        public Vector3 axis = Vector3.right;
         public bool autoConfigureConnectedAnchor = true;
     }
 
@@ -326,14 +290,12 @@ namespace UnityEngine
     /// <summary>A 2D joint: keeps its bodies, anchors and spring settings.</summary>
     public class Joint2D : Behaviour
     {
-        public Rigidbody2D connectedBody;
     }
 
     public class AnchoredJoint2D : Joint2D
     {
         public Vector2 anchor;
         public Vector2 connectedAnchor;
-        public bool autoConfigureConnectedAnchor = true;
     }
 
     public class SpringJoint2D : AnchoredJoint2D

@@ -22,7 +22,6 @@ namespace UnityEngine.Playables
     {
         public PlayableAsset playableAsset;
         public DirectorWrapMode extrapolationMode = DirectorWrapMode.None;
-        public bool playOnAwake = true;
         public double time;
         public double initialTime;
         public PlayState state { get; private set; }
@@ -46,12 +45,6 @@ namespace UnityEngine.Playables
         {
             state = PlayState.Playing;
             if (played != null) played(this);
-        }
-
-        public void Pause()
-        {
-            state = PlayState.Paused;
-            if (paused != null) paused(this);
         }
 
         public void Stop()

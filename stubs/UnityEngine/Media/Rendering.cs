@@ -332,14 +332,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { Color c; return _colors.TryGetValue(nameID, out c) ? c : Color.white; }
 
-        public void SetFloat(string name, float value) { _floats[Shader.PropertyToID(name)] = value; }
-        public void SetFloat(int nameID, float value) { _floats[nameID] = value; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-        public float GetFloat(int nameID) { float f; return _floats.TryGetValue(nameID, out f) ? f : 0f; }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-
-
         /// <summary>Activates a pass for immediate drawing; nothing is drawn, so it always succeeds.</summary>
         public bool SetPass(int pass) { return pass >= 0; }
     }
@@ -410,7 +402,6 @@ namespace UnityEngine
     {
         public LightType type = LightType.Point;
         public float intensity = 1f;
-        public float range = 10f;
         public Color color = Color.white;
     }
 
@@ -435,6 +426,5 @@ namespace UnityEngine.Rendering
     public class SortingGroup : Behaviour
     {
         public int sortingOrder;
-        public string sortingLayerName = "Default";
     }
 }

@@ -63,8 +63,6 @@ namespace UnityEngine
             return Color.Lerp(a, b, fy);
         }
 
-        public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var result = new Color[blockWidth * blockHeight];
@@ -75,12 +73,6 @@ namespace UnityEngine
 
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-
-        public bool Resize(int width, int height)
-        {
-            _w = Math.Max(1, width); _h = Math.Max(1, height); _pixels = null;
-            return true;
-        }
 
         /// <summary>Copies the active render target into the texture: nothing is rendered, so the area is filled blank.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

@@ -23,21 +23,6 @@ namespace UnityEngine
         public Camera worldCamera;
         public float scaleFactor = 1f;
         public int sortingOrder;
-
-        /// <summary>The outermost canvas above (or this one).</summary>
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.Existing<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
     }
 
     /// <summary>Alpha and interaction switches for a UI subtree.</summary>

@@ -34,11 +34,6 @@ namespace UnityEngine.EventSystems
         public bool used { get; private set; }
         public void Use() { used = true; }
         public void Reset() { used = false; }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -51,7 +46,6 @@ namespace UnityEngine.EventSystems
         public Vector2 delta;
         public InputButton button;
         public int clickCount;
-        public bool dragging;
         public RaycastResult pointerCurrentRaycast;
         public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
     }
@@ -61,8 +55,6 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject;
         public BaseRaycaster module;
         public float distance;
-        public Vector3 worldPosition;
-        public bool isValid { get { return module != null && gameObject != null; } }
     }
 
     /// <summary>Finds what a pointer is over; nothing is rendered here, so it only names its camera.</summary>
@@ -139,24 +131,6 @@ namespace UnityEngine.EventSystems
             var handlers = Handlers<T>(target);
             foreach (var h in handlers) functor(h, eventData);
             return handlers.Count > 0;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : class, IEventSystemHandler { return Handlers<T>(go).Count > 0; }
-
-        /// <summary>The object itself or its nearest parent that handles T.</summary>
-        public static GameObject GetEventHandler<T>(GameObject root) where T : class, IEventSystemHandler
-        {
-            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
-                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-            return null;
-        }
-
-        /// <summary>Executes on the first object up the hierarchy that handles T and returns it.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : class, IEventSystemHandler
-        {
-            var go = GetEventHandler<T>(root);
-            if (go != null) Execute(go, eventData, functor);
-            return go;
         }
     }
 }

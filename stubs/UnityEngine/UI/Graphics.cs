@@ -55,6 +55,5 @@ namespace UnityEngine.UI
         [SerializeField] private string m_Text = "";
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public int fontSize = 14;
-        public TextAnchor alignment = TextAnchor.UpperLeft;
     }
 }

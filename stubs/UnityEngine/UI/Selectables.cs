@@ -224,7 +224,6 @@ namespace UnityEngine.UI
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content;
-        public bool horizontal = true, vertical = true;
         public Vector2 velocity;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         [SerializeField] private RectTransform m_Viewport;

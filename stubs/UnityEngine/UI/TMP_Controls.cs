@@ -100,8 +100,6 @@ namespace TMPro
             DeactivateInputField();
         }
 
-        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
-
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
     }
@@ -148,8 +146,6 @@ namespace TMPro
             if (captionText != null) captionText.text = data != null && data.text != null ? data.text : "";
             if (captionImage != null) { captionImage.sprite = data != null ? data.image : null; captionImage.enabled = captionImage.sprite != null; }
         }
-
-        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { foreach (var s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
 

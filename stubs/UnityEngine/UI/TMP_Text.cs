@@ -31,7 +31,6 @@ namespace TMPro
     /// <summary>A colour gradient preset asset.</summary>
     public class TMP_ColorGradient : ScriptableObject
     {
-        public Color topLeft = Color.white, topRight = Color.white, bottomLeft = Color.white, bottomRight = Color.white;
     }
 
     /// <summary>A font asset; glyphs are not loaded, the layout uses fixed proportions of the font size.</summary>
@@ -112,7 +111,6 @@ namespace TMPro
 
         public virtual string text { get { return m_text; } set { m_text = value ?? ""; } }
         public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-        public void SetText(string sourceText) { text = sourceText; }
         public void SetCharArray(char[] sourceText, int start, int length) { text = new string(sourceText, start, length); }
 
         /// <summary>The layout of the current text, rebuilt when the text, its style or its rectangle changed.</summary>

@@ -6,16 +6,12 @@ using QuateVia.Protobuf.Logging;
 namespace QuateVia.adaptation
 {
 	/// <summary>
-	/// What the current player knows of the game's letters, learned from the answers of the
-	/// played levels (and from tests that store knowledge directly). A letter is known after
-	/// MIN_ANSWERS answers with at least KNOWN_SHARE of them right. The last instance created is
-	/// the one that the static queries use.
+	/// What the current player knows of the game's letters: the answers about each letter, from
+	/// the played levels and from tests that store knowledge directly. The last instance created
+	/// is the one that SetItemKnown records to.
 	/// </summary>
 	public class CurrentPlayerKnowledge : IPlayerDataListener
 	{
-		public const int MIN_ANSWERS = 3;
-		public const float KNOWN_SHARE = 0.75f;
-
 		private static CurrentPlayerKnowledge instance;
 		private readonly HashSet<string> letters = new HashSet<string>();
 		private readonly Dictionary<long, TrialCounts> countsByPlayer = new Dictionary<long, TrialCounts>();
@@ -63,21 +59,6 @@ namespace QuateVia.adaptation
 			{
 				Counts(playerID).Add(item.ToLowerInvariant(), correct);
 			}
-		}
-
-		/// <summary>Whether the player knows the letter.</summary>
-		public bool Knows(long playerID, string letter)
-		{
-			TrialCounts counts = Counts(playerID);
-			string key = letter.ToLowerInvariant();
-			return counts.GetTotal(key) >= MIN_ANSWERS && counts.GetFraction(key) >= KNOWN_SHARE;
-		}
-
-		/// <summary>Whether the current player knows the item (a letter of the game).</summary>
-		public static bool IsItemKnown(string item)
-		{
-			return instance != null && PlayerHandler.CurrentPlayer != null && item != null &&
-			       instance.Knows(PlayerHandler.CurrentPlayer.playerID, item);
 		}
 
 		/// <summary>Records one answer of the current player about the item.</summary>

@@ -17,11 +17,6 @@ namespace QuateVia.adventuremap
 		private bool effectEnabled;
 		private float stepTimer;
 
-		public bool EffectEnabled
-		{
-			get { return effectEnabled; }
-		}
-
 		public void InitializeFootstepEffects(BaseAvatar baseAvatar)
 		{
 			avatar = baseAvatar;

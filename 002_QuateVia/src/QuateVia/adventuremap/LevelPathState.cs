@@ -13,11 +13,6 @@ namespace QuateVia.adventuremap
 	{
 		private readonly HashSet<long> finishedPaths = new HashSet<long>();
 
-		public int FinishedPathCount
-		{
-			get { return finishedPaths.Count; }
-		}
-
 		/// <summary>
 		/// Key of a node pair, the same either way round.
 		/// </summary>

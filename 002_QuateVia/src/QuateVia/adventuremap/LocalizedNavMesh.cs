@@ -34,14 +34,6 @@ namespace QuateVia.adventuremap
 			}
 		}
 
-		/// <summary>
-		/// Position of the last build.
-		/// </summary>
-		public Vector3 BuildPosition
-		{
-			get { return lastBuildPosition; }
-		}
-
 		private void Awake()
 		{
 			_instance = this;

@@ -29,14 +29,6 @@ namespace QuateVia.adventuremap
 			get { return _instance != null; }
 		}
 
-		/// <summary>
-		/// Paths from the start portal to the end portal, in order.
-		/// </summary>
-		public IList<MapPath> MainRoute
-		{
-			get { return mainRoute; }
-		}
-
 		private void Awake()
 		{
 			_instance = this;

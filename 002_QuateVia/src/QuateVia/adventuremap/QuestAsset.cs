@@ -20,7 +20,6 @@ namespace QuateVia.adventuremap
 		public string questID;
 
 		public string introTextKey;
-		public string completionTextKey;
 
 		[Tooltip("Object of the quest, spawned near the quest node; the quest is done when it is gone.")]
 		public GameObject targetPrefab;
@@ -43,9 +42,5 @@ namespace QuateVia.adventuremap
 			get { return string.IsNullOrEmpty(introTextKey) ? string.Empty : Language.Get(introTextKey, "Quests"); }
 		}
 
-		public string CompletionText
-		{
-			get { return string.IsNullOrEmpty(completionTextKey) ? string.Empty : Language.Get(completionTextKey, "Quests"); }
-		}
 	}
 }

@@ -72,15 +72,6 @@ namespace QuateVia.levels
             contentRawData.Add(line);
         }
 
-        /// <summary>
-        /// Applies the level's settings lines again, e.g. after a module was chosen for a
-        /// Generic level and its base settings were written.
-        /// </summary>
-        public void ApplyOverrideSettings()
-        {
-            settings.ApplyOverrideSettings(overrideSettingsRawData);
-        }
-
         /// <summary>A copy that can be changed without touching the shared level.</summary>
         public GameLevel DeepCopy()
         {

@@ -25,7 +25,6 @@ namespace QuateVia.levels
     {
         public static class RewardType
         {
-            public const game.Reward.RewardType GameDefault = game.Reward.RewardType.GameDefault;
             public const game.Reward.RewardType None = game.Reward.RewardType.None;
             public const game.Reward.RewardType Coins = game.Reward.RewardType.Coins;
             public const game.Reward.RewardType CollectCoins = game.Reward.RewardType.CollectCoins;

@@ -30,11 +30,6 @@ namespace QuateVia.pets
 			get { return _instance != null; }
 		}
 
-		public IList<MapPetNode> PetNodes
-		{
-			get { return petNodes; }
-		}
-
 		public void RegisterPetNode(MapPetNode node)
 		{
 			if (!petNodes.Contains(node)) { petNodes.Add(node); }

@@ -56,14 +56,6 @@ namespace QuateVia.player
         }
 
         /// <summary>
-        /// Time of the latest change.
-        /// </summary>
-        public DateTime TimeStamp
-        {
-            get { return new DateTime(protoData.timeStamp); }
-        }
-
-        /// <summary>
         /// Adds (or with a negative amount takes) coins; the count never goes below zero.
         /// </summary>
         public void ChangeCoinCount(int amount)

@@ -31,14 +31,6 @@ namespace QuateVia.player
         }
 
         /// <summary>
-        /// Milliseconds of this session spent in levels.
-        /// </summary>
-        public long SessionLevelPlayTime
-        {
-            get { return sessionLevelPlayTimeMs; }
-        }
-
-        /// <summary>
         /// True while the time spent outside levels (sticker book, shop, ...) is below the
         /// extra-activity limit, or when there is no limit.
         /// </summary>

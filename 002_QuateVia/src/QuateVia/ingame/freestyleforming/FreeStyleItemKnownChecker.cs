@@ -1,27 +1,10 @@
-using QuateVia.adaptation;
-
 namespace QuateVia.ingame.freestyleforming
 {
     /// <summary>
-    /// Tells the freestyle forming game whether the player knows an item: a text is known when
-    /// every letter in it is one the player knows.
+    /// Tells the freestyle forming game whether the player knows an item; the freestyle forming
+    /// level template hands one to its adaptation.
     /// </summary>
     public class FreeStyleItemKnownChecker
     {
-        public virtual bool IsItemKnown(string item)
-        {
-            if (string.IsNullOrEmpty(item))
-            {
-                return false;
-            }
-            foreach (char c in item)
-            {
-                if (char.IsLetter(c) && !CurrentPlayerKnowledge.IsItemKnown(c.ToString()))
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
     }
 }

@@ -11,8 +11,6 @@ namespace QuateVia.player.stats
     public class EkapeliAlkuPlayerStatsProvider : BasePlayerStatsProvider
     {
         protected const string LETTERS_DATA_KEY = "stats.letters";
-        public const int LEARNED_MIN_TRIALS = 4;
-        public const float LEARNED_FRACTION = 0.75f;
 
         private readonly HashSet<string> letters = new HashSet<string>();
 

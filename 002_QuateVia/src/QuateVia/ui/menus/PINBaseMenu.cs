@@ -62,14 +62,6 @@ namespace QuateVia.ui.menus
         protected abstract int CodeLength { get; }
 
         /// <summary>
-        /// The code typed so far.
-        /// </summary>
-        public string EnteredCode
-        {
-            get { return code; }
-        }
-
-        /// <summary>
         /// The keys in their order on the pad.
         /// </summary>
         public IList<Button> Keys

@@ -75,11 +75,6 @@ namespace QuateVia.ui.menus
             get { return groups; }
         }
 
-        public IList<Toggle> Toggles
-        {
-            get { return toggles; }
-        }
-
         private void Awake()
         {
             UIElements.Ensure(ref groupsHolder, this, "Groups");
