@@ -590,17 +590,6 @@ namespace QuateVia.ingame
             EndLevelWithResult(LevelResult.Quit, LevelResultParams.LevelEndType.Aborted, false);
         }
 
-        /// <summary>The module's cheat: the level ends at once as passed by cheating.</summary>
-        public override void ProcessModuleCheat()
-        {
-            if (levelEnding)
-            {
-                return;
-            }
-            CancelTrial();
-            EndLevelWithResult(LevelResult.Cheated, LevelResultParams.LevelEndType.Cheated, true, 0f);
-        }
-
         /// <summary>The exit button leaves the level (as quit) for the level selector.</summary>
         public override bool ExitModule()
         {

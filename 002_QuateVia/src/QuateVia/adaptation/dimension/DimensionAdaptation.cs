@@ -242,11 +242,6 @@ namespace QuateVia.adaptation.dimension
             return System.Math.Max(0, LevelTrialCount - trialsStarted);
         }
 
-        public override bool IsTrialDifficultySupported()
-        {
-            return true;
-        }
-
         private int CountKnown(ContentType type)
         {
             return contents.FindAll(c => c.type == type && c.index < position).Count;
