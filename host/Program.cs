@@ -78,12 +78,20 @@ namespace QuateVia.Host
             SceneManager.sceneBuilder = BuildScene;
         }
 
-        /// <summary>Fills a loaded scene: one object holding EkapeliInitializer and the scene's class.</summary>
+        /// <summary>The folder of the scenes' parts: "&lt;scene&gt;.scene.txt" says what a scene holds beside its class (SceneWiring's description lines).</summary>
+        public static readonly string SceneFolder = Path.Combine(AppContext.BaseDirectory, "Scenes");
+
+        /// <summary>
+        /// Fills a loaded scene: one object holding EkapeliInitializer and the scene's class, with
+        /// what the scene's part file describes under it.
+        /// </summary>
         public static void BuildScene(string sceneName)
         {
             string module;
-            if (Scenes.TryGetValue(sceneName, out module))
-                SceneWiring.CreateSceneObject(sceneName, "QuateVia.EkapeliInitializer", module);
+            if (!Scenes.TryGetValue(sceneName, out module)) return;
+            SceneWiring.CreateSceneObject(sceneName, new[] { "QuateVia.EkapeliInitializer", module }, Path.Combine(SceneFolder, sceneName + ".scene.txt"));
+            // The UI's event system, which each scene holds.
+            SceneWiring.CreateSceneObject("EventSystem", "UnityEngine.EventSystems.EventSystem");
         }
     }
 
@@ -93,7 +101,8 @@ namespace QuateVia.Host
     /// a loopback port and points the game's servers at it (QUATEVIA_SERVER_URL); --debug-build
     /// runs it as Unity's development build (the debug console's robot and scene commands). The keyboard is
     /// the standard input: each line is typed and then submitted (Enter); a line "[LeftControl+F6]"
-    /// presses those keys (KeyCode names) together for a frame.
+    /// presses those keys (KeyCode names) together for a frame; "[screen]" prints what the screen
+    /// shows and "[click PATH]" clicks an object there (HostScreen).
     /// </summary>
     public static class Program
     {
@@ -115,7 +124,9 @@ namespace QuateVia.Host
             }
             string line;
             if (!s_Lines.TryDequeue(out line)) return;
-            if (line.StartsWith("[") && line.EndsWith("]"))
+            if (line == "[screen]") HostScreen.Print();
+            else if (line.StartsWith("[click ") && line.EndsWith("]")) HostScreen.Click(line.Substring(7, line.Length - 8).Trim());
+            else if (line.StartsWith("[") && line.EndsWith("]"))
             {
                 foreach (var name in line.Trim('[', ']').Split('+'))
                 {

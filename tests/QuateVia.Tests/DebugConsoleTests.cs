@@ -83,12 +83,14 @@ namespace QuateVia.Tests
         [Fact]
         public void TypedCommandsChangeThePlayerAndUnknownOnesAreAnswered()
         {
+            GameStart.Prepare(dataPath);
+            Debug.isDebugBuild = true;
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilScene(SceneName.PlayerSelector);
             Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
             player.playerName = "Aino";
             PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
             PlayerHandler.CurrentPlayer = player;
-            new GameObject("Debug").AddComponent<DebugCommands>();
-            EngineLoop.RunFrames(1);
             DebugConsole console = OpenConsole();
 
             Assert.Contains("Player coint count: 25", Type(console, "addCoins 25"));

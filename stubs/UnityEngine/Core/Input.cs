@@ -60,6 +60,20 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) { return s_Axes.TryGetValue(axisName, out float v) ? v : 0f; }
 
+        /// <summary>The text after this frame's typing: backspace removes the last character, line ends are left out.</summary>
+        internal static string Typed(string text)
+        {
+            foreach (char c in s_InputString)
+            {
+                if (c == '\b') text = text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
+                else if (c != '\n' && c != '\r') text += c;
+            }
+            return text;
+        }
+
+        /// <summary>Enter (the Return key or the Submit button) pressed in this frame: a focused text field ends its edit.</summary>
+        internal static bool EnterPressed { get { return GetKeyDown(KeyCode.Return) || GetButtonDown("Submit"); } }
+
         /// <summary>Releases every key and button and zeroes the axes.</summary>
         public static void ResetInputAxes()
         {

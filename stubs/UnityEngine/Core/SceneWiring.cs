@@ -38,10 +38,23 @@
 //    transform.Find of a missing child and GetChild past the last child add blank children.
 //    Objects that the game makes itself, and the stand-in's own lookups, never get this.
 //
-// Prefab description file "<resource path>.prefab.txt": one entry per line, '#' starts a comment.
-//   ClassName           a component on the current object (full or short class name)
-//   - ChildName         a child object; the lines indented deeper below it describe it
-// The root is the prefab itself. A class not in the build is logged and left out.
+// Description file of a prefab ("<resource path>.prefab.txt") or of a scene's part (the host's
+// "<scene>.scene.txt"): one entry per line, '#' starts a comment. The root is the prefab itself,
+// or the scene's object; the current object is the one whose lines are indented under it.
+//   ClassName                  a component on the current object (full or short class name); a
+//                              class that the object already holds is that component
+//   - ChildName                a child object; the lines indented deeper below it describe it
+//   + Name                     (scenes) another root object of the scene
+//   member = value             a field or property of the last component named on the object (of
+//                              the object itself before one: tag, layer, active): a literal, or
+//                              for references a path of child names from the root ("." is the
+//                              root; a path may start with another root's name) giving the object,
+//                              its transform or its component of the member's type; lists and
+//                              arrays take paths or literals separated by commas
+//   event -> PATH Class.Method [argument]
+//                              the editor's call on an event (onClick, onEndEdit, ...) of that
+//                              component: Method of the component Class at PATH
+// A class not in the build is logged and left out.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,6 +83,12 @@ namespace UnityEngine
         /// </summary>
         public static GameObject CreateSceneObject(string name, params string[] classNames)
         {
+            return CreateSceneObject(name, classNames, null);
+        }
+
+        /// <summary>As above, then builds what the description file (when there is one) says under it, before the references are filled.</summary>
+        public static GameObject CreateSceneObject(string name, string[] classNames, string descriptionFile)
+        {
             var go = new GameObject(name, SceneManager.SceneForNewObjects);
             go.m_ActiveSelf = false;
             go.m_Placeholder = true;
@@ -78,6 +97,7 @@ namespace UnityEngine
                 var c = AddNamed(go, className, name);
                 if (c != null) go.m_WireContext = c.GetType();
             }
+            if (descriptionFile != null && File.Exists(descriptionFile)) Describe(go, descriptionFile, "Scene " + name);
             WireTree(go.m_Transform);
             go.SetActive(true);
             return go;
@@ -155,7 +175,23 @@ namespace UnityEngine
         internal static GameObject LoadPrefabFile(string file, string assetName)
         {
             var root = NewAsset(assetName, null);
+            Describe(root, file, "Prefab " + assetName);
+            WireTree(root.m_Transform);
+            return root;
+        }
+
+        /// <summary>
+        /// Builds what a description file says under the root (see the file's head for the lines):
+        /// children, components, values, references and the editor's event calls. References and
+        /// calls are set once the whole file is read, so a line may name an object described below it.
+        /// </summary>
+        static void Describe(GameObject root, string file, string where)
+        {
+            var roots = new List<GameObject> { root };
             var stack = new List<(int indent, GameObject go)> { (-1, root) };
+            var lastComponent = new Dictionary<GameObject, object>();
+            var later = new List<Action>();
+            var inactive = new HashSet<GameObject>();
             foreach (var raw in File.ReadAllLines(file))
             {
                 int hash = raw.IndexOf('#');
@@ -165,19 +201,149 @@ namespace UnityEngine
                 int indent = line.Length - line.TrimStart().Length;
                 while (stack.Count > 1 && stack[stack.Count - 1].indent >= indent) stack.RemoveAt(stack.Count - 1);
                 var owner = stack[stack.Count - 1].go;
-                if (entry.StartsWith("-"))
+                lastComponent.TryGetValue(owner, out var target);
+                int arrow = entry.IndexOf(" -> ", StringComparison.Ordinal), equals = entry.IndexOf(" = ", StringComparison.Ordinal);
+                if (entry.StartsWith("+"))
+                {
+                    var other = new GameObject(entry.Substring(1).Trim(), root.m_Scene, root.m_Transform is RectTransform);
+                    other.m_ActiveSelf = false;
+                    other.m_Placeholder = true;
+                    other.m_WireDepth = 0;
+                    other.m_WireContext = root.m_WireContext;
+                    roots.Add(other);
+                    stack.Add((indent, other));
+                }
+                else if (entry.StartsWith("-"))
                 {
                     var child = NewChild(owner, entry.Substring(1).Trim());
                     child.m_WireDepth = 0;
                     stack.Add((indent, child));
                 }
+                else if (arrow > 0)
+                {
+                    // event -> PATH Class.Method [argument]
+                    string eventName = entry.Substring(0, arrow).Trim();
+                    string[] call = entry.Substring(arrow + 4).Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+                    int dot = call.Length > 1 ? call[1].LastIndexOf('.') : -1;
+                    var events = target ?? owner;
+                    later.Add(() =>
+                    {
+                        var unityEvent = Member(events, eventName)?.Get(events) as Events.UnityEventBase;
+                        var go = Find(roots, call[0]);
+                        var callee = go != null && dot > 0 ? go.Existing(FindType(call[1].Substring(0, dot)) ?? typeof(void)) : null;
+                        if (unityEvent == null || callee == null) Debug.LogWarning(where + ": no event " + eventName + " or target " + string.Join(" ", call));
+                        else unityEvent.persistentCalls.Add(new Events.PersistentCall { target = callee, methodName = call[1].Substring(dot + 1), argument = call.Length > 2 ? call[2] : null });
+                    });
+                }
+                else if (equals > 0)
+                {
+                    // member = value: on the object's last component line (on the object itself before one)
+                    string name = entry.Substring(0, equals).Trim(), value = entry.Substring(equals + 3).Trim();
+                    var holder = target ?? owner;
+                    var member = Member(holder, name);
+                    if (name == "active" && target == null)
+                    {
+                        owner.m_ActiveSelf = value == "true";
+                        if (owner.m_ActiveSelf) inactive.Remove(owner);
+                        else inactive.Add(owner);
+                    }
+                    else if (member == null) Debug.LogWarning(where + ": no member " + name + " on " + holder.GetType().Name);
+                    else if (typeof(Object).IsAssignableFrom(member.Type) || member.Type.IsArray || member.Type.IsGenericType && member.Type.GetGenericTypeDefinition() == typeof(List<>))
+                        later.Add(() => member.Set(holder, Reference(roots, member.Type, value, where)));
+                    else member.Set(holder, Parse(member.Type, value));
+                }
                 else
                 {
-                    AddNamed(owner, entry, "Prefab " + assetName);
+                    Type t = FindType(entry);
+                    var existing = t != null && typeof(Component).IsAssignableFrom(t) ? owner.Existing(t) : null;
+                    var added = existing ?? AddNamed(owner, entry, where);
+                    if (added != null) lastComponent[owner] = added;
                 }
             }
-            WireTree(root.m_Transform);
-            return root;
+            foreach (var set in later) set();
+            foreach (var other in roots)
+            {
+                if (other == root) continue;
+                WireTree(other.m_Transform);
+                other.SetActive(!inactive.Contains(other));
+            }
+        }
+
+        /// <summary>The object at a path of child names ("Panel/Button") from the root, or from another root named first; "." is the root.</summary>
+        static GameObject Find(List<GameObject> roots, string path)
+        {
+            if (path == ".") return roots[0];
+            string[] names = path.Split('/');
+            foreach (var start in roots)
+            {
+                var t = start.m_Transform;
+                int i = 0;
+                if (start != roots[0])
+                {
+                    if (start.name != names[0]) continue;
+                    i = 1;
+                }
+                for (; t != null && i < names.Length; i++) t = t.m_Children.Find(c => c.name == names[i]);
+                if (t != null) return t.m_GameObject;
+            }
+            return null;
+        }
+
+        /// <summary>What a reference line names: the object, its transform or its component of the type; for arrays and lists, each of a comma-separated list.</summary>
+        static object Reference(List<GameObject> roots, Type type, string value, string where)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            if (element != null)
+            {
+                var items = new List<object>();
+                foreach (var path in value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    items.Add(typeof(Object).IsAssignableFrom(element) ? Reference(roots, element, path.Trim(), where) : Parse(element, path.Trim()));
+                }
+                var list = type.IsArray ? (IList)Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (type.IsArray) list[i] = items[i];
+                    else list.Add(items[i]);
+                }
+                return list;
+            }
+            var go = Find(roots, value);
+            object found = go == null ? null : type == typeof(GameObject) || type == typeof(Object) ? go : typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : (object)go.Existing(type);
+            if (found == null) Debug.LogWarning(where + ": no " + type.Name + " at " + value);
+            return found;
+        }
+
+        /// <summary>A literal of the type: an enum member, a number, true/false, a colour "r,g,b,a" or a string.</summary>
+        internal static object Parse(Type type, string value)
+        {
+            if (type.IsEnum) return Enum.Parse(type, value, true);
+            if (type == typeof(Color))
+            {
+                var c = Array.ConvertAll(value.Split(','), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
+                return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1f);
+            }
+            return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A field or property of the object or its bases by name (public or not), or null.</summary>
+        static MemberAccess Member(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, Declared);
+                if (f != null) return new MemberAccess { Type = f.FieldType, Get = f.GetValue, Set = f.SetValue };
+                var p = t.GetProperty(name, Declared);
+                if (p != null && p.GetIndexParameters().Length == 0) return new MemberAccess { Type = p.PropertyType, Get = p.GetValue, Set = (o, v) => p.SetValue(o, v) };
+            }
+            return null;
+        }
+
+        class MemberAccess
+        {
+            public Type Type;
+            public Func<object, object> Get;
+            public Action<object, object> Set;
         }
 
         /// <summary>Fills the references of every game component that the hierarchy holds now.</summary>

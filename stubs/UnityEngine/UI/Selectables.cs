@@ -173,7 +173,8 @@ namespace UnityEngine.UI
     }
 
     /// <summary>Legacy text field: keeps its text (shown in textComponent), fires onValueChanged and onEndEdit.</summary>
-    public class InputField : Selectable
+    /// <summary>A text field: a click focuses it; while focused it takes the typed text and Enter ends the edit.</summary>
+    public class InputField : Selectable, IPointerClickHandler
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
@@ -216,6 +217,18 @@ namespace UnityEngine.UI
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); isFocused = IsInteractable(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
+        public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
+
+        protected virtual void Update()
+        {
+            if (!isFocused) return;
+            if (Input.inputString.Length > 0)
+            {
+                text = Input.Typed(m_Text);
+                MoveTextEnd(false);
+            }
+            if (Input.EnterPressed) DeactivateInputField();
+        }
     }
 
     /// <summary>Scroll view: the normalized positions move the content against the viewport.</summary>

@@ -10,7 +10,8 @@ using UnityEngine.UI;
 namespace TMPro
 {
     /// <summary>Text field: the text setter validates, limits and shows the text, then fires onValueChanged; focus fires onSelect/onDeselect/onEndEdit.</summary>
-    public class TMP_InputField : Selectable
+    /// <summary>A text field: a click focuses it; while focused it takes the typed text and Enter submits it.</summary>
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
@@ -102,6 +103,18 @@ namespace TMPro
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
+        public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
+
+        protected virtual void Update()
+        {
+            if (!isFocused || readOnly) return;
+            if (Input.inputString.Length > 0)
+            {
+                text = Input.Typed(m_Text);
+                caretPosition = m_Text.Length;
+            }
+            if (Input.EnterPressed) Submit();
+        }
     }
 
     /// <summary>Dropdown: options, the chosen value (clamped, firing onValueChanged) and the caption showing it.</summary>

@@ -1,0 +1,90 @@
+// The screen and the mouse of the host, written for this project: the stand-in draws nothing, so a
+// typed "[screen]" prints what the screen would show (the active objects that show text or take
+// clicks, by their path in the hierarchy), and "[click PATH]" clicks an object as a mouse does.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace QuateVia.Host
+{
+    /// <summary>What the screen shows, and the mouse's clicks on it.</summary>
+    public static class HostScreen
+    {
+        /// <summary>The active objects of the loaded and the kept scenes, roots first, each followed by its children.</summary>
+        static List<(string path, GameObject go)> Shown()
+        {
+            var shown = new List<(string, GameObject)>();
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                if (t.parent == null) Add(t, t.name, shown);
+            }
+            return shown;
+        }
+
+        static void Add(Transform t, string path, List<(string, GameObject)> shown)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            shown.Add((path, t.gameObject));
+            for (int i = 0; i < t.childCount; i++) Add(t.GetChild(i), path + "/" + t.GetChild(i).name, shown);
+        }
+
+        /// <summary>Prints a line for each shown object with text, a control or a click handler of the game.</summary>
+        public static void Print()
+        {
+            Console.WriteLine("screen: scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            foreach (var (path, go) in Shown())
+            {
+                var parts = new List<string>();
+                foreach (var c in go.GetComponents<Component>())
+                {
+                    var b = c as Behaviour;
+                    if (b != null && !b.enabled) continue;
+                    string part = Describe(c);
+                    if (part != null) parts.Add(part);
+                }
+                if (parts.Count > 0) Console.WriteLine("  " + path + ": " + string.Join("; ", parts));
+            }
+        }
+
+        static string Describe(Component c)
+        {
+            switch (c)
+            {
+                case Text text: return "text \"" + text.text + "\"";
+                case TMP_Text tmp: return "text \"" + tmp.text + "\"";
+                case Button button: return "button" + (button.interactable ? "" : " (not interactable)");
+                case Toggle toggle: return "toggle " + (toggle.isOn ? "on" : "off") + (toggle.interactable ? "" : " (not interactable)");
+                case InputField field: return "input \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "");
+                case TMP_InputField tmpField: return "input \"" + tmpField.text + "\"" + (tmpField.isFocused ? " (focused)" : "");
+                case TMP_Dropdown dropdown: return "dropdown [" + string.Join(", ", dropdown.options.Select(o => o.text)) + "] value " + dropdown.value;
+            }
+            if (c is IPointerClickHandler || c is IPointerDownHandler) return "clicks (" + c.GetType().Name + ")";
+            return null;
+        }
+
+        /// <summary>
+        /// Clicks the object named by its path (or by its name, where only one shown object has it):
+        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click.
+        /// </summary>
+        public static void Click(string path)
+        {
+            var shown = Shown();
+            var matches = shown.Where(s => s.path == path).ToList();
+            if (matches.Count == 0) matches = shown.Where(s => s.go.name == path).ToList();
+            if (matches.Count != 1)
+            {
+                Console.WriteLine("click: " + (matches.Count == 0 ? "nothing is shown at " : "more than one object is named ") + path);
+                return;
+            }
+            GameObject target = matches[0].go;
+            var pointer = new PointerEventData(EventSystem.current);
+            foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
+            foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+        }
+    }
+}
