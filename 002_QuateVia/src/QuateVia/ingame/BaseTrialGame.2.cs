@@ -70,6 +70,7 @@ namespace QuateVia.ingame
             trialStartTime = Time.time;
             trialSelectableTime = 0f;
             idleTime = 0f;
+            soundReplaysOnTrial = 0;
             lastAnswer = null;
             if (itemBehaviour != null)
             {
@@ -116,7 +117,7 @@ namespace QuateVia.ingame
                 logTrial.trialSelectableTime = trialSelectableTime;
                 miniLog.trials.Add(logTrial);
             }
-            if (trialBehaviour != null)
+            if (trialBehaviour != null && ScoreBarCountsTrial)
             {
                 scoreBar.EndTrial(trialResult, activeTrial != null && activeTrial.Items.Count > 1,
                     trialBehaviour.feedback.correctFeedback, trialBehaviour.feedback.wrongFeedback, trialCountBehaviour.GetTrialsLeft());
@@ -190,10 +191,13 @@ namespace QuateVia.ingame
             trialBehaviour.EndTrial();
         }
 
-        /// <summary>Plays the trial's instruction again (the replay button), unless sounds are queued.</summary>
+        /// <summary>
+        /// Plays the trial's instruction again (the replay button, the automatic replay), unless
+        /// sounds are queued or the level's allowed replays are used.
+        /// </summary>
         protected internal virtual void ReplayStimuli()
         {
-            if (activeTrial != null && trialSoundEngine != null && trialSoundEngine.IsQueueEmpty())
+            if (activeTrial != null && trialSoundEngine != null && trialSoundEngine.IsQueueEmpty() && TakeSoundReplay())
             {
                 PlayTrialInstruction(0f);
             }
@@ -228,11 +232,11 @@ namespace QuateVia.ingame
                 }
             }
             UpdateTrialResult(correct);
-            if (correct)
+            if (correct && ScoreBarCountsTrial)
             {
                 scoreBar.CorrectClick(trialResultBefore, trialResult);
             }
-            else
+            else if (!correct && ScoreBarCountsTrial)
             {
                 scoreBar.WrongClick(trialResultBefore, trialResult);
             }
@@ -313,14 +317,51 @@ namespace QuateVia.ingame
             {
                 return;
             }
-            QuateVia.game.Reward.RewardType rewardType = currentLevel.settings.rewardSettings.rewardType;
-            if (rewardType == QuateVia.game.Reward.RewardType.GameDefault && QuateVia.game.GameSettings.rewardSettings != null)
-            {
-                rewardType = QuateVia.game.GameSettings.rewardSettings.defaultReward;
-            }
-            if (rewardType == QuateVia.game.Reward.RewardType.Coins || rewardType == QuateVia.game.Reward.RewardType.CollectCoins)
+            coinAnswersInLevel++;
+            if (IsCoinsReward(currentLevel.settings.rewardSettings.rewardType))
             {
                 PlayerHandler.CurrentPlayer.progress.ChangeCoinCount(ConvertRewardCoins(1));
+            }
+        }
+
+        /// <summary>The reward type, GameDefault read as the game's default reward.</summary>
+        private static QuateVia.game.Reward.RewardType GameRewardType(QuateVia.game.Reward.RewardType rewardType)
+        {
+            return rewardType == QuateVia.game.Reward.RewardType.GameDefault && QuateVia.game.GameSettings.rewardSettings != null
+                ? QuateVia.game.GameSettings.rewardSettings.defaultReward : rewardType;
+        }
+
+        /// <summary>Whether the reward pays a coin for each right answer (Coins or CollectCoins).</summary>
+        private static bool IsCoinsReward(QuateVia.game.Reward.RewardType rewardType)
+        {
+            rewardType = GameRewardType(rewardType);
+            return rewardType == QuateVia.game.Reward.RewardType.Coins || rewardType == QuateVia.game.Reward.RewardType.CollectCoins;
+        }
+
+        /// <summary>
+        /// The reward of the level's end, by the level's reward settings (the failed ones for a
+        /// failed level): ConstantCoins pays its parameter (the game's constantCoinsRewardAmount
+        /// without one); a failed level's Coins pays the coins of its right answers, unless the
+        /// level's reward paid them at once.
+        /// </summary>
+        private void GiveLevelEndReward(Player player, bool passed)
+        {
+            LevelRewardSettings reward = currentLevel.settings.rewardSettings;
+            QuateVia.game.Reward.RewardType rewardType = GameRewardType(passed ? reward.rewardType : reward.failedRewardType);
+            string parameter = passed ? reward.rewardParameter : reward.failedRewardParameter;
+            int coins = 0;
+            if (rewardType == QuateVia.game.Reward.RewardType.ConstantCoins)
+            {
+                coins = string.IsNullOrEmpty(parameter) ? QuateVia.game.GameSettings.rewardSettings.constantCoinsRewardAmount
+                    : int.Parse(parameter, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else if (IsCoinsReward(rewardType) && !IsCoinsReward(reward.rewardType))
+            {
+                coins = coinAnswersInLevel;
+            }
+            if (coins > 0)
+            {
+                player.progress.ChangeCoinCount(ConvertRewardCoins(coins));
             }
         }
 
@@ -694,6 +735,7 @@ namespace QuateVia.ingame
             }
             bool passed = result == LevelResult.Passed || result == LevelResult.Cheated;
             player.progress.playedLevels.AddTimes(currentLevel.FullName, 1, passed ? 1 : 0);
+            GiveLevelEndReward(player, passed);
             if (QuateVia.game.GameSettings.PlayerDataProcessor != null)
             {
                 try

@@ -97,6 +97,9 @@ namespace QuateVia.ingame
         private bool levelStartRequested;
         private int trialsPlayed;
         private string lastAnswer;
+        private int soundReplaysOnTrial;
+        /// <summary>Right answers of the level that a coins reward pays a coin for (practice trials left out).</summary>
+        private int coinAnswersInLevel;
 
         /// <summary>The settings of the level being played.</summary>
         public LevelSettings levelSettings
@@ -332,6 +335,27 @@ namespace QuateVia.ingame
             return !Game.Paused && !levelEnding && activeTrial != null
                    && trialBehaviour != null && trialBehaviour.trialState == BaseTrialBehaviour.TrialState.Active
                    && !trialBehaviour.trialAnimPlaying && !levelAnimPlaying && !playingLevelInstructions;
+        }
+
+        /// <summary>
+        /// Counts a replay of the trial's stimulus, or returns false when the trial has used the
+        /// replays that the level's allowedSoundReplays gives (0: none, manual or automatic).
+        /// </summary>
+        protected bool TakeSoundReplay()
+        {
+            int allowed = currentLevel != null ? currentLevel.settings.trialSettings.allowedSoundReplays : -1;
+            if (allowed >= 0 && soundReplaysOnTrial >= allowed)
+            {
+                return false;
+            }
+            soundReplaysOnTrial++;
+            return true;
+        }
+
+        /// <summary>False for a practice trial of a level whose score bar ignores practice trials.</summary>
+        private bool ScoreBarCountsTrial
+        {
+            get { return activeTrial == null || !activeTrial.practiceTrial || !GetModuleParam(BaseModuleParams.ScoreBarIgnoresPracticeTrials, false); }
         }
 
         /// <summary>A module parameter of the level, or the default when the level does not set it.</summary>
