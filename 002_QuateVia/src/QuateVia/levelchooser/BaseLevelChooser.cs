@@ -30,6 +30,10 @@ namespace QuateVia.levelchooser
             keepSnapshot = true;
             try
             {
+                if (CanSkipLevelsAfterTries())
+                {
+                    SkipLevelsAfterTries();
+                }
                 chosen = ChooseLevels(System.Math.Max(1, preferredCount)) ?? new List<GameLevel>();
             }
             finally
@@ -129,6 +133,22 @@ namespace QuateVia.levelchooser
         protected static bool IsPassed(GameLevel level)
         {
             return TimesPassed(level) > 0;
+        }
+
+        /// <summary>
+        /// Marks as skipped each level that the player has tried its skipLevelAfterTries times
+        /// without passing it, so the choosers move past it.
+        /// </summary>
+        private static void SkipLevelsAfterTries()
+        {
+            foreach (GameLevel level in GameLevels.Instance.AllLevels)
+            {
+                int tries = level.settings.passSettings.skipLevelAfterTries;
+                if (tries > 0 && !IsPassed(level) && TimesTried(level) >= tries)
+                {
+                    Progress.playedLevels.AddTimes(level.FullName, 0, 1);
+                }
+            }
         }
 
         /// <summary>Levels passed by the player in all, the sum over levels.</summary>
