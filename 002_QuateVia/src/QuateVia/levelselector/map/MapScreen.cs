@@ -92,6 +92,20 @@ namespace QuateVia.levelselector.map
 			pawn.Activate();
 		}
 
+		/// <summary>
+		/// Replaces the batch that the player has not played yet with the levels that the chooser
+		/// gives now (a change of the player's settings).
+		/// </summary>
+		internal override void RecreateNextPlayLevels(bool forceRecreate = false)
+		{
+			MapLevelBatch last = levelCreator != null ? levelCreator.LastLevel : null;
+			if (last == null || last.IsFinished) { return; }
+			levelCreator.levelBatches.Remove(last);
+			Destroy(last.gameObject);
+			levelCreator.AddNewLevel(FindNextPlayLevels(3));
+			Save();
+		}
+
 		public override bool ExitModule()
 		{
 			if (levelCreator != null) { Save(); }
