@@ -196,8 +196,8 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens the feedback screen, telling the listeners of OnTakeFeedbackScreenshot around the
-    /// frame the screenshot is taken in.
+    /// Opens the feedback screen after taking the screenshot (ScreenShotTaker's file), telling the
+    /// listeners of OnTakeFeedbackScreenshot around the frame it is taken in.
     /// </summary>
     public void ShowFeedbackScreen()
     {
@@ -211,6 +211,7 @@ public class MenuManager : MonoBehaviour
             OnTakeFeedbackScreenshot(true);
         }
         yield return new WaitForEndOfFrame();
+        ScreenCapture.CaptureScreenshot(QuateVia.camera.ScreenShotTaker.ScreenshotPath);
         if (OnTakeFeedbackScreenshot != null)
         {
             OnTakeFeedbackScreenshot(false);
