@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using QuateVia.adaptation;
+using QuateVia.camera;
+using QuateVia.game.Reward;
+using QuateVia.Host;
+using QuateVia.ingame;
+using QuateVia.levelchooser;
+using QuateVia.levels;
+using QuateVia.player;
+using QuateVia.user;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace QuateVia.Tests
+{
+    /// <summary>
+    /// The level settings where the game plays the level: a level of the levels file, changed in
+    /// its settings, is started as the level selector starts one (GameHandler.StartLevel, its
+    /// scene loaded as the host loads it), and the choosers pick the next level from the player's
+    /// tries.
+    /// </summary>
+    public class MiniGameSettingsTests : IDisposable
+    {
+        private const string LEVEL = "Testing:LetterSoundTest";
+
+        private readonly string dataPath = Path.Combine(Path.GetTempPath(), "QuateViaMiniGameSettingsTests_" + Guid.NewGuid().ToString("N"));
+        private readonly Player player;
+
+        public MiniGameSettingsTests()
+        {
+            EngineLoop.Reset();
+            GameStart.Prepare(dataPath);
+            UserHandler.Reload();
+            PlayerHandler.ClearLoadedPlayerCache();
+            EkapeliInitializer.Initialize();
+            player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
+            PlayerHandler.CurrentPlayer = player;
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneBuilder = null;
+            SceneManager.buildScenes.Clear();
+            PlayerHandler.ExitPlayer();
+            PlayerDataSaver.Instance.SaveToDisk();
+            EngineLoop.Reset();
+            PlayerHandler.ClearLoadedPlayerCache();
+            UserHandler.Reload();
+            Application.persistentDataPath = null;
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+
+        /// <summary>Starts the level with its settings changed, and waits until its first trial can be answered.</summary>
+        private static LetterSoundTest StartLevel(Action<LevelSettings> adjust)
+        {
+            GameLevel level = GameLevels.Instance.GetLevel(LEVEL).DeepCopy();
+            adjust(level.settings);
+            Assert.True(GameHandler.Instance.StartLevel(level));
+            LetterSoundTest game = null;
+            RunUntil(() => (game = GameModule.FindModule<LetterSoundTest>()) != null && game.IsInteractable(), 600);
+            return game;
+        }
+
+        private static void RunUntil(Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++) EngineLoop.RunFrames(1);
+            Assert.True(condition());
+        }
+
+        /// <summary>Clicks the running trial's target, as the player's click does.</summary>
+        private static void ClickTarget(BaseTrialGame game)
+        {
+            BaseTrialObject item = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o != null && o.Item != null
+                && o.Item.isTarget && o.ItemState == BaseTrialObject.TrialItemState.ACTIVE);
+            if (item != null) item.GetComponent<EventDispatcher>().NotifyMouseClicked();
+        }
+
+        private static void Call(BaseTrialGame game, string method, params object[] args)
+        {
+            typeof(BaseTrialGame).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, args);
+        }
+
+        [Fact]
+        public void TheStimulusReplaysOnlyAsOftenAsTheLevelAllows()
+        {
+            LetterSoundTest game = StartLevel(s =>
+            {
+                s.trialSettings.allowedSoundReplays = 1;
+                s.trialSettings.automatedReplayStimuliTime = 0f;
+            });
+            game.trialSoundEngine.ClearQueue(false);
+            Call(game, "ReplayStimuli");
+            Assert.True(game.trialSoundEngine.HasQueuedSounds(), "the one allowed replay plays");
+            game.trialSoundEngine.ClearQueue(false);
+            Call(game, "ReplayStimuli");
+            Assert.False(game.trialSoundEngine.HasQueuedSounds(), "a second replay is not allowed");
+        }
+
+        [Fact]
+        public void AConstantCoinsLevelPaysItsParameterAtItsEnd()
+        {
+            LetterSoundTest game = StartLevel(s => { });
+            LevelRewardSettings reward = game.levelSettings.rewardSettings;
+            Assert.Equal(RewardType.ConstantCoins, reward.rewardType);
+            ClickTarget(game);
+            Assert.Equal(0, player.progress.CoinCount);
+            RunUntil(() =>
+            {
+                if (game != null && game.IsInteractable()) ClickTarget(game);
+                return game == null;
+            }, 3000);
+            Assert.Equal(1, player.playedLevels.GetTimesPassed());
+            Assert.Equal(BaseTrialGame.ConvertRewardCoins(int.Parse(reward.rewardParameter)), player.progress.CoinCount);
+        }
+
+        [Fact]
+        public void AFailedLevelGetsItsFailedReward()
+        {
+            LetterSoundTest game = StartLevel(s =>
+            {
+                s.passSettings.levelPassType = LevelPassType.NeverPass;
+                s.rewardSettings.rewardType = RewardType.ConstantCoins;
+                s.rewardSettings.rewardParameter = "20";
+                s.rewardSettings.failedRewardType = RewardType.Coins;
+            });
+            ClickTarget(game);
+            Call(game, "EndLevel", 0.5f);
+            RunUntil(() => game == null, 600);
+            Assert.Equal(0, player.playedLevels.GetTimesPassed());
+            Assert.Equal(BaseTrialGame.ConvertRewardCoins(1), player.progress.CoinCount);
+        }
+
+        [Fact]
+        public void TheScoreBarIgnoresPracticeTrialsWhenTheLevelSaysSo()
+        {
+            LetterSoundTest game = StartLevel(s => s.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.ScoreBarIgnoresPracticeTrials, true));
+            game.activeTrial.practiceTrial = true;
+            ClickTarget(game);
+            Assert.Equal(0, game.scoreBar.CorrectClicks);
+        }
+
+        [Fact]
+        public void AChooserThatCanSkipLevelsMovesPastALevelTriedItsSkipTries()
+        {
+            List<GameLevel> practice = GameLevels.Instance.GetStream("Practice").streamLevels;
+            practice[0].settings.passSettings.skipLevelAfterTries = 2;
+            player.playedLevels.AddTimes(practice[0].FullName, 2, 0);
+
+            LevelChooser keeping = new DefaultLevelChooser();
+            Assert.False(keeping.CanSkipLevelsAfterTries());
+            Assert.Equal(practice[0].FullName, keeping.FindNextPlayLevels(1, null)[0].FullName);
+
+            LevelChooser skipping = new EkapeliAlkuLevelChooser("Practice", "Words", "Fluency", "DurationPractice");
+            Assert.Equal(practice[1].FullName, skipping.FindNextPlayLevels(1, null)[0].FullName);
+            Assert.Equal(1, player.playedLevels.GetTimesPassed());
+        }
+
+        [Fact]
+        public void TheFeedbackScreenshotIsSavedWhereTheFeedbackScreenReadsIt()
+        {
+            MenuManager.Instance.ShowFeedbackScreen();
+            EngineLoop.RunFrames(2);
+            Assert.NotNull(ScreenShotTaker.LoadScreenshot());
+        }
+    }
+}
