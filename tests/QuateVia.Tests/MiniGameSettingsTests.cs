@@ -138,6 +138,22 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void TheGamesDefaultConstantCoinsPaysItsAmountAtTheLevelsEnd()
+        {
+            QuateVia.game.GameSettings.rewardSettings.defaultReward = RewardType.ConstantCoins;
+            LetterSoundTest game = StartLevel(s =>
+            {
+                s.passSettings.levelPassType = LevelPassType.Always;
+                s.rewardSettings.rewardType = RewardType.GameDefault;
+                s.rewardSettings.rewardParameter = null;
+            });
+            ClickTarget(game);
+            Call(game, "EndLevel", 0.5f);
+            RunUntil(() => game == null, 600);
+            Assert.Equal(BaseTrialGame.ConvertRewardCoins(QuateVia.game.GameSettings.rewardSettings.constantCoinsRewardAmount), player.progress.CoinCount);
+        }
+
+        [Fact]
         public void TheScoreBarIgnoresPracticeTrialsWhenTheLevelSaysSo()
         {
             LetterSoundTest game = StartLevel(s => s.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.ScoreBarIgnoresPracticeTrials, true));
