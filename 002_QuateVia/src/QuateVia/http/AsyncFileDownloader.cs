@@ -99,7 +99,7 @@ namespace QuateVia.http
                 error = "status " + request.response.status;
             else if (file.byteSize > 0 && request.response.bytes.Length != file.byteSize)
                 error = "size " + request.response.bytes.Length + " instead of " + file.byteSize;
-            else if (file.md5 != null && !string.Equals(file.md5, System.Convert.ToHexString(MD5.HashData(request.response.bytes)), System.StringComparison.OrdinalIgnoreCase))
+            else if (file.md5 != null && !string.Equals(file.md5, Md5Hex(request.response.bytes), System.StringComparison.OrdinalIgnoreCase))
                 error = "MD5 mismatch";
 
             if (error != null)
@@ -119,6 +119,15 @@ namespace QuateVia.http
                 if (errorType == ErrorType.LogFileName)
                     Debug.LogWarning("Could not write " + file.destinationFilePath + ": " + e.Message);
                 return false;
+            }
+        }
+
+        /// <summary>The MD5 of the bytes as hex digits.</summary>
+        private static string Md5Hex(byte[] bytes)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return System.BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", "");
             }
         }
     }

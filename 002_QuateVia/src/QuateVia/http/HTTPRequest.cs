@@ -102,7 +102,7 @@ namespace QuateVia.http
                     {
                         HTTPResponse r = new HTTPResponse();
                         r.status = (int)reply.StatusCode;
-                        r.bytes = reply.Content.ReadAsByteArrayAsync(cancel.Token).GetAwaiter().GetResult();
+                        r.bytes = reply.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
                         response = r;
                     }
                 }
