@@ -1,12 +1,13 @@
 using System.Collections;
 using QuateVia.ingame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// The test robot of the trial games (BaseTrialGame). Once enabled it keeps answering through
 /// TryToFindTargetAnswer: this base clicks a random TestRobotClickable, else, in a text clicking
-/// game, the place the game gives for a robot click; games with their own way of answering
-/// override it (TestRobotBaseWriting).
+/// game, the place the game gives for a robot click (a pointer click at that position); games
+/// with their own way of answering override it (TestRobotBaseWriting).
 /// </summary>
 public class TestRobot : Robot
 {
@@ -49,8 +50,9 @@ public class TestRobot : Robot
                 Vector3 clickPosition;
                 if (textModule != null && Random.value < performanceChance && textModule.GetRobotClickPosition(out clickable, out clickPosition))
                 {
-                    Input.mousePosition = clickPosition;
-                    Click(clickable);
+                    PointerEventData pointer = new PointerEventData(EventSystem.current);
+                    pointer.position = clickPosition;
+                    ExecuteEvents.Execute(clickable, pointer, ExecuteEvents.pointerClickHandler);
                 }
             }
             yield return new WaitForSeconds(Random.Range(0.2f, 1f));

@@ -1,22 +1,43 @@
 using System;
-using System.Text.Json;
 using UnityEngine;
 
 namespace QuateVia
 {
     /// <summary>
     /// The launch settings of one edition (game ID): its name, language, info URL and servers.
-    /// They are read from the LaunchConfig resource (LaunchConfig.json shipped with the game): its
-    /// "default" entry, overridden field by field by the edition's entry under "games". An empty
-    /// server URL means no such server, so the game runs locally. The environment variable
-    /// QUATEVIA_SERVER_URL, when set, points every server at that URL.
+    /// They are read with JsonUtility from the LaunchConfig resource (LaunchConfig.json shipped
+    /// with the game): its "default" entry, overridden field by field by the edition's entry in
+    /// "games" (the one naming its gameID); a field that an entry leaves out keeps the value
+    /// before it. An empty server URL means no such server, so the game runs locally. The
+    /// environment variable QUATEVIA_SERVER_URL, when set, points every server at that URL.
     /// </summary>
     public class LaunchConfig
     {
         public const string RESOURCE_NAME = "LaunchConfig";
         public const string SERVER_URL_VARIABLE = "QUATEVIA_SERVER_URL";
 
-        private static JsonDocument configDocument;
+        /// <summary>The LaunchConfig resource as JsonUtility reads it.</summary>
+        [Serializable]
+        private class ConfigFile
+        {
+            public Entry @default;
+            public Entry[] games;
+        }
+
+        /// <summary>One entry of the resource; a field that it leaves out is null.</summary>
+        [Serializable]
+        private class Entry
+        {
+            public string gameID;
+            public string GameName;
+            public string Locale;
+            public string infoURL;
+            public string AuthServer;
+            public string GameServer;
+            public string LogServer;
+        }
+
+        private static ConfigFile configFile;
 
         /// <summary>
         /// The configuration of the edition being played (GameSettings.LoadSettings sets it).
@@ -39,20 +60,17 @@ namespace QuateVia
             GameName = gameID.ToString();
             Locale = LanguageCode.fi;
 
-            JsonElement root = ReadConfig();
+            ConfigFile file = ReadConfig();
             string authURL = null, gameURL = null, logURL = null;
-            if (root.ValueKind == JsonValueKind.Object)
+            if (file != null)
             {
-                JsonElement entry;
-                if (root.TryGetProperty("default", out entry))
+                Apply(file.@default, ref authURL, ref gameURL, ref logURL);
+                for (int i = 0; file.games != null && i < file.games.Length; i++)
                 {
-                    Apply(entry, ref authURL, ref gameURL, ref logURL);
-                }
-                JsonElement games;
-                if (root.TryGetProperty("games", out games) && games.ValueKind == JsonValueKind.Object
-                    && games.TryGetProperty(gameID.ToString(), out entry))
-                {
-                    Apply(entry, ref authURL, ref gameURL, ref logURL);
+                    if (file.games[i] != null && file.games[i].gameID == gameID.ToString())
+                    {
+                        Apply(file.games[i], ref authURL, ref gameURL, ref logURL);
+                    }
                 }
             }
 
@@ -66,42 +84,40 @@ namespace QuateVia
             LogServerSettings = MakeServer("Log", logURL);
         }
 
-        private void Apply(JsonElement entry, ref string authURL, ref string gameURL, ref string logURL)
+        private void Apply(Entry entry, ref string authURL, ref string gameURL, ref string logURL)
         {
-            if (entry.ValueKind != JsonValueKind.Object)
+            if (entry == null)
             {
                 return;
             }
-            GameName = ReadString(entry, "GameName", GameName);
-            infoURL = ReadString(entry, "infoURL", infoURL);
-            authURL = ReadString(entry, "AuthServer", authURL);
-            gameURL = ReadString(entry, "GameServer", gameURL);
-            logURL = ReadString(entry, "LogServer", logURL);
+            GameName = ReadString(entry.GameName, GameName);
+            infoURL = ReadString(entry.infoURL, infoURL);
+            authURL = ReadString(entry.AuthServer, authURL);
+            gameURL = ReadString(entry.GameServer, gameURL);
+            logURL = ReadString(entry.LogServer, logURL);
 
-            string locale = ReadString(entry, "Locale", null);
             LanguageCode code;
-            if (locale != null)
+            if (!string.IsNullOrEmpty(entry.Locale))
             {
-                if (Enum.TryParse(locale, true, out code))
+                if (Enum.TryParse(entry.Locale, true, out code))
                 {
                     Locale = code;
                 }
                 else
                 {
-                    Debug.LogWarning("Unknown locale '" + locale + "' in launch config of " + gameID);
+                    Debug.LogWarning("Unknown locale '" + entry.Locale + "' in launch config of " + gameID);
                 }
             }
         }
 
-        private static string ReadString(JsonElement entry, string name, string current)
+        /// <summary>The current value when the entry leaves the field out, else its text (null when empty).</summary>
+        private static string ReadString(string value, string current)
         {
-            JsonElement value;
-            if (!entry.TryGetProperty(name, out value))
+            if (value == null)
             {
                 return current;
             }
-            string text = value.ValueKind == JsonValueKind.String ? value.GetString() : null;
-            return string.IsNullOrEmpty(text) ? null : text;
+            return value.Length == 0 ? null : value;
         }
 
         private static ServerSettings MakeServer(string name, string url)
@@ -109,27 +125,27 @@ namespace QuateVia
             return string.IsNullOrEmpty(url) ? null : new ServerSettings(name + " server", url);
         }
 
-        private static JsonElement ReadConfig()
+        private static ConfigFile ReadConfig()
         {
-            if (configDocument == null)
+            if (configFile == null)
             {
                 TextAsset asset = Resources.Load<TextAsset>(RESOURCE_NAME);
                 if (asset == null || string.IsNullOrEmpty(asset.text))
                 {
                     Debug.LogError("Launch config resource '" + RESOURCE_NAME + "' not found; using defaults");
-                    return default(JsonElement);
+                    return null;
                 }
                 try
                 {
-                    configDocument = JsonDocument.Parse(asset.text, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+                    configFile = JsonUtility.FromJson<ConfigFile>(asset.text);
                 }
-                catch (JsonException e)
+                catch (ArgumentException e)
                 {
                     Debug.LogError("Launch config resource is not valid JSON: " + e.Message);
-                    return default(JsonElement);
+                    return null;
                 }
             }
-            return configDocument.RootElement;
+            return configFile;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input, written for this project: no device is read; a test or robot sets
-// the keys, mouse buttons, pointer, axes and typed text through the public setters below, and the
+// the keys, mouse buttons, axes and typed text through the public setters below, and the
 // "down"/"up" states last for the next frame that EngineLoop runs.
 using System.Collections.Generic;
 
@@ -36,8 +36,8 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static string s_InputString = "", s_NextInputString = "";
 
-        /// <summary>The pointer position in pixels (settable by tests and robots).</summary>
-        public static Vector3 mousePosition { get; set; }
+        /// <summary>The pointer position in pixels (no pointer moves here: the origin).</summary>
+        public static Vector3 mousePosition { get; }
 
         public static bool mousePresent { get; set; } = true;
         public static bool multiTouchEnabled { get; set; } = true;

@@ -104,21 +104,28 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    /// <summary>A mixer: exposed parameters kept by name.</summary>
+    /// <summary>A mixer: exposed parameters kept by name, and its one group, "Master".</summary>
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> _values = new Dictionary<string, float>();
+        AudioMixerGroup _master;
 
         public bool SetFloat(string name, float value) { _values[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
+
+        /// <summary>The groups whose path starts with subPath: the master group or none.</summary>
+        public AudioMixerGroup[] FindMatchingGroups(string subPath)
+        {
+            if (!"Master".StartsWith(subPath ?? "", StringComparison.Ordinal)) return new AudioMixerGroup[0];
+            return new[] { _master ?? (_master = new AudioMixerGroup(this) { name = "Master" }) };
+        }
     }
 
     /// <summary>An output group of a mixer.</summary>
     public class AudioMixerGroup : Object
     {
-        AudioMixer _mixer;
+        internal AudioMixerGroup(AudioMixer mixer) { audioMixer = mixer; }
 
-        /// <summary>The group's mixer (one is made for a group that has none).</summary>
-        public AudioMixer audioMixer { get { return _mixer ?? (_mixer = new AudioMixer()); } set { _mixer = value; } }
+        public AudioMixer audioMixer { get; }
     }
 }

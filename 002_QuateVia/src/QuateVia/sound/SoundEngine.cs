@@ -18,6 +18,9 @@ namespace QuateVia.sound
 
 		private static SoundEngine instance;
 
+		/// <summary>The game's mixer asset (a resource), whose master group the game's engine plays through.</summary>
+		private const string MixerPath = "sound/MasterMixer";
+
 		/// <summary>Output of the sounds; its mixer's "masterPitch" (set by the test robot) speeds them up.</summary>
 		public AudioMixerGroup defaultAudioMixerGroup;
 
@@ -48,7 +51,8 @@ namespace QuateVia.sound
 			if (defaultAudioMixerGroup == null)
 			{
 				// Engines of the mini-games share the game engine's output, so its pitch applies to them.
-				defaultAudioMixerGroup = instance != null ? instance.defaultAudioMixerGroup : new AudioMixerGroup();
+				defaultAudioMixerGroup = instance != null ? instance.defaultAudioMixerGroup
+					: Resources.Load<AudioMixer>(MixerPath).FindMatchingGroups("Master")[0];
 			}
 		}
 
