@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using QuateVia;
 using QuateVia.ui.menus;
@@ -193,29 +192,6 @@ public class MenuManager : MonoBehaviour
         dialog.resultListener = resultListener;
         Open(dialog, null);
         return dialog;
-    }
-
-    /// <summary>
-    /// Opens the feedback screen, telling the listeners of OnTakeFeedbackScreenshot around the
-    /// frame the screenshot is taken in.
-    /// </summary>
-    public void ShowFeedbackScreen()
-    {
-        StartCoroutine(FeedbackScreenRoutine());
-    }
-
-    private IEnumerator FeedbackScreenRoutine()
-    {
-        if (OnTakeFeedbackScreenshot != null)
-        {
-            OnTakeFeedbackScreenshot(true);
-        }
-        yield return new WaitForEndOfFrame();
-        if (OnTakeFeedbackScreenshot != null)
-        {
-            OnTakeFeedbackScreenshot(false);
-        }
-        SwitchMenu("FeedbackScreen");
     }
 
     private void ShowMessage(string prefabName, string title, string message, DefaultDelegate closeEvent)

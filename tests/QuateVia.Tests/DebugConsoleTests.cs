@@ -12,7 +12,6 @@ using QuateVia.game;
 using QuateVia.player;
 using QuateVia.playercreation;
 using QuateVia.playerselector;
-using QuateVia.user;
 using Quatevia.debug;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -37,7 +36,6 @@ namespace QuateVia.Tests
             Game.IsDebugBuild = true;
             GameSettings.LoadSettings(GameID.Ekapeli);
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
-            UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
         }
 
@@ -53,7 +51,6 @@ namespace QuateVia.Tests
             Game.IsDebugBuild = Debug.isDebugBuild = debugBuildWas;
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }

@@ -58,7 +58,6 @@ namespace QuateVia.Tests
             PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
@@ -309,7 +308,7 @@ namespace QuateVia.Tests
             Assert.True(GameModule.FindModule<PlayerSelector>() != null, "player selection opens");
 
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
+            DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
             Player loaded = UserHandler.Instance.CurrentUser.GetPlayer(newPlayer.playerID);
             loaded.LoadLocalData();
             Assert.Equal("Eetu", loaded.playerName);

@@ -14,7 +14,6 @@ using QuateVia.ingame.hurdling;
 using QuateVia.ingame.segmentation;
 using QuateVia.levels;
 using QuateVia.player;
-using QuateVia.user;
 using QuateVia.ui;
 using TMPro;
 using UnityEngine;
@@ -85,7 +84,6 @@ namespace QuateVia.Tests
             PlayerDataSaver.Instance.SaveToDisk();
             PlayerHandler.ClearLoadedPlayerCache();
             EngineLoop.Reset();
-            UserHandler.Reload();
             EngineLoop.FrameTime = frameTime;
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);

@@ -27,7 +27,6 @@ namespace QuateVia.Tests
             EngineLoop.Reset();
             Application.persistentDataPath = dataPath;
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
-            UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
         }
 
@@ -36,7 +35,6 @@ namespace QuateVia.Tests
             PlayerHandler.ExitPlayer();
             PlayerDataSaver.Instance.SaveToDisk();
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
             Application.persistentDataPath = null;
             EngineLoop.Reset();
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
@@ -81,7 +79,7 @@ namespace QuateVia.Tests
             PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
 
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
+            DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
             Player loaded = UserHandler.Instance.CurrentUser.GetPlayer(player.playerID);
             Assert.NotNull(loaded);
             Assert.NotSame(player, loaded);
@@ -121,7 +119,7 @@ namespace QuateVia.Tests
             user.CurrentGroup = user.LoadPlayerGroup(102);
             UserHandler.Instance.SaveToFile();
 
-            UserHandler.Reload();
+            DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
             User loaded = UserHandler.Instance.FindUser("TEACHER@example.com");
             Assert.NotNull(loaded);
             Assert.NotSame(user, loaded);

@@ -53,7 +53,6 @@ namespace QuateVia.Tests
             Application.logMessageReceived += OnLog;
             Application.persistentDataPath = dataPath;
             DataStorage.CreateInstance(LaunchConfig.Instance);
-            UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
             // A player left selected by an earlier test is left as the game leaves one.
             PlayerHandler.ExitPlayer();
@@ -188,7 +187,7 @@ namespace QuateVia.Tests
             // The groups of the new player.
             new GameObject("AssignGroups").AddComponent<NewPlayerAssignGroupsButton>().ChooseNewPlayerGroups();
             PlayerGroupAssignDialog groups = UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>();
-            groups.SetGroupSelected(groupID, true);
+            Click(groups.groupsHolder.Find("Class 1A").GetComponent<Toggle>());
             Click(groups.applyButton);
             Assert.Equal(new List<long> { groupID }, BasePlayerCreationForm.SelectedGroupsForNewPlayer);
 
@@ -294,7 +293,7 @@ namespace QuateVia.Tests
             Click(Card(manager, "Ville").selectionToggle);
             manager.OpenPlayerGroupAssignmentDialog();
             PlayerGroupAssignDialog assign = UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>();
-            assign.SetGroupSelected(group.groupID, true);
+            Click(assign.groupsHolder.Find(group.groupName).GetComponent<Toggle>());
             Click(assign.applyButton);
             WaitFor(() => !MenuManager.Instance.InMenus());
             Assert.Equal(2, group.count);
@@ -623,7 +622,7 @@ namespace QuateVia.Tests
 
             // Feedback screen: submit only with text.
             FeedbackScreen feedback = BuildMenu<FeedbackScreen>("FeedbackScreen");
-            MenuManager.Instance.ShowFeedbackScreen();
+            MenuManager.Instance.SwitchMenu("FeedbackScreen");
             EngineLoop.RunFrames(2);
             Assert.True(feedback.isActiveAndEnabled);
             Assert.False(feedback.submitButton.interactable);

@@ -37,7 +37,6 @@ public class ServerFixture : IDisposable
         server.Stop();
         // The users logged in here and their players stay out of the next tests.
         PlayerHandler.ClearLoadedPlayerCache();
-        UserHandler.Reload();
     }
 }
 

@@ -8,7 +8,6 @@ using QuateVia.levelselector;
 using QuateVia.player;
 using QuateVia.playerselector;
 using QuateVia.ui.menus;
-using QuateVia.user;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -30,7 +29,6 @@ namespace QuateVia.Tests
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
             // A fresh start reads its users and players from the new data folder, not from memory.
-            UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
             Application.logMessageReceived += OnLog;
         }
@@ -52,7 +50,6 @@ namespace QuateVia.Tests
             PlayerDataSaver.Instance.SaveToDisk();
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }

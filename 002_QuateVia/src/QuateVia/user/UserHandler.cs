@@ -26,32 +26,25 @@ namespace QuateVia.user
 
         private readonly List<User> users = new List<User>();
         private User currentUser;
+        private DataStorage storage;
 
+        /// <summary>
+        /// The users of the data storage in use: read from its users file on first use, and again
+        /// once the game has made a new storage (GameSettings.LoadSettings, at the start).
+        /// </summary>
         public static UserHandler Instance
         {
             get
             {
                 lock (instanceLock)
                 {
-                    if (_instance == null)
+                    if (_instance == null || _instance.storage != DataStorage.Instance)
                     {
                         _instance = new UserHandler();
                         _instance.LoadFromFile();
                     }
                     return _instance;
                 }
-            }
-        }
-
-        /// <summary>
-        /// Reads the users again from the users file, forgetting those in memory (after the data
-        /// folder has changed, for example).
-        /// </summary>
-        public static void Reload()
-        {
-            lock (instanceLock)
-            {
-                _instance = null;
             }
         }
 
@@ -187,6 +180,7 @@ namespace QuateVia.user
 
         private void LoadFromFile()
         {
+            storage = DataStorage.Instance;
             FileInfo file = GetFile();
             try
             {

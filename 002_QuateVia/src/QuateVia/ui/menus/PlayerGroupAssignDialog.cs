@@ -165,20 +165,6 @@ namespace QuateVia.ui.menus
         }
 
         /// <summary>
-        /// Ticks or unticks the named group's toggle, as a click does.
-        /// </summary>
-        public void SetGroupSelected(long groupID, bool selected)
-        {
-            for (int i = 0; i < groups.Count; i++)
-            {
-                if (groups[i].groupID == groupID && toggles[i].interactable)
-                {
-                    toggles[i].isOn = selected;
-                }
-            }
-        }
-
-        /// <summary>
         /// Applies the ticked groups (see the class summary).
         /// </summary>
         public void Apply()
