@@ -9,9 +9,9 @@ namespace QuateVia.connection
     /// A request to a server: a command and its typed parameters in the order they are added.
     /// The auth token, when the command needs one, is always parameter 0 (Send replaces it with
     /// SetParameter after a token renewal). GetPacket writes it in the format of
-    /// GraphoPacketFormat; Read parses such bytes back, as the stand-in server does.
+    /// GraphoPacketFormat.
     /// </summary>
-    public class GraphoRequestPacket
+    public partial class GraphoRequestPacket
     {
         private readonly GraphoServerCommands command;
         private readonly List<GraphoPacketValue> parameters = new List<GraphoPacketValue>();
@@ -56,43 +56,6 @@ namespace QuateVia.connection
                 GraphoPacketFormat.WriteInt(s, (int)command);
                 GraphoPacketFormat.WriteValues(s, parameters);
                 return s.ToArray();
-            }
-        }
-
-        public int ParameterCount
-        {
-            get { return parameters.Count; }
-        }
-
-        /// <summary>
-        /// The parameter at the index as T (see GraphoPacketFormat.Convert).
-        /// </summary>
-        public T GetParameter<T>(int index)
-        {
-            return GraphoPacketFormat.Convert<T>(parameters[index]);
-        }
-
-        /// <summary>
-        /// True when the parameter at the index was written as a string; lets a reader tell the
-        /// packet shapes with and without an optional string apart.
-        /// </summary>
-        public bool IsStringParameter(int index)
-        {
-            return index < parameters.Count && parameters[index].tag == GraphoPacketFormat.TAG_STRING;
-        }
-
-        /// <summary>
-        /// Parses the bytes of GetPacket. Throws InvalidDataException on a malformed packet.
-        /// </summary>
-        public static GraphoRequestPacket Read(byte[] bytes)
-        {
-            using (MemoryStream s = new MemoryStream(bytes, false))
-            {
-                int version = GraphoPacketFormat.ReadHeader(s);
-                GraphoRequestPacket packet = new GraphoRequestPacket((GraphoServerCommands)GraphoPacketFormat.ReadInt(s));
-                packet.protocolVersion = version;
-                packet.parameters.AddRange(GraphoPacketFormat.ReadValues(s));
-                return packet;
             }
         }
     }

@@ -7,10 +7,10 @@ namespace QuateVia.connection
 {
     /// <summary>
     /// A server's answer: the command it answers, a status code and typed parameters read in
-    /// order with GetNextParameter. Built from bytes on the client; built with AddParameter and
-    /// written with GetPacket by the stand-in server. Format: GraphoPacketFormat.
+    /// order with GetNextParameter, built from the bytes that the server sent. Format:
+    /// GraphoPacketFormat.
     /// </summary>
-    public class GraphoResponsePacket
+    public partial class GraphoResponsePacket
     {
         private readonly List<GraphoPacketValue> parameters = new List<GraphoPacketValue>();
         private int readIndex;
@@ -52,16 +52,6 @@ namespace QuateVia.connection
             }
         }
 
-        /// <summary>
-        /// An empty response to write (the stand-in server's side).
-        /// </summary>
-        public GraphoResponsePacket(GraphoServerCommands command, GraphoStatusCode serverResult)
-        {
-            this.command = command;
-            this.serverResult = serverResult;
-            IsValid = true;
-        }
-
         public bool HasMoreParameters
         {
             get { return readIndex < parameters.Count; }
@@ -76,26 +66,6 @@ namespace QuateVia.connection
             if (readIndex >= parameters.Count)
                 throw new InvalidOperationException("No more parameters in response to " + command);
             return GraphoPacketFormat.Convert<T>(parameters[readIndex++]);
-        }
-
-        public void AddParameter(string value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, value)); }
-        public void AddParameter(int value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_INT, value)); }
-        public void AddParameter(long value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_LONG, value)); }
-        public void AddParameter(bool value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BOOL, value)); }
-        public void AddParameter(byte value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTE, value)); }
-        public void AddParameter(byte[] value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTES, value)); }
-        public void AddParameter(DateTime value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_DATETIME, value)); }
-
-        public byte[] GetPacket(int protocolVersion)
-        {
-            using (MemoryStream s = new MemoryStream())
-            {
-                GraphoPacketFormat.WriteHeader(s, protocolVersion);
-                GraphoPacketFormat.WriteInt(s, (int)command);
-                GraphoPacketFormat.WriteInt(s, (int)serverResult);
-                GraphoPacketFormat.WriteValues(s, parameters);
-                return s.ToArray();
-            }
         }
 
         /// <summary>

@@ -1,0 +1,82 @@
+// Stand-in for the game's servers, written for this project: the parts of the game's packet
+// classes (compiled here by link) that only a server uses: reading a request from its bytes and
+// writing a response, in the format of GraphoPacketFormat.
+using System;
+using System.IO;
+using QuateVia.NetworkPacket;
+
+namespace QuateVia.connection
+{
+    public partial class GraphoRequestPacket
+    {
+        public int ParameterCount
+        {
+            get { return parameters.Count; }
+        }
+
+        /// <summary>
+        /// The parameter at the index as T (see GraphoPacketFormat.Convert).
+        /// </summary>
+        public T GetParameter<T>(int index)
+        {
+            return GraphoPacketFormat.Convert<T>(parameters[index]);
+        }
+
+        /// <summary>
+        /// True when the parameter at the index was written as a string; lets a reader tell the
+        /// packet shapes with and without an optional string apart.
+        /// </summary>
+        public bool IsStringParameter(int index)
+        {
+            return index < parameters.Count && parameters[index].tag == GraphoPacketFormat.TAG_STRING;
+        }
+
+        /// <summary>
+        /// Parses the bytes of GetPacket. Throws InvalidDataException on a malformed packet.
+        /// </summary>
+        public static GraphoRequestPacket Read(byte[] bytes)
+        {
+            using (MemoryStream s = new MemoryStream(bytes, false))
+            {
+                int version = GraphoPacketFormat.ReadHeader(s);
+                GraphoRequestPacket packet = new GraphoRequestPacket((GraphoServerCommands)GraphoPacketFormat.ReadInt(s));
+                packet.protocolVersion = version;
+                packet.parameters.AddRange(GraphoPacketFormat.ReadValues(s));
+                return packet;
+            }
+        }
+    }
+
+    public partial class GraphoResponsePacket
+    {
+        /// <summary>
+        /// An empty response to write.
+        /// </summary>
+        public GraphoResponsePacket(GraphoServerCommands command, GraphoStatusCode serverResult)
+        {
+            this.command = command;
+            this.serverResult = serverResult;
+            IsValid = true;
+        }
+
+        public void AddParameter(string value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, value)); }
+        public void AddParameter(int value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_INT, value)); }
+        public void AddParameter(long value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_LONG, value)); }
+        public void AddParameter(bool value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BOOL, value)); }
+        public void AddParameter(byte value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTE, value)); }
+        public void AddParameter(byte[] value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTES, value)); }
+        public void AddParameter(DateTime value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_DATETIME, value)); }
+
+        public byte[] GetPacket(int protocolVersion)
+        {
+            using (MemoryStream s = new MemoryStream())
+            {
+                GraphoPacketFormat.WriteHeader(s, protocolVersion);
+                GraphoPacketFormat.WriteInt(s, (int)command);
+                GraphoPacketFormat.WriteInt(s, (int)serverResult);
+                GraphoPacketFormat.WriteValues(s, parameters);
+                return s.ToArray();
+            }
+        }
+    }
+}
