@@ -3,7 +3,6 @@ using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.player;
-using SaveDataSerializer;
 using UnityEngine;
 
 namespace QuateVia.adaptation {

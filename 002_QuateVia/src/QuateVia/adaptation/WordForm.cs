@@ -1,5 +1,4 @@
 using Localization;
-using SaveDataSerializer;
 
 
 namespace QuateVia.adaptation {

@@ -18,7 +18,7 @@ namespace QuateVia.GraphoTools.serialization
 		DICTIONARY = 9,
 		SHORT = 10,
 		LONG = 11,
-		GRAPHO_SERIALIZABLE = 12,
+		ZALNENOR_SERIALIZABLE = 12,
 		PROTOBUF = 13,
 		RAW_BYTES = 14,
 		ARRAY = 15,
@@ -44,11 +44,10 @@ namespace QuateVia.GraphoTools.serialization
 		AdventureState = 13
 	}
 
-	/// <summary>
-	/// Save data that GraphoSerializer writes under its GraphoSerializableID; Serialize and
-	/// Deserialize come from ISaveDataSerializer.
-	/// </summary>
-	public interface IGraphoSerializable : SaveDataSerializer.ISaveDataSerializer {
+	public interface IGraphoSerializable {
 		GraphoSerializableID GetSerializableID();
+
+		byte[] Serialize();
+		void Deserialize(byte[] bytes);
 	}
 }

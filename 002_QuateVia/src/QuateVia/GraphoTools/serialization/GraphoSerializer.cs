@@ -73,7 +73,7 @@ namespace QuateVia.GraphoTools.serialization
                 case DataType.STRING: writer.Write((string)value); break;
                 case DataType.ENUM: writer.Write(Convert.ToInt64(value)); break;
                 case DataType.RAW_BYTES: WriteBlock(writer, (byte[])value); break;
-                case DataType.GRAPHO_SERIALIZABLE:
+                case DataType.ZALNENOR_SERIALIZABLE:
                     var graphoObj = (IGraphoSerializable)value;
                     writer.Write((byte)graphoObj.GetSerializableID());
                     WriteBlock(writer, graphoObj.Serialize());
@@ -122,7 +122,7 @@ namespace QuateVia.GraphoTools.serialization
             if (value is string) return DataType.STRING;
             if (value is Enum) return DataType.ENUM;
             if (value is byte[]) return DataType.RAW_BYTES;
-            if (value is IGraphoSerializable) return DataType.GRAPHO_SERIALIZABLE;
+            if (value is IGraphoSerializable) return DataType.ZALNENOR_SERIALIZABLE;
             if (value is ICustomSerializable) return DataType.CUSTOM;
             if (Attribute.IsDefined(value.GetType(), typeof(ProtoContractAttribute))) return DataType.PROTOBUF;
             if (value is Array) return DataType.ARRAY;
@@ -155,7 +155,7 @@ namespace QuateVia.GraphoTools.serialization
                     value = Enum.ToObject(target, reader.ReadInt64());
                     break;
                 case DataType.RAW_BYTES: value = ReadBlock(reader); break;
-                case DataType.GRAPHO_SERIALIZABLE:
+                case DataType.ZALNENOR_SERIALIZABLE:
                     Expect(typeof(IGraphoSerializable).IsAssignableFrom(target) && !target.IsAbstract, type, target);
                     var graphoObj = (IGraphoSerializable)Activator.CreateInstance(target);
                     byte id = reader.ReadByte();
