@@ -9,7 +9,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using QuateVia.adaptation;
 using System.Text;
-using static QuateVia.Ekapeli;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.levels;

@@ -23,6 +23,11 @@ namespace QuateVia.player
         private const string IMMIGRANT_LANGUAGE_KEY = "immigrantContentLang";
         public const string THUMBNAIL_FILE_NAME = "thumbnail.png";
 
+        /// <summary>
+        /// Longest player name accepted.
+        /// </summary>
+        public const int MAX_NAME_LENGTH = 30;
+
         public long playerID;
         public string playerName;
         public Gender gender;
@@ -564,6 +569,46 @@ namespace QuateVia.player
         public override string ToString()
         {
             return "[Player " + playerID + " " + playerName + "]";
+        }
+
+        /// <summary>
+        /// The name with control characters removed, runs of white space made one space, and the
+        /// ends trimmed.
+        /// </summary>
+        public static string CleanPlayerName(string name)
+        {
+            if (name == null)
+            {
+                return string.Empty;
+            }
+            System.Text.StringBuilder cleaned = new System.Text.StringBuilder(name.Length);
+            bool lastWasSpace = false;
+            foreach (char c in name)
+            {
+                if (char.IsWhiteSpace(c))
+                {
+                    if (!lastWasSpace && cleaned.Length > 0)
+                    {
+                        cleaned.Append(' ');
+                    }
+                    lastWasSpace = true;
+                }
+                else if (!char.IsControl(c))
+                {
+                    cleaned.Append(c);
+                    lastWasSpace = false;
+                }
+            }
+            return cleaned.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// True for a name that is not empty once cleaned and fits MAX_NAME_LENGTH.
+        /// </summary>
+        public static bool IsPlayerNameOK(string name)
+        {
+            string cleaned = CleanPlayerName(name);
+            return cleaned.Length > 0 && cleaned.Length <= MAX_NAME_LENGTH;
         }
     }
 }
