@@ -1,7 +1,6 @@
 // Stand-in for the game's servers, written for this project: the parts of the game's packet
 // classes (compiled here by link) that only a server uses: reading a request from its bytes and
 // writing a response, in the format of GraphoPacketFormat.
-using System;
 using System.IO;
 using QuateVia.NetworkPacket;
 
@@ -59,13 +58,13 @@ namespace QuateVia.connection
             IsValid = true;
         }
 
-        public void AddParameter(string value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, value)); }
-        public void AddParameter(int value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_INT, value)); }
-        public void AddParameter(long value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_LONG, value)); }
-        public void AddParameter(bool value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BOOL, value)); }
-        public void AddParameter(byte value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTE, value)); }
-        public void AddParameter(byte[] value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTES, value)); }
-        public void AddParameter(DateTime value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_DATETIME, value)); }
+        /// <summary>
+        /// Adds a parameter (see GraphoPacketValue's conversions).
+        /// </summary>
+        public void AddParameter(GraphoPacketValue value)
+        {
+            parameters.Add(value);
+        }
 
         public byte[] GetPacket(int protocolVersion)
         {

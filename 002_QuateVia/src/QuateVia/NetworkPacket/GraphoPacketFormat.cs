@@ -19,6 +19,15 @@ namespace QuateVia.NetworkPacket
             this.tag = tag;
             this.value = value;
         }
+
+        // A value of each type that a packet carries converts to a parameter with its tag.
+        public static implicit operator GraphoPacketValue(string v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, v); }
+        public static implicit operator GraphoPacketValue(int v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_INT, v); }
+        public static implicit operator GraphoPacketValue(long v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_LONG, v); }
+        public static implicit operator GraphoPacketValue(bool v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_BOOL, v); }
+        public static implicit operator GraphoPacketValue(byte v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_BYTE, v); }
+        public static implicit operator GraphoPacketValue(byte[] v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_BYTES, v); }
+        public static implicit operator GraphoPacketValue(DateTime v) { return new GraphoPacketValue(GraphoPacketFormat.TAG_DATETIME, v); }
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using QuateVia.NetworkPacket;
@@ -31,20 +30,21 @@ namespace QuateVia.connection
             return command;
         }
 
-        public void AddParameter(string value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, value)); }
-        public void AddParameter(int value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_INT, value)); }
-        public void AddParameter(long value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_LONG, value)); }
-        public void AddParameter(bool value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BOOL, value)); }
-        public void AddParameter(byte value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTE, value)); }
-        public void AddParameter(byte[] value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_BYTES, value)); }
-        public void AddParameter(DateTime value) { parameters.Add(new GraphoPacketValue(GraphoPacketFormat.TAG_DATETIME, value)); }
+        /// <summary>
+        /// Adds a parameter: a string, int, long, bool, byte, byte array or DateTime (see
+        /// GraphoPacketValue's conversions).
+        /// </summary>
+        public void AddParameter(GraphoPacketValue value)
+        {
+            parameters.Add(value);
+        }
 
         /// <summary>
         /// Replaces the string parameter at the index (the auth token at 0 after a renewal).
         /// </summary>
         public void SetParameter(int index, string value)
         {
-            parameters[index] = new GraphoPacketValue(GraphoPacketFormat.TAG_STRING, value);
+            parameters[index] = value;
         }
 
         public byte[] GetPacket(int protocolVersion)
