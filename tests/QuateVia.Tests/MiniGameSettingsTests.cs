@@ -11,7 +11,6 @@ using QuateVia.ingame;
 using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.player;
-using QuateVia.user;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -36,7 +35,6 @@ namespace QuateVia.Tests
         {
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
-            UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
             EkapeliInitializer.Initialize();
             player = new Player(PlayerHandler.GetUniqueTempPlayerID());
@@ -52,7 +50,6 @@ namespace QuateVia.Tests
             PlayerDataSaver.Instance.SaveToDisk();
             EngineLoop.Reset();
             PlayerHandler.ClearLoadedPlayerCache();
-            UserHandler.Reload();
             Application.persistentDataPath = null;
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
