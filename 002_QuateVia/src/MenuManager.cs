@@ -10,15 +10,13 @@ using UnityEngine;
 /// Opens, stacks and closes the menus and dialogs (BaseMenu). The top of the stack is the visible
 /// menu; opening another hides it, and going back shows it again. A menu is found by its object's
 /// name among the open menus and the menus in the scene, else made from the prefab of that name under
-/// GUI/Menus/ (a prefab without a menu gets the BaseMenu class of that name). Made menus are
-/// destroyed when they close. Escape goes to the top menu while input is processed.
+/// GUI/Menus/, which holds the menu's class. Made menus are destroyed when they close. Escape goes to the top menu while input is processed.
 /// </summary>
 public class MenuManager : MonoBehaviour
 {
     public const string MENU_RESOURCE_PATH = "GUI/Menus/";
 
     private static MenuManager _instance;
-    private static Dictionary<string, Type> menuTypes;
 
     private readonly List<BaseMenu> menuStack = new List<BaseMenu>();
     private readonly HashSet<BaseMenu> createdMenus = new HashSet<BaseMenu>();
@@ -309,15 +307,7 @@ public class MenuManager : MonoBehaviour
         }
 
         GameObject go = CreateMenuObject(menuName);
-        BaseMenu created = go.GetComponent<BaseMenu>();
-        if (created == null)
-        {
-            Type type = FindMenuType(menuName);
-            if (type != null)
-            {
-                created = (BaseMenu)go.AddComponent(type);
-            }
-        }
+        BaseMenu created = go != null ? go.GetComponent<BaseMenu>() : null;
         if (created == null)
         {
             Destroy(go);
@@ -329,42 +319,26 @@ public class MenuManager : MonoBehaviour
 
     private T CreateDialog<T>(string prefabName) where T : BaseMenu
     {
-        T dialog = CreateMenuObject(prefabName).AddOrGetComponent<T>();
+        T dialog = CreateMenuObject(prefabName).GetComponent<T>();
         createdMenus.Add(dialog);
         return dialog;
     }
 
     /// <summary>
-    /// A new object from the menu prefab of that name (an empty one when there is no prefab),
-    /// kept across scene loads until its menu closes.
+    /// A new object from the menu prefab of that name (null when there is none), kept across
+    /// scene loads until its menu closes.
     /// </summary>
     private static GameObject CreateMenuObject(string menuName)
     {
         GameObject prefab = Resources.Load<GameObject>(MENU_RESOURCE_PATH + menuName);
-        GameObject go = prefab != null ? Instantiate(prefab) : new GameObject();
+        if (prefab == null)
+        {
+            return null;
+        }
+        GameObject go = Instantiate(prefab);
         go.name = menuName;
         DontDestroyOnLoad(go);
         return go;
-    }
-
-    /// <summary>
-    /// The menu class named as the menu (spaces ignored), e.g. "ConfirmShareDialog".
-    /// </summary>
-    private static Type FindMenuType(string menuName)
-    {
-        if (menuTypes == null)
-        {
-            menuTypes = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
-            foreach (Type type in typeof(BaseMenu).Assembly.GetTypes())
-            {
-                if (!type.IsAbstract && typeof(BaseMenu).IsAssignableFrom(type))
-                {
-                    menuTypes[type.Name] = type;
-                }
-            }
-        }
-        Type found;
-        return menuTypes.TryGetValue(menuName.Replace(" ", ""), out found) ? found : null;
     }
 
     private static void SetText(TMP_Text field, string text)

@@ -39,12 +39,12 @@ public class PlayerManagerElement : MonoBehaviour
 
     public Toggle selectionToggle
     {
-        get { return QuateVia.ui.UIElements.Ensure(ref toggle, this, "SelectionToggle"); }
+        get { return toggle; }
     }
 
     public TMP_Text contentLanguageText
     {
-        get { return QuateVia.ui.UIElements.EnsureText(ref languageText, this, "ContentLanguage"); }
+        get { return languageText; }
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ public class PlayerManagerElement : MonoBehaviour
     /// </summary>
     public TMP_Text NameText
     {
-        get { return QuateVia.ui.UIElements.EnsureText(ref nameText, this, "Name"); }
+        get { return nameText; }
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public class PlayerManagerElement : MonoBehaviour
     /// </summary>
     public TMP_Text InfoText
     {
-        get { return QuateVia.ui.UIElements.EnsureText(ref infoText, this, "Info"); }
+        get { return infoText; }
     }
 
     public CanvasGroup CanvasGroup
@@ -79,7 +79,7 @@ public class PlayerManagerElement : MonoBehaviour
         NameText.text = player.playerName;
         InfoText.text = string.Empty;
         contentLanguageText.text = player.ImmigrantContentLanguage ?? string.Empty;
-        QuateVia.ui.UIElements.Ensure(ref thumbnail, this, "Thumbnail").texture = manager.GetCachedThumbnail(player);
+        thumbnail.texture = manager.GetCachedThumbnail(player);
         Hook();
     }
 

@@ -61,12 +61,12 @@ public class PlayerManagerExpandedElement : MonoBehaviour
 
     public TMP_Text contentLanguageText
     {
-        get { return QuateVia.ui.UIElements.EnsureText(ref languageText, this, "ContentLanguage"); }
+        get { return languageText; }
     }
 
     public TMP_Text NameText
     {
-        get { return QuateVia.ui.UIElements.EnsureText(ref nameText, this, "Name"); }
+        get { return nameText; }
     }
 
     /// <summary>
@@ -75,12 +75,6 @@ public class PlayerManagerExpandedElement : MonoBehaviour
     public IList<CustomStatRow> StatRows
     {
         get { return statRows; }
-    }
-
-    private void Awake()
-    {
-        QuateVia.ui.UIElements.EnsureButton(ref settingsButton, this, "SettingsButton", OpenPlayerSettings);
-        QuateVia.ui.UIElements.EnsureButton(ref closeButton, this, "CloseButton", CloseExpandedCard);
     }
 
     /// <summary>
@@ -92,7 +86,7 @@ public class PlayerManagerExpandedElement : MonoBehaviour
         playerRef = card.playerRef;
         NameText.text = playerRef.playerName;
         contentLanguageText.text = playerRef.ImmigrantContentLanguage ?? string.Empty;
-        QuateVia.ui.UIElements.Ensure(ref thumbnail, this, "Thumbnail").texture = manager.GetCachedThumbnail(playerRef);
+        thumbnail.texture = manager.GetCachedThumbnail(playerRef);
         settingsButton.gameObject.SetActive(PlayerSettingsMenu.HaveSettingsForPlayer(playerRef));
         FillStatRows();
         manager.DimBackground();
@@ -123,7 +117,6 @@ public class PlayerManagerExpandedElement : MonoBehaviour
         {
             return;
         }
-        QuateVia.ui.UIElements.Ensure(ref statRowsHolder, this, "Stats");
         foreach (CustomStatRow row in statRows)
         {
             CustomStatRowBehaviour rowObject = Instantiate(statRowPrefab, statRowsHolder);

@@ -45,15 +45,7 @@ public class PlayerManagerSort : MonoBehaviour
     /// </summary>
     public TMP_Text buttonText
     {
-        get
-        {
-            if (label == null)
-            {
-                QuateVia.ui.UIElements.EnsureText(ref label, this, "Text");
-                label.text = sortField.ToString();
-            }
-            return label;
-        }
+        get { return label; }
     }
 
     private void Awake()
@@ -67,7 +59,7 @@ public class PlayerManagerSort : MonoBehaviour
     public void SetSortValue(int value)
     {
         sortValue = value;
-        QuateVia.ui.UIElements.EnsureText(ref directionMarker, this, "Direction").text = value > 0 ? "▲" : value < 0 ? "▼" : string.Empty;
+        directionMarker.text = value > 0 ? "▲" : value < 0 ? "▼" : string.Empty;
     }
 
     /// <summary>

@@ -20,7 +20,8 @@
 //      holding the type (from a prefab file) is used instead;
 //      A field that the scene's module fits gets that module of the object's scene instead (none
 //      on a prefab, which cannot refer to a scene object): the module is not made twice;
-//    * a GameObject: a blank active child object named after the field;
+//    * a GameObject: the child of that name (from a description file), else a blank active child
+//      object named after the field;
 //    * a field whose name says "prefab" or "template": an asset instead (an object in no scene,
 //      not updated, only copied by Instantiate), holding the component for a Component type;
 //    * ScriptableObject, AudioClip, Sprite, Texture, Material and other assets: a blank instance;
@@ -53,7 +54,8 @@
 //                              arrays take paths or literals separated by commas
 //   event -> PATH Class.Method [argument]
 //                              the editor's call on an event (onClick, onEndEdit, ...) of that
-//                              component: Method of the component Class at PATH
+//                              component: Method of the component Class at PATH (or of the
+//                              object itself when Class is GameObject: GameObject.SetActive false)
 // A class not in the build is logged and left out.
 using System;
 using System.Collections;
@@ -230,7 +232,8 @@ namespace UnityEngine
                     {
                         var unityEvent = Member(events, eventName)?.Get(events) as Events.UnityEventBase;
                         var go = Find(roots, call[0]);
-                        var callee = go != null && dot > 0 ? go.Existing(FindType(call[1].Substring(0, dot)) ?? typeof(void)) : null;
+                        Type calleeType = dot > 0 ? FindType(call[1].Substring(0, dot)) ?? typeof(void) : null;
+                        Object callee = go == null || calleeType == null ? null : calleeType == typeof(GameObject) ? go : (Object)go.Existing(calleeType);
                         if (unityEvent == null || callee == null) Debug.LogWarning(where + ": no event " + eventName + " or target " + string.Join(" ", call));
                         else unityEvent.persistentCalls.Add(new Events.PersistentCall { target = callee, methodName = call[1].Substring(dot + 1), argument = call.Length > 2 ? call[2] : null });
                     });
@@ -475,7 +478,10 @@ namespace UnityEngine
             string name = fieldName.TrimStart('_');
             bool asset = owner == null || LooksLikePrefab(fieldName);
             if (type == typeof(GameObject) || type == typeof(Object))
-                return asset ? NewAsset(name, owner) : NewChild(owner, name);
+            {
+                var named = asset ? null : owner.m_Transform.m_Children.Find(c => string.Equals(c.name, name, StringComparison.OrdinalIgnoreCase));
+                return named != null ? named.m_GameObject : asset ? NewAsset(name, owner) : NewChild(owner, name);
+            }
 
             if (typeof(Component).IsAssignableFrom(type))
             {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using QuateVia.avatar.customization;
 using QuateVia.levelselector;
 using QuateVia.player;
-using QuateVia.ui;
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
@@ -67,32 +66,6 @@ namespace QuateVia.playercreation
 
         protected virtual void Awake()
         {
-            UIElements.Ensure(ref playerNameField, this, "PlayerName");
-            UIElements.EnsureObject(ref researchCodeGroup, this, "ResearchCode");
-            if (researchCodeField == null)
-            {
-                researchCodeField = researchCodeGroup.GetComponentInChildren<TMP_InputField>(true);
-                if (researchCodeField == null)
-                {
-                    researchCodeField = researchCodeGroup.AddComponent<TMP_InputField>();
-                }
-            }
-            UIElements.Ensure(ref boyToggle, this, "BoyToggle");
-            UIElements.Ensure(ref girlToggle, this, "GirlToggle");
-            UIElements.Ensure(ref excludeFromAnalysisToggle, this, "ExcludeFromAnalysis");
-            UIElements.EnsureButton(ref createButton, this, "CreateButton", CreatePlayerButtonClicked);
-            Button exit = exitButton != null ? exitButton.GetComponent<Button>() : null;
-            if (exitButton == null || exit != null)
-            {
-                exitButton = UIElements.EnsureButton(ref exit, this, "ExitButton", () => ExitModule()).gameObject;
-            }
-
-            if (boyToggle.group == null)
-            {
-                ToggleGroup genders = gameObject.AddOrGetComponent<ToggleGroup>();
-                boyToggle.group = genders;
-                girlToggle.group = genders;
-            }
             playerNameField.characterLimit = Player.MAX_NAME_LENGTH;
             playerNameField.onValueChanged.AddListener(PlayerNameChanged);
             researchCodeField.onValueChanged.AddListener(delegate { UpdateCreateButton(); });

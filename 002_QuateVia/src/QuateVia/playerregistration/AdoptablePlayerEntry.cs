@@ -46,7 +46,7 @@ namespace QuateVia.playerregistration
             {
                 player = value;
                 playerID = player != null ? player.playerID : 0;
-                ui.UIElements.EnsureText(ref nameText, this, "Name").text = player != null ? player.playerName : string.Empty;
+                nameText.text = player != null ? player.playerName : string.Empty;
                 string info = string.Empty;
                 if (player != null)
                 {
@@ -57,7 +57,7 @@ namespace QuateVia.playerregistration
                     System.DateTime played = player.progressOverview != null ? player.progressOverview.lastPlayedTimeStamp : System.DateTime.MinValue;
                     info = (played > System.DateTime.MinValue ? played : player.createdTimeStamp).ToLocalTime().ToString("d");
                 }
-                ui.UIElements.EnsureText(ref infoText, this, "Info").text = info;
+                infoText.text = info;
             }
         }
 

@@ -1,9 +1,7 @@
 using QuateVia.avatar;
 using QuateVia.player;
-using QuateVia.ui;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace QuateVia.playerselector
 {
@@ -37,18 +35,6 @@ namespace QuateVia.playerselector
         public RectTransform rectTrans
         {
             get { return gameObject.AddOrGetComponent<RectTransform>(); }
-        }
-
-        private void Awake()
-        {
-            Button button = GetComponent<Button>();
-            if (button == null)
-            {
-                button = gameObject.AddComponent<Button>();
-            }
-            button.onClick.AddListener(OnClick);
-            UIElements.Ensure(ref avatarHolder, this, "AvatarHolder");
-            UIElements.EnsureText(ref playerName, this, "PlayerName");
         }
 
         /// <summary>

@@ -42,10 +42,6 @@ namespace QuateVia.ui.menus
 
         private void Awake()
         {
-            UIElements.EnsureText(ref titleText, this, "Title");
-            UIElements.Ensure(ref groupNameField, this, "GroupName");
-            UIElements.EnsureButton(ref acceptButton, this, "AcceptButton", Accept);
-            UIElements.EnsureButton(ref cancelButton, this, "CancelButton", Cancel);
             groupNameField.onValueChanged.AddListener(delegate { UpdateAcceptButton(); });
         }
 

@@ -23,27 +23,27 @@ namespace QuateVia.ui.menus
 
         public TMP_Text levelName
         {
-            get { return UIElements.EnsureText(ref nameText, this, "LevelName"); }
+            get { return nameText; }
         }
 
         public Image levelIcon
         {
-            get { return UIElements.Ensure(ref icon, this, "LevelIcon"); }
+            get { return icon; }
         }
 
         public Button upButton
         {
-            get { return UIElements.Ensure(ref up, this, "UpButton"); }
+            get { return up; }
         }
 
         public Button downButton
         {
-            get { return UIElements.Ensure(ref down, this, "DownButton"); }
+            get { return down; }
         }
 
         public Button removeButton
         {
-            get { return UIElements.Ensure(ref remove, this, "RemoveButton"); }
+            get { return remove; }
         }
     }
 }

@@ -96,16 +96,6 @@ namespace QuateVia.ui.menus
             return pinType == PINType.HousePassCode ? HOUSE_PASS_CODE_MENU : PIN_MENU;
         }
 
-        private void Awake()
-        {
-            UIElements.EnsureText(ref titleText, this, "Title");
-            UIElements.EnsureText(ref codeText, this, "Code");
-            UIElements.Ensure(ref keysHolder, this, "Keys");
-            UIElements.EnsureButton(ref applyButton, this, "ApplyButton", Apply);
-            UIElements.EnsureButton(ref removeButton, this, "RemoveButton", RemoveLast);
-            UIElements.EnsureButton(ref cancelButton, this, "CancelButton", Cancel);
-        }
-
         /// <summary>
         /// Sets the title, clears the code and lays out the keys in the order the seed gives.
         /// </summary>

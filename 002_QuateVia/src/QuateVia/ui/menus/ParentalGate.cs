@@ -36,10 +36,6 @@ namespace QuateVia.ui.menus
 
         private void Awake()
         {
-            UIElements.EnsureText(ref question, this, "Question");
-            UIElements.Ensure(ref answerField, this, "Answer");
-            UIElements.EnsureButton(ref acceptButton, this, "AcceptButton", Accept);
-            UIElements.EnsureButton(ref cancelButton, this, "CancelButton", Cancel);
             answerField.contentType = TMP_InputField.ContentType.IntegerNumber;
         }
 

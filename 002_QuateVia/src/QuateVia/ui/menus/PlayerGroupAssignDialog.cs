@@ -77,15 +77,6 @@ namespace QuateVia.ui.menus
 
         private void Awake()
         {
-            UIElements.Ensure(ref groupsHolder, this, "Groups");
-            UIElements.EnsureButton(ref applyButton, this, "ApplyButton", Apply);
-            UIElements.EnsureButton(ref cancelButton, this, "CancelButton", Cancel);
-            if (groupToggleModel == null)
-            {
-                UIElements.Ensure(ref groupToggleModel, this, "GroupToggleModel");
-                TMP_Text label = null;
-                UIElements.EnsureText(ref label, groupToggleModel, "Label");
-            }
             groupToggleModel.gameObject.SetActive(false);
         }
 

@@ -112,11 +112,10 @@ namespace QuateVia.ui.menus
         {
             if (instance == null)
             {
-                GameObject prefab = Resources.Load<GameObject>(PREFAB);
-                GameObject go = prefab != null ? Instantiate(prefab) : new GameObject();
+                GameObject go = Instantiate(Resources.Load<GameObject>(PREFAB));
                 go.name = "ProgressDialog";
                 DontDestroyOnLoad(go);
-                instance = go.AddOrGetComponent<ProgressDialogUI>();
+                instance = go.GetComponent<ProgressDialogUI>();
             }
             return instance;
         }

@@ -42,12 +42,6 @@ namespace QuateVia.ui.menus
 
         private void Awake()
         {
-            UIElements.EnsureText(ref titleText, this, "Title");
-            UIElements.EnsureText(ref infoText, this, "Info");
-            UIElements.Ensure(ref emailField, this, "Email");
-            UIElements.Ensure(ref shareCodeField, this, "ShareCode");
-            UIElements.EnsureButton(ref shareButton, this, "ShareButton", Share);
-            UIElements.EnsureButton(ref closeButton, this, "CloseButton", Close);
             emailField.contentType = TMP_InputField.ContentType.EmailAddress;
             shareCodeField.readOnly = true;
         }
