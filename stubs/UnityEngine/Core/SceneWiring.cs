@@ -230,7 +230,14 @@ namespace UnityEngine
                     var events = target ?? owner;
                     later.Add(() =>
                     {
-                        var unityEvent = Member(events, eventName)?.Get(events) as Events.UnityEventBase;
+                        var member = Member(events, eventName);
+                        var unityEvent = member?.Get(events) as Events.UnityEventBase;
+                        if (unityEvent == null && member != null && typeof(Events.UnityEventBase).IsAssignableFrom(member.Type) && !member.Type.IsAbstract)
+                        {
+                            // An event field that nothing made yet: the serializer's instance.
+                            unityEvent = (Events.UnityEventBase)Activator.CreateInstance(member.Type);
+                            member.Set(events, unityEvent);
+                        }
                         var go = Find(roots, call[0]);
                         Type calleeType = dot > 0 ? FindType(call[1].Substring(0, dot)) ?? typeof(void) : null;
                         Object callee = go == null || calleeType == null ? null : calleeType == typeof(GameObject) ? go : (Object)go.Existing(calleeType);
