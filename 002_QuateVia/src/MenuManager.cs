@@ -275,7 +275,10 @@ public class MenuManager : MonoBehaviour
         {
             Debug.LogException(e);
         }
-        if (createdMenus.Remove(menu))
+        // A made menu stays in createdMenus until it is gone, so the lookup of the scene's menus
+        // does not take it while its destruction is pending (until the end of the frame).
+        createdMenus.RemoveWhere(made => made == null);
+        if (createdMenus.Contains(menu))
         {
             Destroy(menu.gameObject);
         }

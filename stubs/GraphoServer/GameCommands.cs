@@ -590,9 +590,10 @@ namespace GraphoServer
         private static string NewShareCode()
         {
             const string chars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
-            char[] code = new char[8];
+            // Three blocks of four, as the client's code field takes them ("ABCD-EFGH-JKLM").
+            char[] code = new char[14];
             for (int i = 0; i < code.Length; i++)
-                code[i] = chars[RandomNumberGenerator.GetInt32(chars.Length)];
+                code[i] = i % 5 == 4 ? '-' : chars[RandomNumberGenerator.GetInt32(chars.Length)];
             return new string(code);
         }
 

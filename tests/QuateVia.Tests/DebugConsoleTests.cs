@@ -126,57 +126,54 @@ namespace QuateVia.Tests
         [Fact]
         public void RobotStartedFromTheConsolePlaysPlayerCreationAvatarCustomizationTheDeskSelectorAndAWordFormingLevel()
         {
-            // The build's scenes as the host fills them; the test does the rest of a scene's part:
-            // the player list, the Apply button's click event and the word-forming scene without a
-            // slot prefab.
+            // The build's scenes as the host loads them, each screen's robot in its scene.
             GameStart.Prepare(dataPath);
-            Player created = null;
-            SceneManager.sceneBuilder = name =>
-            {
-                GameStart.BuildScene(name);
-                GameModule module = GameModule.FindModule();
-                if (module is PlayerSelector selector)
-                {
-                    // The scroll view's content is the players' holder, the new player button first.
-                    RectTransform holder = (RectTransform)Field(selector, "playersHolder");
-                    ((ScrollRect)Field(selector, "playersScroll")).content = holder;
-                    selector.newPlayerButtonInScroll.transform.SetParent(holder, false);
-                    new GameObject("ButtonsPanel");
-                }
-                else if (module is PlayerAvatarCustomization customization)
-                {
-                    // The instructor has queued a word-forming level for the new player.
-                    created = BasePlayerCreationForm.newPlayer;
-                    created.progress.SetSetting(ProgressID.levelQueue, new List<string> { "Testing:WordForming" });
-                    ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
-                    customization.applyButton.AddComponent<Button>().onClick.AddListener(apply.OnClick);
-                }
-                else if (module is BaseWritingGame writing && writing.slotPrefab != null)
-                {
-                    UnityEngine.Object.DestroyImmediate(writing.slotPrefab.gameObject);
-                    writing.slotPrefab = null;
-                }
-            };
             Debug.isDebugBuild = true;
             EkapeliInitializer.Initialize();
             BaseLevelSelector.OverrideLevelSelector(SceneName.DESK_LEVEL_SELECTOR);
+            // Player selection with its licence accepted, then the new player form.
+            PlayerSelector.StartPlayerSelector();
+            RunUntilScene(SceneName.PlayerSelector);
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            Assert.True(EULAForm.IsEULAAccepted);
             Game.Instance.ActivateModule(SceneName.PlayerInfoEdit);
             EngineLoop.RunFrames(10);
             NewPlayerForm form = GameModule.FindModule<NewPlayerForm>();
             Assert.True(form != null, "the form's scene is loaded");
 
             // Where the form offers content languages, the child picks one; the robot does the rest.
-            var languages = (RectTransform)typeof(NewPlayerForm).GetField("languageGroupContents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            Transform languages = form.transform.Find("contentLanguageGroup/languageGroupContents");
             if (languages.childCount > 0)
             {
-                Robot.Click(languages.GetChild(0).gameObject);
+                languages.GetChild(0).GetComponent<Toggle>().isOn = true;
             }
 
-            Assert.Contains("Test robot enabled", Type(OpenConsole(), "robot"));
-            RunUntilScene(SceneName.DESK_LEVEL_SELECTOR);
+            // Once the robot's player is made, the instructor queues a word-forming level for it.
+            Player created = null;
+            Action<Scene, LoadSceneMode> queueLevel = (scene, mode) =>
+            {
+                if (created == null && scene.name == SceneName.PlayerSelector.ToString() && PlayerSelectorRobot.selectPlayerName != null)
+                {
+                    created = UserHandler.Instance.CurrentUser.GetPlayer(PlayerSelectorRobot.selectPlayerName);
+                    created.LoadLocalData();
+                    created.progress.SetSetting(ProgressID.levelQueue, new List<string> { "Testing:WordForming" });
+                    PlayerHandler.SavePlayerToDisk(created);
+                    PlayerDataSaver.Instance.SaveToDisk();
+                }
+            };
+            SceneManager.sceneLoaded += queueLevel;
+            try
+            {
+                Assert.Contains("Test robot enabled", Type(OpenConsole(), "robot"));
+                RunUntilScene(SceneName.DESK_LEVEL_SELECTOR);
+            }
+            finally
+            {
+                SceneManager.sceneLoaded -= queueLevel;
+            }
             Assert.NotNull(created);
             Assert.StartsWith("robot_", created.playerName);
-            Assert.Equal(PlayerSelectorRobot.selectPlayerName, created.playerName);
             Assert.True(created.excludedFromAnalysis);
 
             Assert.Equal(created.playerName, PlayerHandler.CurrentPlayer.playerName);
@@ -184,11 +181,6 @@ namespace QuateVia.Tests
             Assert.Equal("Testing:WordForming", GameHandler.Instance.CurrentLevel.FullName);
             RunUntilScene(SceneName.DESK_LEVEL_SELECTOR);
             Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesTriedAllLevels());
-        }
-
-        private static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         private static void RunUntilScene(SceneName scene)

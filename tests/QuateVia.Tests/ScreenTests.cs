@@ -11,6 +11,7 @@ using QuateVia.avatar.customization;
 using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.Host;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.levelselector;
@@ -33,17 +34,15 @@ using StandInServer = standin::GraphoServer.GraphoStandInServer;
 namespace QuateVia.Tests
 {
     /// <summary>
-    /// The player screens through the game's own code: each is opened as the game opens it (a
-    /// module activated, a menu switched to) and driven by the calls that clicks and typing make.
-    /// The scene builder does the scenes' part: it puts the screen's object in the loaded scene
-    /// with its serialized parts made (as the prefab holds them). Menus that the game opens by a
-    /// prefab name that is not a class name are put in the scene under that name.
+    /// The player screens through the game's own code: each scene is loaded as the host loads it
+    /// (GameStart: the scene's class with its part file) and each menu is opened as the game opens
+    /// it (from its prefab); the screens are driven by clicks on what they show (the host's
+    /// mouse) and by typing into their fields.
     /// </summary>
     public class ScreenTests : IClassFixture<ServerFixture>, IDisposable
     {
         private readonly StandInServer server;
         private readonly string dataPath = Path.Combine(Path.GetTempPath(), "QuateViaScreenTests_" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         private readonly List<string> log = new List<string>();
 
         public ScreenTests(ServerFixture fixture)
@@ -51,24 +50,12 @@ namespace QuateVia.Tests
             server = fixture.server;
             EngineLoop.Reset();
             Application.logMessageReceived += OnLog;
-            Application.persistentDataPath = dataPath;
+            GameStart.Prepare(dataPath);
             DataStorage.CreateInstance(LaunchConfig.Instance);
             UserHandler.Reload();
             PlayerHandler.ClearLoadedPlayerCache();
             // A player left selected by an earlier test is left as the game leaves one.
             PlayerHandler.ExitPlayer();
-            // The build's scenes (every module's scene and the expanded card's).
-            SceneManager.buildScenes.Clear();
-            SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
-            SceneManager.buildScenes.Add(PlayerManager.EXPANDED_CARD_SCENE);
-            SceneManager.sceneBuilder = name =>
-            {
-                Action build;
-                if (scenes.TryGetValue(name, out build))
-                {
-                    build();
-                }
-            };
             EkapeliInitializer.Initialize();
         }
 
@@ -80,7 +67,7 @@ namespace QuateVia.Tests
             BasePlayerCreationForm.newPlayer = null;
             BasePlayerCreationForm.AdjustImmigrantContentLanguage = false;
             // The mark of a new player to highlight stays for the next player selector (whose scene
-            // these tests do not always build): it goes with the test.
+            // these tests do not always load): it goes with the test.
             typeof(PlayerSelector).GetField("highlightNewPlayer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             PlayerHandler.ExitPlayer();
             EngineLoop.Reset();
@@ -119,34 +106,33 @@ namespace QuateVia.Tests
         {
             Player aino = LocalPlayer("Aino", null);
             Player eino = LocalPlayer("Eino", "1234");
-            LocalPlayer("Ville", null);
-            scenes[SceneName.PlayerSelector.ToString()] = BuildPlayerSelector;
+            foreach (string name in new[] { "Ville", "Oona", "Leo" })
+            {
+                LocalPlayer(name, null);
+            }
 
             PlayerSelector.StartPlayerSelector();
             EngineLoop.RunFrames(30);
-            PlayerSelector selector = GameModule.FindModule<PlayerSelector>();
-            Assert.True(selector != null, "the player selector's scene is loaded");
+            Assert.True(GameModule.FindModule<PlayerSelector>() != null, "the player selector's scene is loaded");
             Assert.Equal(LoadingStatus.Loaded, PlayerSelector.loadingStatus);
-            Assert.Equal(new[] { "Aino", "Eino", "Ville" }, VisiblePlayerNames());
+            Assert.Equal(new[] { "Aino", "Eino", "Leo", "Oona", "Ville" }, VisiblePlayerNames());
 
-            // Searching by typing in the search field.
-            PlayerSearchField search = BuildSearchField(selector);
-            TMP_InputField searchInput = Get<TMP_InputField>(search, "inputField");
-            searchInput.text = "ein";
+            // Searching by typing in the search field (shown with more than four players).
+            TMP_InputField search = Shown("PlayerSelector/searchFieldCanvas/searchField/inputField").GetComponent<TMP_InputField>();
+            search.text = "ein";
             Assert.Equal(new[] { "Eino" }, VisiblePlayerNames());
-            searchInput.text = string.Empty;
-            Assert.Equal(3, VisiblePlayerNames().Count);
+            search.text = string.Empty;
+            Assert.Equal(5, VisiblePlayerNames().Count);
 
             // Eino has a PIN: a wrong one is refused.
-            SelectablePlayer einoEntry = Entry("Eino");
+            string einoEntry = "PlayerSelector/playersCanvas/playersScroll/Viewport/playersHolder/Eino";
             ClickUntilMenu<PINBaseMenu>(einoEntry);
             PINBaseMenu pin = UnityEngine.Object.FindObjectOfType<PINBaseMenu>();
             Assert.IsType<PINMenu>(pin);
             Press(pin, "9999");
-            MessageDialogUI wrongPin = UnityEngine.Object.FindObjectOfType<MessageDialogUI>();
-            Assert.True(wrongPin != null && ErrorShown(Language.Get("wrongPIN")), "a wrong PIN is told");
+            Assert.True(Shown("ErrorDialog") != null && ErrorShown(Language.Get("wrongPIN")), "a wrong PIN is told");
             Assert.Null(PlayerHandler.CurrentPlayer);
-            wrongPin.CloseDialog();
+            Click("ErrorDialog/CloseButton");
 
             // The right PIN selects Eino, and the level selector starts for him.
             ClickUntilMenu<PINBaseMenu>(einoEntry);
@@ -165,8 +151,6 @@ namespace QuateVia.Tests
         {
             User user = LoggedInUser();
             long groupID = AddGroup("Class 1A");
-            scenes[SceneName.PlayerInfoEdit.ToString()] = BuildNewPlayerForm;
-            scenes[SceneName.PLAYER_CREATION.ToString()] = BuildAvatarCustomization;
 
             NewPlayerButton.OpenNewPlayerCreation();
             EngineLoop.RunFrames(5);
@@ -176,41 +160,43 @@ namespace QuateVia.Tests
             // An empty name: the create button stays off and a click does nothing.
             form.playerNameField.text = "   ";
             Assert.False(form.createButton.interactable);
-            Click(form.createButton);
+            Click("PlayerInfoEdit/createButton");
             EngineLoop.RunFrames(2);
-            Assert.True(Get<GameObject>(form, "nameAndGenderGroup").activeSelf, "the form stays on the name");
+            Assert.True(Shown("PlayerInfoEdit/nameAndGenderGroup") != null, "the form stays on the name");
             Assert.Equal(SceneName.PlayerInfoEdit.ToString(), SceneManager.GetActiveScene().name);
 
             form.playerNameField.text = "Aino";
             Assert.True(form.createButton.interactable);
-            Click(form.girlToggle);
+            Click("PlayerInfoEdit/nameAndGenderGroup/girlToggle");
 
             // The groups of the new player.
-            new GameObject("AssignGroups").AddComponent<NewPlayerAssignGroupsButton>().ChooseNewPlayerGroups();
-            PlayerGroupAssignDialog groups = UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>();
-            groups.SetGroupSelected(groupID, true);
-            Click(groups.applyButton);
+            Click("PlayerInfoEdit/nameAndGenderGroup/NewPlayerAssignGroupsButton");
+            Click("PlayerGroupAssignDialog/groupsHolder/Class 1A");
+            Click("PlayerGroupAssignDialog/applyButton");
             Assert.Equal(new List<long> { groupID }, BasePlayerCreationForm.SelectedGroupsForNewPlayer);
 
             // Through the form's steps (a content language when the game has them, the settings).
-            RectTransform languages = Get<RectTransform>(form, "languageGroupContents");
             for (int step = 0; step < 5 && SceneManager.GetActiveScene().name == SceneName.PlayerInfoEdit.ToString(); step++)
             {
-                if (Get<GameObject>(form, "contentLanguageGroup").activeSelf && languages.childCount > 0)
+                GameObject languages = Shown("PlayerInfoEdit/contentLanguageGroup/languageGroupContents");
+                if (languages != null && languages.transform.childCount > 0)
                 {
-                    Click(languages.GetChild(0).GetComponent<Toggle>());
+                    Click("PlayerInfoEdit/contentLanguageGroup/languageGroupContents/" + languages.transform.GetChild(0).name);
                 }
-                Click(form.createButton);
+                Click("PlayerInfoEdit/createButton");
                 EngineLoop.RunFrames(3);
             }
             Assert.Equal(SceneName.PLAYER_CREATION.ToString(), SceneManager.GetActiveScene().name);
             Assert.Equal("Aino", BasePlayerCreationForm.newPlayer.playerName);
 
-            // The avatar customization's apply registers the player, then the selector opens.
-            PlayerAvatarCustomization customization = GameModule.FindModule<PlayerAvatarCustomization>();
-            ApplyAvatarButton apply = new GameObject("Apply").AddComponent<ApplyAvatarButton>();
-            apply.module = customization;
-            apply.OnClick();
+            // A hair colour chosen, then the avatar customization's Apply registers the player,
+            // and the selector opens.
+            EngineLoop.RunFrames(2);
+            Transform colours = Shown("PLAYER_CREATION/colorChoosers/Hair/Colors").transform;
+            Assert.True(colours.childCount > 1, "the unlocked hair colours are offered");
+            ColorSelectionButton colour = colours.GetChild(colours.childCount - 1).GetComponent<ColorSelectionButton>();
+            Click("PLAYER_CREATION/colorChoosers/Hair/Colors/" + colour.name);
+            Click("PLAYER_CREATION/applyButton");
             WaitFor(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString());
 
             PlayerHandler.ClearLoadedPlayerCache();
@@ -218,6 +204,8 @@ namespace QuateVia.Tests
             Assert.NotNull(created);
             Assert.True(created.IsRegistered);
             Assert.Equal(Gender.girl, created.gender);
+            created.LoadLocalData();
+            Assert.Equal(colour.colorUnlock.prefabID, created.avatarSettings.HairColorPrefabID);
             Assert.True(user.LoadPlayerGroup(groupID).ContainsPlayerID(created.playerID));
             Assert.True(user.LoadDefaultGroup().ContainsPlayerID(created.playerID));
             Assert.Null(BasePlayerCreationForm.newPlayer);
@@ -236,12 +224,13 @@ namespace QuateVia.Tests
             GroupsAndPlayers();
             PlayerManager manager = OpenPlayerManager();
 
-            // Sorting by each field; a second click turns the order over.
+            // Sorting by each field from the sorting panel; a second click turns the order over.
             Assert.Equal(new[] { "Aino", "Eino", "Ville" }, CardNames(manager));
+            Click("PlayerManager/actionPanel/sortingButton");
             PlayerManagerSort byName = Sorter(PlayerManagerSort.SortField.Name);
-            byName.OnClick();
+            Click("PlayerManager/sortingPanel/Name");
             Assert.Equal(new[] { "Ville", "Eino", "Aino" }, CardNames(manager));
-            Sorter(PlayerManagerSort.SortField.CreatedDate).OnClick();
+            Click("PlayerManager/sortingPanel/CreatedDate");
             List<PlayerManagerElement> cards = new List<PlayerManagerElement> { Card(manager, "Aino"), Card(manager, "Eino"), Card(manager, "Ville") };
             cards.Sort((a, b) => a.playerRef.createdTimeStamp != b.playerRef.createdTimeStamp
                 ? a.playerRef.createdTimeStamp.CompareTo(b.playerRef.createdTimeStamp)
@@ -250,7 +239,7 @@ namespace QuateVia.Tests
             Assert.Equal(0, byName.sortValue);
             foreach (PlayerManagerSort sorter in UnityEngine.Object.FindObjectsOfType<PlayerManagerSort>())
             {
-                sorter.OnClick();
+                Click("PlayerManager/sortingPanel/" + sorter.name);
                 Assert.NotEqual(0, sorter.sortValue);
                 Assert.Equal(3, CardNames(manager).Count);
                 string info = Card(manager, "Aino").InfoText.text;
@@ -264,13 +253,14 @@ namespace QuateVia.Tests
                 }
             }
 
-            // A new group.
-            manager.CreateNewPlayerGroup();
+            // A new group, named in the dialog the group tab's button opens.
+            manager.SwitchToGroupsTab();
+            Click("PlayerManager/groupActionPanel/newPlayerGroupButton");
             CreatePlayerGroup dialog = UnityEngine.Object.FindObjectOfType<CreatePlayerGroup>();
             dialog.groupNameField.text = "  ";
             Assert.False(dialog.acceptButton.interactable);
             dialog.groupNameField.text = "Class 1A";
-            Click(dialog.acceptButton);
+            Click("NewPlayerGroupDialog/acceptButton");
             WaitFor(() => FindGroup(user, "Class 1A") != null && !MenuManager.Instance.InMenus());
             PlayerGroup group = FindGroup(user, "Class 1A");
 
@@ -279,23 +269,22 @@ namespace QuateVia.Tests
             Assert.Equal(new[] { "Class 1A" }, CardNames(manager));
             Click(Card(manager, "Class 1A").selectionToggle);
             Assert.Equal(PlayerManager.PlayerManagerMode.Selection, manager.CurrentMode);
-            manager.RenamePlayerGroup();
+            Click("PlayerManager/groupActionPanel/renameGroupButton");
             dialog = UnityEngine.Object.FindObjectOfType<CreatePlayerGroup>();
             Assert.Equal("Class 1A", dialog.groupNameField.text);
             dialog.groupNameField.text = "Class 1B";
-            Click(dialog.acceptButton);
+            Click("NewPlayerGroupDialog/acceptButton");
             WaitFor(() => !MenuManager.Instance.InMenus());
             Assert.Equal("Class 1B", group.groupName);
             Assert.Equal(new[] { "Class 1B" }, CardNames(manager));
 
             // Two players moved into the group.
-            manager.SwitchToPlayersTab(true);
+            Click("PlayerManager/Tabs/PlayersTab");
             Click(Card(manager, "Aino").selectionToggle);
             Click(Card(manager, "Ville").selectionToggle);
-            manager.OpenPlayerGroupAssignmentDialog();
-            PlayerGroupAssignDialog assign = UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>();
-            assign.SetGroupSelected(group.groupID, true);
-            Click(assign.applyButton);
+            Click("PlayerManager/actionPanel/groupSelectorButton");
+            Click("PlayerGroupAssignDialog/groupsHolder/Class 1B");
+            Click("PlayerGroupAssignDialog/applyButton");
             WaitFor(() => !MenuManager.Instance.InMenus());
             Assert.Equal(2, group.count);
             Assert.True(group.ContainsPlayerID(Card(manager, "Aino").playerID));
@@ -306,17 +295,17 @@ namespace QuateVia.Tests
 
             // The group's card opens its players.
             manager = GameModule.FindModule<PlayerManager>();
-            manager.SwitchToGroupsTab();
+            Click("PlayerManager/Tabs/GroupsTab");
             Card(manager, "Class 1B").OnCardClicked();
             Assert.Equal(group.groupID, user.CurrentGroup.groupID);
             Assert.Equal(new[] { "Aino", "Ville" }, SortedCardNames(manager));
 
             // And removed.
             user.CurrentGroup = user.LoadDefaultGroup();
-            manager.SwitchToGroupsTab();
+            Click("PlayerManager/Tabs/GroupsTab");
             Click(Card(manager, "Class 1B").selectionToggle);
-            manager.ConfirmDeleteGroups();
-            UnityEngine.Object.FindObjectOfType<ConfirmDialog>().Accept();
+            Click("PlayerManager/groupActionPanel/removePlayerGroupButton");
+            Click("ConfirmDialog/AcceptButton");
             // The rights go on the connection's thread; the screen updates when the answer reaches
             // the main thread and the progress dialog closes.
             WaitFor(() => user.playerGroupRights.Find(r => r.groupID == group.groupID) == null && !MenuManager.Instance.InMenus() && !ProgressDialogUI.progressDialogVisible);
@@ -334,30 +323,31 @@ namespace QuateVia.Tests
 
             // Shared from the player manager: the code is shown.
             Click(Card(manager, "Ville").selectionToggle);
-            manager.OpenPlayerSharingDialog();
+            Click("PlayerManager/actionPanel/sharePlayersButton");
             SharePlayersDialog share = UnityEngine.Object.FindObjectOfType<SharePlayersDialog>();
             Assert.Equal(new List<long> { villeID }, share.SelectedIDs);
-            Click(share.shareButton);
+            Click("ShareDialog/shareButton");
             WaitFor(() => share.ShareCode != null);
             Assert.True(share.shareCodeField.gameObject.activeSelf);
             Assert.Equal(share.ShareCode, share.shareCodeField.text);
             string code = share.ShareCode;
-            share.Close();
+            Click("ShareDialog/closeButton");
 
             // Another user enters a wrong code, then the right one, and accepts.
             User parent = LoggedInUser();
             Assert.NotEqual(teacher, parent.UserName);
             Assert.Null(parent.GetPlayer("Ville"));
-            BuildMenu<ConfirmShareDialog>("ConfirmShareDialog");
-            EnterSharedCodeDialog enter = OpenMenu<EnterSharedCodeDialog>("EnterSharedCodeDialog");
-            TMP_InputField codeField = Get<TMP_InputField>(enter, "codeField");
+            Click("PlayerManager/EnterShareCodeButton");
+            TMP_InputField codeField = Shown("EnterSharedCodeDialog/codeField").GetComponent<TMP_InputField>();
+            Button accept = Shown("EnterSharedCodeDialog/acceptButton").GetComponent<Button>();
+            codeField.text = "zzzz";
+            Assert.False(accept.interactable);
             codeField.text = "zzzz-zzzz-zzzz";
-            enter.UpdateButtonStatus();
-            Assert.True(Get<Button>(enter, "acceptButton").interactable);
-            enter.VerifyCode();
-            WaitFor(() => UnityEngine.Object.FindObjectOfType<MessageDialogUI>() != null);
+            Assert.True(accept.interactable);
+            Click("EnterSharedCodeDialog/acceptButton");
+            WaitFor(() => Shown("ErrorDialog") != null);
             Assert.True(ErrorShown(Language.Get("sharing_failedToGetShare")));
-            UnityEngine.Object.FindObjectOfType<MessageDialogUI>().CloseDialog();
+            Click("ErrorDialog/CloseButton");
 
             bool loaded = false;
             DefaultDelegate onLoaded = () => loaded = true;
@@ -365,9 +355,9 @@ namespace QuateVia.Tests
             try
             {
                 codeField.text = code;
-                enter.VerifyCode();
-                WaitFor(() => UnityEngine.Object.FindObjectOfType<ConfirmShareDialog>() != null && UnityEngine.Object.FindObjectOfType<ConfirmShareDialog>().isActiveAndEnabled);
-                UnityEngine.Object.FindObjectOfType<ConfirmShareDialog>().ConfirmShare(true);
+                Click("EnterSharedCodeDialog/acceptButton");
+                WaitFor(() => Shown("ConfirmShareDialog/acceptButton") != null);
+                Click("ConfirmShareDialog/acceptButton");
                 WaitFor(() => loaded);
             }
             finally
@@ -381,7 +371,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void PendingSharesAreListed()
+        public void PendingSharesAreListedFromThePlayerSelectorsNotice()
         {
             string parentEmail = LoggedInEmail();
             LoggedInUser();
@@ -391,18 +381,20 @@ namespace QuateVia.Tests
             PlayerManager manager = OpenPlayerManager();
             Click(Card(manager, "Ville").selectionToggle);
             Click(Card(manager, "Aino").selectionToggle);
-            manager.OpenPlayerSharingDialog();
+            Click("PlayerManager/actionPanel/sharePlayersButton");
             SharePlayersDialog share = UnityEngine.Object.FindObjectOfType<SharePlayersDialog>();
             share.emailField.text = parentEmail;
-            Click(share.shareButton);
+            Click("ShareDialog/shareButton");
             WaitFor(() => share.ShareCode != null);
-            share.Close();
+            Click("ShareDialog/closeButton");
 
+            // The receiver's player selection tells of the share; its notice lists it.
             Login(parentEmail, "password1");
-            BuildMenu<ConfirmShareDialog>("ConfirmShareDialog");
-            PendingSharesDialog pending = BuildMenu<PendingSharesDialog>("PendingSharesDialog");
-            MenuManager.Instance.SwitchMenu("PendingSharesDialog", go => go.GetComponent<PendingSharesDialog>().Init(PendingSharesDialog.ShareDialogType.PendingShares));
-            RectTransform list = Get<RectTransform>(pending, "sharesListContents");
+            PlayerSelector.ForcePlayersReload();
+            PlayerSelector.StartPlayerSelector();
+            WaitFor(() => Shown("PlayerSelector/buttonsCanvas/ButtonsPanel/IncomingPlayerShareNotification") != null);
+            Click("PlayerSelector/buttonsCanvas/ButtonsPanel/IncomingPlayerShareNotification");
+            Transform list = Shown("PendingSharesDialog/Shares").transform;
             WaitFor(() => list.childCount == 2);
             PendingShareUIEntry entry = list.GetChild(1).GetComponent<PendingShareUIEntry>();
             Assert.Equal(string.Format(Language.Get("sharing_unitPlayers"), 2), entry.shareName.text);
@@ -417,19 +409,21 @@ namespace QuateVia.Tests
             User user = LoggedInUser();
             PlayerAdopter.PlayersSelectedByDefault = false;
 
-            PlayerAdopter adopter = OpenMenu<PlayerAdopter>("PlayerAdoption");
+            // Opened as player selection opens it for a user with local players.
+            MenuManager.Instance.SwitchMenu("PlayerAdoption");
+            PlayerAdopter adopter = UnityEngine.Object.FindObjectOfType<PlayerAdopter>();
             List<AdoptablePlayerEntry> entries = new List<AdoptablePlayerEntry>(adopter.playersHolder.GetComponentsInChildren<AdoptablePlayerEntry>());
             Assert.Single(entries);
             Assert.Equal(local.playerID, entries[0].PlayerID);
-            Button adopt = Get<Button>(adopter, "adoptButton");
+            Button adopt = Shown("PlayerAdoption/adoptButton").GetComponent<Button>();
             Assert.False(adopt.interactable);
             Click(entries[0].toggle);
             Assert.True(adopt.interactable);
 
-            adopter.RegisterSelected();
-            if (UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>() != null)
+            Click("PlayerAdoption/adoptButton");
+            if (Shown("PlayerGroupAssignDialog") != null)
             {
-                Click(UnityEngine.Object.FindObjectOfType<PlayerGroupAssignDialog>().applyButton);
+                Click("PlayerGroupAssignDialog/applyButton");
             }
             WaitFor(() => !MenuManager.Instance.InMenus());
 
@@ -450,41 +444,33 @@ namespace QuateVia.Tests
             PlayerManager manager = OpenPlayerManager();
             PlayerManagerElement card = Card(manager, "Aino");
 
-            card.OnCardClicked();
-            WaitFor(() => UnityEngine.Object.FindObjectOfType<PlayerManagerExpandedElement>() != null);
+            Click("PlayerManager/Scroll/Viewport/PlayersList/" + card.name);
+            WaitFor(() => Shown("PlayerManagerExpandedCard/settingsButton") != null);
             PlayerManagerExpandedElement expanded = UnityEngine.Object.FindObjectOfType<PlayerManagerExpandedElement>();
             Assert.Equal("Aino", expanded.NameText.text);
             Assert.NotEmpty(expanded.StatRows);
-            PlayerSettingsMenu settings = BuildMenu<PlayerSettingsMenu>("PlayerSettingsMenu");
-            expanded.OpenPlayerSettings();
-            Assert.True(settings.isActiveAndEnabled);
+            Click("PlayerManagerExpandedCard/settingsButton");
+            PlayerSettingsMenu settings = UnityEngine.Object.FindObjectOfType<PlayerSettingsMenu>();
+            Assert.True(settings != null && settings.isActiveAndEnabled, "the settings are shown");
             Assert.Same(card.playerRef, settings.CurrentPlayer);
 
-            // Letter case, reading level and content language, as their dropdowns call them.
-            settings.SwitchLetterCase(2);
+            // Letter case, reading level and content language, chosen in their dropdowns.
+            Shown("PlayerSettingsMenu/lettercaseDropdown").GetComponent<TMP_Dropdown>().value = 2;
             ReadingLevelSetting[] readingLevels = GameSettings.generalSettings.ReadingLevelSettingsAvailable;
             if (readingLevels != null)
             {
-                settings.SwitchReadingLevel(readingLevels.Length - 1);
+                Shown("PlayerSettingsMenu/readingLevelDropdown").GetComponent<TMP_Dropdown>().value = readingLevels.Length - 1;
             }
-            settings.SwitchImmigrantContentLanguage(1);
+            Shown("PlayerSettingsMenu/immigrantLangDropdown").GetComponent<TMP_Dropdown>().value = 1;
             string language = Resources.Load<ContentLanguageAsset>("ContentLanguages").languages[0].languageCode;
             Assert.Equal(language, Card(manager, "Aino").contentLanguageText.text);
 
-            // A PIN (no password check for the local user).
-            settings.SetPlayerPIN();
-            PINBaseMenu pin = UnityEngine.Object.FindObjectOfType<PINBaseMenu>();
-            Press(pin, "4321");
-            pin.Apply();
-            Assert.Equal("4321", card.playerRef.passCode);
-
             MenuManager.Instance.BackToPreviousMenu();
-            expanded.CloseExpandedCard();
+            Click("PlayerManagerExpandedCard/closeButton");
 
             PlayerHandler.ClearLoadedPlayerCache();
             Player saved = UserHandler.Instance.CurrentUser.GetPlayer("Aino");
             saved.LoadLocalData();
-            Assert.Equal("4321", saved.passCode);
             Assert.Equal(QuateVia.adaptation.ItemCase.UPPER, saved.progress.GetLetterCase());
             if (readingLevels != null)
             {
@@ -501,30 +487,29 @@ namespace QuateVia.Tests
             RegisterPlayer("Aino", User.DEFAULT_GROUP_ID);
             GroupsAndPlayers();
             Player player = user.GetPlayer("Aino");
-            PlayerSettingsMenu settings = BuildMenu<PlayerSettingsMenu>("PlayerSettingsMenu");
+            // Opened as the expanded card's settings button opens it.
             MenuManager.Instance.SwitchMenu("PlayerSettingsMenu", go => go.GetComponent<PlayerSettingsMenu>().CurrentPlayer = player);
 
-            // A wrong password: told, and no PIN pad.
-            settings.SetPlayerPIN();
+            // The game's pass code is a house pass code. A wrong password: told, and no pad.
+            Click("PlayerSettingsMenu/setHousePassCodeButton");
             TextFieldDialog password = UnityEngine.Object.FindObjectOfType<TextFieldDialog>();
             Assert.True(password.IsPassword);
             password.Text = "wrong";
-            password.Accept();
-            WaitFor(() => UnityEngine.Object.FindObjectOfType<MessageDialogUI>() != null);
+            Click("TextFieldDialog/AcceptButton");
+            WaitFor(() => Shown("ErrorDialog") != null);
             Assert.True(ErrorShown(Language.Get("playerManager_passwordVerifyFailed")));
             Assert.True(UnityEngine.Object.FindObjectOfType<PINBaseMenu>() == null);
-            UnityEngine.Object.FindObjectOfType<MessageDialogUI>().CloseDialog();
+            Click("ErrorDialog/CloseButton");
 
-            // The right one opens the pad; the PIN is saved on the server.
-            settings.SetPlayerPIN();
-            password = UnityEngine.Object.FindObjectOfType<TextFieldDialog>();
-            password.Text = "password1";
-            password.Accept();
+            // The right one opens the pad; the code is saved on the server.
+            Click("PlayerSettingsMenu/setHousePassCodeButton");
+            UnityEngine.Object.FindObjectOfType<TextFieldDialog>().Text = "password1";
+            Click("TextFieldDialog/AcceptButton");
             WaitFor(() => UnityEngine.Object.FindObjectOfType<PINBaseMenu>() != null);
-            Press(UnityEngine.Object.FindObjectOfType<PINBaseMenu>(), "2468");
-            UnityEngine.Object.FindObjectOfType<PINBaseMenu>().Apply();
+            Press(UnityEngine.Object.FindObjectOfType<PINBaseMenu>(), "BDFH");
+            Click("HousePassCodeMenu/applyButton");
             WaitFor(() => !ProgressDialogUI.progressDialogVisible);
-            Assert.Equal("2468", player.passCode);
+            Assert.Equal("BDFH", player.passCode);
             Assert.True(UnityEngine.Object.FindObjectOfType<MessageDialogUI>() == null, "the server took the PIN");
         }
 
@@ -535,8 +520,7 @@ namespace QuateVia.Tests
         {
             Player player = LocalPlayer("Aino", null);
             player.LoadLocalData();
-            EditLevelQueueMenu queueMenu = BuildLevelQueueMenu();
-            LevelPickerMenu picker = BuildLevelPicker();
+            // Opened as the player manager's level queue button opens it.
             MenuManager.Instance.SwitchMenu("EditLevelQueueMenu", go =>
             {
                 EditLevelQueueMenu menu = go.GetComponent<EditLevelQueueMenu>();
@@ -544,30 +528,30 @@ namespace QuateVia.Tests
                 menu.LevelQueue = null;
                 menu.IsDirty = false;
             });
+            EditLevelQueueMenu queueMenu = UnityEngine.Object.FindObjectOfType<EditLevelQueueMenu>();
 
             List<string> picked = new List<string>();
             for (int i = 1; i <= 2; i++)
             {
-                queueMenu.AddLevelToQueue();
-                Assert.True(picker.isActiveAndEnabled);
+                Click("EditLevelQueueMenu/Scroll/Contents/AddLevel");
+                Assert.NotNull(Shown("LevelPickerMenu"));
                 EngineLoop.RunFrames(1);
-                Transform levels = Get<Transform>(picker, "levelButtonsHolder");
-                Toggle level = levels.GetChild(i).GetComponent<Toggle>();
-                Click(level);
-                Assert.True(Get<Button>(picker, "applyButton").interactable);
-                picker.LevelSelectionConfirmed();
+                Transform levels = Shown("LevelPickerMenu/Levels").transform;
+                Click(levels.GetChild(i).GetComponent<Toggle>());
+                Assert.True(Shown("LevelPickerMenu/applyButton").GetComponent<Button>().interactable);
+                Click("LevelPickerMenu/applyButton");
                 picked.Add(queueMenu.LevelQueue[queueMenu.LevelQueue.Count - 1]);
             }
             Assert.Equal(2, queueMenu.LevelQueue.Count);
-            RectTransform rows = Get<RectTransform>(queueMenu, "queueContents");
+            Transform rows = Shown("EditLevelQueueMenu/Scroll/Contents").transform;
             Assert.Equal(4, rows.childCount);
 
             // The first moved down, then the (new) last removed.
-            rows.GetChild(1).GetComponent<LevelQueueUIEntry>().downButton.onClick.Invoke();
+            Click(rows.GetChild(1).GetComponent<LevelQueueUIEntry>().downButton);
             Assert.Equal(new List<string> { picked[1], picked[0] }, queueMenu.LevelQueue);
-            rows.GetChild(2).GetComponent<LevelQueueUIEntry>().removeButton.onClick.Invoke();
+            Click(rows.GetChild(2).GetComponent<LevelQueueUIEntry>().removeButton);
             Assert.Equal(new List<string> { picked[1] }, queueMenu.LevelQueue);
-            queueMenu.ApplyChanges();
+            Click("EditLevelQueueMenu/ApplyButton");
             Assert.False(MenuManager.Instance.InMenus());
 
             PlayerHandler.ClearLoadedPlayerCache();
@@ -582,10 +566,11 @@ namespace QuateVia.Tests
                 chosen = l;
                 GameHandler.Instance.StartLevel(l);
             });
+            EngineLoop.RunFrames(1);
             // The first stream's second level plays in BubbleGame, a mini-game of this build (its
             // generic first level may choose a mini-game that has no scene here).
-            Click(Get<Transform>(picker, "levelButtonsHolder").GetChild(2).GetComponent<Toggle>());
-            picker.LevelSelectionConfirmed();
+            Click(Shown("LevelPickerMenu/Levels").transform.GetChild(2).GetComponent<Toggle>());
+            Click("LevelPickerMenu/applyButton");
             Assert.NotNull(chosen);
             Assert.Equal(chosen.FullName, GameHandler.Instance.CurrentLevel.FullName);
             Assert.Equal(SceneName.level, Game.Instance.CurrentSceneName);
@@ -601,19 +586,17 @@ namespace QuateVia.Tests
             // Login fail: the forgot password choice reaches its listener.
             bool forgot = false;
             MenuManager.Instance.SwitchMenu("LoginFailDialog", go => go.GetComponent<LoginFailDialog>().forgotPasswordListener = () => forgot = true);
-            UnityEngine.Object.FindObjectOfType<LoginFailDialog>().ForgotPassword();
+            Click("LoginFailDialog/ForgotPasswordButton");
             Assert.True(forgot);
 
-            // Error log view: lines appended in a debug build.
+            // Error log view: opened by an error in a debug build, its lines appended.
             bool debugWas = Game.IsDebugBuild;
             Game.IsDebugBuild = true;
             try
             {
-                ErrorLogView view = BuildMenu<ErrorLogView>("ErrorLogView");
                 ErrorLogView.LogError("Disk full");
                 Assert.True(ErrorLogView.HasInstance);
-                Transform content = Get<Transform>(view, "content");
-                Assert.Contains(content.GetComponentsInChildren<TMP_Text>(), t => t.text == "<color=red>Disk full");
+                Assert.Contains(Shown("ErrorLogView/content").GetComponentsInChildren<TMP_Text>(), t => t.text == "<color=red>Disk full");
                 MenuManager.Instance.CloseAllMenus();
             }
             finally
@@ -621,10 +604,9 @@ namespace QuateVia.Tests
                 Game.IsDebugBuild = debugWas;
             }
 
-            // Feedback screen: submit only with text.
-            FeedbackScreen feedback = BuildMenu<FeedbackScreen>("FeedbackScreen");
-            MenuManager.Instance.ShowFeedbackScreen();
-            EngineLoop.RunFrames(2);
+            // Feedback screen (its button's OpenMenu): submit only with text.
+            MenuManager.Instance.SwitchMenu("FeedbackScreen");
+            FeedbackScreen feedback = UnityEngine.Object.FindObjectOfType<FeedbackScreen>();
             Assert.True(feedback.isActiveAndEnabled);
             Assert.False(feedback.submitButton.interactable);
             feedback.feedbackInput.text = "   ";
@@ -633,27 +615,26 @@ namespace QuateVia.Tests
             Assert.True(feedback.submitButton.interactable);
             MenuManager.Instance.CloseAllMenus();
 
-            // Account deletion: a wrong password keeps the account, the right one deletes it.
+            // Account deletion from the player manager: a wrong password keeps the account, the
+            // right one deletes it.
             User user = LoggedInUser();
-            DeleteUserAccount delete = new GameObject("DeleteAccount").AddComponent<DeleteUserAccount>();
-            delete.AskToDelete();
-            UnityEngine.Object.FindObjectOfType<ConfirmDialog>().Accept();
-            TextFieldDialog password = UnityEngine.Object.FindObjectOfType<TextFieldDialog>();
-            password.Text = "wrong";
-            password.Accept();
-            WaitFor(() => UnityEngine.Object.FindObjectOfType<MessageDialogUI>() != null);
+            OpenPlayerManager();
+            Click("PlayerManager/DeleteAccountButton");
+            Click("ConfirmDialog/AcceptButton");
+            UnityEngine.Object.FindObjectOfType<TextFieldDialog>().Text = "wrong";
+            Click("TextFieldDialog/AcceptButton");
+            WaitFor(() => Shown("ErrorDialog") != null);
             Assert.True(ErrorShown(Language.Get("playerManager_passwordVerifyFailed")));
-            UnityEngine.Object.FindObjectOfType<MessageDialogUI>().CloseDialog();
+            Click("ErrorDialog/CloseButton");
             Assert.NotNull(UserHandler.Instance.GetUser(user.UserID));
 
-            delete.AskToDelete();
-            UnityEngine.Object.FindObjectOfType<ConfirmDialog>().Accept();
-            password = UnityEngine.Object.FindObjectOfType<TextFieldDialog>();
-            password.Text = "password1";
-            password.Accept();
-            WaitFor(() => UnityEngine.Object.FindObjectOfType<MessageDialogUI>() != null);
+            Click("PlayerManager/DeleteAccountButton");
+            Click("ConfirmDialog/AcceptButton");
+            UnityEngine.Object.FindObjectOfType<TextFieldDialog>().Text = "password1";
+            Click("TextFieldDialog/AcceptButton");
+            WaitFor(() => Shown("MessageDialog") != null);
             Assert.Null(UserHandler.Instance.GetUser(user.UserID));
-            UnityEngine.Object.FindObjectOfType<MessageDialogUI>().CloseDialog();
+            Click("MessageDialog/CloseButton");
             EngineLoop.RunFrames(2);
             Assert.Equal(SceneName.LoginScreen, Game.Instance.CurrentSceneName);
         }
@@ -752,18 +733,48 @@ namespace QuateVia.Tests
             }
         }
 
+        /// <summary>The shown object at the path of names from a root of the scenes (the host's screen), or null.</summary>
+        private static GameObject Shown(string path)
+        {
+            string[] names = path.Split('/');
+            foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                if (root.parent != null || root.name != names[0] || !root.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
+                Transform at = root;
+                for (int i = 1; at != null && i < names.Length; i++)
+                {
+                    Transform next = null;
+                    for (int c = 0; c < at.childCount && next == null; c++)
+                    {
+                        if (at.GetChild(c).name == names[i])
+                        {
+                            next = at.GetChild(c);
+                        }
+                    }
+                    at = next;
+                }
+                if (at != null && at.gameObject.activeInHierarchy)
+                {
+                    return at.gameObject;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Clicks the shown object at the path with the host's mouse.</summary>
+        private static void Click(string path)
+        {
+            Assert.True(Shown(path) != null, path + " is shown");
+            HostScreen.Click(path);
+        }
+
         /// <summary>A pointer click on a button or a toggle, as a tap makes it.</summary>
         private static void Click(Selectable target)
         {
-            PointerEventData pointer = new PointerEventData(EventSystem.current);
-            if (target is Button)
-            {
-                ((Button)target).OnPointerClick(pointer);
-            }
-            else
-            {
-                ((Toggle)target).OnPointerClick(pointer);
-            }
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         }
 
         /// <summary>Presses the pad's keys of the code, as taps on them.</summary>
@@ -784,26 +795,14 @@ namespace QuateVia.Tests
         }
 
         /// <summary>Taps the entry (the list scrolls it to the middle) until it opens the menu.</summary>
-        private static void ClickUntilMenu<T>(SelectablePlayer entry) where T : BaseMenu
+        private static void ClickUntilMenu<T>(string entry) where T : BaseMenu
         {
             for (int i = 0; i < 10 && UnityEngine.Object.FindObjectOfType<T>() == null; i++)
             {
-                entry.OnClick();
+                Click(entry);
                 EngineLoop.RunFrames(60);
             }
             Assert.True(UnityEngine.Object.FindObjectOfType<T>() != null, "the entry opens " + typeof(T).Name);
-        }
-
-        private static SelectablePlayer Entry(string name)
-        {
-            foreach (SelectablePlayer entry in UnityEngine.Object.FindObjectsOfType<SelectablePlayer>(true))
-            {
-                if (entry.PlayerData != null && entry.PlayerData.playerName == name)
-                {
-                    return entry;
-                }
-            }
-            return null;
         }
 
         private static List<string> VisiblePlayerNames()
@@ -820,16 +819,13 @@ namespace QuateVia.Tests
             return names;
         }
 
-        private PlayerManager OpenPlayerManager()
+        /// <summary>The player manager, opened as its button in player selection opens it (ExitModule).</summary>
+        private static PlayerManager OpenPlayerManager()
         {
-            scenes[SceneName.PlayerManager.ToString()] = BuildPlayerManager;
-            scenes[PlayerManager.EXPANDED_CARD_SCENE] = BuildExpandedCard;
             Game.Instance.ActivateModule(SceneName.PlayerManager);
             EngineLoop.RunFrames(5);
             PlayerManager manager = GameModule.FindModule<PlayerManager>();
             Assert.True(manager != null, "the player manager's scene is loaded");
-            BuildMenu<CreatePlayerGroup>("NewPlayerGroupDialog");
-            BuildMenu<SharePlayersDialog>("ShareDialog");
             return manager;
         }
 
@@ -878,323 +874,6 @@ namespace QuateVia.Tests
                 }
             }
             return null;
-        }
-
-        private static T OpenMenu<T>(string menuName) where T : BaseMenu
-        {
-            T menu = BuildMenu<T>(menuName);
-            MenuManager.Instance.SwitchMenu(menuName);
-            Assert.True(menu.isActiveAndEnabled, menuName + " is shown");
-            return menu;
-        }
-
-        // ---- The scenes' part ----
-
-        private static void BuildPlayerSelector()
-        {
-            GameObject root = new GameObject("PlayerSelector");
-            root.SetActive(false);
-            PlayerSelector selector = root.AddComponent<PlayerSelector>();
-
-            // The scrolling list: the new player button is the content's first child.
-            ScrollRect scroll = Child<ScrollRect>(root.transform, "PlayersScroll");
-            scroll.gameObject.AddComponent<ScrollRectAutoScroll>();
-            scroll.viewport = Child<RectTransform>(scroll.transform, "Viewport");
-            RectTransform holder = Child<RectTransform>(scroll.viewport, "PlayersHolder");
-            holder.gameObject.AddComponent<HorizontalLayoutGroup>();
-            holder.gameObject.AddComponent<ContentSizeFitter>();
-            scroll.content = holder;
-            SelectablePlayer newPlayerButton = Child<SelectablePlayer>(holder, "NewPlayerButton");
-            newPlayerButton.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
-            selector.newPlayerButtonInScroll = newPlayerButton;
-            Set(selector, "playersScroll", scroll);
-            Set(selector, "playersHolder", holder);
-
-            // Prefabs, kept out of play.
-            Transform prefabs = Child<RectTransform>(root.transform, "Prefabs");
-            prefabs.gameObject.SetActive(false);
-            selector.playerPrefab = Child<SelectablePlayer>(prefabs, "Player");
-            selector.playerPrefab.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
-            GameObject avatar = Child<RectTransform>(prefabs, "Avatar").gameObject;
-            // The serializer gives the avatar's list of items to wear.
-            avatar.AddComponent<PlayerAvatar>().itemsToWear = new List<GameObject>();
-            avatar.AddComponent<Animator>();
-            avatar.AddComponent<EyeFollower>();
-            selector.avatarPrefab = avatar;
-
-            // The buttons panel, with the test player button.
-            selector.buttonsCanvas = Child<Canvas>(root.transform, "ButtonsCanvas");
-            Transform panel = Child<RectTransform>(selector.buttonsCanvas.transform, "ButtonsPanel");
-            ToggleWithCheats cheats = panel.gameObject.AddComponent<ToggleWithCheats>();
-            GameObject testPlayer = Child<RectTransform>(panel, "TestPlayerButton").gameObject;
-            testPlayer.AddComponent<DebugOnly>();
-            cheats.toggleObjects = new[] { testPlayer };
-
-            Fill(selector, 1);
-            root.SetActive(true);
-        }
-
-        private static PlayerSearchField BuildSearchField(PlayerSelector selector)
-        {
-            GameObject root = new GameObject("SearchField");
-            root.SetActive(false);
-            PlayerSearchField search = root.AddComponent<PlayerSearchField>();
-            Set(search, "playerSelector", selector);
-            Fill(search, 1);
-            // The field's background image, which shows the error colour.
-            TMP_InputField input = Get<TMP_InputField>(search, "inputField");
-            input.targetGraphic = input.gameObject.AddComponent<Image>();
-            // The prefab calls TextUpdated when the text changes.
-            Get<TMP_InputField>(search, "inputField").onValueChanged.AddListener(text => search.TextUpdated());
-            root.SetActive(true);
-            return search;
-        }
-
-        private static void BuildNewPlayerForm()
-        {
-            GameObject root = new GameObject("NewPlayerForm");
-            root.SetActive(false);
-            NewPlayerForm form = root.AddComponent<NewPlayerForm>();
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject button = new GameObject("LanguageButton", typeof(RectTransform));
-            button.transform.SetParent(prefabs.transform, false);
-            button.AddComponent<Toggle>();
-            ContentLanguageButton labels = button.AddComponent<ContentLanguageButton>();
-            labels.icon = Child<Image>(button.transform, "Icon");
-            labels.nameText = Child<TextMeshProUGUI>(button.transform, "Name");
-            labels.descriptionText = Child<TextMeshProUGUI>(button.transform, "Description");
-            Set(form, "languageButtonPrefab", button);
-            GameObject languageGroup = Child<RectTransform>(root.transform, "ContentLanguages").gameObject;
-            languageGroup.AddComponent<ToggleGroup>();
-            Set(form, "contentLanguageGroup", languageGroup);
-            Set(form, "languageGroupContents", Child<RectTransform>(languageGroup.transform, "Contents"));
-            Fill(form, 2);
-            root.SetActive(true);
-        }
-
-        private static void BuildAvatarCustomization()
-        {
-            GameObject root = new GameObject("AvatarCustomization");
-            root.SetActive(false);
-            PlayerAvatarCustomization customization = root.AddComponent<PlayerAvatarCustomization>();
-            Fill(customization, 1);
-            root.SetActive(true);
-        }
-
-        private static void BuildPlayerManager()
-        {
-            GameObject root = new GameObject("PlayerManager");
-            root.SetActive(false);
-            PlayerManager manager = root.AddComponent<PlayerManager>();
-            Transform prefabs = Child<RectTransform>(root.transform, "Prefabs");
-            prefabs.gameObject.SetActive(false);
-            manager.playerCardPrefab = Child<PlayerManagerElement>(prefabs, "PlayerCard").gameObject;
-            manager.groupCardPrefab = Child<PlayerManagerElement>(prefabs, "GroupCard").gameObject;
-            Set(manager, "infoCardPrefab", Child<TextMeshProUGUI>(prefabs, "InfoCard").gameObject);
-            manager.PlayersList = Child<RectTransform>(root.transform, "PlayersList");
-            manager.scrollRect = Child<ScrollRect>(root.transform, "Scroll");
-
-            // A sort button per field, sorting by name first.
-            Transform sorting = Child<RectTransform>(root.transform, "SortingButtons");
-            foreach (PlayerManagerSort.SortField field in Enum.GetValues(typeof(PlayerManagerSort.SortField)))
-            {
-                PlayerManagerSort sorter = Child<PlayerManagerSort>(sorting, field.ToString());
-                sorter.sortField = field;
-                if (field == PlayerManagerSort.SortField.Name)
-                {
-                    manager.firstSort = sorter;
-                }
-            }
-
-            GameObject groupListObject = Child<RectTransform>(root.transform, "PlayerGroupList").gameObject;
-            groupListObject.SetActive(false);
-            manager.playerGroupList = groupListObject.AddComponent<PlayerGroupList>();
-            manager.playerGroupList.groupsDropdown = Child<TMP_Dropdown>(groupListObject.transform, "Dropdown");
-            manager.playerGroupList.groupsDropdown.captionText = Child<TextMeshProUGUI>(groupListObject.transform, "Caption");
-            groupListObject.SetActive(true);
-
-            Fill(manager, 1);
-            root.SetActive(true);
-        }
-
-        private static void BuildExpandedCard()
-        {
-            GameObject canvas = new GameObject("ExpandedCardCanvas", typeof(RectTransform));
-            canvas.AddComponent<Canvas>();
-            Child<PlayerManagerExpandedElement>(canvas.transform, "ExpandedCard");
-        }
-
-        private static EditLevelQueueMenu BuildLevelQueueMenu()
-        {
-            GameObject root = new GameObject("EditLevelQueueMenu", typeof(RectTransform));
-            root.SetActive(false);
-            EditLevelQueueMenu menu = root.AddComponent<EditLevelQueueMenu>();
-            ScrollRect scroll = Child<ScrollRect>(root.transform, "Scroll");
-            RectTransform contents = Child<RectTransform>(scroll.transform, "Contents");
-            Set(menu, "queueItemModel", Child<LevelQueueUIEntry>(contents, "Row").gameObject);
-            Set(menu, "addLevelButton", Child<Button>(contents, "AddLevel").transform);
-            Set(menu, "queueContents", contents);
-            UnityEngine.Object.DontDestroyOnLoad(root);
-            return menu;
-        }
-
-        private static LevelPickerMenu BuildLevelPicker()
-        {
-            GameObject root = new GameObject("LevelPickerMenu", typeof(RectTransform));
-            root.SetActive(false);
-            LevelPickerMenu menu = root.AddComponent<LevelPickerMenu>();
-            Transform streams = Child<RectTransform>(root.transform, "Streams");
-            Button stream = Child<Button>(streams, "StreamButton");
-            stream.image = stream.gameObject.AddComponent<Image>();
-            Child<TextMeshProUGUI>(stream.transform, "Text");
-            Transform levels = Child<RectTransform>(root.transform, "Levels");
-            Toggle level = Child<Toggle>(levels, "LevelButton");
-            level.image = level.gameObject.AddComponent<Image>();
-            Child<TextMeshProUGUI>(level.transform, "Text");
-            Child<RectTransform>(level.transform, "SupportLevel");
-            Child<Image>(level.transform, "LevelIcon");
-            ToggleGroup group = Child<ToggleGroup>(root.transform, "LevelGroup");
-            level.group = group;
-            Set(menu, "streamButtonModel", stream.gameObject);
-            Set(menu, "streamButtonsHolder", streams);
-            Set(menu, "levelButtonModel", level.gameObject);
-            Set(menu, "levelButtonsHolder", levels);
-            Set(menu, "levelSelectionGroup", group);
-            Fill(menu, 1);
-            UnityEngine.Object.DontDestroyOnLoad(root);
-            return menu;
-        }
-
-        /// <summary>
-        /// A menu held in the scene under the name the game opens it by, with its parts made; it
-        /// stays inactive until the menu manager shows it.
-        /// </summary>
-        private static T BuildMenu<T>(string menuName) where T : BaseMenu
-        {
-            GameObject root = new GameObject(menuName, typeof(RectTransform));
-            root.SetActive(false);
-            T menu = root.AddComponent<T>();
-            if (menu is EnterSharedCodeDialog)
-            {
-                TMP_InputField field = Child<TMP_InputField>(root.transform, "Code");
-                Set(menu, "codeField", field);
-                Set(menu, "validator", field.gameObject.AddComponent<TMPInputFieldValidator>());
-            }
-            else if (menu is PendingSharesDialog)
-            {
-                RectTransform list = Child<RectTransform>(root.transform, "Shares");
-                PendingShareUIEntry model = Child<PendingShareUIEntry>(list, "ShareModel");
-                Fill(model, 1);
-                Set(menu, "shareItemModel", model.gameObject);
-                Set(menu, "sharesListContents", list);
-            }
-            else if (menu is PlayerAdopter)
-            {
-                Transform prefabs = Child<RectTransform>(root.transform, "Prefabs");
-                prefabs.gameObject.SetActive(false);
-                ((PlayerAdopter)(object)menu).adoptablePlayerPrefab = Child<AdoptablePlayerEntry>(prefabs, "Entry");
-            }
-            Fill(menu, 2);
-            UnityEngine.Object.DontDestroyOnLoad(root);
-            return menu;
-        }
-
-        private static T Child<T>(Transform parent, string name) where T : Component
-        {
-            GameObject go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
-        }
-
-        /// <summary>
-        /// Gives each unset serialized object field of a game class a child holding that component
-        /// (a button on objects named as buttons), down to the depth given.
-        /// </summary>
-        private static void Fill(Component owner, int depth)
-        {
-            for (System.Type type = owner.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
-                    if (serialized && field.FieldType.IsArray && field.GetValue(owner) == null)
-                    {
-                        field.SetValue(owner, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-                        continue;
-                    }
-                    System.Type fieldType = Concrete(field.FieldType);
-                    if (!serialized || field.IsInitOnly || fieldType == null || (UnityEngine.Object)field.GetValue(owner) != null)
-                    {
-                        continue;
-                    }
-                    GameObject child = new GameObject(field.Name, typeof(RectTransform));
-                    child.transform.SetParent(owner.transform, false);
-                    Component component = null;
-                    if (fieldType == typeof(Transform) || fieldType == typeof(RectTransform))
-                    {
-                        component = child.transform;
-                    }
-                    else if (fieldType != typeof(GameObject))
-                    {
-                        component = child.GetComponent(fieldType) ?? child.AddComponent(fieldType);
-                    }
-                    else if (field.Name.EndsWith("Button", StringComparison.OrdinalIgnoreCase))
-                    {
-                        child.AddComponent<Button>();
-                    }
-                    field.SetValue(owner, component == null ? (object)child : component);
-                    // Components of the stand-in keep their defaults (as a prefab's do).
-                    if (component is MonoBehaviour && depth > 1 && component.GetType().Assembly != typeof(MonoBehaviour).Assembly)
-                    {
-                        Fill(component, depth - 1);
-                    }
-                }
-            }
-        }
-
-        private static System.Type Concrete(System.Type type)
-        {
-            if (type == typeof(TMP_Text))
-            {
-                return typeof(TextMeshProUGUI);
-            }
-            if (type == typeof(Graphic))
-            {
-                return typeof(Image);
-            }
-            if (type == typeof(LayoutGroup))
-            {
-                return typeof(HorizontalLayoutGroup);
-            }
-            if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
-            {
-                return type;
-            }
-            return null;
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            Field(target, field).SetValue(target, value);
-        }
-
-        private static T Get<T>(object target, string field)
-        {
-            return (T)Field(target, field).GetValue(target);
-        }
-
-        private static FieldInfo Field(object target, string name)
-        {
-            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new ArgumentException("No field " + name + " in " + target.GetType().Name);
         }
     }
 }

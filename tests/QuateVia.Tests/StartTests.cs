@@ -76,9 +76,6 @@ namespace QuateVia.Tests
         [Fact]
         public void TheGameRunsFromSponsorScreenThroughPlayerSelectionToAMiniGameLevelAndBack()
         {
-            // A returning user: the licence was accepted before, so player selection shows at once.
-            new GameObject("EULA").AddComponent<EULAForm>().AcceptEULA();
-
             SceneManager.LoadScene(GameStart.FirstScene);
             Assert.True(UnityEngine.Object.FindObjectOfType<SponsorScreen>() != null);
             Assert.True(UnityEngine.Object.FindObjectOfType<EkapeliInitializer>() != null);
@@ -88,11 +85,18 @@ namespace QuateVia.Tests
             Assert.True(Ekapeli.EkapeliInstance != null);
             Assert.Equal(SceneName.PlayerSelector, Game.Instance.CurrentSceneName);
 
+            // A new user: the licence screen shows first, and its accept button shows the buttons.
+            Assert.False(EULAForm.IsEULAAccepted);
+            Assert.True(GameObject.Find("PlayerSelector/eulaScreen") != null && GameObject.Find("PlayerSelector/buttonsCanvas") == null, "the licence is shown");
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            Assert.True(EULAForm.IsEULAAccepted);
+            Assert.True(GameObject.Find("PlayerSelector/eulaScreen") == null && GameObject.Find("PlayerSelector/buttonsCanvas") != null, "the licence is accepted");
+
             // Player selection: the test player, confirmed in its dialog, goes to the level selector.
             selector.StartTestPlayer();
             ConfirmDialog confirm = UnityEngine.Object.FindObjectOfType<ConfirmDialog>();
             Assert.True(confirm != null, "the test player asks for confirmation");
-            confirm.Accept();
+            HostScreen.Click("ConfirmDialog/AcceptButton");
             BaseLevelSelector levelSelector = RunUntilModule<BaseLevelSelector>();
             SceneName selectorScene = Game.Instance.CurrentSceneName;
             Assert.True(QuateVia.player.PlayerHandler.CurrentPlayer != null);

@@ -45,7 +45,8 @@
 //   ClassName                  a component on the current object (full or short class name); a
 //                              class that the object already holds is that component
 //   - ChildName                a child object; the lines indented deeper below it describe it
-//   + Name                     (scenes) another root object of the scene
+//   + Name                     (scenes) another root object of the scene, woken after the
+//                              scene's object (a screen's robot after its screen)
 //   member = value             a field or property of the last component named on the object (of
 //                              the object itself before one: tag, layer, active): a literal, or
 //                              for references a path of child names from the root ("." is the
@@ -88,7 +89,10 @@ namespace UnityEngine
             return CreateSceneObject(name, classNames, null);
         }
 
-        /// <summary>As above, then builds what the description file (when there is one) says under it, before the references are filled.</summary>
+        /// <summary>
+        /// As above, then builds what the description file (when there is one) says under it, before
+        /// the references are filled; the scene's other roots it describes wake after this one.
+        /// </summary>
         public static GameObject CreateSceneObject(string name, string[] classNames, string descriptionFile)
         {
             var go = new GameObject(name, SceneManager.SceneForNewObjects);
@@ -99,9 +103,10 @@ namespace UnityEngine
                 var c = AddNamed(go, className, name);
                 if (c != null) go.m_WireContext = c.GetType();
             }
-            if (descriptionFile != null && File.Exists(descriptionFile)) Describe(go, descriptionFile, "Scene " + name);
+            Action activateOtherRoots = descriptionFile != null && File.Exists(descriptionFile) ? Describe(go, descriptionFile, "Scene " + name) : null;
             WireTree(go.m_Transform);
             go.SetActive(true);
+            activateOtherRoots?.Invoke();
             return go;
         }
 
@@ -177,7 +182,7 @@ namespace UnityEngine
         internal static GameObject LoadPrefabFile(string file, string assetName)
         {
             var root = NewAsset(assetName, null);
-            Describe(root, file, "Prefab " + assetName);
+            Describe(root, file, "Prefab " + assetName)();
             WireTree(root.m_Transform);
             return root;
         }
@@ -186,8 +191,9 @@ namespace UnityEngine
         /// Builds what a description file says under the root (see the file's head for the lines):
         /// children, components, values, references and the editor's event calls. References and
         /// calls are set once the whole file is read, so a line may name an object described below it.
+        /// Returns what wires and activates the other roots ("+ Name" lines), for after the root's own.
         /// </summary>
-        static void Describe(GameObject root, string file, string where)
+        static Action Describe(GameObject root, string file, string where)
         {
             var roots = new List<GameObject> { root };
             var stack = new List<(int indent, GameObject go)> { (-1, root) };
@@ -271,12 +277,15 @@ namespace UnityEngine
                 }
             }
             foreach (var set in later) set();
-            foreach (var other in roots)
+            return () =>
             {
-                if (other == root) continue;
-                WireTree(other.m_Transform);
-                other.SetActive(!inactive.Contains(other));
-            }
+                foreach (var other in roots)
+                {
+                    if (other == root) continue;
+                    WireTree(other.m_Transform);
+                    other.SetActive(!inactive.Contains(other));
+                }
+            };
         }
 
         /// <summary>The object at a path of child names ("Panel/Button") from the root, or from another root named first; "." is the root.</summary>
