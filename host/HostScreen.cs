@@ -68,13 +68,35 @@ namespace QuateVia.Host
 
         /// <summary>
         /// Clicks the object named by its path (or by its name, where only one shown object has it):
-        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click.
+        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click. A text
+        /// that one shown object shows clicks where it is shown (its nearest clickable parent); a
+        /// path of a shown dropdown and one of its options' text chooses that option.
         /// </summary>
         public static void Click(string path)
         {
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.go.name == path).ToList();
+            if (matches.Count == 0)
+            {
+                // A text shown once: the click lands on what holds it (its nearest clickable parent).
+                var texts = shown.Where(s => s.go.GetComponents<Component>().Any(c => (c as TMP_Text)?.text == path || (c as Text)?.text == path)).ToList();
+                if (texts.Count == 1)
+                {
+                    var t = texts[0].go.transform;
+                    while (t.parent != null && t.GetComponent<IPointerClickHandler>() == null) t = t.parent;
+                    matches = shown.Where(s => s.go == t.gameObject).ToList();
+                }
+            }
+            int slash = path.LastIndexOf('/');
+            var dropdown = matches.Count == 0 && slash > 0 ? shown.Where(s => s.path == path.Substring(0, slash)).Select(s => s.go.GetComponent<TMP_Dropdown>()).FirstOrDefault(d => d != null) : null;
+            int option = dropdown != null ? dropdown.options.FindIndex(o => o.text == path.Substring(slash + 1)) : -1;
+            if (option >= 0 && dropdown.IsInteractable())
+            {
+                // "[click DROPDOWN/Option]": the dropdown opened and that option chosen.
+                dropdown.value = option;
+                return;
+            }
             if (matches.Count != 1)
             {
                 Console.WriteLine("click: " + (matches.Count == 0 ? "nothing is shown at " : "more than one object is named ") + path);

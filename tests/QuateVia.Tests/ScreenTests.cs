@@ -125,7 +125,7 @@ namespace QuateVia.Tests
             Assert.Equal(5, VisiblePlayerNames().Count);
 
             // Eino has a PIN: a wrong one is refused.
-            string einoEntry = "PlayerSelector/playersCanvas/playersScroll/Viewport/playersHolder/Eino";
+            string einoEntry = "PlayerSelector/playersCanvas/ScrollPanel/Viewport/playersHolder/Eino";
             ClickUntilMenu<PINBaseMenu>(einoEntry);
             PINBaseMenu pin = UnityEngine.Object.FindObjectOfType<PINBaseMenu>();
             Assert.IsType<PINMenu>(pin);
