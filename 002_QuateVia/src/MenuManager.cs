@@ -10,7 +10,8 @@ using UnityEngine;
 /// Opens, stacks and closes the menus and dialogs (BaseMenu). The top of the stack is the visible
 /// menu; opening another hides it, and going back shows it again. A menu is found by its object's
 /// name among the open menus and the menus in the scene, else made from the prefab of that name under
-/// GUI/Menus/, which holds the menu's class. Made menus are destroyed when they close. Escape goes to the top menu while input is processed.
+/// GUI/Menus/, which holds the menu's class. Made menus are destroyed when they close. Escape goes
+/// to the top menu while input is processed.
 /// </summary>
 public class MenuManager : MonoBehaviour
 {
