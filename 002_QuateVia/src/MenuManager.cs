@@ -43,6 +43,9 @@ public class MenuManager : MonoBehaviour
     /// </summary>
     public event BoolDelegate OnTakeFeedbackScreenshot;
 
+    private const string FEEDBACK_SCREEN = "FeedbackScreen";
+    private bool feedbackShotTaken;
+
     public static MenuManager Instance
     {
         get
@@ -82,10 +85,16 @@ public class MenuManager : MonoBehaviour
 
     /// <summary>
     /// Opens the named menu on top. onMenuCreated gets the menu's object before the menu is
-    /// shown, to set it up.
+    /// shown, to set it up. The feedback screen opens a frame later, after its screenshot.
     /// </summary>
     public void SwitchMenu(string menuName, MenuDelegate onMenuCreated = null)
     {
+        if (menuName == FEEDBACK_SCREEN && !feedbackShotTaken)
+        {
+            StartCoroutine(FeedbackScreenRoutine(onMenuCreated));
+            return;
+        }
+        feedbackShotTaken = false;
         BaseMenu menu = FindOrCreateMenu(menuName);
         if (menu == null)
         {
@@ -195,15 +204,10 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Opens the feedback screen after taking the screenshot (ScreenShotTaker's file), telling the
-    /// listeners of OnTakeFeedbackScreenshot around the frame it is taken in.
+    /// Takes the screenshot that the feedback screen shows (ScreenShotTaker's file), telling the
+    /// listeners of OnTakeFeedbackScreenshot around the frame it is taken in, then opens the screen.
     /// </summary>
-    public void ShowFeedbackScreen()
-    {
-        StartCoroutine(FeedbackScreenRoutine());
-    }
-
-    private IEnumerator FeedbackScreenRoutine()
+    private IEnumerator FeedbackScreenRoutine(MenuDelegate onMenuCreated)
     {
         if (OnTakeFeedbackScreenshot != null)
         {
@@ -215,7 +219,8 @@ public class MenuManager : MonoBehaviour
         {
             OnTakeFeedbackScreenshot(false);
         }
-        SwitchMenu("FeedbackScreen");
+        feedbackShotTaken = true;
+        SwitchMenu(FEEDBACK_SCREEN, onMenuCreated);
     }
 
     private void ShowMessage(string prefabName, string title, string message, DefaultDelegate closeEvent)

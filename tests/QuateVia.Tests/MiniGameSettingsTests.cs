@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using QuateVia.adaptation;
-using QuateVia.camera;
 using QuateVia.game.Reward;
 using QuateVia.Host;
 using QuateVia.ingame;
@@ -173,14 +172,6 @@ namespace QuateVia.Tests
             LevelChooser skipping = new EkapeliAlkuLevelChooser("Practice", "Words", "Fluency", "DurationPractice");
             Assert.Equal(practice[1].FullName, skipping.FindNextPlayLevels(1, null)[0].FullName);
             Assert.Equal(1, player.playedLevels.GetTimesPassed());
-        }
-
-        [Fact]
-        public void TheFeedbackScreenshotIsSavedWhereTheFeedbackScreenReadsIt()
-        {
-            MenuManager.Instance.ShowFeedbackScreen();
-            EngineLoop.RunFrames(2);
-            Assert.NotNull(ScreenShotTaker.LoadScreenshot());
         }
     }
 }

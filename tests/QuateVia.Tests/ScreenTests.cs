@@ -603,8 +603,10 @@ namespace QuateVia.Tests
                 Game.IsDebugBuild = debugWas;
             }
 
-            // Feedback screen (its button's OpenMenu): submit only with text.
+            // Feedback screen (its button's OpenMenu): the screenshot taken first; submit only with text.
             MenuManager.Instance.SwitchMenu("FeedbackScreen");
+            EngineLoop.RunFrames(2);
+            Assert.NotNull(QuateVia.camera.ScreenShotTaker.LoadScreenshot());
             FeedbackScreen feedback = UnityEngine.Object.FindObjectOfType<FeedbackScreen>();
             Assert.True(feedback.isActiveAndEnabled);
             Assert.False(feedback.submitButton.interactable);
