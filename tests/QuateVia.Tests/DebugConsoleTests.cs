@@ -127,8 +127,7 @@ namespace QuateVia.Tests
         public void RobotStartedFromTheConsolePlaysPlayerCreationAvatarCustomizationTheDeskSelectorAndAWordFormingLevel()
         {
             // The build's scenes as the host fills them; the test does the rest of a scene's part:
-            // the player list, the Apply button's click event and the word-forming scene without a
-            // slot prefab.
+            // the player list and the Apply button's click event.
             GameStart.Prepare(dataPath);
             Player created = null;
             SceneManager.sceneBuilder = name =>
@@ -150,11 +149,6 @@ namespace QuateVia.Tests
                     created.progress.SetSetting(ProgressID.levelQueue, new List<string> { "Testing:WordForming" });
                     ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
                     customization.applyButton.AddComponent<Button>().onClick.AddListener(apply.OnClick);
-                }
-                else if (module is BaseWritingGame writing && writing.slotPrefab != null)
-                {
-                    UnityEngine.Object.DestroyImmediate(writing.slotPrefab.gameObject);
-                    writing.slotPrefab = null;
                 }
             };
             Debug.isDebugBuild = true;

@@ -210,7 +210,7 @@ namespace UnityEngine
             return false;
         }
 
-        static object Convert(JsonElement v, Type type)
+        internal static object Convert(JsonElement v, Type type)
         {
             if (v.ValueKind == JsonValueKind.Null) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (type == typeof(string)) return v.ValueKind == JsonValueKind.String ? v.GetString() : v.GetRawText();

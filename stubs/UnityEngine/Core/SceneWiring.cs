@@ -50,7 +50,10 @@
 //                              for references a path of child names from the root ("." is the
 //                              root; a path may start with another root's name) giving the object,
 //                              its transform or its component of the member's type; lists and
-//                              arrays take paths or literals separated by commas
+//                              arrays take paths or literals separated by commas; a value in
+//                              JSON ({...} or [...]) is a serialized value as Unity's serializer
+//                              reads it (a Vector3 {"x": 1}, a list of plain classes) or, for a
+//                              ScriptableObject member, a new asset holding those fields
 //   event -> PATH Class.Method [argument]
 //                              the editor's call on an event (onClick, onEndEdit, ...) of that
 //                              component: Method of the component Class at PATH
@@ -97,9 +100,11 @@ namespace UnityEngine
                 var c = AddNamed(go, className, name);
                 if (c != null) go.m_WireContext = c.GetType();
             }
-            if (descriptionFile != null && File.Exists(descriptionFile)) Describe(go, descriptionFile, "Scene " + name);
+            var others = descriptionFile != null && File.Exists(descriptionFile) ? Describe(go, descriptionFile, "Scene " + name) : null;
             WireTree(go.m_Transform);
             go.SetActive(true);
+            // The scene's other roots wake after the scene object, whose EkapeliInitializer comes first.
+            others?.Invoke();
             return go;
         }
 
@@ -184,8 +189,9 @@ namespace UnityEngine
         /// Builds what a description file says under the root (see the file's head for the lines):
         /// children, components, values, references and the editor's event calls. References and
         /// calls are set once the whole file is read, so a line may name an object described below it.
+        /// Returns what activates the scene's other roots.
         /// </summary>
-        static void Describe(GameObject root, string file, string where)
+        static Action Describe(GameObject root, string file, string where)
         {
             var roots = new List<GameObject> { root };
             var stack = new List<(int indent, GameObject go)> { (-1, root) };
@@ -248,6 +254,7 @@ namespace UnityEngine
                         else inactive.Add(owner);
                     }
                     else if (member == null) Debug.LogWarning(where + ": no member " + name + " on " + holder.GetType().Name);
+                    else if (value.StartsWith("{") || value.StartsWith("[")) member.Set(holder, Json(member.Type, value));
                     else if (typeof(Object).IsAssignableFrom(member.Type) || member.Type.IsArray || member.Type.IsGenericType && member.Type.GetGenericTypeDefinition() == typeof(List<>))
                         later.Add(() => member.Set(holder, Reference(roots, member.Type, value, where)));
                     else member.Set(holder, Parse(member.Type, value));
@@ -263,10 +270,15 @@ namespace UnityEngine
             foreach (var set in later) set();
             foreach (var other in roots)
             {
-                if (other == root) continue;
-                WireTree(other.m_Transform);
-                other.SetActive(!inactive.Contains(other));
+                if (other != root) WireTree(other.m_Transform);
             }
+            return () =>
+            {
+                foreach (var other in roots)
+                {
+                    if (other != root) other.SetActive(!inactive.Contains(other));
+                }
+            };
         }
 
         /// <summary>The object at a path of child names ("Panel/Button") from the root, or from another root named first; "." is the root.</summary>
@@ -312,6 +324,20 @@ namespace UnityEngine
             object found = go == null ? null : type == typeof(GameObject) || type == typeof(Object) ? go : typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : (object)go.Existing(type);
             if (found == null) Debug.LogWarning(where + ": no " + type.Name + " at " + value);
             return found;
+        }
+
+        /// <summary>
+        /// A JSON value as Unity serializes it: a value or list of values, or a new ScriptableObject
+        /// (its other fields blank) holding what the JSON says.
+        /// </summary>
+        static object Json(Type type, string value)
+        {
+            var json = System.Text.Json.JsonDocument.Parse(value).RootElement;
+            if (!typeof(ScriptableObject).IsAssignableFrom(type)) return JsonFill.Convert(json, type);
+            var so = ScriptableObject.CreateInstance(type);
+            JsonFill.Fill(so, json);
+            Wire(so, null, 1);
+            return so;
         }
 
         /// <summary>A literal of the type: an enum member, a number, true/false, a colour "r,g,b,a" or a string.</summary>

@@ -4,10 +4,6 @@ using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.game.Logging;
-using QuateVia.ingame.bubblegame;
-using QuateVia.ingame.hurdling;
-using QuateVia.ingame.segmentation;
-using QuateVia.ingame.sentenceforming;
 using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.player;
@@ -723,110 +719,6 @@ namespace QuateVia.ingame
                 trialSoundEngine.StopAllSounds(false);
             }
             BaseLevelSelector.StartLevelSelector();
-        }
-
-        // ---- The scene's parts ----
-
-        /// <summary>
-        /// The behaviours each mini-game's scene holds besides the module, for a scene that only
-        /// holds the module.
-        /// </summary>
-        private static readonly Dictionary<Type, Type[]> defaultSceneParts = new Dictionary<Type, Type[]>
-        {
-            { typeof(BubbleGame), new[] { typeof(BubbleGameTrialBehaviour), typeof(BubbleGameItemBehaviour), typeof(BubbleTrialObject) } },
-            { typeof(HurdlingGame), new[] { typeof(HurdlingTrialBehaviour) } },
-            { typeof(SegmentationTask), new[] { typeof(SegmentationTrialBehaviour), typeof(SentenceItemBehaviour) } },
-            { typeof(TempleGame), new[] { typeof(TempleGameTrialBehaviour), typeof(TempleGameItemBehaviour) } },
-            { typeof(BaseWritingGame), new[] { typeof(WordFormingItemBehaviour), typeof(WordFormingItem) } },
-        };
-
-        /// <summary>
-        /// Completes a scene that lacks a part the loop needs (a scene opened from its module
-        /// alone): the main camera, the trial and item behaviours, the item factory with its item
-        /// template, and the trial's sound engine.
-        /// </summary>
-        private void AddMissingSceneParts()
-        {
-            if (Camera.main == null)
-            {
-                GameObject cameraObject = new GameObject("Main Camera");
-                cameraObject.tag = "MainCamera";
-                cameraObject.transform.position = new Vector3(0f, 0f, -10f);
-                cameraObject.AddComponent<Camera>().orthographic = true;
-            }
-            if (trialBehaviour == null)
-            {
-                trialBehaviour = GetComponentInChildren<BaseTrialBehaviour>(true)
-                                 ?? (BaseTrialBehaviour)gameObject.AddComponent(DefaultPart(typeof(BaseTrialBehaviour)));
-            }
-            if (itemBehaviour == null)
-            {
-                itemBehaviour = GetComponentInChildren<BaseItemBehaviour>(true)
-                                ?? (BaseItemBehaviour)gameObject.AddComponent(DefaultPart(typeof(BaseItemBehaviour)));
-            }
-            if (trialItemFactory == null)
-            {
-                trialItemFactory = GetComponentInChildren<BaseItemFactory>(true) ?? AddDefaultItemFactory();
-            }
-            if (trialSoundEngine == null)
-            {
-                trialSoundEngine = gameObject.AddOrGetComponent<SoundEngine>();
-            }
-        }
-
-        private Type DefaultPart(Type baseType)
-        {
-            for (Type type = GetType(); type != null && type != typeof(BaseTrialGame); type = type.BaseType)
-            {
-                Type[] parts;
-                if (defaultSceneParts.TryGetValue(type, out parts))
-                {
-                    foreach (Type part in parts)
-                    {
-                        if (baseType.IsAssignableFrom(part))
-                        {
-                            return part;
-                        }
-                    }
-                }
-            }
-            return baseType == typeof(BaseTrialObject) ? typeof(TrialObject) : baseType;
-        }
-
-        /// <summary>
-        /// A MeshItemFactory whose item template is an inactive object of the game's item type
-        /// with a sprite body and a "Text" child, as the item prefab holds them.
-        /// </summary>
-        private BaseItemFactory AddDefaultItemFactory()
-        {
-            GameObject template = new GameObject("ItemObject");
-            template.SetActive(false);
-            template.transform.SetParent(transform, false);
-            SpriteRenderer body = template.AddComponent<SpriteRenderer>();
-            body.sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f), 64f);
-            GameObject textObject = new GameObject("Text");
-            textObject.transform.SetParent(template.transform, false);
-            textObject.AddComponent<TextMeshPro>();
-
-            Type itemType = DefaultPart(typeof(BaseTrialObject));
-            if (itemType == typeof(WordFormingItem))
-            {
-                // The block's physics, which WordFormingItem reads in its Awake.
-                WordFormingItem block = template.AddComponent<WordFormingItem>();
-                block.rb2D = template.AddComponent<Rigidbody2D>();
-                block.joint2D = template.AddComponent<SpringJoint2D>();
-                block.joint2D.enabled = false;
-                block.coll2D = template.AddComponent<BoxCollider2D>();
-            }
-            else
-            {
-                template.AddComponent(itemType);
-            }
-
-            MeshItemFactory factory = gameObject.AddComponent<MeshItemFactory>();
-            typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(factory, template.GetComponent<BaseTrialObject>());
-            return factory;
         }
     }
 }

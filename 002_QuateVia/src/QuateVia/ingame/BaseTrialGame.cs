@@ -164,7 +164,7 @@ namespace QuateVia.ingame
 
         protected virtual void Awake()
         {
-            AddMissingSceneParts();
+            trialSoundEngine = GetComponent<SoundEngine>();
 
             currentLevel = GameHandler.Instance != null ? GameHandler.Instance.CurrentLevel : null;
             if (currentLevel == null)

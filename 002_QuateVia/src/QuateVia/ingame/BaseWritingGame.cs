@@ -26,7 +26,6 @@ namespace QuateVia.ingame
 
         [Header("BaseWritingGame")]
         public Button applyButton;
-        [Tooltip("The answer slot; a plain slot is made when not set.")]
         public Slot slotPrefab;
         public Transform slotsHolder;
         [Tooltip("The layer of the blocks lying free; a block in a slot is on slotItemsLayer.")]
@@ -74,10 +73,6 @@ namespace QuateVia.ingame
             base.Start();
             lockCorrectWordParts = GetModuleParam(ModuleParams.lockCorrectWordParts, lockCorrectWordParts);
             playWrongWordSound = GetModuleParam(ModuleParams.playWrongWordSound, playWrongWordSound);
-            if (applyButton == null)
-            {
-                applyButton = new GameObject("ApplyButton").AddComponent<Button>();
-            }
             applyButton.onClick.AddListener(ApplyAnswer);
             applyButton.interactable = false;
             PlayLevelInstructionsAndStartTrial();
@@ -143,20 +138,7 @@ namespace QuateVia.ingame
             Transform holder = slotsHolder != null ? slotsHolder : transform;
             for (int i = 0; i < count; i++)
             {
-                Slot slot;
-                if (slotPrefab != null)
-                {
-                    slot = Instantiate(slotPrefab, holder);
-                }
-                else
-                {
-                    GameObject slotObject = new GameObject("Slot");
-                    slotObject.transform.SetParent(holder, false);
-                    slotObject.AddComponent<SpriteRenderer>().sprite =
-                        Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), new Vector2(0.5f, 0.5f), 64f);
-                    slotObject.AddComponent<BoxCollider2D>();
-                    slot = slotObject.AddComponent<Slot>();
-                }
+                Slot slot = Instantiate(slotPrefab, holder);
                 slot.gameObject.name = "Slot " + i;
                 slot.transform.position = holder.position + new Vector3((i - (count - 1) * 0.5f) * slotSpacing, slotsY, 0f);
                 slot.AttachedBlock = null;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.levels;
@@ -298,7 +297,7 @@ namespace QuateVia.ingame
                 }
             }
             Transform holder = floorHolder != null ? floorHolder : transform;
-            TempleTrialObject symbol = symbolPrefab != null ? Instantiate(symbolPrefab, holder) : BuildSymbol(holder);
+            TempleTrialObject symbol = Instantiate(symbolPrefab, holder);
             // Awake runs once before the symbol waits in the pool, so it is set up when used.
             symbol.gameObject.SetActive(true);
             symbol.ResetTrialObject();
@@ -333,7 +332,7 @@ namespace QuateVia.ingame
                 {
                     Vector3 pos = holder.position + new Vector3((column - (floorColumns - 1) * 0.5f) * tileSpacing, 0f,
                         (row - (floorRows - 1) * 0.5f) * tileSpacing);
-                    TempleTile tile = tilePrefab != null ? Instantiate(tilePrefab, pos, Quaternion.identity, holder) : BuildTile(holder, pos);
+                    TempleTile tile = Instantiate(tilePrefab, pos, Quaternion.identity, holder);
                     tile.gameObject.SetActive(true);
                     tile.TileHeight = pos.y;
                     tile.Usable = false;
@@ -344,60 +343,6 @@ namespace QuateVia.ingame
                     tiles.Add(tile);
                 }
             }
-        }
-
-        /// <summary>A tile as the tile prefab holds it (the stone's mesh under the tile), still inactive.</summary>
-        private static TempleTile BuildTile(Transform holder, Vector3 position)
-        {
-            GameObject template = new GameObject("TempleTile");
-            template.SetActive(false);
-            template.transform.SetParent(holder, false);
-            template.transform.position = position;
-            GameObject mesh = new GameObject("Mesh");
-            mesh.transform.SetParent(template.transform, false);
-            mesh.AddComponent<MeshFilter>();
-            mesh.AddComponent<MeshRenderer>();
-            TempleTile tile = template.AddComponent<TempleTile>();
-            tile.tileMesh = mesh.transform;
-            return tile;
-        }
-
-        /// <summary>
-        /// A symbol as the symbol prefab holds it, still inactive: its animator, the symbol's
-        /// sprite, the billboard that faces the camera and takes clicks, and the text of text mode.
-        /// </summary>
-        private static TempleTrialObject BuildSymbol(Transform holder)
-        {
-            GameObject template = new GameObject("TempleSymbol");
-            template.SetActive(false);
-            template.transform.SetParent(holder, false);
-            template.AddComponent<Animator>();
-
-            SpriteRenderer symbolRenderer = new GameObject("Symbol").AddComponent<SpriteRenderer>();
-            symbolRenderer.transform.SetParent(template.transform, false);
-            GameObject billboard = new GameObject("Billboard");
-            billboard.transform.SetParent(template.transform, false);
-            billboard.AddComponent<SphereCollider>().radius = 0.5f;
-            billboard.AddComponent<HoverPulse>().enabled = false;
-            SpriteRenderer billboardRenderer = billboard.AddComponent<SpriteRenderer>();
-            GameObject textObject = new GameObject("Text");
-            textObject.transform.SetParent(template.transform, false);
-            TextMeshPro text = textObject.AddComponent<TextMeshPro>();
-            textObject.AddComponent<HoverPulse>().enabled = false;
-
-            TempleTrialObject symbol = template.AddComponent<TempleTrialObject>();
-            symbol.text = text;
-            SetSceneField(symbol, "symbolRenderer", symbolRenderer);
-            SetSceneField(symbol, "symbolBillboard", billboard.transform);
-            SetSceneField(symbol, "symbolBillboardRenderer", billboardRenderer);
-            return symbol;
-        }
-
-        /// <summary>Fills a serialized field as the prefab's data would.</summary>
-        private static void SetSceneField(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .SetValue(target, value);
         }
     }
 }
