@@ -63,19 +63,22 @@ namespace QuateVia.Host
                 case TMP_Dropdown dropdown: return "dropdown [" + string.Join(", ", dropdown.options.Select(o => o.text)) + "] value " + dropdown.value;
             }
             if (c is IPointerClickHandler || c is IPointerDownHandler) return "clicks (" + c.GetType().Name + ")";
+            if (c is Collider || c is Collider2D) return "clicks (" + c.GetType().Name + ")";
             return null;
         }
 
         /// <summary>
         /// Clicks the object named by its path (or by its name, where only one shown object has it):
-        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click.
+        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click, and an
+        /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
         /// </summary>
         public static void Click(string path)
         {
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.go.name == path).ToList();
-            if (matches.Count != 1)
+            // Objects at the same path (copies of one template, such as two bubbles of one letter) are alike: the first is clicked.
+            if (matches.Count == 0 || matches.Exists(m => m.path != matches[0].path))
             {
                 Console.WriteLine("click: " + (matches.Count == 0 ? "nothing is shown at " : "more than one object is named ") + path);
                 return;
@@ -85,6 +88,11 @@ namespace QuateVia.Host
             foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+            // An object with a collider gets Unity's mouse messages too.
+            if (target.GetComponent<Collider>() != null || target.GetComponent<Collider2D>() != null)
+            {
+                foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+            }
         }
     }
 }

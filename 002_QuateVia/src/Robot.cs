@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using QuateVia;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -8,7 +6,7 @@ using UnityEngine.EventSystems;
 /// Base of the test robots: components that play one screen by themselves while the game's test
 /// robot is on (Ekapeli.testRobotActive). A robot starts its work in OnEnable; it stays disabled
 /// while the test robot is off and stops (disabled, coroutines ended) once it is switched off.
-/// QuateVia.RobotRunner.RobotBatchRunner gives each screen its robot and enables it.
+/// Each screen's scene holds its robot; QuateVia.RobotRunner.RobotBatchRunner enables it.
 /// </summary>
 public class Robot : MonoBehaviour
 {
@@ -71,59 +69,5 @@ public class Robot : MonoBehaviour
             return true;
         }
         return false;
-    }
-
-    /// <summary>
-    /// Does the scene's part for a robot made at run time: each of its serialized object fields
-    /// left empty gets the screen itself when the type fits, else the screen's member of the same
-    /// name (a GameObject member gives its component of the field's type, and the other way round).
-    /// </summary>
-    internal void AssignFrom(Component screen)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (Type type = GetType(); type != typeof(Robot); type = type.BaseType)
-        {
-            foreach (FieldInfo field in type.GetFields(flags))
-            {
-                bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
-                if (!serialized || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || (UnityEngine.Object)field.GetValue(this) != null)
-                {
-                    continue;
-                }
-                object value = field.FieldType.IsInstanceOfType(screen) ? screen : MemberOf(screen, field.Name);
-                if (value is GameObject && typeof(Component).IsAssignableFrom(field.FieldType))
-                {
-                    value = ((GameObject)value).GetComponent(field.FieldType);
-                }
-                else if (value is Component && field.FieldType == typeof(GameObject))
-                {
-                    value = ((Component)value).gameObject;
-                }
-                if (value != null && field.FieldType.IsInstanceOfType(value))
-                {
-                    field.SetValue(this, value);
-                }
-            }
-        }
-    }
-
-    /// <summary>The value of the owner's field or property of that name, or null.</summary>
-    internal static object MemberOf(object owner, string name)
-    {
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        for (Type type = owner.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, flags | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return field.GetValue(owner);
-            }
-            PropertyInfo property = type.GetProperty(name, flags | BindingFlags.DeclaredOnly);
-            if (property != null && property.GetIndexParameters().Length == 0 && property.CanRead)
-            {
-                return property.GetValue(owner);
-            }
-        }
-        return null;
     }
 }
