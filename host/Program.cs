@@ -43,6 +43,8 @@ namespace QuateVia.Host
             { "InfoScreen", "InfoScreen" },
             { "ADVENTURE_MAP_LEVEL_SELECTOR", "QuateVia.adventuremap.AdventureMapLevelSelector" },
             { "AdventureMap", "QuateVia.adventuremap.AdventureMapLevelSelector" },
+            // The adventure map's one map scene (no file of the game names one), in the selector's MapScenes.
+            { "Forest", "QuateVia.adventuremap.AdventureMap" },
             { "DESK_LEVEL_SELECTOR", "QuateVia.levelselector.DeskLevelSelector" },
             { "MAP_LEVEL_SELECTOR", "QuateVia.levelselector.map.MapScreen" },
             { "ShopLevel", "QuateVia.game.ShopScreen" },

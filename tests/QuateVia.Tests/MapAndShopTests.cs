@@ -63,11 +63,6 @@ namespace QuateVia.Tests
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static GameObject Child(GameObject parent, string name)
         {
             var go = new GameObject(name);
@@ -75,44 +70,13 @@ namespace QuateVia.Tests
             return go;
         }
 
-        private static MapNode Node(GameObject map, string name, int id, Vector3 position)
+        /// <summary>The map scene "Forest" loaded as the host builds it (its map, nodes A, B and C, the path A-B and the level node holder).</summary>
+        private static AdventureMap LoadMap()
         {
-            MapNode node = Child(map, name).AddComponent<MapNode>();
-            node.mapObjectID = id;
-            node.transform.position = position;
-            return node;
-        }
-
-        /// <summary>
-        /// A map scene as the map scenes are made: nodes A, B and C with authored IDs, a path A-B
-        /// with its nav path mesh, and the level node holder. Built inactive, so every object has
-        /// its ID when the map wakes.
-        /// </summary>
-        private static AdventureMap BuildMap(GameObject levelNodePrefab)
-        {
-            var root = new GameObject("Forest map");
-            root.SetActive(false);
-            AdventureMap map = root.AddComponent<AdventureMap>();
-            SetField(map.PathManager, "navMeshSurf", root.AddComponent<UnityEngine.AI.NavMeshSurface>());
-            GameObject navPath = Child(Child(root, "_NavMeshPaths_"), "A-B");
-            navPath.AddComponent<MeshRenderer>();
-            MapPathID pathID = navPath.AddComponent<MapPathID>();
-            pathID.from = NODE_A;
-            pathID.to = NODE_B;
-
-            MapNode a = Node(root, "A", NODE_A, Vector3.zero);
-            MapNode b = Node(root, "B", NODE_B, new Vector3(40f, 0f, 0f));
-            Node(root, "C", NODE_C, new Vector3(0f, 0f, 20f));
-
-            GameObject holder = Child(root, "Level nodes");
-            map.levelNodesHolder = holder.AddComponent<SaveableMapObject>();
-            map.levelNodesHolder.mapObjectID = HOLDER;
-            holder.AddComponent<LevelPathState>();
-            map.levelNodePrefab = levelNodePrefab;
-
-            map.PathManager.AddPathBetween(a, b, MapPathType.LevelPath);
-            root.SetActive(true);
-            return map;
+            SceneManager.LoadScene("Forest");
+            EngineLoop.RunFrames(1);
+            Assert.True(AdventureMap.HasInstance, "the map scene holds its map");
+            return AdventureMap.Instance;
         }
 
         [Fact]
@@ -123,14 +87,10 @@ namespace QuateVia.Tests
             AdventureState.Instance.AddMapToHistory("Forest");
             string saveName = AdventureState.Instance.CurrentMapInstance;
 
-            GameObject levelNodePrefab = Resources.Load<GameObject>("Test level node");
-            levelNodePrefab.AddComponent<DynamicMapObject>();
-            levelNodePrefab.AddComponent<SpawnableNode>();
-
             // Playing on the map: the path from A opens with level nodes, C is used up, the pet
             // comes along and a quest starts.
-            AdventureMap map = BuildMap(levelNodePrefab);
-            EngineLoop.RunFrames(1);
+            GameStart.Prepare(dataPath);
+            AdventureMap map = LoadMap();
             Assert.Equal(1, map.PathManager.CreateLevelNodes(NODE_A));
             map.DeleteMapObject(NODE_C);
             UnityEngine.Object.Destroy(map.NodeManager.FindMapNodeByID(NODE_C).gameObject);
@@ -156,8 +116,6 @@ namespace QuateVia.Tests
             map.SaveName = saveName;
             map.SaveContent();
             AdventureState.Instance.SaveState();
-            UnityEngine.Object.Destroy(map.gameObject);
-            EngineLoop.RunFrames(1);
 
             // The scene again, as it loads fresh, and the save read back into it.
             AdventureState.LoadState();
@@ -165,17 +123,16 @@ namespace QuateVia.Tests
             Assert.Equal("lost bird", AdventureState.Instance.QuestState.ActiveQuest.questID);
             Assert.Equal(NODE_B, AdventureState.Instance.QuestState.ActiveQuest.introObjectID);
 
-            AdventureMap loaded = BuildMap(levelNodePrefab);
-            EngineLoop.RunFrames(1);
+            AdventureMap loaded = LoadMap();
             loaded.SaveName = saveName;
             Assert.True(loaded.LoadContent());
-            EngineLoop.RunFrames(1);
-
+            // Read as loaded, before the pet starts following the avatar.
             var read = new Dictionary<int, Vector3>();
             foreach (var mapObject in loaded.MapObjects)
             {
                 if (mapObject is DynamicMapObject) read[mapObject.mapObjectID] = mapObject.transform.position;
             }
+            EngineLoop.RunFrames(1);
             Assert.Equal(saved.Keys, read.Keys);
             foreach (var entry in saved)
             {
@@ -194,37 +151,9 @@ namespace QuateVia.Tests
         [Fact]
         public void AdventureMapOpensWithThePlayersStateAndALevelNodeStartsItsLevel()
         {
-            // The build's scenes as the host fills them; the test gives the selector its list of
-            // map scenes and makes the map scene, as the scene assets hold them.
+            // The build's scenes as the host fills them: the selector's list of map scenes names
+            // the map scene "Forest", which the host builds too.
             GameStart.Prepare(dataPath);
-            GameObject levelNodePrefab = Resources.Load<GameObject>("Test level node");
-            levelNodePrefab.AddComponent<DynamicMapObject>();
-            levelNodePrefab.AddComponent<SpawnableNode>();
-            SceneManager.sceneBuilder = name =>
-            {
-                if (name == SceneName.ADVENTURE_MAP_LEVEL_SELECTOR.ToString())
-                {
-                    GameObject scene = SceneWiring.CreateSceneObject(name, "QuateVia.EkapeliInitializer");
-                    scene.SetActive(false);
-                    scene.AddComponent<Canvas>();
-                    AdventureMapLevelSelector selector = scene.AddComponent<AdventureMapLevelSelector>();
-                    selector.mapScenes = ScriptableObject.CreateInstance<MapScenes>();
-                    SetField(selector.mapScenes, "defaultSceneAssets", new List<SceneField> { new SceneField("Forest") });
-                    SetField(selector.mapScenes, "gameSceneAssets", Array.CreateInstance(typeof(MapScenes).GetNestedType("GameSceneAssets", BindingFlags.NonPublic), 0));
-                    scene.SetActive(true);
-                }
-                else if (name == "Forest")
-                {
-                    AdventureMap map = BuildMap(levelNodePrefab);
-                    SceneWiring.CreateSceneObject("Avatar", "QuateVia.avatar.PlayerAvatar", "QuateVia.adventuremap.AvatarNavigator").tag = "Player";
-                    SceneWiring.CreateSceneObject("Map Camera", "UnityEngine.Camera", "QuateVia.adventuremap.MapCamera").tag = "MainCamera";
-                }
-                else
-                {
-                    GameStart.BuildScene(name);
-                }
-            };
-            SceneManager.buildScenes.Add("Forest");
             EkapeliInitializer.Initialize();
             PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
             PlayerHandler.CurrentPlayer = player;
@@ -248,10 +177,8 @@ namespace QuateVia.Tests
 
             MapLevelNode node = UnityEngine.Object.FindObjectOfType<MapLevelNode>();
             Assert.True(node != null, "the path from the start has level nodes");
-            // The node's click event in its prefab opens the level menu once the avatar has walked there.
-            MapObjectClickable clickable = node.GetComponent<MapObjectClickable>();
-            clickable.onClick.AddListener(node.ShowLevelMenu);
-            clickable.OnPointerClick(null);
+            // The node's click event (its prefab's) opens the level menu once the avatar has walked there.
+            node.GetComponent<MapObjectClickable>().OnPointerClick(null);
             RadialLevelMenu menu = AdventureMapLevelSelector.Instance.radialLevelMenu;
             var levelButtons = (List<GameObject>)typeof(RadialLevelMenu).GetField("levelButtons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
             for (int i = 0; i < 2000 && !(menu.gameObject.activeSelf && levelButtons.Count > 0); i++) EngineLoop.RunFrames(1);

@@ -53,7 +53,12 @@
 //                              arrays take paths or literals separated by commas; a value in
 //                              JSON ({...} or [...]) is a serialized value as Unity's serializer
 //                              reads it (a Vector3 {"x": 1}, a list of plain classes) or, for a
-//                              ScriptableObject member, a new asset holding those fields
+//                              ScriptableObject member, a new asset holding those fields; a
+//                              reference "Resources/<path>" is the prefab that <path>.prefab.txt
+//                              describes (an asset, in no scene)
+//   placeholder = false        (on the object) it holds only what the lines say: the game's
+//                              GetComponent of a component it lacks gives null (a map node that
+//                              is no portal), as on a scene object
 //   event -> PATH Class.Method [argument]
 //                              the editor's call on an event (onClick, onEndEdit, ...) of that
 //                              component: Method of the component Class at PATH
@@ -253,6 +258,7 @@ namespace UnityEngine
                         if (owner.m_ActiveSelf) inactive.Remove(owner);
                         else inactive.Add(owner);
                     }
+                    else if (name == "placeholder" && target == null) owner.m_Placeholder = value == "true";
                     else if (member == null) Debug.LogWarning(where + ": no member " + name + " on " + holder.GetType().Name);
                     else if (value.StartsWith("{") || value.StartsWith("[")) member.Set(holder, Json(member.Type, value));
                     else if (typeof(Object).IsAssignableFrom(member.Type) || member.Type.IsArray || member.Type.IsGenericType && member.Type.GetGenericTypeDefinition() == typeof(List<>))
@@ -320,7 +326,8 @@ namespace UnityEngine
                 }
                 return list;
             }
-            var go = Find(roots, value);
+            // A prefab of the resources folder (one that a ".prefab.txt" file describes), not a scene object.
+            var go = value.StartsWith("Resources/") ? Resources.Load<GameObject>(value.Substring(10)) : Find(roots, value);
             object found = go == null ? null : type == typeof(GameObject) || type == typeof(Object) ? go : typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : (object)go.Existing(type);
             if (found == null) Debug.LogWarning(where + ": no " + type.Name + " at " + value);
             return found;
