@@ -148,8 +148,8 @@ namespace QuateVia.Tests
             Assert.Equal(0, loaded.PathManager.CreateLevelNodes(NODE_A));
         }
 
-        [Fact]
-        public void AdventureMapOpensWithThePlayersStateAndALevelNodeStartsItsLevel()
+        /// <summary>The game started as the host starts it, with the test's player.</summary>
+        private void StartGame()
         {
             // The build's scenes as the host fills them: the selector's list of map scenes names
             // the map scene "Forest", which the host builds too.
@@ -157,6 +157,22 @@ namespace QuateVia.Tests
             EkapeliInitializer.Initialize();
             PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
             PlayerHandler.CurrentPlayer = player;
+        }
+
+        /// <summary>The adventure map selector opened as a level selector is, until its map takes input.</summary>
+        private static AdventureMapLevelSelector OpenAdventureMap()
+        {
+            Game.Instance.ActivateModule(SceneName.ADVENTURE_MAP_LEVEL_SELECTOR);
+            for (int i = 0; i < 600 && !(AdventureMapLevelSelector.HasInstance && AdventureMapLevelSelector.Instance.EnableInputs); i++) EngineLoop.RunFrames(1);
+            Assert.True(AdventureMap.HasInstance, "the map scene is loaded");
+            Assert.True(AdventureMapLevelSelector.Instance.EnableInputs, "the map is ready");
+            return AdventureMapLevelSelector.Instance;
+        }
+
+        [Fact]
+        public void AdventureMapOpensWithThePlayersStateAndALevelNodeStartsItsLevel()
+        {
+            StartGame();
             // The player has been on the map before: its saved state names the map and a quest.
             AdventureState.CreateInstanceForTesting();
             AdventureState.Instance.Init();
@@ -168,10 +184,7 @@ namespace QuateVia.Tests
             AdventureState.Instance.SaveState();
             AdventureState.CreateInstanceForTesting();
 
-            Game.Instance.ActivateModule(SceneName.ADVENTURE_MAP_LEVEL_SELECTOR);
-            for (int i = 0; i < 600 && !(AdventureMapLevelSelector.HasInstance && AdventureMapLevelSelector.Instance.EnableInputs); i++) EngineLoop.RunFrames(1);
-            Assert.True(AdventureMap.HasInstance, "the map scene is loaded");
-            Assert.True(AdventureMapLevelSelector.Instance.EnableInputs, "the map is ready");
+            OpenAdventureMap();
             Assert.Equal(saveName, AdventureState.Instance.CurrentMapInstance);
             Assert.Equal("lost bird", AdventureState.Instance.QuestState.ActiveQuest.questID);
 
@@ -244,15 +257,11 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void LevelResultAddsItsRewardToThePlayer()
+        public void LevelResultRewardReachesTheMapUIAndAPetCardIsUsedFromTheInventory()
         {
-            var ui = new GameObject("Map UI");
-            CoinCounterNew counter = ui.AddComponent<CoinCounterNew>();
-            CollectibleRewards rewards = ui.AddComponent<CollectibleRewards>();
-            rewards.coinCounter = counter;
-            AvatarButtonManager buttons = ui.AddComponent<AvatarButtonManager>();
-            buttons.petsButton = new GameObject("Pets button").AddComponent<UnityEngine.UI.Button>();
-            AvatarButtonManager.UpdateButtonsAvailability();
+            StartGame();
+            AdventureMapLevelSelector selector = OpenAdventureMap();
+            AvatarButtonManager buttons = UnityEngine.Object.FindObjectOfType<AvatarButtonManager>();
             Assert.False(buttons.petsButton.gameObject.activeSelf);
 
             // The level paid 12 coins and a pet card; back on the map the coins fly in and the
@@ -261,6 +270,8 @@ namespace QuateVia.Tests
             player.progress.ChangeCoinCount(12);
             treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(2001), true);
             PointsCounter.Increase(1000);
+            CollectibleRewards rewards = selector.collectibleRewards;
+            CoinCounterNew counter = rewards.coinCounter;
             rewards.SpawnCollectibles(before, player.progress.CoinCount - before, Vector3.zero, new Vector3(5f, 0f, 0f));
             EngineLoop.RunFrames(1);
             Assert.True(counter.ShownCoins < before + 12);
@@ -273,6 +284,19 @@ namespace QuateVia.Tests
             PlayerInventory inventory = player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);
+
+            // The pets button opens the inventory's pets tab; the pet card chosen there and its
+            // use button make it the player's pet, and the selector hears the card used.
+            buttons.petsButton.onClick.Invoke();
+            Assert.True(selector.inventoryActivator.IsOpen);
+            InventoryHandler handler = selector.inventoryActivator.inventory;
+            Assert.Equal(BaseInventory.InventoryTab.Pets, handler.CurrentTab);
+            Card used = null;
+            handler.CardActivatedListeners += card => used = card;
+            handler.SelectCard(CardsMap.Instance.GetCard(2001));
+            handler.selectedCard.useButton.onClick.Invoke();
+            Assert.Equal(2001, used.Info.prefabID);
+            Assert.Equal(2001, PlayerPets.CurrentPlayerPetID);
         }
 
         [Fact]

@@ -55,7 +55,8 @@
 //                              reads it (a Vector3 {"x": 1}, a list of plain classes) or, for a
 //                              ScriptableObject member, a new asset holding those fields; a
 //                              reference "Resources/<path>" is the prefab that <path>.prefab.txt
-//                              describes (an asset, in no scene)
+//                              describes (an asset, in no scene); "a.b = value" sets member b
+//                              of the serializable value in member a
 //   placeholder = false        (on the object) it holds only what the lines say: the game's
 //                              GetComponent of a component it lacks gives null (a map node that
 //                              is no portal), as on a scene object
@@ -251,6 +252,9 @@ namespace UnityEngine
                     // member = value: on the object's last component line (on the object itself before one)
                     string name = entry.Substring(0, equals).Trim(), value = entry.Substring(equals + 3).Trim();
                     var holder = target ?? owner;
+                    // "a.b = value": the member b of the (serializable) value that member a holds
+                    for (int dot; holder != null && (dot = name.IndexOf('.')) > 0; name = name.Substring(dot + 1)) holder = Member(holder, name.Substring(0, dot))?.Get(holder);
+                    if (holder == null) { Debug.LogWarning(where + ": no value holds " + entry); continue; }
                     var member = Member(holder, name);
                     if (name == "active" && target == null)
                     {
