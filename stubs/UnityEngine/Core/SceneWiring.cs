@@ -20,7 +20,8 @@
 //      holding the type (from a prefab file) is used instead;
 //      A field that the scene's module fits gets that module of the object's scene instead (none
 //      on a prefab, which cannot refer to a scene object): the module is not made twice;
-//    * a GameObject: a blank active child object named after the field;
+//    * a GameObject: the child of that name (from a description file), else a blank active child
+//      object named after the field;
 //    * a field whose name says "prefab" or "template": an asset instead (an object in no scene,
 //      not updated, only copied by Instantiate), holding the component for a Component type;
 //    * ScriptableObject, AudioClip, Sprite, Texture, Material and other assets: a blank instance;
@@ -44,7 +45,8 @@
 //   ClassName                  a component on the current object (full or short class name); a
 //                              class that the object already holds is that component
 //   - ChildName                a child object; the lines indented deeper below it describe it
-//   + Name                     (scenes) another root object of the scene
+//   + Name                     (scenes) another root object of the scene, woken after the
+//                              scene's object (a screen's robot after its screen)
 //   member = value             a field or property of the last component named on the object (of
 //                              the object itself before one: tag, layer, active): a literal, or
 //                              for references a path of child names from the root ("." is the
@@ -62,7 +64,8 @@
 //                              is no portal), as on a scene object
 //   event -> PATH Class.Method [argument]
 //                              the editor's call on an event (onClick, onEndEdit, ...) of that
-//                              component: Method of the component Class at PATH
+//                              component: Method of the component Class at PATH (or of the
+//                              object itself when Class is GameObject: GameObject.SetActive false)
 // A class not in the build is logged and left out.
 using System;
 using System.Collections;
@@ -95,7 +98,10 @@ namespace UnityEngine
             return CreateSceneObject(name, classNames, null);
         }
 
-        /// <summary>As above, then builds what the description file (when there is one) says under it, before the references are filled.</summary>
+        /// <summary>
+        /// As above, then builds what the description file (when there is one) says under it, before
+        /// the references are filled; the scene's other roots it describes wake after this one.
+        /// </summary>
         public static GameObject CreateSceneObject(string name, string[] classNames, string descriptionFile)
         {
             var go = new GameObject(name, SceneManager.SceneForNewObjects);
@@ -106,11 +112,10 @@ namespace UnityEngine
                 var c = AddNamed(go, className, name);
                 if (c != null) go.m_WireContext = c.GetType();
             }
-            var others = descriptionFile != null && File.Exists(descriptionFile) ? Describe(go, descriptionFile, "Scene " + name) : null;
+            Action activateOtherRoots = descriptionFile != null && File.Exists(descriptionFile) ? Describe(go, descriptionFile, "Scene " + name) : null;
             WireTree(go.m_Transform);
             go.SetActive(true);
-            // The scene's other roots wake after the scene object, whose EkapeliInitializer comes first.
-            others?.Invoke();
+            activateOtherRoots?.Invoke();
             return go;
         }
 
@@ -186,7 +191,7 @@ namespace UnityEngine
         internal static GameObject LoadPrefabFile(string file, string assetName)
         {
             var root = NewAsset(assetName, null);
-            Describe(root, file, "Prefab " + assetName);
+            Describe(root, file, "Prefab " + assetName)();
             WireTree(root.m_Transform);
             return root;
         }
@@ -195,7 +200,7 @@ namespace UnityEngine
         /// Builds what a description file says under the root (see the file's head for the lines):
         /// children, components, values, references and the editor's event calls. References and
         /// calls are set once the whole file is read, so a line may name an object described below it.
-        /// Returns what activates the scene's other roots.
+        /// Returns what wires and activates the other roots ("+ Name" lines), for after the root's own.
         /// </summary>
         static Action Describe(GameObject root, string file, string where)
         {
@@ -240,9 +245,17 @@ namespace UnityEngine
                     var events = target ?? owner;
                     later.Add(() =>
                     {
-                        var unityEvent = Member(events, eventName)?.Get(events) as Events.UnityEventBase;
+                        var member = Member(events, eventName);
+                        var unityEvent = member?.Get(events) as Events.UnityEventBase;
+                        if (unityEvent == null && member != null && typeof(Events.UnityEventBase).IsAssignableFrom(member.Type) && !member.Type.IsAbstract)
+                        {
+                            // An event field that nothing made yet: the serializer's instance.
+                            unityEvent = (Events.UnityEventBase)Activator.CreateInstance(member.Type);
+                            member.Set(events, unityEvent);
+                        }
                         var go = Find(roots, call[0]);
-                        var callee = go != null && dot > 0 ? go.Existing(FindType(call[1].Substring(0, dot)) ?? typeof(void)) : null;
+                        Type calleeType = dot > 0 ? FindType(call[1].Substring(0, dot)) ?? typeof(void) : null;
+                        Object callee = go == null || calleeType == null ? null : calleeType == typeof(GameObject) ? go : (Object)go.Existing(calleeType);
                         if (unityEvent == null || callee == null) Debug.LogWarning(where + ": no event " + eventName + " or target " + string.Join(" ", call));
                         else unityEvent.persistentCalls.Add(new Events.PersistentCall { target = callee, methodName = call[1].Substring(dot + 1), argument = call.Length > 2 ? call[2] : null });
                     });
@@ -278,15 +291,13 @@ namespace UnityEngine
                 }
             }
             foreach (var set in later) set();
-            foreach (var other in roots)
-            {
-                if (other != root) WireTree(other.m_Transform);
-            }
             return () =>
             {
                 foreach (var other in roots)
                 {
-                    if (other != root) other.SetActive(!inactive.Contains(other));
+                    if (other == root) continue;
+                    WireTree(other.m_Transform);
+                    other.SetActive(!inactive.Contains(other));
                 }
             };
         }
@@ -512,7 +523,10 @@ namespace UnityEngine
             string name = fieldName.TrimStart('_');
             bool asset = owner == null || LooksLikePrefab(fieldName);
             if (type == typeof(GameObject) || type == typeof(Object))
-                return asset ? NewAsset(name, owner) : NewChild(owner, name);
+            {
+                var named = asset ? null : owner.m_Transform.m_Children.Find(c => string.Equals(c.name, name, StringComparison.OrdinalIgnoreCase));
+                return named != null ? named.m_GameObject : asset ? NewAsset(name, owner) : NewChild(owner, name);
+            }
 
             if (typeof(Component).IsAssignableFrom(type))
             {
