@@ -22,6 +22,14 @@ namespace QuateVia.Host
             {
                 if (t.parent == null) Add(t, t.name, shown);
             }
+            // Copies at one path (two bubbles of one letter) are told apart: the second is "PATH#2".
+            var seen = new Dictionary<string, int>();
+            for (int i = 0; i < shown.Count; i++)
+            {
+                seen.TryGetValue(shown[i].Item1, out int count);
+                seen[shown[i].Item1] = ++count;
+                if (count > 1) shown[i] = (shown[i].Item1 + "#" + count, shown[i].Item2);
+            }
             return shown;
         }
 
@@ -77,8 +85,7 @@ namespace QuateVia.Host
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.go.name == path).ToList();
-            // Objects at the same path (copies of one template, such as two bubbles of one letter) are alike: the first is clicked.
-            if (matches.Count == 0 || matches.Exists(m => m.path != matches[0].path))
+            if (matches.Count != 1)
             {
                 Console.WriteLine("click: " + (matches.Count == 0 ? "nothing is shown at " : "more than one object is named ") + path);
                 return;
@@ -89,7 +96,7 @@ namespace QuateVia.Host
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
             // An object with a collider gets Unity's mouse messages too.
-            if (target.GetComponent<Collider>() != null || target.GetComponent<Collider2D>() != null)
+            if (target.GetComponents<Component>().Any(c => c is Collider || c is Collider2D))
             {
                 foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver);
             }
