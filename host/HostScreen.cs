@@ -22,6 +22,14 @@ namespace QuateVia.Host
             {
                 if (t.parent == null) Add(t, t.name, shown);
             }
+            // Copies at one path (two bubbles of one letter) are told apart: the second is "PATH#2".
+            var seen = new Dictionary<string, int>();
+            for (int i = 0; i < shown.Count; i++)
+            {
+                seen.TryGetValue(shown[i].Item1, out int count);
+                seen[shown[i].Item1] = ++count;
+                if (count > 1) shown[i] = (shown[i].Item1 + "#" + count, shown[i].Item2);
+            }
             return shown;
         }
 
@@ -63,14 +71,16 @@ namespace QuateVia.Host
                 case TMP_Dropdown dropdown: return "dropdown [" + string.Join(", ", dropdown.options.Select(o => o.text)) + "] value " + dropdown.value;
             }
             if (c is IPointerClickHandler || c is IPointerDownHandler) return "clicks (" + c.GetType().Name + ")";
+            if (c is Collider || c is Collider2D) return "clicks (" + c.GetType().Name + ")";
             return null;
         }
 
         /// <summary>
         /// Clicks the object named by its path (or by its name, where only one shown object has it):
-        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click. A text
-        /// that one shown object shows clicks where it is shown (its nearest clickable parent); a
-        /// path of a shown dropdown and one of its options' text chooses that option.
+        /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click, and an
+        /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
+        /// A text that one shown object shows clicks where it is shown (its nearest clickable
+        /// parent); a path of a shown dropdown and one of its options' text chooses that option.
         /// </summary>
         public static void Click(string path)
         {
@@ -107,6 +117,11 @@ namespace QuateVia.Host
             foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
+            // An object with a collider gets Unity's mouse messages too.
+            if (target.GetComponents<Component>().Any(c => c is Collider || c is Collider2D))
+            {
+                foreach (var message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" }) target.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+            }
         }
     }
 }

@@ -52,7 +52,16 @@
 //                              for references a path of child names from the root ("." is the
 //                              root; a path may start with another root's name) giving the object,
 //                              its transform or its component of the member's type; lists and
-//                              arrays take paths or literals separated by commas
+//                              arrays take paths or literals separated by commas; a value in
+//                              JSON ({...} or [...]) is a serialized value as Unity's serializer
+//                              reads it (a Vector3 {"x": 1}, a list of plain classes) or, for a
+//                              ScriptableObject member, a new asset holding those fields; a
+//                              reference "Resources/<path>" is the prefab that <path>.prefab.txt
+//                              describes (an asset, in no scene); "a.b = value" sets member b
+//                              of the serializable value in member a
+//   placeholder = false        (on the object) it holds only what the lines say: the game's
+//                              GetComponent of a component it lacks gives null (a map node that
+//                              is no portal), as on a scene object
 //   event -> PATH Class.Method [argument]
 //                              the editor's call on an event (onClick, onEndEdit, ...) of that
 //                              component: Method of the component Class at PATH (or of the
@@ -256,6 +265,9 @@ namespace UnityEngine
                     // member = value: on the object's last component line (on the object itself before one)
                     string name = entry.Substring(0, equals).Trim(), value = entry.Substring(equals + 3).Trim();
                     var holder = target ?? owner;
+                    // "a.b = value": the member b of the (serializable) value that member a holds
+                    for (int dot; holder != null && (dot = name.IndexOf('.')) > 0; name = name.Substring(dot + 1)) holder = Member(holder, name.Substring(0, dot))?.Get(holder);
+                    if (holder == null) { Debug.LogWarning(where + ": no value holds " + entry); continue; }
                     var member = Member(holder, name);
                     if (name == "active" && target == null)
                     {
@@ -263,7 +275,9 @@ namespace UnityEngine
                         if (owner.m_ActiveSelf) inactive.Remove(owner);
                         else inactive.Add(owner);
                     }
+                    else if (name == "placeholder" && target == null) owner.m_Placeholder = value == "true";
                     else if (member == null) Debug.LogWarning(where + ": no member " + name + " on " + holder.GetType().Name);
+                    else if (value.StartsWith("{") || value.StartsWith("[")) member.Set(holder, Json(member.Type, value));
                     else if (typeof(Object).IsAssignableFrom(member.Type) || member.Type.IsArray || member.Type.IsGenericType && member.Type.GetGenericTypeDefinition() == typeof(List<>))
                         later.Add(() => member.Set(holder, Reference(roots, member.Type, value, where)));
                     else member.Set(holder, Parse(member.Type, value));
@@ -327,10 +341,25 @@ namespace UnityEngine
                 }
                 return list;
             }
-            var go = Find(roots, value);
+            // A prefab of the resources folder (one that a ".prefab.txt" file describes), not a scene object.
+            var go = value.StartsWith("Resources/") ? Resources.Load<GameObject>(value.Substring(10)) : Find(roots, value);
             object found = go == null ? null : type == typeof(GameObject) || type == typeof(Object) ? go : typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : (object)go.Existing(type);
             if (found == null) Debug.LogWarning(where + ": no " + type.Name + " at " + value);
             return found;
+        }
+
+        /// <summary>
+        /// A JSON value as Unity serializes it: a value or list of values, or a new ScriptableObject
+        /// (its other fields blank) holding what the JSON says.
+        /// </summary>
+        static object Json(Type type, string value)
+        {
+            var json = System.Text.Json.JsonDocument.Parse(value).RootElement;
+            if (!typeof(ScriptableObject).IsAssignableFrom(type)) return JsonFill.Convert(json, type);
+            var so = ScriptableObject.CreateInstance(type);
+            JsonFill.Fill(so, json);
+            Wire(so, null, 1);
+            return so;
         }
 
         /// <summary>A literal of the type: an enum member, a number, true/false, a colour "r,g,b,a" or a string.</summary>
