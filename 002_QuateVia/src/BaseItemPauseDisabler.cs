@@ -7,5 +7,5 @@ using UnityEngine;
 /// </summary>
 public abstract class BaseItemPauseDisabler : MonoBehaviour
 {
-	public abstract void SetTrialItemsVisible(GameObject itemsHolder, List<BaseTrialObject> activeItemObjects, bool visible);
+    public abstract void SetTrialItemsVisible(GameObject itemsHolder, List<BaseTrialObject> activeItemObjects, bool visible);
 }

@@ -4,5 +4,6 @@ using UnityEngine;
 /// Keeps a scene's lighting setup (LightingInfo); lighting listeners are handed the manager that
 /// changed it.
 /// </summary>
-public class LightmapManager : MonoBehaviour {
+public class LightmapManager : MonoBehaviour
+{
 }

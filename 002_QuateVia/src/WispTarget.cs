@@ -6,9 +6,9 @@ using UnityEngine;
 /// </summary>
 public class WispTarget : MonoBehaviour
 {
-	/// <summary>Where the wisp should go.</summary>
-	public Vector3 Position
-	{
-		get { return transform.position; }
-	}
+    /// <summary>Where the wisp should go.</summary>
+    public Vector3 Position
+    {
+        get { return transform.position; }
+    }
 }

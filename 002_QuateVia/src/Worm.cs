@@ -6,11 +6,11 @@ using UnityEngine;
 /// </summary>
 public class Worm : MonoBehaviour
 {
-	public enum WormState
-	{
-		Hidden,
-		Appearing,
-		Visible,
-		Hiding
-	}
+    public enum WormState
+    {
+        Hidden,
+        Appearing,
+        Visible,
+        Hiding
+    }
 }

@@ -13,7 +13,8 @@ namespace QuateVia
     public static class Hyphenate
     {
         private const string VOWELS = "aeiouyäöå";
-        private static readonly HashSet<string> DIPHTHONGS = new HashSet<string> {
+        private static readonly HashSet<string> DIPHTHONGS = new HashSet<string>
+        {
             "ai", "ei", "oi", "ui", "yi", "äi", "öi", "au", "eu", "iu", "ou", "ey", "iy", "äy", "öy"
         };
         private static readonly HashSet<string> FIRST_SYLLABLE_DIPHTHONGS = new HashSet<string> { "ie", "uo", "yö" };

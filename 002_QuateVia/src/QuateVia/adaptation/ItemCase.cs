@@ -1,9 +1,11 @@
-namespace QuateVia.adaptation {
+namespace QuateVia.adaptation
+{
     /// <summary>
     /// Letter case of item texts. The screaming names (NONE, AUTO, LOWER, UPPER) are the player
     /// setting values; the other names are aliases that older callers use for the same cases.
     /// </summary>
-    public enum ItemCase {
+    public enum ItemCase
+    {
         /// <summary>Texts are shown as written.</summary>
         NONE = 0,
         /// <summary>The game picks the case from the player's reading level.</summary>
@@ -27,12 +29,16 @@ namespace QuateVia.adaptation {
     /// <summary>
     /// Applies an item case to a text.
     /// </summary>
-    public static class ItemCaseExtensions {
-        public static string Apply(this ItemCase itemCase, string text) {
-            if (text == null) {
+    public static class ItemCaseExtensions
+    {
+        public static string Apply(this ItemCase itemCase, string text)
+        {
+            if (text == null)
+            {
                 return null;
             }
-            switch (itemCase) {
+            switch (itemCase)
+            {
                 case ItemCase.LOWER:
                 case ItemCase.LowerSyllabified:
                     return text.ToLowerInvariant();

@@ -1,13 +1,11 @@
 using UnityEngine;
 
-namespace QuateVia.game
-{
+namespace QuateVia.game {
     /// <summary>
     /// While enabled, the object pulses in size when the mouse is over it, and the cursor shows
     /// that it can be clicked. Disabling stops both.
     /// </summary>
-    public class HoverPulse : MonoBehaviour
-    {
+    public class HoverPulse : MonoBehaviour {
         public float amplitude = 0.1f;
         public float frequency = 2f;
 
@@ -15,13 +13,11 @@ namespace QuateVia.game
         private bool hovered;
         private float elapsed;
 
-        private void OnEnable()
-        {
+        private void OnEnable() {
             baseScale = transform.localScale;
         }
 
-        private void OnMouseEnter()
-        {
+        private void OnMouseEnter() {
             if (!enabled || Game.Paused)
             {
                 return;
@@ -31,13 +27,11 @@ namespace QuateVia.game
             MouseCursorManager.cursorType = MouseCursorManager.CursorType.HIGHLIGHT;
         }
 
-        private void OnMouseExit()
-        {
+        private void OnMouseExit() {
             EndHover();
         }
 
-        private void Update()
-        {
+        private void Update() {
             if (!hovered)
             {
                 return;
@@ -47,13 +41,11 @@ namespace QuateVia.game
             transform.localScale = baseScale * pulse;
         }
 
-        private void OnDisable()
-        {
+        private void OnDisable() {
             EndHover();
         }
 
-        private void EndHover()
-        {
+        private void EndHover() {
             if (!hovered)
             {
                 return;

@@ -1,20 +1,16 @@
 using System.Collections.Generic;
 using QuateVia.levels;
 
-namespace QuateVia.levelchooser
-{
+namespace QuateVia.levelchooser {
     /// <summary>
     /// Monilukutaito (multiliteracy) on the desk: one level from each stream, the first
     /// unpassed of each, so the desk offers a task of every kind. Passed streams offer a
     /// random level of theirs.
     /// </summary>
-    public class MonilukutaitoLevelChooser : BaseLevelChooser
-    {
-        protected override List<GameLevel> ChooseLevels(int preferredCount)
-        {
+    public class MonilukutaitoLevelChooser : BaseLevelChooser {
+        protected override List<GameLevel> ChooseLevels(int preferredCount) {
             List<GameLevel> result = new List<GameLevel>();
-            foreach (GameLevelStream stream in GameLevels.Instance.GetStreamsReference())
-            {
+            foreach (GameLevelStream stream in GameLevels.Instance.GetStreamsReference()) {
                 result.AddRange(NextOfStream(stream.streamName, 1, false));
             }
             // Streams with something left to pass come first.
@@ -23,8 +19,7 @@ namespace QuateVia.levelchooser
             return sorted;
         }
 
-        public override bool NeedToAlwaysHaveLevels()
-        {
+        public override bool NeedToAlwaysHaveLevels() {
             return true;
         }
     }

@@ -7,13 +7,11 @@ using QuateVia.game.Reward;
 using QuateVia.ingame;
 using UnityEngine;
 
-namespace QuateVia.levels
-{
+namespace QuateVia.levels {
     /// <summary>
     /// How a level's results are analysed. Default leaves the analysis to the game.
     /// </summary>
-    public enum AnalysisMethod
-    {
+    public enum AnalysisMethod {
         Default, ClickMap, AnswerMap, ManualEdit, SAT_NO_CORRECT_ITEMS
     }
 
@@ -21,10 +19,8 @@ namespace QuateVia.levels
     /// Holds the reward types under the name Reward.RewardType, so level code can write
     /// Reward.RewardType.X for the values of QuateVia.game.Reward.RewardType.
     /// </summary>
-    public static class Reward
-    {
-        public static class RewardType
-        {
+    public static class Reward {
+        public static class RewardType {
             public const game.Reward.RewardType None = game.Reward.RewardType.None;
             public const game.Reward.RewardType Coins = game.Reward.RewardType.Coins;
             public const game.Reward.RewardType CollectCoins = game.Reward.RewardType.CollectCoins;
@@ -39,64 +35,51 @@ namespace QuateVia.levels
     /// the same member name. Values from level files arrive as strings and are converted to the
     /// asked type when read.
     /// </summary>
-    public class ParamSet
-    {
+    public class ParamSet {
         private Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public static string KeyOf(Enum key)
-        {
+        public static string KeyOf(Enum key) {
             Type type = key.GetType();
             return (type.DeclaringType ?? type).Name + "." + key;
         }
 
-        public void Set(Enum key, object value)
-        {
+        public void Set(Enum key, object value) {
             values[KeyOf(key)] = value;
         }
 
         /// <summary>Sets a value by its text key, as written in a level file.</summary>
-        public void Set(string key, object value)
-        {
+        public void Set(string key, object value) {
             values[key.Trim()] = value;
         }
 
-        public bool Contains(Enum key)
-        {
+        public bool Contains(Enum key) {
             return values.ContainsKey(KeyOf(key));
         }
 
-        public T Get<T>(Enum key, T defaultValue)
-        {
+        public T Get<T>(Enum key, T defaultValue) {
             object value;
-            if (!values.TryGetValue(KeyOf(key), out value) || value == null)
-            {
+            if (!values.TryGetValue(KeyOf(key), out value) || value == null) {
                 return defaultValue;
             }
-            if (value is T)
-            {
+            if (value is T) {
                 return (T)value;
             }
-            try
-            {
+            try {
                 return (T)LevelSettings.ConvertValue(value.ToString(), typeof(T));
-            }
-            catch (Exception)
-            {
+            } catch (Exception) {
                 Debug.LogWarning("Parameter " + KeyOf(key) + " value '" + value + "' is not a " + typeof(T).Name);
                 return defaultValue;
             }
         }
 
-        public ParamSet Copy()
-        {
+        public ParamSet Copy() {
             ParamSet copy = new ParamSet();
             copy.values = new Dictionary<string, object>(values);
             return copy;
         }
     }
 
-    public class ModuleSettings
-    {
+    public class ModuleSettings {
         public IngameModule gameModule = IngameModule.Generic;
         /// <summary>The modules that a Generic level picks its game from.</summary>
         public IngameModule[] possibleGameModules = new IngameModule[0];
@@ -106,24 +89,20 @@ namespace QuateVia.levels
         public int progressType = -1;
         internal ParamSet moduleParams = new ParamSet();
 
-        public void AddModuleParam(Enum key, object value)
-        {
+        public void AddModuleParam(Enum key, object value) {
             moduleParams.Set(key, value);
         }
 
-        public T GetModuleParam<T>(Enum key, T defaultValue)
-        {
+        public T GetModuleParam<T>(Enum key, T defaultValue) {
             return moduleParams.Get(key, defaultValue);
         }
 
-        public bool HasModuleParam(Enum key)
-        {
+        public bool HasModuleParam(Enum key) {
             return moduleParams.Contains(key);
         }
     }
 
-    public class AdaptationSettings
-    {
+    public class AdaptationSettings {
         public AdaptationType adaptation = AdaptationType.UNDEFINED;
         /// <summary>Trials in the level; 0 lets the adaptation decide, -1 means no limit.</summary>
         public int trialCount;
@@ -137,26 +116,22 @@ namespace QuateVia.levels
         public bool CountOnlyCorrectTrialsForLevelEnding;
         internal ParamSet adaptationParams = new ParamSet();
 
-        public void AddAdaptationParam(Enum key, object value)
-        {
+        public void AddAdaptationParam(Enum key, object value) {
             adaptationParams.Set(key, value);
         }
 
-        public T GetAdaptationParam<T>(Enum key, T defaultValue)
-        {
+        public T GetAdaptationParam<T>(Enum key, T defaultValue) {
             return adaptationParams.Get(key, defaultValue);
         }
     }
 
-    public class AnalysisSettings
-    {
+    public class AnalysisSettings {
         public LevelIntention levelIntention = LevelIntention.LEVEL;
         public AnalysisMethod analysisMethod = AnalysisMethod.Default;
         public bool logItems = true;
     }
 
-    public class PassSettings
-    {
+    public class PassSettings {
         public LevelPassType levelPassType = LevelPassType.AdaptationDetermines;
         /// <summary>The number that the pass type reads: a percentage, a count or a mistake limit.</summary>
         public int levelPassParameter;
@@ -180,8 +155,7 @@ namespace QuateVia.levels
     /// <summary>
     /// The level's own reward: what a pass and a failure give.
     /// </summary>
-    public class LevelRewardSettings
-    {
+    public class LevelRewardSettings {
         public RewardType rewardType = RewardType.GameDefault;
         /// <summary>Amount for the reward type, e.g. coins, as text.</summary>
         public string rewardParameter;
@@ -191,8 +165,7 @@ namespace QuateVia.levels
         public ScoreMeterProgressType scoreMeterProgressType = ScoreMeterProgressType.GAME_DEFAULT;
     }
 
-    public class TrialSettings
-    {
+    public class TrialSettings {
         /// <summary>Times the player may replay the stimulus; -1 for no limit.</summary>
         public int allowedSoundReplays = -1;
         /// <summary>Seconds without an answer after which the stimulus replays; 0 for never.</summary>
@@ -207,8 +180,7 @@ namespace QuateVia.levels
         public bool adaptiveTimeout;
     }
 
-    public class ItemSettings
-    {
+    public class ItemSettings {
         public bool allowChangeItemCase = true;
         /// <summary>A case forced on the items; NONE keeps the player's case.</summary>
         public ItemCase overrideItemCase = ItemCase.NONE;
@@ -219,8 +191,7 @@ namespace QuateVia.levels
     /// rule, the reward and the trial, item and analysis options. Templates (LevelTemplates) fill
     /// it; a level's own settings lines override single fields on top.
     /// </summary>
-    public class LevelSettings
-    {
+    public class LevelSettings {
         private static readonly Dictionary<string, LevelSettings> templates = new Dictionary<string, LevelSettings>();
 
         public string templateName;
@@ -238,14 +209,12 @@ namespace QuateVia.levels
         public TrialSettings trialSettings = new TrialSettings();
         public ItemSettings itemSettings = new ItemSettings();
 
-        public LevelSettings(string templateName)
-        {
+        public LevelSettings(string templateName) {
             this.templateName = templateName;
         }
 
         /// <summary>Registers (or replaces) a template under its name.</summary>
-        public static void AddTemplate(LevelSettings settings)
-        {
+        public static void AddTemplate(LevelSettings settings) {
             templates[settings.templateName] = settings;
         }
 
@@ -253,11 +222,9 @@ namespace QuateVia.levels
         /// A copy of the named template, built through LevelTemplates the first time it is asked.
         /// Throws ArgumentException for a name that no template has.
         /// </summary>
-        public static LevelSettings GetTemplate(string templateName)
-        {
+        public static LevelSettings GetTemplate(string templateName) {
             LevelSettings template;
-            if (templateName == null || !templates.TryGetValue(templateName, out template))
-            {
+            if (templateName == null || !templates.TryGetValue(templateName, out template)) {
                 template = LevelTemplates.AddTemplate(templateName);
             }
             return template.DeepCopy();
@@ -266,13 +233,11 @@ namespace QuateVia.levels
         /// <summary>
         /// Forgets the built templates, so the next levels are built for the current game id.
         /// </summary>
-        public static void ClearTemplates()
-        {
+        public static void ClearTemplates() {
             templates.Clear();
         }
 
-        public LevelSettings DeepCopy()
-        {
+        public LevelSettings DeepCopy() {
             LevelSettings copy = (LevelSettings)MemberwiseClone();
             copy.moduleSettings = (ModuleSettings)Clone(moduleSettings);
             copy.moduleSettings.possibleGameModules = (IngameModule[])moduleSettings.possibleGameModules.Clone();
@@ -290,8 +255,7 @@ namespace QuateVia.levels
         private static readonly MethodInfo memberwiseClone =
             typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        private static object Clone(object o)
-        {
+        private static object Clone(object o) {
             return memberwiseClone.Invoke(o, null);
         }
 
@@ -302,60 +266,45 @@ namespace QuateVia.levels
         /// ("moduleParam.BubbleGame.bubblingDuration", "adaptationParam.PseudoRandomAdaptation.itemOccurs").
         /// A line that names nothing known is reported and skipped.
         /// </summary>
-        public void ApplyOverrideSettings(IList<string> lines)
-        {
-            if (lines == null)
-            {
+        public void ApplyOverrideSettings(IList<string> lines) {
+            if (lines == null) {
                 return;
             }
-            foreach (string line in lines)
-            {
+            foreach (string line in lines) {
                 int eq = line.IndexOf('=');
-                if (eq <= 0)
-                {
+                if (eq <= 0) {
                     Debug.LogWarning("Level setting '" + line + "' has no value");
                     continue;
                 }
                 string path = line.Substring(0, eq).Trim();
                 string value = line.Substring(eq + 1).Trim();
-                try
-                {
+                try {
                     ApplySetting(path, value);
-                }
-                catch (Exception e)
-                {
+                } catch (Exception e) {
                     Debug.LogWarning("Level setting '" + line + "' was not applied: " + e.Message);
                 }
             }
         }
 
-        private void ApplySetting(string path, string value)
-        {
-            if (path.StartsWith("moduleParam."))
-            {
+        private void ApplySetting(string path, string value) {
+            if (path.StartsWith("moduleParam.")) {
                 moduleSettings.moduleParams.Set(path.Substring("moduleParam.".Length), value);
                 return;
             }
-            if (path.StartsWith("adaptationParam."))
-            {
+            if (path.StartsWith("adaptationParam.")) {
                 adaptationSettings.adaptationParams.Set(path.Substring("adaptationParam.".Length), value);
                 return;
             }
             object target = this;
             string[] parts = path.Split('.');
-            for (int i = 0; i < parts.Length; i++)
-            {
+            for (int i = 0; i < parts.Length; i++) {
                 FieldInfo field = target.GetType().GetField(parts[i], BindingFlags.Instance | BindingFlags.Public);
-                if (field == null)
-                {
+                if (field == null) {
                     throw new ArgumentException("unknown setting " + parts[i]);
                 }
-                if (i == parts.Length - 1)
-                {
+                if (i == parts.Length - 1) {
                     field.SetValue(target, ConvertValue(value, field.FieldType));
-                }
-                else
-                {
+                } else {
                     target = field.GetValue(target);
                 }
             }
@@ -365,24 +314,19 @@ namespace QuateVia.levels
         /// Converts a setting's text to a type: numbers in invariant culture, enums by name,
         /// arrays as comma-separated lists.
         /// </summary>
-        public static object ConvertValue(string text, Type type)
-        {
-            if (type == typeof(string))
-            {
+        public static object ConvertValue(string text, Type type) {
+            if (type == typeof(string)) {
                 return text;
             }
-            if (type.IsArray)
-            {
+            if (type.IsArray) {
                 string[] parts = text.Length == 0 ? new string[0] : text.Split(',');
                 Array array = Array.CreateInstance(type.GetElementType(), parts.Length);
-                for (int i = 0; i < parts.Length; i++)
-                {
+                for (int i = 0; i < parts.Length; i++) {
                     array.SetValue(ConvertValue(parts[i].Trim(), type.GetElementType()), i);
                 }
                 return array;
             }
-            if (type.IsEnum)
-            {
+            if (type.IsEnum) {
                 return Enum.Parse(type, text.Trim(), true);
             }
             return Convert.ChangeType(text.Trim(), type, CultureInfo.InvariantCulture);

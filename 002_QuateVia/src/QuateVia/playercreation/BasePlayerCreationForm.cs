@@ -7,8 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace QuateVia.playercreation
-{
+namespace QuateVia.playercreation {
     /// <summary>
     /// Base of the player creation form (the module of the player creation scene): the name,
     /// gender and research code of a new player, checked as they are typed, with the create button
@@ -18,8 +17,7 @@ namespace QuateVia.playercreation
     /// content language of an existing player (newPlayer) instead, saves it and goes on to the
     /// level selector.
     /// </summary>
-    public abstract class BasePlayerCreationForm : GameModule
-    {
+    public abstract class BasePlayerCreationForm : GameModule {
         /// <summary>
         /// The player being created, kept across the avatar customization scene (and restored
         /// into the form when coming back from there); the player to adjust in adjust mode.
@@ -59,13 +57,11 @@ namespace QuateVia.playercreation
         /// <summary>
         /// The player the form fills (for the robots and tests).
         /// </summary>
-        public Player PlayerData
-        {
+        public Player PlayerData {
             get { return playerData; }
         }
 
-        protected virtual void Awake()
-        {
+        protected virtual void Awake() {
             playerNameField.characterLimit = Player.MAX_NAME_LENGTH;
             playerNameField.onValueChanged.AddListener(PlayerNameChanged);
             researchCodeField.onValueChanged.AddListener(delegate { UpdateCreateButton(); });
@@ -73,15 +69,11 @@ namespace QuateVia.playercreation
 
             // Coming back from the avatar customization (or adjusting a player) the player is
             // kept; otherwise a new local player is started.
-            if (newPlayer != null)
-            {
+            if (newPlayer != null) {
                 playerData = newPlayer;
-            }
-            else
-            {
+            } else {
                 playerData = new Player(PlayerHandler.GetUniqueTempPlayerID());
-                if (SelectedGroupsForNewPlayer == null)
-                {
+                if (SelectedGroupsForNewPlayer == null) {
                     SelectedGroupsForNewPlayer = new List<long>();
                 }
                 SelectedGroupsForNewPlayer.Clear();
@@ -91,16 +83,14 @@ namespace QuateVia.playercreation
         /// <summary>
         /// The form is filled from the player once the subclass has set itself up.
         /// </summary>
-        protected virtual void Start()
-        {
+        protected virtual void Start() {
             InitializeForm(playerData);
         }
 
         /// <summary>
         /// Shows the player's data in the form.
         /// </summary>
-        protected virtual void InitializeForm(Player player)
-        {
+        protected virtual void InitializeForm(Player player) {
             playerNameField.text = player.playerName ?? string.Empty;
             boyToggle.isOn = player.gender == Gender.boy;
             girlToggle.isOn = player.gender == Gender.girl;
@@ -111,8 +101,7 @@ namespace QuateVia.playercreation
         /// <summary>
         /// Checks the name as it is typed and updates the create button.
         /// </summary>
-        public void PlayerNameChanged(string text)
-        {
+        public void PlayerNameChanged(string text) {
             nameOK = Player.IsPlayerNameOK(text);
             UpdateCreateButton();
         }
@@ -120,8 +109,7 @@ namespace QuateVia.playercreation
         /// <summary>
         /// Enables the create button when the form may go on.
         /// </summary>
-        public virtual void UpdateCreateButton()
-        {
+        public virtual void UpdateCreateButton() {
             createButton.interactable = nameOK && (!researchCodeGroup.activeSelf || researchCodeField.text.Length > 0);
         }
 
@@ -129,8 +117,7 @@ namespace QuateVia.playercreation
         /// The create button: by default creates the player at once; forms of several steps go
         /// through their steps first.
         /// </summary>
-        public virtual void CreatePlayerButtonClicked()
-        {
+        public virtual void CreatePlayerButtonClicked() {
             CreatePlayer();
         }
 
@@ -144,18 +131,15 @@ namespace QuateVia.playercreation
         /// avatar customization, which registers it; an adjusted player is saved and goes on to
         /// the level selector.
         /// </summary>
-        protected void CreatePlayer()
-        {
-            if (AdjustImmigrantContentLanguage)
-            {
+        protected void CreatePlayer() {
+            if (AdjustImmigrantContentLanguage) {
                 UpdatePlayerData();
                 FinishAdjusting();
                 return;
             }
 
             PlayerNameChanged(playerNameField.text);
-            if (!nameOK)
-            {
+            if (!nameOK) {
                 Debug.LogWarning("Player name not accepted: '" + playerNameField.text + "'");
                 return;
             }
@@ -168,25 +152,21 @@ namespace QuateVia.playercreation
             Game.Instance.ActivateModule(SceneName.PLAYER_CREATION);
         }
 
-        private void FinishAdjusting()
-        {
+        private void FinishAdjusting() {
             Player player = PlayerHandler.CurrentPlayer ?? newPlayer;
             AdjustImmigrantContentLanguage = false;
             newPlayer = null;
-            if (player == null)
-            {
+            if (player == null) {
                 QuateVia.playerselector.PlayerSelector.StartPlayerSelector();
                 return;
             }
-            if (player.progressOverview == null)
-            {
+            if (player.progressOverview == null) {
                 player.LoadLocalProgressOverview(false);
             }
             player.SaveLocalData();
             PlayerDataSaver.Instance.SaveToDisk();
             Debug.Log("Content language of " + player.playerName + " set to " + player.ImmigrantContentLanguage);
-            if (!BaseLevelSelector.PrepareImmigrantContent(player))
-            {
+            if (!BaseLevelSelector.PrepareImmigrantContent(player)) {
                 BaseLevelSelector.StartLevelSelector();
             }
         }
@@ -195,8 +175,7 @@ namespace QuateVia.playercreation
         /// Leaving the form drops the player being made (or adjusted) and goes back to the player
         /// selector.
         /// </summary>
-        public override bool ExitModule()
-        {
+        public override bool ExitModule() {
             newPlayer = null;
             AdjustImmigrantContentLanguage = false;
             SelectedGroupsForNewPlayer.Clear();

@@ -2,18 +2,15 @@ using System.Collections.Generic;
 using QuateVia.game;
 using QuateVia.ingame;
 
-namespace QuateVia.adaptation.dimension
-{
+namespace QuateVia.adaptation.dimension {
     /// <summary>
     /// Walks a content dimension from easy to hard: the content lines are in order of
     /// difficulty and the player's position in them moves up after ADVANCE_AFTER right answers
     /// in a row and down after a wrong one. Targets come from the position and just below it;
     /// the number of distractors grows with the position (or is fixed by forceDistractors).
     /// </summary>
-    public class DimensionAdaptation : AdaptationBase, IDimensionAdaptation
-    {
-        public enum AdaptationParams
-        {
+    public class DimensionAdaptation : AdaptationBase, IDimensionAdaptation {
+        public enum AdaptationParams {
             [Template(typeof(int))] onlyDimension,
             [Template(typeof(bool))] onlyHard,
             [Template(typeof(int))] forceRepeatsAfterFailure,
@@ -40,13 +37,11 @@ namespace QuateVia.adaptation.dimension
         private ContentData currentContent;
 
         /// <summary>The player's place in the dimension: the index of the hardest content in play.</summary>
-        public int Position
-        {
+        public int Position {
             get { return position; }
         }
 
-        public override void SetupAdaptation()
-        {
+        public override void SetupAdaptation() {
             var a = levelSettings.adaptationSettings;
             onlyDimension = a.GetAdaptationParam(AdaptationParams.onlyDimension, onlyDimension);
             onlyHard = a.GetAdaptationParam(AdaptationParams.onlyHard, onlyHard);
@@ -55,40 +50,31 @@ namespace QuateVia.adaptation.dimension
             forceDistractors = a.GetAdaptationParam(AdaptationParams.forceDistractors, forceDistractors);
         }
 
-        public override void SetContent(IList<string> content)
-        {
+        public override void SetContent(IList<string> content) {
             contents.Clear();
             position = rightInRow = repeatsLeft = 0;
-            if (content == null)
-            {
+            if (content == null) {
                 return;
             }
-            foreach (string line in content)
-            {
+            foreach (string line in content) {
                 ContentData data = ContentData.Parse(line, contents.Count);
-                if (data != null && (onlyDimension < 0 || (int)data.type == onlyDimension))
-                {
+                if (data != null && (onlyDimension < 0 || (int)data.type == onlyDimension)) {
                     contents.Add(data);
                 }
             }
         }
 
         /// <summary>The highest position the content and the game's dimension limits allow.</summary>
-        protected int MaxPosition
-        {
-            get
-            {
+        protected int MaxPosition {
+            get {
                 int max = contents.Count - 1;
-                if (GameSettings.dimensionSettings != null && GameSettings.dimensionSettings.IsActive)
-                {
+                if (GameSettings.dimensionSettings != null && GameSettings.dimensionSettings.IsActive) {
                     Dictionary<ContentType, int> seen = new Dictionary<ContentType, int>();
-                    for (int i = 0; i < contents.Count; i++)
-                    {
+                    for (int i = 0; i < contents.Count; i++) {
                         int n;
                         seen.TryGetValue(contents[i].type, out n);
                         seen[contents[i].type] = ++n;
-                        if (n > GameSettings.dimensionSettings.GetContentLimit(contents[i].type))
-                        {
+                        if (n > GameSettings.dimensionSettings.GetContentLimit(contents[i].type)) {
                             return System.Math.Max(0, i - 1);
                         }
                     }
@@ -97,22 +83,16 @@ namespace QuateVia.adaptation.dimension
             }
         }
 
-        public override Trial GetNextTrialInternal()
-        {
-            if (contents.Count == 0)
-            {
+        public override Trial GetNextTrialInternal() {
+            if (contents.Count == 0) {
                 return null;
             }
-            if (trialsStarted >= LevelTrialCount && !KeepPlaying())
-            {
+            if (trialsStarted >= LevelTrialCount && !KeepPlaying()) {
                 return null;
             }
-            if (repeatsLeft > 0 && currentContent != null)
-            {
+            if (repeatsLeft > 0 && currentContent != null) {
                 repeatsLeft--;
-            }
-            else
-            {
+            } else {
                 // Mostly the newest content, sometimes one of the two before it.
                 int back = random.Next(3) == 0 ? 1 + random.Next(System.Math.Min(2, position) + 1) : 0;
                 currentContent = contents[System.Math.Max(0, position - back)];
@@ -122,8 +102,7 @@ namespace QuateVia.adaptation.dimension
             trial.contentType = currentContent.type;
             trial.difficulty = IsHard ? TrialDifficulty.HARD : TrialDifficulty.EASY;
             trial.AddItem(NewItem(currentContent.content, true, null, null));
-            foreach (string distractor in ChooseDistractors(currentContent, DistractorCount))
-            {
+            foreach (string distractor in ChooseDistractors(currentContent, DistractorCount)) {
                 trial.AddItem(NewItem(distractor, false, null, null));
             }
             Shuffle(trial.Items);
@@ -134,13 +113,10 @@ namespace QuateVia.adaptation.dimension
         /// The trials of the level: its trial count, else its maximum count, else
         /// DEFAULT_TRIAL_COUNT; a trial count of -1 plays on without end.
         /// </summary>
-        protected int LevelTrialCount
-        {
-            get
-            {
+        protected int LevelTrialCount {
+            get {
                 var a = levelSettings.adaptationSettings;
-                if (a.trialCount < 0)
-                {
+                if (a.trialCount < 0) {
                     return int.MaxValue;
                 }
                 return a.trialCount > 0 ? a.trialCount : a.maximumTrialCount > 0 ? a.maximumTrialCount : DEFAULT_TRIAL_COUNT;
@@ -148,19 +124,16 @@ namespace QuateVia.adaptation.dimension
         }
 
         /// <summary>The dimension walk counts its own trials (LevelTrialCount).</summary>
-        protected override int TrialLimit
-        {
+        protected override int TrialLimit {
             get { return 0; }
         }
 
         /// <summary>Whether to go on past the trial count; GeneralDimensionAdaptation decides.</summary>
-        protected virtual bool KeepPlaying()
-        {
+        protected virtual bool KeepPlaying() {
             return false;
         }
 
-        private bool IsHard
-        {
+        private bool IsHard {
             get { return onlyHard || position >= contents.Count - 1; }
         }
 
@@ -168,104 +141,82 @@ namespace QuateVia.adaptation.dimension
         /// Distractors of the current trial: forceDistractors when set, all the level allows in a
         /// hard trial, else from minItems - 1 growing with the position to maxItems - 1.
         /// </summary>
-        public int DistractorCount
-        {
-            get
-            {
-                if (forceDistractors >= 0)
-                {
+        public int DistractorCount {
+            get {
+                if (forceDistractors >= 0) {
                     return forceDistractors;
                 }
                 int min = System.Math.Max(1, levelSettings.adaptationSettings.minItems - 1);
                 int max = System.Math.Max(min, levelSettings.adaptationSettings.maxItems - 1);
-                if (IsHard)
-                {
+                if (IsHard) {
                     return max;
                 }
                 return min + (max - min) * position / System.Math.Max(1, contents.Count - 1);
             }
         }
 
-        private List<string> ChooseDistractors(ContentData target, int count)
-        {
+        private List<string> ChooseDistractors(ContentData target, int count) {
             List<string> chosen = new List<string>();
             List<string> own = new List<string>(target.distractors);
             Shuffle(own);
             List<ContentData> near = contents.FindAll(c => c != target && c.index <= position + 1);
             Shuffle(near);
-            foreach (string d in own)
-            {
-                if (chosen.Count < count && !chosen.Contains(d))
-                {
+            foreach (string d in own) {
+                if (chosen.Count < count && !chosen.Contains(d)) {
                     chosen.Add(d);
                 }
             }
-            foreach (ContentData c in near)
-            {
-                if (chosen.Count < count && !chosen.Contains(c.content) && c.content != target.content)
-                {
+            foreach (ContentData c in near) {
+                if (chosen.Count < count && !chosen.Contains(c.content) && c.content != target.content) {
                     chosen.Add(c.content);
                 }
             }
             return chosen;
         }
 
-        public override void TrialFinished(TrialResult trialResult, int answerClickedTimes)
-        {
+        public override void TrialFinished(TrialResult trialResult, int answerClickedTimes) {
             base.TrialFinished(trialResult, answerClickedTimes);
-            if (trialResult == TrialResult.CorrectOnFirst)
-            {
+            if (trialResult == TrialResult.CorrectOnFirst) {
                 rightInRow++;
-                if (rightInRow >= ADVANCE_AFTER && position < MaxPosition)
-                {
+                if (rightInRow >= ADVANCE_AFTER && position < MaxPosition) {
                     position++;
                     rightInRow = 0;
                 }
-            }
-            else if (trialResult == TrialResult.Wrong)
-            {
+            } else if (trialResult == TrialResult.Wrong) {
                 rightInRow = 0;
                 repeatsLeft = forceRepeatsAfterFailure;
-                if (position > 0)
-                {
+                if (position > 0) {
                     position--;
                 }
             }
-            if (currentContent != null && GameSettings.dimensionSettings != null && GameSettings.dimensionSettings.IsActive)
-            {
+            if (currentContent != null && GameSettings.dimensionSettings != null && GameSettings.dimensionSettings.IsActive) {
                 GameSettings.dimensionSettings.CheckTriggers(currentContent.type, GetPercentageKnown(currentContent.type), CountKnown(currentContent.type));
             }
         }
 
-        public override int GetTrialsLeft(bool includePracticeTrials = true)
-        {
+        public override int GetTrialsLeft(bool includePracticeTrials = true) {
             return System.Math.Max(0, LevelTrialCount - trialsStarted);
         }
 
-        private int CountKnown(ContentType type)
-        {
+        private int CountKnown(ContentType type) {
             return contents.FindAll(c => c.type == type && c.index < position).Count;
         }
 
-        public Dictionary<ContentType, bool> GetIncludedDimensions()
-        {
+        public Dictionary<ContentType, bool> GetIncludedDimensions() {
             Dictionary<ContentType, bool> included = new Dictionary<ContentType, bool>();
-            foreach (ContentData c in contents)
-            {
+            foreach (ContentData c in contents) {
                 included[c.type] = true;
             }
             return included;
         }
 
         /// <summary>The share (0..1) of the content type's items below the player's position.</summary>
-        public float GetPercentageKnown(ContentType type)
-        {
+        public float GetPercentageKnown(ContentType type) {
             int total = contents.FindAll(c => c.type == type).Count;
             return total == 0 ? 0f : (float)CountKnown(type) / total;
         }
 
-        public string GetDimensionName(ContentType type)
-        {
+        public string GetDimensionName(ContentType type) {
             return type.ToString();
         }
     }

@@ -2,15 +2,13 @@ using QuateVia.player;
 using QuateVia.user;
 using UnityEngine;
 
-namespace QuateVia.game.Logging
-{
+namespace QuateVia.game.Logging {
     /// <summary>
     /// Keeps the full log of the current player's session (created when logging.fullLogs is on):
     /// a session log opens at the first scene start with a player, gets each scene start and
     /// the events that the games log, and ends when the player changes or the game quits.
     /// </summary>
-    public class GameLogger
-    {
+    public class GameLogger {
         /// <summary>
         /// Player folders of the logs not yet sent and of those sent or downloaded.
         /// </summary>
@@ -22,29 +20,24 @@ namespace QuateVia.game.Logging
         private GameLog sessionLog;
         private readonly object locker = new object();
 
-        public static void CreateInstance()
-        {
+        public static void CreateInstance() {
             instance = new GameLogger();
         }
 
         /// <summary>
         /// The session log being written, or null.
         /// </summary>
-        public GameLog CurrentLog
-        {
+        public GameLog CurrentLog {
             get { return sessionLog; }
         }
 
-        public void SubscribeEvents()
-        {
+        public void SubscribeEvents() {
             Game.Instance.SceneStartedEvent += OnSceneStarted;
             Application.quitting += EndSession;
         }
 
-        private void OnSceneStarted(string sceneName)
-        {
-            lock (locker)
-            {
+        private void OnSceneStarted(string sceneName) {
+            lock (locker) {
                 Player player = PlayerHandler.CurrentPlayer;
                 User user = UserHandler.Instance != null ? UserHandler.Instance.CurrentUser : null;
                 if (sessionLog != null && (player == null || sessionLog.playerID != player.playerID))
@@ -57,20 +50,17 @@ namespace QuateVia.game.Logging
             }
         }
 
-        public bool IsSessionActive()
-        {
+        public bool IsSessionActive() {
             return sessionLog != null;
         }
 
-        public void LogTrialEvent(GameLogEventType eventType, params LogEventParameter[] parameters)
-        {
+        public void LogTrialEvent(GameLogEventType eventType, params LogEventParameter[] parameters) {
             GameLog log = sessionLog;
             if (log != null)
                 log.LogTrialEvent(eventType, parameters);
         }
 
-        public void LogLevelEvent(GameLogEventType eventType, params LogEventParameter[] parameters)
-        {
+        public void LogLevelEvent(GameLogEventType eventType, params LogEventParameter[] parameters) {
             GameLog log = sessionLog;
             if (log != null)
                 log.LogLevelEvent(eventType, parameters);
@@ -79,10 +69,8 @@ namespace QuateVia.game.Logging
         /// <summary>
         /// Writes and closes the session log, which LogServer then sends.
         /// </summary>
-        public void EndSession()
-        {
-            lock (locker)
-            {
+        public void EndSession() {
+            lock (locker) {
                 if (sessionLog == null)
                     return;
                 sessionLog.LogEvent(GameLogEventType.SceneEnd);

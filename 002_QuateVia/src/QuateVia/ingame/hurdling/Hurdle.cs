@@ -1,15 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace QuateVia.ingame.hurdling
-{
+namespace QuateVia.ingame.hurdling {
     /// <summary>
     /// One hurdle of a lane (Index is the lane, the runner's index). A runner that hits it knocks
     /// it over; HurdlingGame moves whole sets of four ahead again (ResetHurdle) once they are
     /// behind the camera.
     /// </summary>
-    public class Hurdle : MonoBehaviour
-    {
+    public class Hurdle : MonoBehaviour {
         /// <summary>Degrees per second a knocked hurdle falls at.</summary>
         private const float FALL_SPEED = 360f;
         private const float FALLEN_ANGLE = -90f;
@@ -32,17 +30,14 @@ namespace QuateVia.ingame.hurdling
         private bool rotationKnown;
         private float fallAngle;
 
-        private void Awake()
-        {
+        private void Awake() {
             origRotation = transform.localRotation;
             rotationKnown = true;
         }
 
         /// <summary>Knocks the hurdle over (the runner hit it).</summary>
-        public void FallDown(Runner runner)
-        {
-            if (FallenDown)
-            {
+        public void FallDown(Runner runner) {
+            if (FallenDown) {
                 return;
             }
             FallenDown = true;
@@ -50,10 +45,8 @@ namespace QuateVia.ingame.hurdling
         }
 
         /// <summary>Moves a falling hurdle on by the race's time step.</summary>
-        public void UpdateHurdle(float dt)
-        {
-            if (!FallenDown || fallAngle <= FALLEN_ANGLE)
-            {
+        public void UpdateHurdle(float dt) {
+            if (!FallenDown || fallAngle <= FALLEN_ANGLE) {
                 return;
             }
             fallAngle = Mathf.Max(FALLEN_ANGLE, fallAngle - FALL_SPEED * dt);
@@ -61,10 +54,8 @@ namespace QuateVia.ingame.hurdling
         }
 
         /// <summary>Stands the hurdle up again where it now is, in its own lane and height, for the next runners.</summary>
-        public void ResetHurdle()
-        {
-            if (!rotationKnown)
-            {
+        public void ResetHurdle() {
+            if (!rotationKnown) {
                 origRotation = transform.localRotation;
                 rotationKnown = true;
             }
