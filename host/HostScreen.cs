@@ -76,7 +76,8 @@ namespace QuateVia.Host
         }
 
         /// <summary>
-        /// Clicks the object named by its path (or by its name, where only one shown object has it):
+        /// Clicks the object named by its path (or by the end of its path, its name or more, where
+        /// only one shown object has it):
         /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click, and an
         /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
         /// A text that one shown object shows clicks where it is shown (its nearest clickable
@@ -86,7 +87,7 @@ namespace QuateVia.Host
         {
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
-            if (matches.Count == 0) matches = shown.Where(s => s.go.name == path).ToList();
+            if (matches.Count == 0) matches = shown.Where(s => s.path.EndsWith("/" + path)).ToList();
             if (matches.Count == 0)
             {
                 // A text shown once: the click lands on what holds it (its nearest clickable parent).

@@ -85,13 +85,21 @@ namespace QuateVia.Host
 
         /// <summary>
         /// Fills a loaded scene: one object holding EkapeliInitializer and the scene's class, with
-        /// what the scene's part file describes under it.
+        /// what the scene's part file describes under it, and the scene's EventSystem.
         /// </summary>
         public static void BuildScene(string sceneName)
         {
             string module;
             if (!Scenes.TryGetValue(sceneName, out module)) return;
-            SceneWiring.CreateSceneObject(sceneName, new[] { "QuateVia.EkapeliInitializer", module }, Path.Combine(SceneFolder, sceneName + ".scene.txt"));
+            // A scene without a part file of its own has the part of the first scene of the table
+            // that holds the same class (PlayerSelectorScene is PlayerSelector's).
+            string part = sceneName;
+            foreach (var other in Scenes)
+            {
+                if (File.Exists(Path.Combine(SceneFolder, sceneName + ".scene.txt"))) break;
+                if (other.Value == module) { part = other.Key; break; }
+            }
+            SceneWiring.CreateSceneObject(sceneName, new[] { "QuateVia.EkapeliInitializer", module }, Path.Combine(SceneFolder, part + ".scene.txt"));
             // The UI's event system, which each scene holds.
             SceneWiring.CreateSceneObject("EventSystem", "UnityEngine.EventSystems.EventSystem");
         }
