@@ -171,7 +171,9 @@ namespace QuateVia.Tests
                     if (bubble.Item.isTarget || !wrongGiven)
                     {
                         wrongGiven |= !bubble.Item.isTarget;
-                        Click(bubble.gameObject);
+                        // Clicked as the robot clicks it: the scene's bubble template carries its TestRobotClickable.
+                        Assert.True(bubble.GetComponent<TestRobotClickable>().TryClick());
+                        EngineLoop.RunFrames(1);
                     }
                 }
             }, 4000);
