@@ -120,11 +120,15 @@ namespace QuateVia.Tests
             Assert.Null(GameHandler.Instance.CurrentLevel);
         }
 
-        /// <summary>A tap on the item: the mouse button is down for a frame (the idle pause sees it) and the item is clicked.</summary>
+        /// <summary>
+        /// A tap on the item: the mouse button is down for a frame (the idle pause sees it) and the
+        /// item is clicked as the robot clicks it (its template's TestRobotClickable), so a template
+        /// whose clicks reach no game code fails.
+        /// </summary>
         private static void Click(GameObject target)
         {
             Input.SetKeyDown(KeyCode.Mouse0);
-            target.GetComponent<EventDispatcher>().NotifyMouseClicked();
+            Assert.True(target.GetComponentInChildren<TestRobotClickable>().TryClick());
             EngineLoop.RunFrames(1);
             Input.SetKeyUp(KeyCode.Mouse0);
         }
