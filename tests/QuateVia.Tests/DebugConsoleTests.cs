@@ -161,6 +161,10 @@ namespace QuateVia.Tests
                 }
             };
             SceneManager.sceneLoaded += queueLevel;
+            // The robots go through the form's steps without being stuck (no watchdog restart).
+            int restarts = 0;
+            Application.LogCallback watchdog = (message, stackTrace, type) => restarts += message.StartsWith("Watchdog") ? 1 : 0;
+            Application.logMessageReceived += watchdog;
             try
             {
                 Assert.Contains("Test robot enabled", Type(OpenConsole(), "robot"));
@@ -169,7 +173,9 @@ namespace QuateVia.Tests
             finally
             {
                 SceneManager.sceneLoaded -= queueLevel;
+                Application.logMessageReceived -= watchdog;
             }
+            Assert.Equal(0, restarts);
             Assert.NotNull(created);
             Assert.StartsWith("robot_", created.playerName);
             Assert.True(created.excludedFromAnalysis);
