@@ -114,6 +114,13 @@ namespace QuateVia.Host
                 return;
             }
             GameObject target = matches[0].go;
+            // A 2D object whose body is not simulated has its colliders off: the mouse does not reach it (a popped bubble).
+            var body = target.GetComponentInParent<Rigidbody2D>();
+            if (body != null && !body.simulated)
+            {
+                Console.WriteLine("click: nothing takes the click at " + path);
+                return;
+            }
             var pointer = new PointerEventData(EventSystem.current);
             foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);

@@ -13,12 +13,14 @@ public class TestRobotClickable : MonoBehaviour
 
     /// <summary>
     /// Clicks the object with the chance ClickProbability; true when it was clicked. A button or
-    /// other control that is not interactable now is not tried.
+    /// other control that is not interactable now is not tried, nor an object whose 2D body is
+    /// not simulated (its colliders are off, so a tap does not reach it: a popped bubble).
     /// </summary>
     public bool TryClick()
     {
         Selectable control = GetComponent<Selectable>();
-        if (!gameObject.IsClickable() || (control != null && !control.IsInteractable()) || Random.value >= ClickProbability)
+        Rigidbody2D body = GetComponentInParent<Rigidbody2D>();
+        if (!gameObject.IsClickable() || (control != null && !control.IsInteractable()) || (body != null && !body.simulated) || Random.value >= ClickProbability)
         {
             return false;
         }

@@ -178,6 +178,8 @@ namespace QuateVia.Tests
                         // Clicked as the robot clicks it: the scene's bubble template carries its TestRobotClickable.
                         Assert.True(bubble.GetComponent<TestRobotClickable>().TryClick());
                         EngineLoop.RunFrames(1);
+                        // A popped bubble takes no second tap (its pooled copy would lose its item).
+                        Assert.True(bubble.Item.isTarget || !bubble.GetComponent<TestRobotClickable>().TryClick());
                     }
                 }
             }, 4000);
