@@ -49,6 +49,12 @@ public class InventoryHandler : BaseInventory
     [Tooltip("Avatar shown in the inventory, wearing the player's items.")]
     public BaseAvatar avatar;
 
+    [Tooltip("Button copied for each card of the open tab (named after the card); a click selects the card.")]
+    public Button cardButtonPrefab;
+    public Transform cardsHolder;
+
+    private readonly List<Button> cardButtons = new List<Button>();
+
     private InventoryTab currentTab = InventoryTab.Cards;
     private readonly List<Card> tabCards = new List<Card>();
 
@@ -73,11 +79,16 @@ public class InventoryHandler : BaseInventory
     }
 
     /// <summary>
-    /// Lists the owned cards of the open tab and clears the selection.
+    /// Lists the owned cards of the open tab, a button each, and clears the selection.
     /// </summary>
     public void Refresh()
     {
         tabCards.Clear();
+        foreach (Button button in cardButtons)
+        {
+            if (button != null) { Destroy(button.gameObject); }
+        }
+        cardButtons.Clear();
         Player player = PlayerHandler.CurrentPlayer;
         if (player != null && currentTab != InventoryTab.None)
         {
@@ -89,10 +100,19 @@ public class InventoryHandler : BaseInventory
                 {
                     Card card = CardsMap.Instance.GetCard(info);
                     if (card != null) { tabCards.Add(card); }
+                    if (card != null && cardButtonPrefab != null) { AddCardButton(card); }
                 }
             }
         }
         SelectCard(null);
+    }
+
+    private void AddCardButton(Card card)
+    {
+        Button button = Instantiate(cardButtonPrefab, cardsHolder != null ? cardsHolder : transform, false);
+        button.name = card.Info.name;
+        button.onClick.AddListener(() => SelectCard(card));
+        cardButtons.Add(button);
     }
 
     public void SelectCard(Card card)

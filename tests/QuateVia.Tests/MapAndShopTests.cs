@@ -284,7 +284,7 @@ namespace QuateVia.Tests
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);
 
-            // The pets button opens the inventory's pets tab; the pet card chosen there and its
+            // The pets button opens the inventory's pets tab; the pet card clicked there and its
             // use button make it the player's pet, and the selector hears the card used.
             buttons.petsButton.onClick.Invoke();
             Assert.True(selector.inventoryActivator.IsOpen);
@@ -292,7 +292,9 @@ namespace QuateVia.Tests
             Assert.Equal(BaseInventory.InventoryTab.Pets, handler.CurrentTab);
             Card used = null;
             handler.CardActivatedListeners += card => used = card;
-            handler.SelectCard(CardsMap.Instance.GetCard(2001));
+            // The tab shows a button per card: a click on it selects the card.
+            HostScreen.Click("Inventory/Cards/CatPetCard");
+            Assert.Equal(2001, handler.selectedCard.Card.Info.prefabID);
             handler.selectedCard.useButton.onClick.Invoke();
             Assert.Equal(2001, used.Info.prefabID);
             Assert.Equal(2001, PlayerPets.CurrentPlayerPetID);
