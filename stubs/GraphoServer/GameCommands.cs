@@ -53,19 +53,20 @@ namespace GraphoServer
         }
 
         /// <summary>
-        /// The user's default group, named as the game names it (User.GetDefaultPlayerGroupName),
-        /// made with owner rights when missing: every player that the user registers is in it.
+        /// The user's default group (or, by name, the archived one), named as the game names it
+        /// (User.GetDefaultPlayerGroupName), made with owner rights when missing: every player that
+        /// the user registers is in it.
         /// </summary>
-        private GroupRecord DefaultGroupOf(UserRecord user)
+        private GroupRecord DefaultGroupOf(UserRecord user, string name = "#default")
         {
             foreach (GroupRecord g in GroupsOf(user.id))
             {
-                if (g.name == "#default" && RightsOf(user.id, g.id) == RIGHTS_OWNER)
+                if (g.name == name && RightsOf(user.id, g.id) == RIGHTS_OWNER)
                     return g;
             }
             GroupRecord group = new GroupRecord();
             group.id = nextGroupID++;
-            group.name = "#default";
+            group.name = name;
             groups[group.id] = group;
             SetRights(user.id, group.id, RIGHTS_OWNER);
             return group;
@@ -318,10 +319,12 @@ namespace GraphoServer
         }
 
         // auth → status byte (bit 0: shares wait for the user), group count, and per group
-        // (the default group always among them): ID, name, rights, shared, player count, player IDs
+        // (the default and archived groups always among them, as the game's group list expects two
+        // at least): ID, name, rights, shared, player count, player IDs
         private GraphoResponsePacket GetPlayerGroups(GraphoRequestPacket p, UserRecord user)
         {
             DefaultGroupOf(user);
+            DefaultGroupOf(user, "#archived");
             GraphoResponsePacket r = Reply(p, GraphoStatusCode.success);
             r.AddParameter(PendingSharesFor(user).Count > 0 ? (byte)1 : (byte)0);
             List<GroupRecord> list = GroupsOf(user.id);
