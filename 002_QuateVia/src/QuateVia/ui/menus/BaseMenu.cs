@@ -56,9 +56,10 @@ namespace QuateVia.ui.menus
         }
 
         /// <summary>
-        /// Closes the top menu and shows the one under it again.
+        /// Closes the top menu and shows the one under it again (also a menu button's click, such
+        /// as the pending shares' done button).
         /// </summary>
-        protected void BackToPreviousMenu()
+        public void BackToPreviousMenu()
         {
             MenuManager.Instance.BackToPreviousMenu();
         }
