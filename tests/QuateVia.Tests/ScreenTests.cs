@@ -398,6 +398,17 @@ namespace QuateVia.Tests
             PendingShareUIEntry entry = list.GetChild(1).GetComponent<PendingShareUIEntry>();
             Assert.Equal(string.Format(Language.Get("sharing_unitPlayers"), 2), entry.shareName.text);
             Assert.Contains("@", entry.shareInfo.text);
+            Click("PendingSharesDialog/doneButton");
+            Assert.Null(Shown("PendingSharesDialog/Shares"));
+
+            // Accepted from the list, the players come in the sharer's group, which player
+            // selection (opened again) offers in its group list.
+            Click("PlayerSelector/buttonsCanvas/ButtonsPanel/IncomingPlayerShareNotification");
+            WaitFor(() => list.childCount == 2);
+            Click(list.GetChild(1).GetComponent<PendingShareUIEntry>().detailsButton);
+            Click("ConfirmShareDialog/acceptButton");
+            WaitFor(() => Shown("PlayerSelector/playerGroupPanel/playerGroupList/groupsDropdown") != null);
+            Assert.Equal(2, UnityEngine.Object.FindObjectOfType<TMP_Dropdown>().options.Count);
         }
 
         [Fact]

@@ -86,6 +86,11 @@ namespace QuateVia.ui.menus
             {
                 manager.OnPlayerGroupChanged(UserHandler.Instance.CurrentUser.CurrentGroup.groupID);
             }
+            else if (FindObjectOfType<PlayerSelector>() != null)
+            {
+                // Player selection shows the new groups (its group list) and players when it opens.
+                PlayerSelector.StartPlayerSelector();
+            }
             if (SharedPlayersLoaded != null)
             {
                 SharedPlayersLoaded();
