@@ -68,6 +68,10 @@ namespace QuateVia.Host
                 case Toggle toggle: return "toggle " + (toggle.isOn ? "on" : "off") + (toggle.interactable ? "" : " (not interactable)");
                 case InputField field: return "input \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "");
                 case TMP_InputField tmpField: return "input \"" + tmpField.text + "\"" + (tmpField.isFocused ? " (focused)" : "");
+                // A picture that takes clicks (a temple symbol) is named by its sprite; blank art, named
+                // after its member ("sprite"), shows nothing.
+                case SpriteRenderer picture when picture.sprite != null && picture.sprite.name != "sprite" && c.GetComponents<Component>().Any(o => o is Collider || o is Collider2D):
+                    return "picture \"" + picture.sprite.name + "\"";
                 case TMP_Dropdown dropdown: return "dropdown [" + string.Join(", ", dropdown.options.Select(o => o.text)) + "] value " + dropdown.value;
             }
             if (c is IPointerClickHandler || c is IPointerDownHandler) return "clicks (" + c.GetType().Name + ")";
