@@ -86,9 +86,15 @@ namespace QuateVia.Host
         /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
         /// A text that one shown object shows clicks where it is shown (its nearest clickable
         /// parent); a path of a shown dropdown and one of its options' text chooses that option.
+        /// "PATH@N" puts the pointer on character N (from 0) of the text at PATH, as the game's GUI
+        /// camera shows it (a sentence whose gaps take clicks).
         /// </summary>
         public static void Click(string path)
         {
+            int at = path.LastIndexOf('@');
+            int character = -1;
+            if (at > 0 && int.TryParse(path.Substring(at + 1), out character)) path = path.Substring(0, at);
+            else character = -1;
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.path.EndsWith("/" + path)).ToList();
@@ -119,6 +125,13 @@ namespace QuateVia.Host
             }
             GameObject target = matches[0].go;
             var pointer = new PointerEventData(EventSystem.current);
+            var text = target.GetComponents<Component>().OfType<TMP_Text>().FirstOrDefault();
+            if (character >= 0 && text != null && character < text.textInfo.characterCount)
+            {
+                TMP_CharacterInfo info = text.textInfo.characterInfo[character];
+                Vector3 middle = (text.transform.TransformPoint(info.vertex_BL.position) + text.transform.TransformPoint(info.vertex_TR.position)) * 0.5f;
+                pointer.position = QuateVia.Game.GetGUICamera().WorldToScreenPoint(middle);
+            }
             foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);

@@ -321,7 +321,7 @@ namespace QuateVia.Tests
             AssertLevelSaved(0, 0);
         }
 
-        // ---- Segmentation: pins placed through the word click listener ----
+        // ---- Segmentation: pins placed by clicks on the sentence ----
 
         /// <summary>A pin in the first space of the sentence that has none.</summary>
         private static bool PlaceRightPin(SegmentationTask game)
@@ -345,7 +345,7 @@ namespace QuateVia.Tests
             return game.usedPinsContainer.childCount > pinsBefore;
         }
 
-        /// <summary>A click on the sentence between the middles of two of its characters, through the word click listener.</summary>
+        /// <summary>A click on the sentence between the middles of two of its characters, as the robot clicks it.</summary>
         private static void ClickText(SegmentationTask game, int left, int right)
         {
             TMP_TextInfo info = game.trialText.textInfo;
@@ -355,7 +355,7 @@ namespace QuateVia.Tests
             float x2 = (t.TransformPoint(info.characterInfo[right].vertex_BL.position).x + t.TransformPoint(info.characterInfo[right].vertex_BR.position).x) * 0.5f;
             float y = (t.TransformPoint(line.lineExtents.min).y + t.TransformPoint(line.lineExtents.max).y) * 0.5f;
             Vector3 screen = Game.GetGUICamera().WorldToScreenPoint(new Vector3((x1 + x2) * 0.5f, y, 0f));
-            game.wordClickListener.OnPointerClick(new PointerEventData(null) { position = screen });
+            ExecuteEvents.Execute(game.trialText.gameObject, new PointerEventData(null) { position = screen }, ExecuteEvents.pointerClickHandler);
         }
     }
 }
