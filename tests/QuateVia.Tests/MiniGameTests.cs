@@ -211,8 +211,8 @@ namespace QuateVia.Tests
         public void SegmentationTaskLevelIsPlayedToItsEnd()
         {
             // A right segmentation is only shown (and the level goes on) with the correct-answer
-            // feedback, which the game's own test level has too.
-            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask", BaseTrialGame.ApplyFeedbackTestSettings);
+            // feedback, which the level's settings give.
+            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask");
             Button continueButton = (Button)typeof(SegmentationTask).GetField("continueFinishingButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
             bool wrongGiven = false;
             RunUntil(() =>
