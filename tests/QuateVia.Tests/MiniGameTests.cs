@@ -215,11 +215,13 @@ namespace QuateVia.Tests
             SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask");
             Button continueButton = (Button)typeof(SegmentationTask).GetField("continueFinishingButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
             bool wrongGiven = false;
+            var sentences = new List<string>();
             RunUntil(() =>
             {
                 if (game == null) return true;
                 if (continueButton.gameObject.activeInHierarchy && continueButton.interactable)
                 {
+                    sentences.Add(game.trialText.text);
                     continueButton.OnPointerClick(new PointerEventData(null));
                 }
                 else if (game.IsInteractable() && game.AllowAdjustPins)
@@ -233,6 +235,8 @@ namespace QuateVia.Tests
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.adaptation.wrongTrials);
+            // The wrong sentence comes again next, into which its right pin is put back.
+            Assert.Equal(sentences[0], sentences[1]);
             // A segmentation level allows no mistakes, so the wrong sentence fails it.
             Assert.Equal(LevelPassType.MaxMistakes, game.levelSettings.passSettings.levelPassType);
             Assert.Equal(0, game.levelSettings.passSettings.levelPassParameter);
