@@ -254,8 +254,7 @@ namespace QuateVia.Tests
                 if (game.skipButton.activeSelf)
                 {
                     trials++;
-                    game.skipButton.SetActive(false);
-                    game.SendMessage("SkipTrial");
+                    game.skipButton.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
                 }
             }, 3000);
 
