@@ -254,6 +254,8 @@ namespace QuateVia.Tests
                 if (game.skipButton.activeSelf)
                 {
                     trials++;
+                    // A frame line is the sentence's picture, not a word.
+                    Assert.DoesNotContain(game.itemTextPanel.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains("frame"));
                     game.skipButton.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
                 }
             }, 3000);

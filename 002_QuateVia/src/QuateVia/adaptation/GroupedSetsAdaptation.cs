@@ -140,6 +140,11 @@ namespace QuateVia.adaptation
             {
                 items.RemoveRange(1, items.Count - 1);
             }
+            // A story's "frame image=..." line is the picture shown after the words, not a word.
+            if (items.Count > 0 && line.Trim().StartsWith("frame "))
+            {
+                items[0].itemType = ItemType.POSTVIEW;
+            }
             return items;
         }
 
