@@ -222,12 +222,12 @@ namespace QuateVia.Tests
                 if (continueButton.gameObject.activeInHierarchy && continueButton.interactable)
                 {
                     sentences.Add(game.trialText.text);
-                    continueButton.OnPointerClick(new PointerEventData(null));
+                    Assert.True(continueButton.GetComponent<TestRobotClickable>().TryClick());
                 }
                 else if (game.IsInteractable() && game.AllowAdjustPins)
                 {
                     if (!wrongGiven && PlaceWrongPin(game)) wrongGiven = true;
-                    else if (game.applyButton.interactable) game.applyButton.OnPointerClick(new PointerEventData(null));
+                    else if (game.applyButton.interactable) Assert.True(game.applyButton.GetComponent<TestRobotClickable>().TryClick());
                     else PlaceRightPin(game);
                 }
                 return false;
