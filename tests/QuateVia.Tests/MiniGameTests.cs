@@ -222,12 +222,12 @@ namespace QuateVia.Tests
                 if (continueButton.gameObject.activeInHierarchy && continueButton.interactable)
                 {
                     sentences.Add(game.trialText.text);
-                    Assert.True(continueButton.GetComponent<TestRobotClickable>().TryClick());
+                    Assert.True(continueButton.GetComponents<TestRobotClickable>().Single().TryClick());
                 }
                 else if (game.IsInteractable() && game.AllowAdjustPins)
                 {
                     if (!wrongGiven && PlaceWrongPin(game)) wrongGiven = true;
-                    else if (game.applyButton.interactable) Assert.True(game.applyButton.GetComponent<TestRobotClickable>().TryClick());
+                    else if (game.applyButton.interactable) Assert.True(game.applyButton.GetComponents<TestRobotClickable>().Single().TryClick());
                     else PlaceRightPin(game);
                 }
                 return false;
