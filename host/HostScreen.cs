@@ -68,6 +68,10 @@ namespace QuateVia.Host
                 case Toggle toggle: return "toggle " + (toggle.isOn ? "on" : "off") + (toggle.interactable ? "" : " (not interactable)");
                 case InputField field: return "input \"" + field.text + "\"" + (field.isFocused ? " (focused)" : "");
                 case TMP_InputField tmpField: return "input \"" + tmpField.text + "\"" + (tmpField.isFocused ? " (focused)" : "");
+                // A picture that takes clicks (a temple symbol) is named by its sprite; blank art, named
+                // after its member ("sprite"), shows nothing.
+                case SpriteRenderer picture when picture.sprite != null && picture.sprite.name != "sprite" && c.GetComponents<Component>().Any(o => o is Collider || o is Collider2D):
+                    return "picture \"" + picture.sprite.name + "\"";
                 case TMP_Dropdown dropdown: return "dropdown [" + string.Join(", ", dropdown.options.Select(o => o.text)) + "] value " + dropdown.value;
             }
             if (c is IPointerClickHandler || c is IPointerDownHandler) return "clicks (" + c.GetType().Name + ")";
@@ -82,9 +86,15 @@ namespace QuateVia.Host
         /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
         /// A text that one shown object shows clicks where it is shown (its nearest clickable
         /// parent); a path of a shown dropdown and one of its options' text chooses that option.
+        /// "PATH@N" puts the pointer on character N (from 0) of the text at PATH, as the game's GUI
+        /// camera shows it (a sentence whose gaps take clicks).
         /// </summary>
         public static void Click(string path)
         {
+            int at = path.LastIndexOf('@');
+            int character = -1;
+            if (at > 0 && int.TryParse(path.Substring(at + 1), out character)) path = path.Substring(0, at);
+            else character = -1;
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.path.EndsWith("/" + path)).ToList();
@@ -122,6 +132,13 @@ namespace QuateVia.Host
                 return;
             }
             var pointer = new PointerEventData(EventSystem.current);
+            var text = target.GetComponents<Component>().OfType<TMP_Text>().FirstOrDefault();
+            if (character >= 0 && text != null && character < text.textInfo.characterCount)
+            {
+                TMP_CharacterInfo info = text.textInfo.characterInfo[character];
+                Vector3 middle = (text.transform.TransformPoint(info.vertex_BL.position) + text.transform.TransformPoint(info.vertex_TR.position)) * 0.5f;
+                pointer.position = QuateVia.Game.GetGUICamera().WorldToScreenPoint(middle);
+            }
             foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
             foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);

@@ -213,21 +213,23 @@ namespace QuateVia.Tests
         public void SegmentationTaskLevelIsPlayedToItsEnd()
         {
             // A right segmentation is only shown (and the level goes on) with the correct-answer
-            // feedback, which the game's own test level has too.
-            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask", BaseTrialGame.ApplyFeedbackTestSettings);
+            // feedback, which the level's settings give.
+            SegmentationTask game = StartLevel<SegmentationTask>("Testing:SegmentationTask");
             Button continueButton = (Button)typeof(SegmentationTask).GetField("continueFinishingButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
             bool wrongGiven = false;
+            var sentences = new List<string>();
             RunUntil(() =>
             {
                 if (game == null) return true;
                 if (continueButton.gameObject.activeInHierarchy && continueButton.interactable)
                 {
-                    continueButton.OnPointerClick(new PointerEventData(null));
+                    sentences.Add(game.trialText.text);
+                    Assert.True(continueButton.GetComponents<TestRobotClickable>().Single().TryClick());
                 }
                 else if (game.IsInteractable() && game.AllowAdjustPins)
                 {
                     if (!wrongGiven && PlaceWrongPin(game)) wrongGiven = true;
-                    else if (game.applyButton.interactable) game.applyButton.OnPointerClick(new PointerEventData(null));
+                    else if (game.applyButton.interactable) Assert.True(game.applyButton.GetComponents<TestRobotClickable>().Single().TryClick());
                     else PlaceRightPin(game);
                 }
                 return false;
@@ -235,6 +237,8 @@ namespace QuateVia.Tests
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.adaptation.wrongTrials);
+            // The wrong sentence comes again next, into which its right pin is put back.
+            Assert.Equal(sentences[0], sentences[1]);
             // A segmentation level allows no mistakes, so the wrong sentence fails it.
             Assert.Equal(LevelPassType.MaxMistakes, game.levelSettings.passSettings.levelPassType);
             Assert.Equal(0, game.levelSettings.passSettings.levelPassParameter);
@@ -252,8 +256,9 @@ namespace QuateVia.Tests
                 if (game.skipButton.activeSelf)
                 {
                     trials++;
-                    game.skipButton.SetActive(false);
-                    game.SendMessage("SkipTrial");
+                    // A frame line is the sentence's picture, not a word.
+                    Assert.DoesNotContain(game.itemTextPanel.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains("frame"));
+                    game.skipButton.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
                 }
             }, 3000);
 
@@ -323,7 +328,7 @@ namespace QuateVia.Tests
             AssertLevelSaved(0, 0);
         }
 
-        // ---- Segmentation: pins placed through the word click listener ----
+        // ---- Segmentation: pins placed by clicks on the sentence ----
 
         /// <summary>A pin in the first space of the sentence that has none.</summary>
         private static bool PlaceRightPin(SegmentationTask game)
@@ -347,7 +352,7 @@ namespace QuateVia.Tests
             return game.usedPinsContainer.childCount > pinsBefore;
         }
 
-        /// <summary>A click on the sentence between the middles of two of its characters, through the word click listener.</summary>
+        /// <summary>A click on the sentence between the middles of two of its characters, as the robot clicks it.</summary>
         private static void ClickText(SegmentationTask game, int left, int right)
         {
             TMP_TextInfo info = game.trialText.textInfo;
@@ -357,7 +362,7 @@ namespace QuateVia.Tests
             float x2 = (t.TransformPoint(info.characterInfo[right].vertex_BL.position).x + t.TransformPoint(info.characterInfo[right].vertex_BR.position).x) * 0.5f;
             float y = (t.TransformPoint(line.lineExtents.min).y + t.TransformPoint(line.lineExtents.max).y) * 0.5f;
             Vector3 screen = Game.GetGUICamera().WorldToScreenPoint(new Vector3((x1 + x2) * 0.5f, y, 0f));
-            game.wordClickListener.OnPointerClick(new PointerEventData(null) { position = screen });
+            ExecuteEvents.Execute(game.trialText.gameObject, new PointerEventData(null) { position = screen }, ExecuteEvents.pointerClickHandler);
         }
     }
 }
