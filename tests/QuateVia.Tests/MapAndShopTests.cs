@@ -69,7 +69,7 @@ namespace QuateVia.Tests
             return go;
         }
 
-        /// <summary>The map scene "Forest" loaded as the host builds it (its map, nodes A, B and C, the path A-B and the level node holder).</summary>
+        /// <summary>The map scene "Forest" loaded as the host builds it (its map, nodes, paths and the level node holder).</summary>
         private static AdventureMap LoadMap()
         {
             SceneManager.LoadScene("Forest");
@@ -86,11 +86,11 @@ namespace QuateVia.Tests
             AdventureState.Instance.AddMapToHistory("Forest");
             string saveName = AdventureState.Instance.CurrentMapInstance;
 
-            // Playing on the map: the path from A opens with level nodes, C is used up, the pet
+            // Playing on the map: the paths from A open with level nodes, C is used up, the pet
             // comes along and a quest starts.
             GameStart.Prepare(dataPath);
             AdventureMap map = LoadMap();
-            Assert.Equal(1, map.PathManager.CreateLevelNodes(NODE_A));
+            Assert.Equal(2, map.PathManager.CreateLevelNodes(NODE_A));
             map.DeleteMapObject(NODE_C);
             UnityEngine.Object.Destroy(map.NodeManager.FindMapNodeByID(NODE_C).gameObject);
 
@@ -110,7 +110,7 @@ namespace QuateVia.Tests
             {
                 if (mapObject is DynamicMapObject) saved[mapObject.mapObjectID] = mapObject.transform.position;
             }
-            Assert.Equal(4, saved.Count); // three level nodes and the pet
+            Assert.Equal(7, saved.Count); // 3 + 3 level nodes and the pet
 
             map.SaveName = saveName;
             map.SaveContent();
@@ -143,7 +143,7 @@ namespace QuateVia.Tests
             Assert.True(path.navMeshModifier.walkable);
             Assert.Equal(cat.cardID, PlayerPet.Instance.PetCardID);
             Assert.Equal(cat.cardID, PlayerPets.CurrentPlayerPetID);
-            // The path is open, so nothing more opens from A.
+            // The paths are open, so nothing more opens from A.
             Assert.Equal(0, loaded.PathManager.CreateLevelNodes(NODE_A));
         }
 
