@@ -90,7 +90,7 @@ namespace QuateVia.Tests
             // comes along and a quest starts.
             GameStart.Prepare(dataPath);
             AdventureMap map = LoadMap();
-            Assert.Equal(2, map.PathManager.CreateLevelNodes(NODE_A));
+            Assert.Equal(3, map.PathManager.CreateLevelNodes(NODE_A));
             map.DeleteMapObject(NODE_C);
             UnityEngine.Object.Destroy(map.NodeManager.FindMapNodeByID(NODE_C).gameObject);
 
@@ -110,7 +110,7 @@ namespace QuateVia.Tests
             {
                 if (mapObject is DynamicMapObject) saved[mapObject.mapObjectID] = mapObject.transform.position;
             }
-            Assert.Equal(7, saved.Count); // 3 + 3 level nodes and the pet
+            Assert.Equal(9, saved.Count); // 3 + 3 + 2 level nodes and the pet
 
             map.SaveName = saveName;
             map.SaveContent();
