@@ -29,7 +29,7 @@ namespace QuateVia.Tests
     /// </summary>
     public class MapAndShopTests : IDisposable
     {
-        private const int NODE_A = 101, NODE_B = 102, NODE_C = 103, HOLDER = 200;
+        private const int NODE_A = 101, NODE_B = 102, NODE_C = 103, NODE_R = 104, HOLDER = 200;
 
         private readonly string dataPath = Path.Combine(Path.GetTempPath(), "QuateViaMapTests_" + Guid.NewGuid().ToString("N"));
         private readonly Player player;
@@ -169,26 +169,23 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void AdventureMapOpensWithThePlayersStateAndALevelNodeStartsItsLevel()
+        public void AdventureMapOpensWithThePlayersStateAndALevelClearedThereStartsAQuest()
         {
             StartGame();
-            // The player has been on the map before: its saved state names the map and a quest.
+            // The player has been on the map before: its saved state names the map.
             AdventureState.CreateInstanceForTesting();
             AdventureState.Instance.Init();
             AdventureState.Instance.AddMapToHistory("Forest");
             string saveName = AdventureState.Instance.CurrentMapInstance;
-            QuestAsset quest = ScriptableObject.CreateInstance<QuestAsset>();
-            quest.questID = "lost bird";
-            AdventureState.Instance.QuestState.StartQuest(quest, saveName, NODE_B, 0, 2);
             AdventureState.Instance.SaveState();
             AdventureState.CreateInstanceForTesting();
 
             OpenAdventureMap();
             Assert.Equal(saveName, AdventureState.Instance.CurrentMapInstance);
-            Assert.Equal("lost bird", AdventureState.Instance.QuestState.ActiveQuest.questID);
 
-            MapLevelNode node = UnityEngine.Object.FindObjectOfType<MapLevelNode>();
-            Assert.True(node != null, "the path from the start has level nodes");
+            // The level node next to the quest node R (the last of the path A-R) is clicked.
+            Vector3 questNode = AdventureMap.Instance.NodeManager.FindMapNodeByID(NODE_R).transform.position;
+            MapLevelNode node = UnityEngine.Object.FindObjectsOfType<MapLevelNode>().OrderBy(n => (n.transform.position - questNode).sqrMagnitude).First();
             // The node's click event (its prefab's) opens the level menu once the avatar has walked there.
             node.GetComponent<MapObjectClickable>().OnPointerClick(null);
             RadialLevelMenu menu = AdventureMapLevelSelector.Instance.radialLevelMenu;
@@ -198,9 +195,23 @@ namespace QuateVia.Tests
             EngineLoop.RunFrames(60);
             Button levelButton = levelButtons[0].GetComponent<Button>();
             levelButton.onClick.Invoke();
-            for (int i = 0; i < 600 && GameModule.FindModule<BaseTrialGame>() == null; i++) EngineLoop.RunFrames(1);
-            Assert.True(GameModule.FindModule<BaseTrialGame>() != null, "the level's mini-game runs");
+            BaseTrialGame game = null;
+            for (int i = 0; i < 600 && (game = GameModule.FindModule<BaseTrialGame>()) == null; i++) EngineLoop.RunFrames(1);
+            Assert.True(game != null, "the level's mini-game runs");
             Assert.NotNull(GameHandler.Instance.CurrentLevel);
+
+            // The level ends in Ekapeli's own selector, which leaves it to the map: opened again, the
+            // map clears the node, R wakes and its quest starts; its object found ends it with coins.
+            typeof(BaseTrialGame).GetMethod("EndLevel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, new object[] { 0f });
+            for (int i = 0; i < 600 && GameModule.FindModule<BaseTrialGame>() != null; i++) EngineLoop.RunFrames(1);
+            OpenAdventureMap();
+            EngineLoop.RunFrames(120);
+            QuestState quests = AdventureState.Instance.QuestState;
+            Assert.Equal("lostBird", quests.ActiveQuest?.questID);
+            int coins = player.progress.CoinCount;
+            AdventureMap.Instance.FindMapObjectByID(quests.ActiveQuest.targetObjectID).GetComponent<MapObjectClickable>().OnPointerClick(null);
+            for (int i = 0; i < 2000 && quests.ActiveQuest != null; i++) EngineLoop.RunFrames(1);
+            Assert.Equal(coins + 20, player.progress.CoinCount);
         }
 
         [Fact]

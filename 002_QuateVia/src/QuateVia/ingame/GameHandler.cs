@@ -84,6 +84,14 @@ namespace QuateVia.ingame
         }
 
         /// <summary>
+        /// The last level played to its end, until a level selector takes it (null when there is none).
+        /// </summary>
+        public LastFinishedLevelInfo LastFinishedLevel
+        {
+            get { return lastFinishedLevel; }
+        }
+
+        /// <summary>
         /// The last level played to its end, handed out once (null when there is none).
         /// </summary>
         public LastFinishedLevelInfo UseLastFinishedLevelInfo()

@@ -57,12 +57,14 @@ namespace QuateVia.levelselector.map
             levelCreator.LoadLevels(LoadHistory(PlayerHandler.CurrentPlayer));
 
             MapLevelBatch last = levelCreator.LastLevel;
-            var finishedLevel = GameHandler.Instance != null ? GameHandler.Instance.UseLastFinishedLevelInfo() : null;
+            // Only its own level is taken: one started from the adventure map is left for the map.
+            var finishedLevel = GameHandler.Instance != null ? GameHandler.Instance.LastFinishedLevel : null;
             if (last != null && finishedLevel != null && !last.IsFinished)
             {
                 var selected = last.SelectedPawn as MapLevelPawn;
                 if (selected != null && selected.gameLevel.FullName == finishedLevel.levelName)
                 {
+                    GameHandler.Instance.UseLastFinishedLevelInfo();
                     last.MarkFinished();
                 }
             }
