@@ -276,7 +276,7 @@ namespace QuateVia.Tests
 
             // The level paid 12 coins and a pet card; back on the map the coins fly in and the
             // finished level is worth 1000 points.
-            int before = player.progress.CoinCount;
+            int before = player.progress.CoinCount, points = PointsCounter.Points;
             player.progress.ChangeCoinCount(12);
             treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(2001), true);
             PointsCounter.Increase(1000);
@@ -290,7 +290,7 @@ namespace QuateVia.Tests
             Assert.Equal(0, rewards.FlyingCount);
             Assert.Equal(before + 12, counter.ShownCoins);
             Assert.Equal(before + 12, player.progress.CoinCount);
-            Assert.Equal(1000, PointsCounter.Points);
+            Assert.Equal(points + 1000, PointsCounter.Points);
             PlayerInventory inventory = player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);
