@@ -20,6 +20,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using MapScreen = QuateVia.levelselector.map.MapScreen;
+using MapShopPawn = QuateVia.levelselector.map.MapShopPawn;
 
 namespace QuateVia.Tests
 {
@@ -303,6 +305,20 @@ namespace QuateVia.Tests
         [Fact]
         public void ShopSellsForEnoughCoinsAndRefusesTooFew()
         {
+            // A level played: the map's new batch gets a shop pawn, whose click opens its shop; the
+            // shop's exit leads back to the map, rebuilt from the saved batch with the shop pawn.
+            StartGame();
+            player.playedLevels.AddTimes("Practice:Level 3", 1, 1);
+            Game.Instance.ActivateModule(SceneName.MAP_LEVEL_SELECTOR);
+            for (int i = 0; i < 100 && MapScreen.Instance == null; i++) EngineLoop.RunFrames(1);
+            string shop = MapScreen.Instance.levelCreator.LastLevel.levels.Pawns.OfType<MapShopPawn>().Single().name;
+            HostScreen.Click(shop);
+            for (int i = 0; i < 100 && ShopScreen.Instance == null; i++) EngineLoop.RunFrames(1);
+            Assert.Equal(3, ShopScreen.Instance.contents.Items.Count);
+            HostScreen.Click("exitButton");
+            for (int i = 0; i < 100 && MapScreen.Instance == null; i++) EngineLoop.RunFrames(1);
+            Assert.Equal(shop, MapScreen.Instance.levelCreator.LastLevel.levels.Pawns.OfType<MapShopPawn>().Single().name);
+
             CardInfo cap = CardsMap.Instance.GetCardInfo(1001);
             int price = ShopContents.GetPrice(cap);
             Assert.True(price > 0);
