@@ -48,6 +48,8 @@ namespace QuateVia.Host
             { "DESK_LEVEL_SELECTOR", "QuateVia.levelselector.DeskLevelSelector" },
             { "MAP_LEVEL_SELECTOR", "QuateVia.levelselector.map.MapScreen" },
             { "ShopLevel", "QuateVia.game.ShopScreen" },
+            // The shop that the adventure map's shop card opens (AdventureMapLevelSelector.UseShopCard).
+            { "PageLayout", "QuateVia.game.ShopScreen" },
             { "BubbleGame", "QuateVia.ingame.bubblegame.BubbleGame" },
             { "HurdlingGame", "QuateVia.ingame.hurdling.HurdlingGame" },
             { "LetterSoundTest", "QuateVia.ingame.LetterSoundTest" },

@@ -311,6 +311,14 @@ namespace QuateVia.Tests
             handler.selectedCard.useButton.onClick.Invoke();
             Assert.Equal(2001, used.Info.prefabID);
             Assert.Equal(2001, PlayerPets.CurrentPlayerPetID);
+
+            // The shop card, used from the cards tab, spins and opens the map's shop.
+            treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957), true);
+            buttons.cardsButton.onClick.Invoke();
+            HostScreen.Click("Inventory/Cards/ShopCard");
+            handler.selectedCard.useButton.onClick.Invoke();
+            for (int i = 0; i < 300 && ShopScreen.Instance == null; i++) EngineLoop.RunFrames(1);
+            Assert.Equal(3, ShopScreen.Instance.contents.Items.Count);
         }
 
         [Fact]
