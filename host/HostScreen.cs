@@ -91,10 +91,13 @@ namespace QuateVia.Host
         /// </summary>
         public static void Click(string path)
         {
-            int at = path.LastIndexOf('@');
             int character = -1;
-            if (at > 0 && int.TryParse(path.Substring(at + 1), out character)) path = path.Substring(0, at);
-            else character = -1;
+            int at = path.LastIndexOf('@');
+            if (at > 0 && int.TryParse(path.Substring(at + 1), out int n))
+            {
+                character = n;
+                path = path.Substring(0, at);
+            }
             var shown = Shown();
             var matches = shown.Where(s => s.path == path).ToList();
             if (matches.Count == 0) matches = shown.Where(s => s.path.EndsWith("/" + path)).ToList();
