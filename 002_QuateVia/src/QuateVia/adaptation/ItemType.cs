@@ -3,6 +3,7 @@ using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.ingame;
 using QuateVia.player;
+using SaveDataSerializer;
 using UnityEngine;
 
 namespace QuateVia.adaptation {

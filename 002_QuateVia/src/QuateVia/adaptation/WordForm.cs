@@ -1,4 +1,5 @@
 using Localization;
+using SaveDataSerializer;
 
 
 namespace QuateVia.adaptation {

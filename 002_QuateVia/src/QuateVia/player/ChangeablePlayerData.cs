@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using QuateVia.files;
+using SaveDataSerializer;
 using UnityEngine;
 
 namespace QuateVia.player
@@ -10,7 +11,7 @@ namespace QuateVia.player
     /// analysis data). A subclass calls Changed after every edit; PlayerDataSaver then writes it on
     /// its next save, and the importance decides whether the change is worth sending to the server.
     /// </summary>
-    public abstract class ChangeablePlayerData : ISaveablePlayerData
+    public abstract class ChangeablePlayerData : ISaveablePlayerData, ISaveDataSerializer
     {
         /// <summary>
         /// ID of the player owning this data; it names the folder the data is saved in.
@@ -18,6 +19,8 @@ namespace QuateVia.player
         public abstract long PlayerID { get; set; }
 
         public abstract byte[] Serialize();
+
+        public abstract void Deserialize(byte[] bytes);
 
         public abstract void SaveToDisk(byte[] data);
 

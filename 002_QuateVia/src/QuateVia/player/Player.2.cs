@@ -6,6 +6,7 @@ using UnityEngine;
 using QuateVia.ingame;
 using QuateVia.game.Reward;
 using Localization;
+using SaveDataSerializer;
 using Assets.shared.Script.user;
 
 namespace QuateVia.player {
