@@ -313,17 +313,5 @@ namespace QuateVia.adaptation
             s = (s.Substring(0, start) + s.Substring(end)).Trim();
             return value;
         }
-
-        /// <summary>A shuffle of the list in place with the adaptation's random.</summary>
-        protected void Shuffle<T>(IList<T> list)
-        {
-            for (int i = list.Count - 1; i > 0; i--)
-            {
-                int j = random.Next(i + 1);
-                T tmp = list[i];
-                list[i] = list[j];
-                list[j] = tmp;
-            }
-        }
     }
 }

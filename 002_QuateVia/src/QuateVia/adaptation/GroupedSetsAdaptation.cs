@@ -120,7 +120,7 @@ namespace QuateVia.adaptation
                 List<List<TrialItem>> round = new List<List<TrialItem>>(sets);
                 if (!fixedOrder)
                 {
-                    Shuffle(round);
+                    round.Shuffle(random);
                 }
                 queue.AddRange(round);
             }
@@ -177,7 +177,7 @@ namespace QuateVia.adaptation
             }
             if (!fixedOrderItems)
             {
-                Shuffle(trial.Items);
+                trial.Items.Shuffle(random);
             }
             trial.contentType = trial.firstTarget != null ? ContentData.GuessType(trial.firstTarget.PlainText) : ContentType.Undefined;
             return BuildTrial(trial);

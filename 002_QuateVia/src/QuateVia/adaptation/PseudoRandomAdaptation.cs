@@ -50,7 +50,7 @@ namespace QuateVia.adaptation
             {
                 queue.AddRange(contents);
             }
-            Shuffle(queue);
+            queue.Shuffle(random);
             // Move apart equal neighbours where another order is possible.
             for (int i = 1; i < queue.Count; i++)
             {
@@ -83,7 +83,7 @@ namespace QuateVia.adaptation
             trial.contentType = currentContent.type;
             trial.AddItem(NewItem(currentContent.content, true, null, null));
             List<string> distractors = new List<string>(currentContent.distractors);
-            Shuffle(distractors);
+            distractors.Shuffle(random);
             List<string> others = new List<string>();
             foreach (ContentData c in contents)
             {
@@ -92,13 +92,13 @@ namespace QuateVia.adaptation
                     others.Add(c.content);
                 }
             }
-            Shuffle(others);
+            others.Shuffle(random);
             distractors.AddRange(others);
             for (int i = 0; i < distractors.Count && trial.Items.Count < itemCount; i++)
             {
                 trial.AddItem(NewItem(distractors[i], false, null, null));
             }
-            Shuffle(trial.Items);
+            trial.Items.Shuffle(random);
             return trial;
         }
 

@@ -61,7 +61,7 @@ namespace QuateVia.adaptation
                 part.indexInWordFormingTarget = i;
                 parts.Add(part);
             }
-            Shuffle(parts);
+            parts.Shuffle(random);
             trial.Items.AddRange(parts);
             trial.contentType = ContentType.Words;
             return trial;

@@ -105,7 +105,7 @@ namespace QuateVia.adaptation.dimension {
             foreach (string distractor in ChooseDistractors(currentContent, DistractorCount)) {
                 trial.AddItem(NewItem(distractor, false, null, null));
             }
-            Shuffle(trial.Items);
+            trial.Items.Shuffle(random);
             return trial;
         }
 
@@ -158,9 +158,9 @@ namespace QuateVia.adaptation.dimension {
         private List<string> ChooseDistractors(ContentData target, int count) {
             List<string> chosen = new List<string>();
             List<string> own = new List<string>(target.distractors);
-            Shuffle(own);
+            own.Shuffle(random);
             List<ContentData> near = contents.FindAll(c => c != target && c.index <= position + 1);
-            Shuffle(near);
+            near.Shuffle(random);
             foreach (string d in own) {
                 if (chosen.Count < count && !chosen.Contains(d)) {
                     chosen.Add(d);
