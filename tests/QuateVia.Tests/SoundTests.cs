@@ -77,13 +77,15 @@ namespace QuateVia.Tests
 		public void MusicChangesWithTheModule()
 		{
 			MusicEngine music = MusicEngine.CreateInstance();
+			AudioSource source = music.GetComponent<AudioSource>();
 			SceneManager.LoadScene(SceneName.PlayerSelector.ToString());
 			EngineLoop.RunFrames(1);
-			Assert.Equal("music/menu", music.CurrentMusic);
+			Assert.Equal("menu", source.clip.name);
+			Assert.True(source.isPlaying);
 
 			SceneManager.LoadScene(SceneName.BubbleGame.ToString());
 			EngineLoop.RunFrames(1);
-			Assert.Equal("music/BubbleGame", music.CurrentMusic);
+			Assert.Equal("BubbleGame", source.clip.name);
 			Assert.Same(music, MusicEngine.Instance);
 		}
 	}

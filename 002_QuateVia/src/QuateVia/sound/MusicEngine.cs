@@ -36,12 +36,6 @@ namespace QuateVia.sound
 			return instance;
 		}
 
-		/// <summary>Resource path of the track playing, or null when none plays.</summary>
-		public string CurrentMusic
-		{
-			get { return currentPath; }
-		}
-
 		private static float MusicVolume
 		{
 			get { return LocalSettingsManager.DefaultMasterVolume * LocalSettingsManager.DefaultMusicVolume; }
