@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources and TextAsset, written for this project: assets are read from the
 // "Resources" folder beside the program (text files become TextAssets, JSON files fill
-// ScriptableObjects); anything else comes back as a blank placeholder.
+// ScriptableObjects and other assets); anything else comes back as a blank placeholder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,12 +48,12 @@ namespace UnityEngine
 
     /// <summary>
     /// Loads assets by path (no extension) from <see cref="rootPath"/>. A .txt/.json/.bytes/.csv/.xml
-    /// file is a TextAsset; a .json file asked as a ScriptableObject type fills a new instance of
-    /// it; a "&lt;path&gt;.prefab.txt" file describes a prefab (SceneWiring). Without a file: null
-    /// for a TextAsset, a template GameObject (prefab) for GameObject or untyped loads, one
-    /// holding the asked component (its references filled by SceneWiring) for component types, a
-    /// fresh instance for ScriptableObjects and other classes with a parameterless constructor;
-    /// else null. Loaded assets are cached.
+    /// file is a TextAsset; a .json file asked as a ScriptableObject or another asset type (a
+    /// mixer) fills a new instance of it; a "&lt;path&gt;.prefab.txt" file describes a prefab
+    /// (SceneWiring). Without a file: null for a TextAsset, a template GameObject (prefab) for
+    /// GameObject or untyped loads, one holding the asked component (its references filled by
+    /// SceneWiring) for component types, a fresh instance for ScriptableObjects and other classes
+    /// with a parameterless constructor; else null. Loaded assets are cached.
     /// </summary>
     public static class Resources
     {
@@ -115,11 +115,7 @@ namespace UnityEngine
             {
                 var so = (ScriptableObject)Activator.CreateInstance(type, true);
                 so.name = assetName;
-                if (ext == ".json")
-                {
-                    using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
-                        JsonFill.Fill(so, doc.RootElement);
-                }
+                if (ext == ".json") FillFromJson(so, file);
                 SceneWiring.Wire(so, null, 0);
                 EngineLoop.CallMessage(so, EngineLoop.Msg.Awake);
                 EngineLoop.CallMessage(so, EngineLoop.Msg.OnEnable);
@@ -150,9 +146,16 @@ namespace UnityEngine
             {
                 var obj = (Object)Activator.CreateInstance(type);
                 obj.name = assetName;
+                if (ext == ".json") FillFromJson(obj, file);
                 return obj;
             }
             return null;
+        }
+
+        static void FillFromJson(object asset, string file)
+        {
+            using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+                JsonFill.Fill(asset, doc.RootElement);
         }
 
         /// <summary>The file for a resource path, matched without extension (exact case first).</summary>

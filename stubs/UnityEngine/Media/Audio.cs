@@ -104,14 +104,24 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    /// <summary>A mixer: exposed parameters kept by name, and its one group, "Master".</summary>
+    /// <summary>A mixer asset: the exposed parameters that its file lists, with their values, and its one group, "Master".</summary>
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> _values = new Dictionary<string, float>();
+        [Serializable]
+        class ExposedParameter
+        {
+            public string name;
+            public float value;
+        }
+
+        [SerializeField] List<ExposedParameter> exposedParameters = new List<ExposedParameter>();
         AudioMixerGroup _master;
 
-        public bool SetFloat(string name, float value) { _values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
+        /// <summary>Sets the exposed parameter; false for a name that the mixer does not expose.</summary>
+        public bool SetFloat(string name, float value) { var p = Exposed(name); if (p != null) p.value = value; return p != null; }
+        public bool GetFloat(string name, out float value) { var p = Exposed(name); value = p != null ? p.value : 0f; return p != null; }
+
+        ExposedParameter Exposed(string name) { return exposedParameters.Find(p => p.name == name); }
 
         /// <summary>The groups whose path starts with subPath: the master group or none.</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
