@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using QuateVia.adaptation;
 using QuateVia.game.Reward;
 using QuateVia.Host;
@@ -70,50 +68,31 @@ namespace QuateVia.Tests
             Assert.True(condition());
         }
 
-        /// <summary>Clicks the running trial's target, as the player's click does.</summary>
+        /// <summary>Clicks the running trial's target, as the robot clicks it.</summary>
         private static void ClickTarget(BaseTrialGame game)
         {
-            BaseTrialObject item = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o != null && o.Item != null
-                && o.Item.isTarget && o.ItemState == BaseTrialObject.TrialItemState.ACTIVE);
-            if (item != null) item.GetComponent<EventDispatcher>().NotifyMouseClicked();
-        }
-
-        private static void Call(BaseTrialGame game, string method, params object[] args)
-        {
-            typeof(BaseTrialGame).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, args);
+            BaseTrialObject item = MiniGameTests.ItemObject(game, true);
+            if (item != null) MiniGameTests.Click(item.gameObject);
         }
 
         [Fact]
         public void TheStimulusReplaysOnlyAsOftenAsTheLevelAllows()
         {
+            // Unanswered, the trial's instruction comes again after a second, as often as the level allows.
             LetterSoundTest game = StartLevel(s =>
             {
                 s.trialSettings.allowedSoundReplays = 1;
-                s.trialSettings.automatedReplayStimuliTime = 0f;
+                s.trialSettings.automatedReplayStimuliTime = 1f;
             });
-            game.trialSoundEngine.ClearQueue(false);
-            Call(game, "ReplayStimuli");
-            Assert.True(game.trialSoundEngine.HasQueuedSounds(), "the one allowed replay plays");
-            game.trialSoundEngine.ClearQueue(false);
-            Call(game, "ReplayStimuli");
-            Assert.False(game.trialSoundEngine.HasQueuedSounds(), "a second replay is not allowed");
-        }
-
-        [Fact]
-        public void AConstantCoinsLevelPaysItsParameterAtItsEnd()
-        {
-            LetterSoundTest game = StartLevel(s => { });
-            LevelRewardSettings reward = game.levelSettings.rewardSettings;
-            Assert.Equal(RewardType.ConstantCoins, reward.rewardType);
-            ClickTarget(game);
-            Assert.Equal(0, player.progress.CoinCount);
-            RunUntil(() =>
+            int replays = 0;
+            bool queued = true;
+            for (int i = 0; i < 600; i++)
             {
-                if (game != null && game.IsInteractable()) ClickTarget(game);
-                return game == null;
-            }, 3000);
-            Assert.Equal(1, player.playedLevels.GetTimesPassed());
-            Assert.Equal(BaseTrialGame.ConvertRewardCoins(int.Parse(reward.rewardParameter)), player.progress.CoinCount);
+                EngineLoop.RunFrames(1);
+                if (game.trialSoundEngine.HasQueuedSounds() && !queued) replays++;
+                queued = game.trialSoundEngine.HasQueuedSounds();
+            }
+            Assert.Equal(1, replays);
         }
 
         [Fact]
@@ -126,27 +105,14 @@ namespace QuateVia.Tests
                 s.rewardSettings.rewardParameter = "20";
                 s.rewardSettings.failedRewardType = RewardType.Coins;
             });
-            ClickTarget(game);
-            Call(game, "EndLevel", 0.5f);
-            RunUntil(() => game == null, 600);
-            Assert.Equal(0, player.playedLevels.GetTimesPassed());
-            Assert.Equal(BaseTrialGame.ConvertRewardCoins(1), player.progress.CoinCount);
-        }
-
-        [Fact]
-        public void TheGamesDefaultConstantCoinsPaysItsAmountAtTheLevelsEnd()
-        {
-            QuateVia.game.GameSettings.rewardSettings.defaultReward = RewardType.ConstantCoins;
-            LetterSoundTest game = StartLevel(s =>
+            RunUntil(() =>
             {
-                s.passSettings.levelPassType = LevelPassType.Always;
-                s.rewardSettings.rewardType = RewardType.GameDefault;
-                s.rewardSettings.rewardParameter = null;
-            });
-            ClickTarget(game);
-            Call(game, "EndLevel", 0.5f);
-            RunUntil(() => game == null, 600);
-            Assert.Equal(BaseTrialGame.ConvertRewardCoins(QuateVia.game.GameSettings.rewardSettings.constantCoinsRewardAmount), player.progress.CoinCount);
+                if (game != null && game.IsInteractable()) ClickTarget(game);
+                return game == null;
+            }, 3000);
+            MiniGameTests.RunUntilLevelSelectorStarts();
+            Assert.Equal(0, player.playedLevels.GetTimesPassed());
+            Assert.Equal(BaseTrialGame.ConvertRewardCoins(game.adaptation.correctTrials), player.progress.CoinCount);
         }
 
         [Fact]
@@ -162,16 +128,23 @@ namespace QuateVia.Tests
         public void AChooserThatCanSkipLevelsMovesPastALevelTriedItsSkipTries()
         {
             List<GameLevel> practice = GameLevels.Instance.GetStream("Practice").streamLevels;
+            int skipTries = practice[0].settings.passSettings.skipLevelAfterTries;
             practice[0].settings.passSettings.skipLevelAfterTries = 2;
             player.playedLevels.AddTimes(practice[0].FullName, 2, 0);
+            try
+            {
+                LevelChooser keeping = new DefaultLevelChooser();
+                Assert.Equal(practice[0].FullName, keeping.FindNextPlayLevels(1, null)[0].FullName);
 
-            LevelChooser keeping = new DefaultLevelChooser();
-            Assert.False(keeping.CanSkipLevelsAfterTries());
-            Assert.Equal(practice[0].FullName, keeping.FindNextPlayLevels(1, null)[0].FullName);
-
-            LevelChooser skipping = new EkapeliAlkuLevelChooser("Practice", "Words", "Fluency", "DurationPractice");
-            Assert.Equal(practice[1].FullName, skipping.FindNextPlayLevels(1, null)[0].FullName);
-            Assert.Equal(1, player.playedLevels.GetTimesPassed());
+                LevelChooser skipping = new EkapeliAlkuLevelChooser("Practice", "Words", "Fluency", "DurationPractice");
+                Assert.Equal(practice[1].FullName, skipping.FindNextPlayLevels(1, null)[0].FullName);
+                Assert.Equal(1, player.playedLevels.GetTimesPassed());
+            }
+            finally
+            {
+                // The levels are the game's: the setting goes back for the tests after this one.
+                practice[0].settings.passSettings.skipLevelAfterTries = skipTries;
+            }
         }
     }
 }

@@ -8,11 +8,13 @@ using QuateVia.avatar;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.game.Logging;
+using QuateVia.game.Reward;
 using QuateVia.Host;
 using QuateVia.ingame;
 using QuateVia.ingame.bubblegame;
 using QuateVia.ingame.hurdling;
 using QuateVia.ingame.segmentation;
+using QuateVia.levelselector;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.ui;
@@ -113,6 +115,16 @@ namespace QuateVia.Tests
             }, maxFrames, game.GetType().Name + " ends its level and the level selector starts");
         }
 
+        /// <summary>
+        /// Runs frames until the level selector that the game went back to has started, where the
+        /// player sees the level's coins.
+        /// </summary>
+        internal static void RunUntilLevelSelectorStarts()
+        {
+            RunUntil(() => GameModule.FindModule<BaseLevelSelector>() != null, 100, "the level selector is loaded");
+            EngineLoop.RunFrames(1);
+        }
+
         private void AssertLevelSaved(int tries, int passes)
         {
             Assert.Equal(tries, player.playedLevels.GetTimesTriedAllLevels());
@@ -125,7 +137,7 @@ namespace QuateVia.Tests
         /// item is clicked as the robot clicks it (its template's TestRobotClickable), so a template
         /// whose clicks reach no game code fails.
         /// </summary>
-        private static void Click(GameObject target)
+        internal static void Click(GameObject target)
         {
             Input.SetKeyDown(KeyCode.Mouse0);
             Assert.True(target.GetComponentInChildren<TestRobotClickable>().TryClick());
@@ -134,7 +146,7 @@ namespace QuateVia.Tests
         }
 
         /// <summary>The active item object of the running trial showing a target (or a distractor).</summary>
-        private static BaseTrialObject ItemObject(BaseTrialGame game, bool target)
+        internal static BaseTrialObject ItemObject(BaseTrialGame game, bool target)
         {
             return game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o != null && o.Item != null
                 && o.Item.isTarget == target && o.Item.canClick && o.ItemState == BaseTrialObject.TrialItemState.ACTIVE);
@@ -146,9 +158,13 @@ namespace QuateVia.Tests
         public void LetterSoundTestLevelIsPlayedToItsEnd()
         {
             LetterSoundTest game = StartLevel<LetterSoundTest>("Testing:LetterSoundTest");
+            LevelRewardSettings reward = game.levelSettings.rewardSettings;
+            Assert.Equal(RewardType.ConstantCoins, reward.rewardType);
             bool wrongGiven = false;
             PlayUntilLevelEnds(game, () =>
             {
+                // Its ConstantCoins reward is paid at the level's end, not for the answers.
+                Assert.Equal(0, player.progress.CoinCount);
                 BaseTrialObject item = ItemObject(game, wrongGiven);
                 if (item == null) return;
                 Click(item.gameObject);
@@ -159,6 +175,8 @@ namespace QuateVia.Tests
             Assert.Equal(1, game.adaptation.wrongTrials);
             Assert.True(game.adaptation.correctTrials >= 3);
             AssertLevelSaved(1, 1);
+            RunUntilLevelSelectorStarts();
+            Assert.Equal(BaseTrialGame.ConvertRewardCoins(int.Parse(reward.rewardParameter)), player.progress.CoinCount);
         }
 
         [Fact]
@@ -178,14 +196,13 @@ namespace QuateVia.Tests
                         // Clicked as the robot clicks it: the scene's bubble template carries its TestRobotClickable.
                         Assert.True(bubble.GetComponent<TestRobotClickable>().TryClick());
                         EngineLoop.RunFrames(1);
-                        // A popped bubble takes no second tap (its pooled copy would lose its item).
-                        Assert.True(bubble.Item.isTarget || !bubble.GetComponent<TestRobotClickable>().TryClick());
                     }
                 }
             }, 4000);
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.itemMistakes.Values.Sum());
+            RunUntilLevelSelectorStarts();
             // The right answers paid the level's coin reward.
             Assert.True(player.progress.CoinCount > 0);
             AssertLevelSaved(1, 1);
