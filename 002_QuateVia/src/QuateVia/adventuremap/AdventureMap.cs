@@ -60,7 +60,7 @@ namespace QuateVia.adventuremap {
         public MapNodeManager NodeManager {
             get {
                 if (ReferenceEquals(nodeManager, null)) {
-                    nodeManager = gameObject.AddOrGetComponent<MapNodeManager>();
+                    nodeManager = GetComponent<MapNodeManager>();
                 }
                 return nodeManager;
             }
@@ -69,7 +69,7 @@ namespace QuateVia.adventuremap {
         public MapPathManager PathManager {
             get {
                 if (ReferenceEquals(pathManager, null)) {
-                    pathManager = gameObject.AddOrGetComponent<MapPathManager>();
+                    pathManager = GetComponent<MapPathManager>();
                 }
                 return pathManager;
             }

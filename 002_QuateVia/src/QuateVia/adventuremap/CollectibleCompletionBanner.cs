@@ -35,10 +35,8 @@ namespace QuateVia.adventuremap {
             string resource = string.IsNullOrEmpty(bannerName) ? "CollectibleCompletionBanner" : bannerName;
             Resources.LoadAsync<GameObject>(resource).completed += operation => {
                 var prefab = ((ResourceRequest)operation).asset as GameObject;
-                GameObject banner = prefab != null ? Instantiate(prefab) : null;
-                if (banner != null && _instance == null) {
-                    // A prefab without the banner logic still works as a banner.
-                    banner.AddComponent<CollectibleCompletionBanner>();
+                if (prefab != null) {
+                    Instantiate(prefab);
                 }
                 if (_instance == null) {
                     Debug.LogError("Failed to load collectible banner " + resource);

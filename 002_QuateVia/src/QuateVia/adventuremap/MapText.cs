@@ -14,12 +14,11 @@ namespace QuateVia.adventuremap {
         private float age;
 
         /// <summary>
-        /// Shows the text at the position, from the prefab if given.
+        /// Shows the text at the position, as a copy of the text prefab (which holds its MapText).
         /// </summary>
         public static MapText ShowText(GameObject textPrefab, string text, Sprite sprite, Vector3 position) {
-            GameObject go = textPrefab != null ? Instantiate(textPrefab, position, Quaternion.identity) : new GameObject("MapText");
-            go.transform.position = position;
-            MapText mapText = go.AddOrGetComponent<MapText>();
+            GameObject go = Instantiate(textPrefab, position, Quaternion.identity);
+            MapText mapText = go.GetComponent<MapText>();
 
             var label = go.GetComponentInChildren<TMP_Text>(true);
             if (label != null) {

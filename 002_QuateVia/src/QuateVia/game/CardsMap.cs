@@ -5,8 +5,9 @@ using UnityEngine;
 namespace QuateVia.game {
     /// <summary>
     /// All reward cards of the game, read from the data file Resources/CardsMap.json (its "cards"
-    /// list of CardInfo entries). A card's prefab is made on first use: a Card with its definition
-    /// and, for wearables, the wearable items it stands for.
+    /// list of CardInfo entries). A card's prefab (Resources/Cards/name, holding its Card and, for
+    /// wearables, its WearableItemCard) gets on first use its definition and the wearable items it
+    /// stands for.
     /// </summary>
     public class CardsMap : ScriptableObject {
         public const string RESOURCE_NAME = "CardsMap";
@@ -131,13 +132,13 @@ namespace QuateVia.game {
             }
 
             GameObject prefab = Resources.Load<GameObject>("Cards/" + info.name);
-            card = prefab.GetComponent<Card>() ?? prefab.AddComponent<Card>();
+            card = prefab.GetComponent<Card>();
             card.Info = info;
             prefab.name = info.name;
 
             if ((info.cardCategory & CardCategory.WEARABLE) != 0 && info.itemIDs != null)
             {
-                var wearableCard = prefab.GetComponent<WearableItemCard>() ?? prefab.AddComponent<WearableItemCard>();
+                var wearableCard = prefab.GetComponent<WearableItemCard>();
                 var items = new List<WearableItem>();
                 foreach (int itemID in info.itemIDs)
                 {

@@ -7,9 +7,8 @@ using UnityEngine;
 namespace QuateVia.game {
     /// <summary>
     /// Everything the avatar can wear, read from the data file Resources/WearableItems.json (its
-    /// "items" list). GetPrefab gives the item's prefab: a WearableItem with the slot it takes,
-    /// the slots it hides and how it is coloured, with a model from "WearableItems/name" when
-    /// there is one.
+    /// "items" list). GetPrefab gives the item's prefab "WearableItems/name", whose WearableItem
+    /// gets the slot it takes, the slots it hides and how it is coloured.
     /// </summary>
     public class WearableItems : ScriptableObject {
         public const string RESOURCE_NAME = "WearableItems";
@@ -77,7 +76,7 @@ namespace QuateVia.game {
 
             prefab = Resources.Load<GameObject>("WearableItems/" + definition.name);
             prefab.name = definition.name;
-            WearableItem item = prefab.GetComponent<WearableItem>() ?? prefab.AddComponent<WearableItem>();
+            WearableItem item = prefab.GetComponent<WearableItem>();
             item.prefabID = definition.prefabID;
             item.slot = definition.slot;
             item.hideSlots = definition.hideSlots;

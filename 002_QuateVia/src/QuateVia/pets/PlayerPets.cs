@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuateVia.adventuremap.serialization;
 using QuateVia.player;
 using UnityEngine;
 
@@ -43,8 +42,7 @@ namespace QuateVia.pets
 		}
 
 		/// <summary>
-		/// Loads the pets now (at start-up) rather than on first use. A pet prefab is made ready
-		/// for the map: it gets its PlayerPet and DynamicMapObject when it lacks them.
+		/// Loads the pets now (at start-up) rather than on first use.
 		/// </summary>
 		public static void ForceInit()
 		{
@@ -53,12 +51,6 @@ namespace QuateVia.pets
 			{
 				Debug.LogError("Pets " + RESOURCE_NAME + " not found");
 				_instance = CreateInstance<PlayerPets>();
-			}
-			foreach (var pet in _instance.pets)
-			{
-				if (pet.mapPetPrefab == null) { continue; }
-				if (pet.mapPetPrefab.GetComponent<PlayerPet>() == null) { pet.mapPetPrefab.AddComponent<PlayerPet>(); }
-				if (pet.mapPetPrefab.GetComponent<DynamicMapObject>() == null) { pet.mapPetPrefab.AddComponent<DynamicMapObject>(); }
 			}
 		}
 

@@ -47,7 +47,6 @@ namespace QuateVia.levelselector.map
         {
             index = batchIndex;
             creator = levelCreator;
-            EnsureContainers();
             levels.MapPawnSelectedListeners += HandlePawnSelected;
             decorators.MapPawnSelectedListeners += HandlePawnSelected;
         }
@@ -68,20 +67,6 @@ namespace QuateVia.levelselector.map
                 decorators.AddPawns(decoratorProgress, levelCreator.grid);
             }
             selectedLevelPawnIndex = finished && levels.Pawns.Count > 0 ? 0 : progress.selectedLevelPawnIndex;
-        }
-
-        private void EnsureContainers()
-        {
-            if (levels == null)
-            {
-                levels = new GameObject("Levels").AddComponent<MapPawnContainer>();
-                levels.transform.SetParent(transform, false);
-            }
-            if (decorators == null)
-            {
-                decorators = new GameObject("Decorators").AddComponent<MapPawnContainer>();
-                decorators.transform.SetParent(transform, false);
-            }
         }
 
         private MapPositionRandomizer Randomizer

@@ -17,10 +17,6 @@ namespace QuateVia.levelselector.map
                 if (spriteRenderer == null)
                 {
                     spriteRenderer = GetComponentInChildren<SpriteRenderer>();
-                    if (spriteRenderer == null)
-                    {
-                        spriteRenderer = gameObject.AddComponent<SpriteRenderer>();
-                    }
                 }
                 return spriteRenderer;
             }
