@@ -86,7 +86,7 @@ public class InventoryHandler : BaseInventory
         tabCards.Clear();
         foreach (Button button in cardButtons)
         {
-            if (button != null) { Destroy(button.gameObject); }
+            Destroy(button.gameObject);
         }
         cardButtons.Clear();
         Player player = PlayerHandler.CurrentPlayer;
@@ -99,8 +99,7 @@ public class InventoryHandler : BaseInventory
                 if ((info.cardCategory & category) != 0)
                 {
                     Card card = CardsMap.Instance.GetCard(info);
-                    if (card != null) { tabCards.Add(card); }
-                    if (card != null && cardButtonPrefab != null) { AddCardButton(card); }
+                    if (card != null) { tabCards.Add(card); AddCardButton(card); }
                 }
             }
         }
@@ -109,7 +108,7 @@ public class InventoryHandler : BaseInventory
 
     private void AddCardButton(Card card)
     {
-        Button button = Instantiate(cardButtonPrefab, cardsHolder != null ? cardsHolder : transform, false);
+        Button button = Instantiate(cardButtonPrefab, cardsHolder, false);
         button.name = card.Info.name;
         button.onClick.AddListener(() => SelectCard(card));
         cardButtons.Add(button);
