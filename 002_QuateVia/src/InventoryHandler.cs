@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// The player's inventory screen: the owned cards of the open tab (cards, wearables, pets). A
 /// chosen card becomes the selected card; activating it uses it: a map or inventory card is
 /// handed to the listeners, a wearable is put on or taken off the avatar, a pet becomes the
-/// player's pet.
+/// player's pet. In the wearables and pets tabs choosing a card also uses it.
 /// </summary>
 public class InventoryHandler : BaseInventory
 {
@@ -49,7 +49,7 @@ public class InventoryHandler : BaseInventory
     [Tooltip("Avatar shown in the inventory, wearing the player's items.")]
     public BaseAvatar avatar;
 
-    [Tooltip("Button copied for each card of the open tab (named after the card); a click selects the card.")]
+    [Tooltip("Button copied for each card of the open tab (named after the card); a click selects the card (and uses a wearable or pet).")]
     public Button cardButtonPrefab;
     public Transform cardsHolder;
 
@@ -110,7 +110,11 @@ public class InventoryHandler : BaseInventory
     {
         Button button = Instantiate(cardButtonPrefab, cardsHolder, false);
         button.name = card.Info.name;
-        button.onClick.AddListener(() => SelectCard(card));
+        button.onClick.AddListener(() =>
+        {
+            SelectCard(card);
+            if (currentTab == InventoryTab.Wearables || currentTab == InventoryTab.Pets) { ActivateSelectedCard(); }
+        });
         cardButtons.Add(button);
     }
 
@@ -147,7 +151,8 @@ public class InventoryHandler : BaseInventory
     }
 
     /// <summary>
-    /// Puts the card's items on, or takes them off when they are all worn.
+    /// Puts the card's items on the avatar, or takes them off when they are all worn; the avatar's
+    /// equip listener saves them to the player's avatar settings.
     /// </summary>
     private void ToggleWearable(Player player, Card card)
     {
@@ -161,20 +166,8 @@ public class InventoryHandler : BaseInventory
         }
         foreach (WearableItem item in wearableCard.itemDefinitions)
         {
-            if (allWorn)
-            {
-                player.avatarSettings.UnEquipItem(item.prefabID);
-                if (avatar != null) { avatar.UnWearItem(item.slot, true); }
-            }
-            else if (avatar != null)
-            {
-                avatar.WearItem(item.gameObject, true, true);
-                player.avatarSettings.EquipItem(item.prefabID);
-            }
-            else
-            {
-                player.avatarSettings.EquipItem(item.prefabID);
-            }
+            if (allWorn) { avatar.UnWearItem(item.slot, true); }
+            else { avatar.WearItem(item.gameObject, true, true); }
         }
     }
 }

@@ -269,7 +269,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void LevelResultRewardReachesTheMapUIAndAPetCardIsUsedFromTheInventory()
+        public void LevelResultRewardReachesTheMapUIAndCardsAreUsedFromTheInventory()
         {
             StartGame();
             AdventureMapLevelSelector selector = OpenAdventureMap();
@@ -297,28 +297,44 @@ namespace QuateVia.Tests
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);
 
-            // The pets button opens the inventory's pets tab; the pet card clicked there and its
-            // use button make it the player's pet, and the selector hears the card used.
-            buttons.petsButton.onClick.Invoke();
+            // The pets button opens the inventory's pets tab, which shows a button per card: the pet
+            // card's click makes it the player's pet, and the selector hears the card used. Back on
+            // the map the pet follows the avatar.
+            HostScreen.Click("PetsButton");
             Assert.True(selector.inventoryActivator.IsOpen);
             InventoryHandler handler = selector.inventoryActivator.inventory;
             Assert.Equal(BaseInventory.InventoryTab.Pets, handler.CurrentTab);
             Card used = null;
             handler.CardActivatedListeners += card => used = card;
-            // The tab shows a button per card: a click on it selects the card.
             HostScreen.Click("Inventory/Cards/CatPetCard");
-            Assert.Equal(2001, handler.selectedCard.Card.Info.prefabID);
-            handler.selectedCard.useButton.onClick.Invoke();
             Assert.Equal(2001, used.Info.prefabID);
             Assert.Equal(2001, PlayerPets.CurrentPlayerPetID);
+            HostScreen.Click("Inventory/CloseButton");
+            Transform avatar = AvatarNavigator.Instance.transform;
+            avatar.position += new Vector3(20f, 0f, 0f);
+            EngineLoop.RunFrames(600);
+            Assert.Equal(2001, PlayerPet.Instance.PetCardID);
+            Assert.True((PlayerPet.Instance.transform.position - avatar.position).magnitude < PlayerPet.Instance.followDistance + 0.1f);
 
-            // The shop card, used from the cards tab, spins and opens the map's shop.
+            // In the wearables tab a card's click puts its item on, and a second click takes it off;
+            // the avatar saves them to the player's avatar settings.
+            treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(1001), true);
+            treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(1002), true);
+            HostScreen.Click("WearablesButton");
+            HostScreen.Click("Inventory/Cards/CapCard");
+            HostScreen.Click("Inventory/Cards/SunglassesCard");
+            Assert.Contains(100, player.avatarSettings.GetEquippedItems());
+            HostScreen.Click("Inventory/Cards/CapCard");
+            Assert.Equal(new List<int> { 101 }, player.avatarSettings.GetEquippedItems());
+
+            // The shop card, used from the cards tab by its use button, spins and opens the map's shop
+            // of hats, which offers the one not owned.
             treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957), true);
-            buttons.cardsButton.onClick.Invoke();
+            HostScreen.Click("CardsButton");
             HostScreen.Click("Inventory/Cards/ShopCard");
-            handler.selectedCard.useButton.onClick.Invoke();
+            HostScreen.Click("Inventory/UseButton");
             for (int i = 0; i < 300 && ShopScreen.Instance == null; i++) EngineLoop.RunFrames(1);
-            Assert.Equal(3, ShopScreen.Instance.contents.Items.Count);
+            Assert.Single(ShopScreen.Instance.contents.Items);
         }
 
         [Fact]
