@@ -64,13 +64,6 @@ namespace QuateVia.Tests
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         /// <summary>The map scene "Forest" loaded as the host builds it (its map, nodes, paths and the level node holder).</summary>
         private static AdventureMap LoadMap()
         {
@@ -233,30 +226,16 @@ namespace QuateVia.Tests
             }
             Assert.True(customization != null, "the customization scene is loaded");
 
-            // The scene's hair colour chooser, with its colour button prefab.
-            GameObject chooserObject = new GameObject("Hair colours");
-            chooserObject.SetActive(false);
-            chooserObject.transform.SetParent(customization.colorChoosers.transform, false);
-            HairColorChooser chooser = chooserObject.AddComponent<HairColorChooser>();
-            chooser.avatar = customization.playerAvatar;
-            chooser.playerData = newPlayer;
-            chooser.colorsHolder = Child(chooserObject, "Colours").AddComponent<RectTransform>();
-            chooser.selectionHighlight = Child(chooserObject, "Highlight").AddComponent<Image>().transform;
-            chooser.colorChooseButtonPrefab = Resources.Load<GameObject>("Colour button");
-            chooser.colorChooseButtonPrefab.AddComponent<Image>();
-            chooser.colorChooseButtonPrefab.AddComponent<ColorSelectionButton>();
-            chooserObject.SetActive(true);
+            // The scene's hair colour chooser offers the unlocked colours: another colour's button
+            // clicked, then Apply.
             EngineLoop.RunFrames(2);
+            HairColorChooser chooser = customization.colorChoosers.GetComponentInChildren<HairColorChooser>();
             Assert.True(chooser.colorsHolder.childCount > 1, "the unlocked hair colours are offered");
-
-            // Another colour's button clicked (its click event calls OnClick), then Apply.
             ColorSelectionButton colour = chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>()
                 .First(b => b.colorUnlock.prefabID != newPlayer.avatarSettings.HairColorPrefabID);
-            colour.OnClick();
+            HostScreen.Click("Hair/Colors/" + colour.name);
             Assert.Equal(colour.colorUnlock.prefabID, newPlayer.avatarSettings.HairColorPrefabID);
-            ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
-            apply.module = customization;
-            apply.OnClick();
+            HostScreen.Click("applyButton");
             for (int i = 0; i < 100 && GameModule.FindModule<PlayerSelector>() == null; i++) EngineLoop.RunFrames(1);
             Assert.True(GameModule.FindModule<PlayerSelector>() != null, "player selection opens");
 
