@@ -64,13 +64,6 @@ namespace QuateVia.Tests
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         /// <summary>The map scene "Forest" loaded as the host builds it (its map, nodes, paths and the level node holder).</summary>
         private static AdventureMap LoadMap()
         {
@@ -233,30 +226,16 @@ namespace QuateVia.Tests
             }
             Assert.True(customization != null, "the customization scene is loaded");
 
-            // The scene's hair colour chooser, with its colour button prefab.
-            GameObject chooserObject = new GameObject("Hair colours");
-            chooserObject.SetActive(false);
-            chooserObject.transform.SetParent(customization.colorChoosers.transform, false);
-            HairColorChooser chooser = chooserObject.AddComponent<HairColorChooser>();
-            chooser.avatar = customization.playerAvatar;
-            chooser.playerData = newPlayer;
-            chooser.colorsHolder = Child(chooserObject, "Colours").AddComponent<RectTransform>();
-            chooser.selectionHighlight = Child(chooserObject, "Highlight").AddComponent<Image>().transform;
-            chooser.colorChooseButtonPrefab = Resources.Load<GameObject>("Colour button");
-            chooser.colorChooseButtonPrefab.AddComponent<Image>();
-            chooser.colorChooseButtonPrefab.AddComponent<ColorSelectionButton>();
-            chooserObject.SetActive(true);
+            // The scene's hair colour chooser offers the unlocked colours: another colour's button
+            // clicked, then Apply.
             EngineLoop.RunFrames(2);
+            HairColorChooser chooser = customization.colorChoosers.GetComponentInChildren<HairColorChooser>();
             Assert.True(chooser.colorsHolder.childCount > 1, "the unlocked hair colours are offered");
-
-            // Another colour's button clicked (its click event calls OnClick), then Apply.
             ColorSelectionButton colour = chooser.colorsHolder.GetComponentsInChildren<ColorSelectionButton>()
                 .First(b => b.colorUnlock.prefabID != newPlayer.avatarSettings.HairColorPrefabID);
-            colour.OnClick();
+            HostScreen.Click("Hair/Colors/" + colour.name);
             Assert.Equal(colour.colorUnlock.prefabID, newPlayer.avatarSettings.HairColorPrefabID);
-            ApplyAvatarButton apply = customization.applyButton.AddComponent<ApplyAvatarButton>();
-            apply.module = customization;
-            apply.OnClick();
+            HostScreen.Click("applyButton");
             for (int i = 0; i < 100 && GameModule.FindModule<PlayerSelector>() == null; i++) EngineLoop.RunFrames(1);
             Assert.True(GameModule.FindModule<PlayerSelector>() != null, "player selection opens");
 
@@ -269,7 +248,7 @@ namespace QuateVia.Tests
         }
 
         [Fact]
-        public void LevelResultRewardReachesTheMapUIAndAPetCardIsUsedFromTheInventory()
+        public void LevelResultRewardReachesTheMapUIAndCardsAreUsedFromTheInventory()
         {
             StartGame();
             AdventureMapLevelSelector selector = OpenAdventureMap();
@@ -297,28 +276,44 @@ namespace QuateVia.Tests
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);
 
-            // The pets button opens the inventory's pets tab; the pet card clicked there and its
-            // use button make it the player's pet, and the selector hears the card used.
-            buttons.petsButton.onClick.Invoke();
+            // The pets button opens the inventory's pets tab, which shows a button per card: the pet
+            // card's click makes it the player's pet, and the selector hears the card used. Back on
+            // the map the pet follows the avatar.
+            HostScreen.Click("PetsButton");
             Assert.True(selector.inventoryActivator.IsOpen);
             InventoryHandler handler = selector.inventoryActivator.inventory;
             Assert.Equal(BaseInventory.InventoryTab.Pets, handler.CurrentTab);
             Card used = null;
             handler.CardActivatedListeners += card => used = card;
-            // The tab shows a button per card: a click on it selects the card.
             HostScreen.Click("Inventory/Cards/CatPetCard");
-            Assert.Equal(2001, handler.selectedCard.Card.Info.prefabID);
-            handler.selectedCard.useButton.onClick.Invoke();
             Assert.Equal(2001, used.Info.prefabID);
             Assert.Equal(2001, PlayerPets.CurrentPlayerPetID);
+            HostScreen.Click("Inventory/CloseButton");
+            Transform avatar = AvatarNavigator.Instance.transform;
+            avatar.position += new Vector3(20f, 0f, 0f);
+            EngineLoop.RunFrames(600);
+            Assert.Equal(2001, PlayerPet.Instance.PetCardID);
+            Assert.True((PlayerPet.Instance.transform.position - avatar.position).magnitude < PlayerPet.Instance.followDistance + 0.1f);
 
-            // The shop card, used from the cards tab, spins and opens the map's shop.
+            // In the wearables tab a card's click puts its item on, and a second click takes it off;
+            // the avatar saves them to the player's avatar settings.
+            treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(1001), true);
+            treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(1002), true);
+            HostScreen.Click("WearablesButton");
+            HostScreen.Click("Inventory/Cards/CapCard");
+            HostScreen.Click("Inventory/Cards/SunglassesCard");
+            Assert.Contains(100, player.avatarSettings.GetEquippedItems());
+            HostScreen.Click("Inventory/Cards/CapCard");
+            Assert.Equal(new List<int> { 101 }, player.avatarSettings.GetEquippedItems());
+
+            // The shop card, used from the cards tab by its use button, spins and opens the map's shop
+            // of hats, which offers the one not owned.
             treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957), true);
-            buttons.cardsButton.onClick.Invoke();
+            HostScreen.Click("CardsButton");
             HostScreen.Click("Inventory/Cards/ShopCard");
-            handler.selectedCard.useButton.onClick.Invoke();
+            HostScreen.Click("Inventory/UseButton");
             for (int i = 0; i < 300 && ShopScreen.Instance == null; i++) EngineLoop.RunFrames(1);
-            Assert.Equal(3, ShopScreen.Instance.contents.Items.Count);
+            Assert.Single(ShopScreen.Instance.contents.Items);
         }
 
         [Fact]
