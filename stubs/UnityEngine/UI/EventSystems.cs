@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.EventSystems (event system, pointer data, handler interfaces, ExecuteEvents), written for this project.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -125,11 +126,15 @@ namespace UnityEngine.EventSystems
             return result;
         }
 
-        /// <summary>Calls the functor on every enabled handler of type T on the object; true if any was called.</summary>
+        /// <summary>Calls the functor on every enabled handler of type T on the object, logging what a handler throws, as Unity does; true if any was called.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : class, IEventSystemHandler
         {
             var handlers = Handlers<T>(target);
-            foreach (var h in handlers) functor(h, eventData);
+            foreach (var h in handlers)
+            {
+                try { functor(h, eventData); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }

@@ -30,7 +30,8 @@ namespace UnityEngine.Events
                     : argument != null ? new[] { SceneWiring.Parse(ps[0].ParameterType, argument) }
                     : eventArgs.Length == 1 && (eventArgs[0] == null || ps[0].ParameterType.IsInstanceOfType(eventArgs[0])) ? eventArgs : null;
                 if (args == null) continue;
-                m.Invoke(target, args);
+                // As Unity's call is a delegate, what the method throws reaches the caller unwrapped.
+                m.Invoke(target, System.Reflection.BindingFlags.DoNotWrapExceptions, null, args, null);
                 return;
             }
             Debug.LogError("No method " + methodName + " on " + target.GetType().Name + " for the event");
