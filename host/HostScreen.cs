@@ -142,8 +142,8 @@ namespace QuateVia.Host
                 Vector3 middle = (text.transform.TransformPoint(info.vertex_BL.position) + text.transform.TransformPoint(info.vertex_TR.position)) * 0.5f;
                 pointer.position = QuateVia.Game.GetGUICamera().WorldToScreenPoint(middle);
             }
-            foreach (var down in target.GetComponents<IPointerDownHandler>()) down.OnPointerDown(pointer);
-            foreach (var up in target.GetComponents<IPointerUpHandler>()) up.OnPointerUp(pointer);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerClickHandler);
             // An object with a collider gets Unity's mouse messages too.
             if (target.GetComponents<Component>().Any(c => c is Collider || c is Collider2D))
