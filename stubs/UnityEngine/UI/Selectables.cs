@@ -186,8 +186,10 @@ namespace UnityEngine.UI
         public int characterLimit;
         public int caretPosition;
         [SerializeField] private string m_Text = "";
+        private bool m_Focused, m_AllSelected;
 
-        public bool isFocused { get; private set; }
+        /// <summary>True while the field takes the typing; taking the focus selects all its text (onFocusSelectAll), which the next typing replaces.</summary>
+        public bool isFocused { get { return m_Focused; } private set { m_AllSelected |= value && !m_Focused; m_Focused = value; } }
 
         public string text
         {
@@ -213,7 +215,7 @@ namespace UnityEngine.UI
             onEndEdit.Invoke(m_Text);
         }
 
-        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; }
+        public void MoveTextEnd(bool shift) { caretPosition = m_Text.Length; m_AllSelected &= shift; }
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); isFocused = IsInteractable(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
@@ -224,7 +226,7 @@ namespace UnityEngine.UI
             if (!isFocused) return;
             if (Input.inputString.Length > 0)
             {
-                text = Input.Typed(m_Text);
+                text = Input.Typed(m_AllSelected ? "" : m_Text);
                 MoveTextEnd(false);
             }
             if (Input.EnterPressed) DeactivateInputField();

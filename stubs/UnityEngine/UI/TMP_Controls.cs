@@ -35,6 +35,7 @@ namespace TMPro
         public Graphic placeholder;
         public int caretPosition;
         [SerializeField] private string m_Text = "";
+        private bool m_AllSelected;
 
         public bool isFocused { get; private set; }
 
@@ -75,11 +76,12 @@ namespace TMPro
             }
         }
 
-        /// <summary>Focuses the field when it is active and interactable.</summary>
+        /// <summary>Focuses the field when it is active and interactable, selecting all its text (onFocusSelectAll), which the next typing replaces.</summary>
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable() || isFocused) return;
             isFocused = true;
+            m_AllSelected = true;
             caretPosition = m_Text.Length;
             Select();
             onSelect.Invoke(m_Text);
@@ -110,8 +112,9 @@ namespace TMPro
             if (!isFocused || readOnly) return;
             if (Input.inputString.Length > 0)
             {
-                text = Input.Typed(m_Text);
+                text = Input.Typed(m_AllSelected ? "" : m_Text);
                 caretPosition = m_Text.Length;
+                m_AllSelected = false;
             }
             if (Input.EnterPressed) Submit();
         }
