@@ -137,7 +137,12 @@ namespace QuateVia.Host
             string line;
             if (!s_Lines.TryDequeue(out line)) return;
             if (line == "[screen]") HostScreen.Print();
-            else if (line.StartsWith("[click ") && line.EndsWith("]")) HostScreen.Click(line.Substring(7, line.Length - 8).Trim());
+            else if (line.StartsWith("[click ") && line.EndsWith("]"))
+            {
+                // The mouse button is down for the frame, as in a click: input, as a key is.
+                Press(KeyCode.Mouse0);
+                HostScreen.Click(line.Substring(7, line.Length - 8).Trim());
+            }
             else if (line.StartsWith("[") && line.EndsWith("]"))
             {
                 foreach (var name in line.Trim('[', ']').Split('+'))
