@@ -29,7 +29,7 @@ namespace QuateVia.Host
         /// <summary>
         /// Scene name -> the module class of the first commit that the scene holds. A scene not
         /// named here (Authentication, LoginScreen, ...) holds no screen of the first commit and
-        /// loads empty; the login job runs from the "ConnectionTest" scene.
+        /// loads with only its EventSystem; the login job runs from the "ConnectionTest" scene.
         /// </summary>
         public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
@@ -92,17 +92,19 @@ namespace QuateVia.Host
         public static void BuildScene(string sceneName)
         {
             string module;
-            if (!Scenes.TryGetValue(sceneName, out module)) return;
-            // A scene without a part file of its own has the part of the first scene of the table
-            // that holds the same class (PlayerSelectorScene is PlayerSelector's).
-            string part = sceneName;
-            foreach (var other in Scenes)
+            if (Scenes.TryGetValue(sceneName, out module))
             {
-                if (File.Exists(Path.Combine(SceneFolder, sceneName + ".scene.txt"))) break;
-                if (other.Value == module) { part = other.Key; break; }
+                // A scene without a part file of its own has the part of the first scene of the table
+                // that holds the same class (PlayerSelectorScene is PlayerSelector's).
+                string part = sceneName;
+                foreach (var other in Scenes)
+                {
+                    if (File.Exists(Path.Combine(SceneFolder, sceneName + ".scene.txt"))) break;
+                    if (other.Value == module) { part = other.Key; break; }
+                }
+                SceneWiring.CreateSceneObject(sceneName, new[] { "QuateVia.EkapeliInitializer", module }, Path.Combine(SceneFolder, part + ".scene.txt"));
             }
-            SceneWiring.CreateSceneObject(sceneName, new[] { "QuateVia.EkapeliInitializer", module }, Path.Combine(SceneFolder, part + ".scene.txt"));
-            // The UI's event system, which each scene holds.
+            // The UI's event system, which every scene holds, also one with no screen of the first commit.
             SceneWiring.CreateSceneObject("EventSystem", "UnityEngine.EventSystems.EventSystem");
         }
     }
