@@ -113,7 +113,7 @@ namespace QuateVia.Host
                 }
             }
             int slash = path.LastIndexOf('/');
-            var dropdown = matches.Count == 0 && slash > 0 ? shown.Where(s => s.path == path.Substring(0, slash)).Select(s => s.go.GetComponent<TMP_Dropdown>()).FirstOrDefault(d => d != null) : null;
+            var dropdown = matches.Count == 0 && slash > 0 ? shown.Where(s => s.path == path.Substring(0, slash)).Select(s => s.go.GetComponents<TMP_Dropdown>().FirstOrDefault()).FirstOrDefault(d => d != null) : null;
             int option = dropdown != null ? dropdown.options.FindIndex(o => o.text == path.Substring(slash + 1)) : -1;
             if (option >= 0 && dropdown.IsInteractable())
             {
