@@ -80,14 +80,26 @@ namespace QuateVia.Host
         }
 
         /// <summary>
+        /// The camera that the pointer meets the object through, as Unity's raycasters take it: its
+        /// Canvas's worldCamera (none for an overlay canvas, which is drawn in screen space), else
+        /// the camera drawn last whose culling mask holds the object's layer.
+        /// </summary>
+        static Camera EventCamera(GameObject go)
+        {
+            var canvas = go.GetComponentInParent<Canvas>();
+            if (canvas != null) return canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+            return Camera.allCameras.LastOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
+        }
+
+        /// <summary>
         /// Clicks the object named by its path (or by the end of its path, its name or more, where
         /// only one shown object has it):
         /// the pointer goes down, up and clicks, through ExecuteEvents as the robots click, and an
         /// object with a collider gets the mouse messages (OnMouseDown, OnMouseUp, OnMouseUpAsButton).
         /// A text that one shown object shows clicks where it is shown (its nearest clickable
         /// parent); a path of a shown dropdown and one of its options' text chooses that option.
-        /// "PATH@N" puts the pointer on character N (from 0) of the text at PATH, as the game's GUI
-        /// camera shows it (a sentence whose gaps take clicks).
+        /// "PATH@N" puts the pointer on character N (from 0) of the text at PATH, where the camera
+        /// that shows the text sees it (a sentence whose gaps take clicks).
         /// </summary>
         public static void Click(string path)
         {
@@ -140,7 +152,7 @@ namespace QuateVia.Host
             {
                 TMP_CharacterInfo info = text.textInfo.characterInfo[character];
                 Vector3 middle = (text.transform.TransformPoint(info.vertex_BL.position) + text.transform.TransformPoint(info.vertex_TR.position)) * 0.5f;
-                pointer.position = QuateVia.Game.GetGUICamera().WorldToScreenPoint(middle);
+                pointer.position = RectTransformUtility.WorldToScreenPoint(EventCamera(target), middle);
             }
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(target, pointer, ExecuteEvents.pointerUpHandler);
