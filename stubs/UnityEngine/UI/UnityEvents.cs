@@ -13,7 +13,7 @@ namespace UnityEngine.Events
     /// made by Instantiate calls the copy of its target.
     /// </summary>
     [Serializable]
-    public class PersistentCall
+    internal class PersistentCall
     {
         public Object target;
         public string methodName;
@@ -47,7 +47,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-        public List<PersistentCall> persistentCalls = new List<PersistentCall>();
+        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
 
         internal void Add(Delegate d) { if (d != null) listeners.Add(d); }
         internal void Remove(Delegate d) { listeners.RemoveAll(x => x.Equals(d)); }
