@@ -172,8 +172,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Legacy text field: keeps its text (shown in textComponent), fires onValueChanged and onEndEdit.</summary>
-    /// <summary>A text field: a click focuses it; while focused it takes the typed text and Enter ends the edit.</summary>
+    /// <summary>Legacy text field: keeps its text (shown in textComponent), fires onValueChanged and onEndEdit; a click focuses it, and while focused it takes the typed text and Enter ends the edit.</summary>
     public class InputField : Selectable, IPointerClickHandler
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }

@@ -9,8 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    /// <summary>Text field: the text setter validates, limits and shows the text, then fires onValueChanged; focus fires onSelect/onDeselect/onEndEdit.</summary>
-    /// <summary>A text field: a click focuses it; while focused it takes the typed text and Enter submits it.</summary>
+    /// <summary>Text field: the text setter validates, limits and shows the text, then fires onValueChanged; a click focuses it, while focused it takes the typed text and Enter submits it; focus fires onSelect/onDeselect/onEndEdit.</summary>
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
