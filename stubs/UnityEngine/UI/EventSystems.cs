@@ -1,4 +1,5 @@
 // Stand-in for Unity's UnityEngine.EventSystems (event system, pointer data, handler interfaces, ExecuteEvents), written for this project.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -108,6 +109,8 @@ namespace UnityEngine.EventSystems
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
+        public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, e) => h.OnPointerDown((PointerEventData)e);
+        public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, e) => h.OnPointerUp((PointerEventData)e);
         public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, e) => h.OnPointerClick((PointerEventData)e);
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, e) => h.OnSelect(e);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, e) => h.OnDeselect(e);
@@ -125,11 +128,15 @@ namespace UnityEngine.EventSystems
             return result;
         }
 
-        /// <summary>Calls the functor on every enabled handler of type T on the object; true if any was called.</summary>
+        /// <summary>Calls the functor on every enabled handler of type T on the object, logging what a handler throws, as Unity does; true if any was called.</summary>
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : class, IEventSystemHandler
         {
             var handlers = Handlers<T>(target);
-            foreach (var h in handlers) functor(h, eventData);
+            foreach (var h in handlers)
+            {
+                try { functor(h, eventData); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             return handlers.Count > 0;
         }
     }

@@ -9,8 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    /// <summary>Text field: the text setter validates, limits and shows the text, then fires onValueChanged; focus fires onSelect/onDeselect/onEndEdit.</summary>
-    /// <summary>A text field: a click focuses it; while focused it takes the typed text and Enter submits it.</summary>
+    /// <summary>Text field: the text setter validates, limits and shows the text, then fires onValueChanged; a click focuses it, while focused it takes the typed text and Enter submits it; focus fires onSelect/onDeselect/onEndEdit.</summary>
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
@@ -35,6 +34,7 @@ namespace TMPro
         public Graphic placeholder;
         public int caretPosition;
         [SerializeField] private string m_Text = "";
+        private bool m_AllSelected;
 
         public bool isFocused { get; private set; }
 
@@ -75,11 +75,12 @@ namespace TMPro
             }
         }
 
-        /// <summary>Focuses the field when it is active and interactable.</summary>
+        /// <summary>Focuses the field when it is active and interactable, selecting all its text (onFocusSelectAll), which the next typing replaces.</summary>
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable() || isFocused) return;
             isFocused = true;
+            m_AllSelected = true;
             caretPosition = m_Text.Length;
             Select();
             onSelect.Invoke(m_Text);
@@ -110,8 +111,9 @@ namespace TMPro
             if (!isFocused || readOnly) return;
             if (Input.inputString.Length > 0)
             {
-                text = Input.Typed(m_Text);
+                text = Input.Typed(m_AllSelected ? "" : m_Text);
                 caretPosition = m_Text.Length;
+                m_AllSelected = false;
             }
             if (Input.EnterPressed) Submit();
         }

@@ -13,7 +13,7 @@ namespace UnityEngine.Events
     /// made by Instantiate calls the copy of its target.
     /// </summary>
     [Serializable]
-    public class PersistentCall
+    internal class PersistentCall
     {
         public Object target;
         public string methodName;
@@ -30,7 +30,8 @@ namespace UnityEngine.Events
                     : argument != null ? new[] { SceneWiring.Parse(ps[0].ParameterType, argument) }
                     : eventArgs.Length == 1 && (eventArgs[0] == null || ps[0].ParameterType.IsInstanceOfType(eventArgs[0])) ? eventArgs : null;
                 if (args == null) continue;
-                m.Invoke(target, args);
+                // As Unity's call is a delegate, what the method throws reaches the caller unwrapped.
+                m.Invoke(target, System.Reflection.BindingFlags.DoNotWrapExceptions, null, args, null);
                 return;
             }
             Debug.LogError("No method " + methodName + " on " + target.GetType().Name + " for the event");
@@ -46,7 +47,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> listeners = new List<Delegate>();
-        public List<PersistentCall> persistentCalls = new List<PersistentCall>();
+        internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
 
         internal void Add(Delegate d) { if (d != null) listeners.Add(d); }
         internal void Remove(Delegate d) { listeners.RemoveAll(x => x.Equals(d)); }
