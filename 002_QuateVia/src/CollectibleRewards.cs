@@ -27,14 +27,6 @@ public class CollectibleRewards : MonoBehaviour
     private float time;
 
     /// <summary>
-    /// Coins still flying.
-    /// </summary>
-    public int FlyingCount
-    {
-        get { return coins.Count; }
-    }
-
-    /// <summary>
     /// Sends the amount (won since startCount) from one point to the other.
     /// </summary>
     public void SpawnCollectibles(int startCount, int amount, Vector3 from, Vector3 to)

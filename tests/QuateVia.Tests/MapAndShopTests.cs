@@ -16,6 +16,7 @@ using QuateVia.playercreation;
 using QuateVia.playerselector;
 using QuateVia.player;
 using QuateVia.user;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -170,6 +171,26 @@ namespace QuateVia.Tests
             return AdventureMapLevelSelector.Instance;
         }
 
+        /// <summary>
+        /// Clicks the level node: its click event (its prefab's) opens the level menu once the avatar
+        /// has walked there, and the menu's first level button starts the level's mini-game.
+        /// </summary>
+        private static BaseTrialGame StartNodeLevel(MapLevelNode node)
+        {
+            node.GetComponent<MapObjectClickable>().OnPointerClick(null);
+            RadialLevelMenu menu = AdventureMapLevelSelector.Instance.radialLevelMenu;
+            var levelButtons = (List<GameObject>)typeof(RadialLevelMenu).GetField("levelButtons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+            for (int i = 0; i < 2000 && !(menu.gameObject.activeSelf && levelButtons.Count > 0); i++) EngineLoop.RunFrames(1);
+            Assert.True(levelButtons.Count > 0, "the avatar walks to the node and its level menu opens");
+            EngineLoop.RunFrames(60);
+            Button levelButton = levelButtons[0].GetComponent<Button>();
+            levelButton.onClick.Invoke();
+            BaseTrialGame game = null;
+            for (int i = 0; i < 600 && (game = GameModule.FindModule<BaseTrialGame>()) == null; i++) EngineLoop.RunFrames(1);
+            Assert.True(game != null, "the level's mini-game runs");
+            return game;
+        }
+
         [Fact]
         public void AdventureMapOpensWithThePlayersStateAndALevelClearedThereStartsAQuest()
         {
@@ -187,19 +208,7 @@ namespace QuateVia.Tests
 
             // The level node next to the quest node R (the last of the path A-R) is clicked.
             Vector3 questNode = AdventureMap.Instance.NodeManager.FindMapNodeByID(NODE_R).transform.position;
-            MapLevelNode node = UnityEngine.Object.FindObjectsOfType<MapLevelNode>().OrderBy(n => (n.transform.position - questNode).sqrMagnitude).First();
-            // The node's click event (its prefab's) opens the level menu once the avatar has walked there.
-            node.GetComponent<MapObjectClickable>().OnPointerClick(null);
-            RadialLevelMenu menu = AdventureMapLevelSelector.Instance.radialLevelMenu;
-            var levelButtons = (List<GameObject>)typeof(RadialLevelMenu).GetField("levelButtons", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
-            for (int i = 0; i < 2000 && !(menu.gameObject.activeSelf && levelButtons.Count > 0); i++) EngineLoop.RunFrames(1);
-            Assert.True(levelButtons.Count > 0, "the avatar walks to the node and its level menu opens");
-            EngineLoop.RunFrames(60);
-            Button levelButton = levelButtons[0].GetComponent<Button>();
-            levelButton.onClick.Invoke();
-            BaseTrialGame game = null;
-            for (int i = 0; i < 600 && (game = GameModule.FindModule<BaseTrialGame>()) == null; i++) EngineLoop.RunFrames(1);
-            Assert.True(game != null, "the level's mini-game runs");
+            BaseTrialGame game = StartNodeLevel(UnityEngine.Object.FindObjectsOfType<MapLevelNode>().OrderBy(n => (n.transform.position - questNode).sqrMagnitude).First());
             Assert.NotNull(GameHandler.Instance.CurrentLevel);
 
             // The level ends in Ekapeli's own selector, which leaves it to the map: opened again, the
@@ -272,27 +281,33 @@ namespace QuateVia.Tests
         public void LevelResultRewardReachesTheMapUIAndAPetCardIsUsedFromTheInventory()
         {
             StartGame();
+            OpenAdventureMap();
+            int points = PointsCounter.Points;
+
+            // A level node's level, played by the test robot (Ctrl+F2); as it ends, the map is
+            // started again (the console's startScene) before Ekapeli's own selector: its coins
+            // are not the player's yet, and the map credits them and flies them to its counter,
+            // which goes up from the old count; the finished level is worth 1000 points.
+            StartNodeLevel(UnityEngine.Object.FindObjectsOfType<MapLevelNode>().First());
+            Ekapeli.EkapeliInstance.ToggleTestRobot();
+            for (int i = 0; i < 6000 && player.playedLevels.GetTimesTriedAllLevels() == 0; i++) EngineLoop.RunFrames(1);
+            Ekapeli.EkapeliInstance.ToggleTestRobot();
+            Assert.Equal(0, player.progress.CoinCount);
             AdventureMapLevelSelector selector = OpenAdventureMap();
+            TMP_Text counter = GameObject.Find("ADVENTURE_MAP_LEVEL_SELECTOR/MapUI/Coins/Text").GetComponent<TMP_Text>();
+            var shown = new List<int>();
+            for (int i = 0; i < 300; i++, EngineLoop.RunFrames(1)) shown.Add(int.Parse(counter.text));
+            int coins = player.progress.CoinCount;
+            Assert.True(coins > 0, "the level's coins are credited on the map");
+            Assert.Equal(0, shown[0]);
+            Assert.Contains(shown, n => n > 0 && n < coins);
+            Assert.Equal(coins, int.Parse(counter.text));
+            Assert.Equal(points + 1000, PointsCounter.Points);
+
+            // A pet card in the inventory shows the pets button.
             AvatarButtonManager buttons = UnityEngine.Object.FindObjectOfType<AvatarButtonManager>();
             Assert.False(buttons.petsButton.gameObject.activeSelf);
-
-            // The level paid 12 coins and a pet card; back on the map the coins fly in and the
-            // finished level is worth 1000 points.
-            int before = player.progress.CoinCount, points = PointsCounter.Points;
-            player.progress.ChangeCoinCount(12);
             treasure.TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(2001), true);
-            PointsCounter.Increase(1000);
-            CollectibleRewards rewards = selector.collectibleRewards;
-            CoinCounterNew counter = rewards.coinCounter;
-            rewards.SpawnCollectibles(before, player.progress.CoinCount - before, Vector3.zero, new Vector3(5f, 0f, 0f));
-            EngineLoop.RunFrames(1);
-            Assert.True(counter.ShownCoins < before + 12);
-
-            for (int i = 0; i < 200 && rewards.FlyingCount > 0; i++) EngineLoop.RunFrames(1);
-            Assert.Equal(0, rewards.FlyingCount);
-            Assert.Equal(before + 12, counter.ShownCoins);
-            Assert.Equal(before + 12, player.progress.CoinCount);
-            Assert.Equal(points + 1000, PointsCounter.Points);
             PlayerInventory inventory = player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
             Assert.True(inventory.HasCard(2001));
             Assert.True(buttons.petsButton.gameObject.activeSelf);

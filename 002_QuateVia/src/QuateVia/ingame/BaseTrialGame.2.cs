@@ -304,8 +304,9 @@ namespace QuateVia.ingame
         }
 
         /// <summary>
-        /// A right answer of a level whose reward is coins (Coins or CollectCoins) gives the player
-        /// its coin at once; practice trials give none.
+        /// Counts a right answer (practice trials give none) for the level's end reward; in a level
+        /// whose reward is coins (Coins or CollectCoins) its coin goes at once to the player's
+        /// pending coins, which the level selector credits when the player is back there.
         /// </summary>
         protected internal void GiveCoinsForCoinsReward()
         {
@@ -316,8 +317,17 @@ namespace QuateVia.ingame
             coinAnswersInLevel++;
             if (IsCoinsReward(currentLevel.settings.rewardSettings.rewardType))
             {
-                PlayerHandler.CurrentPlayer.progress.ChangeCoinCount(ConvertRewardCoins(1));
+                AddPendingCoins(PlayerHandler.CurrentPlayer, ConvertRewardCoins(1));
             }
+        }
+
+        /// <summary>
+        /// Adds coins to the player's pending coins (ProgressID.pendingCoins): BaseLevelSelector.Start
+        /// credits them, and the adventure map flies them from the level's node to its counter.
+        /// </summary>
+        private static void AddPendingCoins(Player player, int coins)
+        {
+            player.progress.SetSetting(ProgressID.pendingCoins, player.progress.GetSetting(ProgressID.pendingCoins, 0) + coins);
         }
 
         /// <summary>The reward type, GameDefault read as the game's default reward.</summary>
@@ -338,7 +348,7 @@ namespace QuateVia.ingame
         /// The reward of the level's end, by the level's reward settings (the failed ones for a
         /// failed level): ConstantCoins pays its parameter (the game's constantCoinsRewardAmount
         /// without one); a failed level's Coins pays the coins of its right answers, unless the
-        /// level's reward paid them at once.
+        /// level's reward gave them at once. They go to the player's pending coins.
         /// </summary>
         private void GiveLevelEndReward(Player player, bool passed)
         {
@@ -357,7 +367,7 @@ namespace QuateVia.ingame
             }
             if (coins > 0)
             {
-                player.progress.ChangeCoinCount(ConvertRewardCoins(coins));
+                AddPendingCoins(player, ConvertRewardCoins(coins));
             }
         }
 
