@@ -107,9 +107,6 @@ namespace QuateVia.Tests
             Assert.All(pets, c => Assert.True(inventory.HasCard(c.prefabID)));
             Assert.Contains("vSync <color=red>off</color>", Type(console, "vSync off"));
             Assert.False(LocalSettingsManager.Instance.VSyncEnabled);
-            long played = PlayerHandler.CurrentPlayerSessionTimes.SessionPlayTime;
-            Assert.Contains("Increased player's session play time by 90.0 seconds", Type(console, "addSessionTime 90"));
-            Assert.Equal(played + 90000, PlayerHandler.CurrentPlayerSessionTimes.SessionPlayTime);
             Assert.Contains("giveCard", Type(console, "list"));
 
             Assert.Contains("Time scale set to 2", Type(console, "TIMESCALE 2"));
@@ -119,6 +116,30 @@ namespace QuateVia.Tests
 
             Type(console, "exit");
             Assert.True(DebugConsole.instance == null, "exit closes the console");
+        }
+
+        [Fact]
+        public void SessionTimeAddedFromTheConsoleEndsALimitedSessionAtTheLevelSelector()
+        {
+            GameStart.Prepare(dataPath);
+            Debug.isDebugBuild = true;
+            EkapeliInitializer.Initialize();
+            // A game whose sessions last 1200 s, as AWSIsland's settings say (Ekapeli's have no limit).
+            GameSettings.generalSettings.maxSessionTime = 1200f;
+            Player player = new Player(PlayerHandler.GetUniqueTempPlayerID());
+            PlayerHandler.RegisterNewPlayer(player, new List<long>(), (result, p, oldID, newID) => { });
+            PlayerHandler.CurrentPlayer = player;
+            BaseLevelSelector.StartLevelSelector();
+            RunUntilScene(SceneName.MAP_LEVEL_SELECTOR);
+            EngineLoop.RunFrames(10);
+            Assert.Null(GameObject.Find("SessionTimeout(Clone)"));
+
+            // The time added uses the session up: the selector lets no level start, its dialog's
+            // only button takes the player back to player selection.
+            Assert.Contains("Increased player's session play time by 1200.0 seconds", Type(OpenConsole(), "addSessionTime 1200"));
+            HostScreen.Click("SessionTimeout(Clone)/Button");
+            RunUntilScene(SceneName.PlayerSelector);
+            Assert.False(PlayerHandler.IsPlayerSelected);
         }
 
         [Fact]

@@ -23,14 +23,6 @@ namespace QuateVia.player
         public float SessionTimeRemaining { get; set; }
 
         /// <summary>
-        /// Milliseconds played in this session.
-        /// </summary>
-        public long SessionPlayTime
-        {
-            get { return sessionPlayTimeMs; }
-        }
-
-        /// <summary>
         /// True while the time spent outside levels (sticker book, shop, ...) is below the
         /// extra-activity limit, or when there is no limit.
         /// </summary>
@@ -50,6 +42,7 @@ namespace QuateVia.player
         public void IncreaseSessionPlayTime(long milliseconds)
         {
             sessionPlayTimeMs += milliseconds;
+            SessionTimeRemaining -= milliseconds / 1000f;
         }
 
         public void IncreaseSessionLevelPlayTime(long milliseconds)
