@@ -70,14 +70,6 @@ public class PlayerManagerExpandedElement : MonoBehaviour
     }
 
     /// <summary>
-    /// The stats rows shown.
-    /// </summary>
-    public IList<CustomStatRow> StatRows
-    {
-        get { return statRows; }
-    }
-
-    /// <summary>
     /// Fills the card from the player of the list card.
     /// </summary>
     public void SetupExpandedCard(PlayerManager manager, PlayerManagerElement card)

@@ -458,7 +458,11 @@ namespace QuateVia.Tests
             WaitFor(() => Shown("PlayerManagerExpandedCard/settingsButton") != null);
             PlayerManagerExpandedElement expanded = UnityEngine.Object.FindObjectOfType<PlayerManagerExpandedElement>();
             Assert.Equal("Aino", expanded.NameText.text);
-            Assert.NotEmpty(expanded.StatRows);
+            // Its stats rows, copied from the scene's row model: each stat's name and value.
+            Transform rows = Shown("PlayerManagerExpandedCard/statRows").transform;
+            string[] stats = { "CreatedDate", "LastPlayed", "PlayTime" };
+            for (int i = 0; i < stats.Length; i++) Assert.Equal(stats[i], rows.GetChild(i).Find("label").GetComponent<TMP_Text>().text);
+            Assert.Equal(DateTime.Now.ToString("d"), rows.GetChild(0).Find("value").GetComponent<TMP_Text>().text);
             Click("PlayerManagerExpandedCard/settingsButton");
             PlayerSettingsMenu settings = UnityEngine.Object.FindObjectOfType<PlayerSettingsMenu>();
             Assert.True(settings != null && settings.isActiveAndEnabled, "the settings are shown");
