@@ -271,11 +271,15 @@ namespace QuateVia.Tests
         {
             TempleGame game = StartLevel<TempleGame>("Testing:TempleGame", level => level.settings.adaptationSettings.trialCount = 5);
             bool wrongGiven = false;
+            var scoreBar = new List<string>();
             PlayUntilLevelEnds(game, () =>
             {
                 TempleTrialObject symbol = game.TrialSymbols.FirstOrDefault(s => s.Item.isTarget == wrongGiven
                     && s.ItemState == BaseTrialObject.TrialItemState.ACTIVE);
                 if (symbol == null) return;
+                // The score bar as the screen shows it at each answer: the trials done and right, out of five.
+                string shown = GameObject.Find("TempleGame/ScoreBar/done").GetComponent<TMP_Text>().text + " " + GameObject.Find("TempleGame/ScoreBar/right").GetComponent<TMP_Text>().text;
+                if (scoreBar.LastOrDefault() != shown) scoreBar.Add(shown);
                 GameObject clickable = symbol.GetComponentsInChildren<EventDispatcher>().First(d => d.gameObject.IsClickable()).gameObject;
                 Click(clickable);
                 wrongGiven = true;
@@ -284,6 +288,7 @@ namespace QuateVia.Tests
             Assert.True(wrongGiven);
             Assert.Equal(1, game.wrongTrialsInLevel);
             Assert.Equal(4, game.correctTrialsInLevel);
+            Assert.Equal(new[] { "0/5 0/5", "1/5 0/5", "2/5 1/5", "3/5 2/5", "4/5 3/5" }, scoreBar);
             AssertLevelSaved(1, 1);
         }
 
