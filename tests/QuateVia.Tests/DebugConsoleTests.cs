@@ -134,8 +134,8 @@ namespace QuateVia.Tests
             EngineLoop.RunFrames(10);
             Assert.Null(GameObject.Find("SessionTimeout(Clone)"));
 
-            // The time added uses the session up: the selector lets no level start, its dialog's
-            // only button takes the player back to player selection.
+            // The time added uses the session up: the selector shows its timeout dialog, whose
+            // only button takes the player back to player selection instead of to a level.
             Assert.Contains("Increased player's session play time by 1200.0 seconds", Type(OpenConsole(), "addSessionTime 1200"));
             HostScreen.Click("SessionTimeout(Clone)/Button");
             RunUntilScene(SceneName.PlayerSelector);
