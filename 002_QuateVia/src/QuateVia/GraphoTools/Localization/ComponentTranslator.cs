@@ -6,28 +6,17 @@ namespace QuateVia.GraphoTools.Localization
 {
     /// <summary>
     /// Puts the translated text of key (from sheet, or the default sheet) into the TMP_Text or
-    /// Text component beside it when it starts, and again whenever it is enabled later. A
-    /// script that writes its own text disables this component first.
+    /// Text component beside it whenever it is enabled, so the text is in place before the
+    /// scripts' Start reads it. A script that writes its own text disables this component first.
     /// </summary>
     public class ComponentTranslator : MonoBehaviour
     {
         public string key;
         public string sheet;
 
-        private bool started;
-
-        void Start()
-        {
-            started = true;
-            Translate();
-        }
-
         void OnEnable()
         {
-            if (started)
-            {
-                Translate();
-            }
+            Translate();
         }
 
         public void Translate()
