@@ -122,5 +122,33 @@ namespace QuateVia.Tests
             Assert.Null(GameHandler.Instance.CurrentLevel);
             Assert.True(exceptions.Count == 0, "the game logged exceptions:\n" + string.Join("\n", exceptions));
         }
+
+        [Fact]
+        public void FeedbackWithNoServerFailsAsARequestAndTheFormUnlocks()
+        {
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            HostScreen.Click("PlayerSelector/buttonsCanvas/ButtonsPanel/FeedbackButton");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("FeedbackScreen/feedbackInput");
+            Input.TypeText("The bird is too fast");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("FeedbackScreen/submitButton");
+            FeedbackScreen feedback = UnityEngine.Object.FindObjectOfType<FeedbackScreen>();
+            for (int i = 0; i < 1000 && GameObject.Find("ErrorDialog") == null; i++)
+            {
+                EngineLoop.RunFrames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+
+            // The form's failure dialog; closed, the form is back with its fields and back button open.
+            Assert.True(GameObject.Find("ErrorDialog") != null, "the failure dialog shows");
+            HostScreen.Click("ErrorDialog/CloseButton");
+            Assert.True(feedback.isActiveAndEnabled && feedback.feedbackInput.interactable && feedback.backButton.interactable, "the form unlocks");
+            HostScreen.Click("FeedbackScreen/backButton");
+            Assert.False(feedback.isActiveAndEnabled);
+            Assert.True(exceptions.Count == 0, "the game logged exceptions:\n" + string.Join("\n", exceptions));
+        }
     }
 }

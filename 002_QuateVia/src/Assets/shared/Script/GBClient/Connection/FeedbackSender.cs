@@ -9,8 +9,8 @@ namespace Assets.shared.Script.GBClient.Connection
 {
     /// <summary>
     /// Posts the feedback form to the log server's "feedback" address (the game server's when
-    /// there is no log server) as form fields: feedback, email, level, version, errorlog and,
-    /// when asked, the saved screenshot as base64 PNG.
+    /// there is no log server; with no server at all the request fails) as form fields: feedback,
+    /// email, level, version, errorlog and, when asked, the saved screenshot as base64 PNG.
     /// </summary>
     public static class FeedbackSender
     {
@@ -30,7 +30,7 @@ namespace Assets.shared.Script.GBClient.Connection
 
             LaunchConfig config = LaunchConfig.Instance;
             ServerSettings server = config.LogServerSettings != null ? config.LogServerSettings : config.GameServerSettings;
-            string url = server.ServerURL.TrimEnd('/') + "/feedback";
+            string url = server?.ServerURL.TrimEnd('/') + "/feedback";
 
             UnityWebRequest request = new UnityWebRequest(url, "POST");
             request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(form.ToString()));
