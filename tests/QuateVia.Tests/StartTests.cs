@@ -124,6 +124,36 @@ namespace QuateVia.Tests
         }
 
         [Fact]
+        public void TheContentLanguageChosenForANewPlayerIsShownAfterARestart()
+        {
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            HostScreen.Click("NewPlayerButton");
+            RunUntilModule<QuateVia.playercreation.NewPlayerForm>();
+            HostScreen.Click("PlayerInfoEdit/nameAndGenderGroup/playerNameField");
+            Input.TypeText("Aino");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            HostScreen.Click("PlayerInfoEdit/contentLanguageGroup/languageGroupContents/fa");
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            RunUntilModule<QuateVia.avatar.customization.PlayerAvatarCustomization>();
+            HostScreen.Click("PLAYER_CREATION/applyButton");
+            RunUntilModule<PlayerSelector>();
+
+            // A restart from the same data folder: the player manager's card shows the language.
+            EngineLoop.Reset();
+            PlayerHandler.ClearLoadedPlayerCache();
+            GameStart.Prepare(dataPath);
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/buttonsCanvas/ButtonsPanel/playerManagerButton");
+            RunUntilModule<PlayerManager>();
+            Assert.Equal("fa", GameObject.Find("PlayerManager/Scroll/Viewport/PlayersList/PlayerCard(Clone)/languageText").GetComponent<TMPro.TMP_Text>().text);
+        }
+
+        [Fact]
         public void FeedbackWithNoServerFailsAsARequestAndTheFormUnlocks()
         {
             SceneManager.LoadScene(GameStart.FirstScene);

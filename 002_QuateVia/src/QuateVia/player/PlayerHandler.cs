@@ -605,6 +605,12 @@ namespace QuateVia.player
 
                 player.avatarSettings.SaveToDisk(player.avatarSettings.Serialize());
 
+                // The content language chosen in the form is kept in the progress overview, as
+                // the player settings keep it.
+                player.LoadLocalProgressOverview(false);
+                player.progressOverview.SetString("immigrantContentLang", player.ImmigrantContentLanguage);
+                player.progressOverview.SaveToDisk(player.playerID);
+
                 // do this async to be consistent with what we do on the server-call above
                 Loom.QueueOnMainThread(() => callback(GraphoStatusCode.Success,
                     player, player.playerID, player.playerID));
