@@ -417,15 +417,16 @@ namespace QuateVia.Tests
             Player local = LocalPlayer("Aino", null);
             Assert.False(local.IsRegistered);
             User user = LoggedInUser();
-            PlayerAdopter.PlayersSelectedByDefault = false;
 
-            // Opened as player selection opens it for a user with local players.
-            MenuManager.Instance.SwitchMenu("PlayerAdoption");
+            // Player selection opens it for a user with local players, each selected.
+            PlayerSelector.StartPlayerSelector();
+            WaitFor(() => Shown("PlayerAdoption/adoptButton") != null);
             PlayerAdopter adopter = UnityEngine.Object.FindObjectOfType<PlayerAdopter>();
             List<AdoptablePlayerEntry> entries = new List<AdoptablePlayerEntry>(adopter.playersHolder.GetComponentsInChildren<AdoptablePlayerEntry>());
             Assert.Single(entries);
             Assert.Equal(local.playerID, entries[0].PlayerID);
             Button adopt = Shown("PlayerAdoption/adoptButton").GetComponent<Button>();
+            Click(entries[0].toggle);
             Assert.False(adopt.interactable);
             Click(entries[0].toggle);
             Assert.True(adopt.interactable);
@@ -437,6 +438,8 @@ namespace QuateVia.Tests
             }
             WaitFor(() => !MenuManager.Instance.InMenus());
 
+            // Player selection, opened again, lists the adopted player.
+            WaitFor(() => VisiblePlayerNames().Contains("Aino"));
             PlayerHandler.ClearLoadedPlayerCache();
             Player adopted = user.GetPlayer("Aino");
             Assert.NotNull(adopted);

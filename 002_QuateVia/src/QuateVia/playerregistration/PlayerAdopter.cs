@@ -125,10 +125,10 @@ namespace QuateVia.playerregistration
             ClearEntries();
 
             // Eek eek, hack. Quit and resetup player selector
-            if (shouldReloadPlayerData && Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.PlayerSelectorScene)
+            if (shouldReloadPlayerData && Ekapeli.EkapeliInstance.CurrentSceneName == SceneName.PlayerSelector)
             {
                 PlayerSelector.ForcePlayersReload();
-                Ekapeli.EkapeliInstance.ActivateModule(SceneName.PlayerSelectorScene, true);
+                Ekapeli.EkapeliInstance.ActivateModule(SceneName.PlayerSelector, true);
             }
         }
 
