@@ -18,12 +18,16 @@ namespace GraphoServer
         /// <summary>User settings larger than this answer toomuchdata.</summary>
         public const int MAX_USER_SETTINGS = 65536;
 
+        /// <summary>The environment variable naming the research codes that the server knows, separated by commas.</summary>
+        public const string RESEARCH_CODES_VARIABLE = "QUATEVIA_RESEARCH_CODES";
+
         private readonly Dictionary<long, GroupRecord> groups = new Dictionary<long, GroupRecord>();
         /// <summary>Who may do what with which group, in the game's own rights record.</summary>
         private readonly List<ProtoPlayerGroupRights> rights = new List<ProtoPlayerGroupRights>();
         private readonly Dictionary<long, PlayerRecord> players = new Dictionary<long, PlayerRecord>();
         private readonly Dictionary<string, ShareRecord> shares = new Dictionary<string, ShareRecord>();
-        private readonly HashSet<string> researchCodes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> researchCodes = new HashSet<string>((Environment.GetEnvironmentVariable(RESEARCH_CODES_VARIABLE) ?? "")
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
         private long nextGroupID = 5000;
         private long nextPlayerID = 10000;
 

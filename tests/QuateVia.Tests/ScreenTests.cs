@@ -654,6 +654,28 @@ namespace QuateVia.Tests
             Assert.Equal(SceneName.LoginScreen, Game.Instance.CurrentSceneName);
         }
 
+        // ---- The server test screen ----
+
+        [Fact]
+        public void TheServerScreensResearchCodeIsTakenWhenTheServerKnowsIt()
+        {
+            LoggedInUser();
+            SceneManager.LoadScene("ConnectionTest");
+            EngineLoop.RunFrames(2);
+            // A known code (in any case), then a code the server does not know.
+            string[] typedCodes = { "r-17", "x" };
+            List<string> results = new List<string>();
+            for (int i = 0; i < typedCodes.Length; i++)
+            {
+                Click("ConnectionTest/newPlayerCodeField");
+                Input.TypeText(typedCodes[i]);
+                EngineLoop.RunFrames(2);
+                Click("ConnectionTest/ValidateResearchCodeButton");
+                WaitFor(() => { lock (log) { results = log.FindAll(line => line.StartsWith("Validation result: ")); } return results.Count > i; });
+            }
+            Assert.Equal(new[] { "Validation result: SUCCESS", "Validation result: IncorrectResearchID" }, results);
+        }
+
         // ---- Players and users ----
 
         /// <summary>A player of the current (local) user, saved on this device.</summary>

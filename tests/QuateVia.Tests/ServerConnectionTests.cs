@@ -18,10 +18,13 @@ using StandInServer = standin::GraphoServer.GraphoStandInServer;
 /// </summary>
 public class ServerFixture : IDisposable
 {
-    public readonly StandInServer server = new StandInServer();
+    public readonly StandInServer server;
 
     public ServerFixture()
     {
+        // The research codes that the server knows, read when it is made.
+        Environment.SetEnvironmentVariable(StandInServer.RESEARCH_CODES_VARIABLE, "R-17, R-18");
+        server = new StandInServer();
         server.Start();
         Environment.SetEnvironmentVariable(LaunchConfig.SERVER_URL_VARIABLE, server.Url);
         QuateVia.game.GameSettings.LoadSettings(GameID.Ekapeli);
@@ -34,6 +37,7 @@ public class ServerFixture : IDisposable
         GameServer.Instance?.ShutDownAndWaitToFinish();
         LogServer.Instance?.ShutDownAndWaitToFinish();
         Environment.SetEnvironmentVariable(LaunchConfig.SERVER_URL_VARIABLE, null);
+        Environment.SetEnvironmentVariable(StandInServer.RESEARCH_CODES_VARIABLE, null);
         server.Stop();
         // The users logged in here and their players stay out of the next tests.
         PlayerHandler.ClearLoadedPlayerCache();
