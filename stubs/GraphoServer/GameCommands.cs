@@ -57,11 +57,11 @@ namespace GraphoServer
         }
 
         /// <summary>
-        /// The user's default group (or, by name, the archived one), named as the game names it
-        /// (User.GetDefaultPlayerGroupName), made with owner rights when missing: every player that
-        /// the user registers is in it.
+        /// The user's own group of that name (the default group "#default", where every player
+        /// that the user registers goes, or the archived "#archived", as the game names them:
+        /// User.GetDefaultPlayerGroupName), made with owner rights when missing.
         /// </summary>
-        private GroupRecord DefaultGroupOf(UserRecord user, string name = "#default")
+        private GroupRecord OwnGroupOf(UserRecord user, string name)
         {
             foreach (GroupRecord g in GroupsOf(user.id))
             {
@@ -291,7 +291,7 @@ namespace GraphoServer
             player.createdTicks = p.GetParameter<long>(9);
             player.passCode = p.GetParameter<string>(10);
             if (player.ownerUserID == user.id)
-                toGroups.Add(DefaultGroupOf(user));
+                toGroups.Add(OwnGroupOf(user, "#default"));
             foreach (GroupRecord g in toGroups)
             {
                 if (!g.players.Contains(player.id))
@@ -327,8 +327,8 @@ namespace GraphoServer
         // at least): ID, name, rights, shared, player count, player IDs
         private GraphoResponsePacket GetPlayerGroups(GraphoRequestPacket p, UserRecord user)
         {
-            DefaultGroupOf(user);
-            DefaultGroupOf(user, "#archived");
+            OwnGroupOf(user, "#default");
+            OwnGroupOf(user, "#archived");
             GraphoResponsePacket r = Reply(p, GraphoStatusCode.success);
             r.AddParameter(PendingSharesFor(user).Count > 0 ? (byte)1 : (byte)0);
             List<GroupRecord> list = GroupsOf(user.id);
