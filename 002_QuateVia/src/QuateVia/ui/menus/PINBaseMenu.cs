@@ -29,6 +29,7 @@ namespace QuateVia.ui.menus
         public TMP_Text titleText;
         public TMP_Text codeText;
         public RectTransform keysHolder;
+        public Button keyModel;
         public Button applyButton;
         public Button removeButton;
         public Button cancelButton;
@@ -112,22 +113,12 @@ namespace QuateVia.ui.menus
             keys.Clear();
 
             List<char> symbols = new List<char>(KeySymbols);
-            System.Random random = new System.Random((int)(seed ^ (seed >> 32)));
-            for (int i = symbols.Count - 1; i > 0; i--)
-            {
-                int j = random.Next(i + 1);
-                char swap = symbols[i];
-                symbols[i] = symbols[j];
-                symbols[j] = swap;
-            }
+            symbols.Shuffle(new System.Random((int)(seed ^ (seed >> 32))));
             foreach (char symbol in symbols)
             {
-                GameObject keyObject = new GameObject("Key " + symbol);
-                keyObject.transform.SetParent(keysHolder, false);
-                Button key = keyObject.AddComponent<Button>();
-                TextMeshProUGUI label = new GameObject("Text").AddComponent<TextMeshProUGUI>();
-                label.transform.SetParent(keyObject.transform, false);
-                label.text = symbol.ToString();
+                Button key = Instantiate(keyModel, keysHolder);
+                key.name = "Key " + symbol;
+                key.GetComponentInChildren<TMP_Text>().text = symbol.ToString();
                 char pressed = symbol;
                 key.onClick.AddListener(() => AddSymbol(pressed));
                 keys.Add(key);
