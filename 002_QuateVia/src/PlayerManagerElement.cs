@@ -107,9 +107,6 @@ public class PlayerManagerElement : MonoBehaviour
 
     private void Hook()
     {
-        Button button = gameObject.AddOrGetComponent<Button>();
-        button.onClick.RemoveAllListeners();
-        button.onClick.AddListener(OnCardClicked);
         selectionToggle.SetIsOnWithoutNotify(false);
         selectionToggle.onValueChanged.RemoveAllListeners();
         selectionToggle.onValueChanged.AddListener(OnSelectionChanged);

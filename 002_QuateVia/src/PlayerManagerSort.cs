@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// A sort button of the player manager. The first click sorts the cards by the button's field in
@@ -46,11 +45,6 @@ public class PlayerManagerSort : MonoBehaviour
     public TMP_Text buttonText
     {
         get { return label; }
-    }
-
-    private void Awake()
-    {
-        gameObject.AddOrGetComponent<Button>().onClick.AddListener(OnClick);
     }
 
     /// <summary>
