@@ -22,18 +22,11 @@ namespace QuateVia.playerregistration
         private long playerID;
 
         /// <summary>
-        /// The toggle on this row's object (made when the prefab has none).
+        /// The toggle on this row's object.
         /// </summary>
         public Toggle toggle
         {
-            get
-            {
-                if (selectionToggle == null)
-                {
-                    selectionToggle = gameObject.AddOrGetComponent<Toggle>();
-                }
-                return selectionToggle;
-            }
+            get { return selectionToggle; }
         }
 
         /// <summary>
