@@ -37,6 +37,7 @@ namespace QuateVia.Tests
             Game.IsDebugBuild = true;
             GameSettings.LoadSettings(GameID.Ekapeli);
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
         }
 

@@ -42,6 +42,7 @@ namespace QuateVia.Tests
             Application.persistentDataPath = dataPath;
             GameSettings.LoadSettings(GameID.Ekapeli);
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             CardsMap.ForceInit();
             WearableItems.ForceInit();
@@ -262,6 +263,7 @@ namespace QuateVia.Tests
 
             PlayerHandler.ClearLoadedPlayerCache();
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             Player loaded = UserHandler.Instance.CurrentUser.GetPlayer(newPlayer.playerID);
             loaded.LoadLocalData();
             Assert.Equal("Eetu", loaded.playerName);

@@ -34,6 +34,7 @@ namespace QuateVia.Tests
         {
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             EkapeliInitializer.Initialize();
             player = new Player(PlayerHandler.GetUniqueTempPlayerID());

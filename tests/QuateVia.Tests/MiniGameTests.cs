@@ -50,6 +50,7 @@ namespace QuateVia.Tests
             UnityEngine.Random.InitState(12345);
             // The build's scenes as the host fills them, and the game initialized as its first scene does.
             GameStart.Prepare(dataPath);
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             EkapeliInitializer.Initialize();
             Application.logMessageReceived += OnLog;

@@ -27,6 +27,7 @@ namespace QuateVia.Tests
             EngineLoop.Reset();
             Application.persistentDataPath = dataPath;
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
         }
 
@@ -80,6 +81,7 @@ namespace QuateVia.Tests
 
             PlayerHandler.ClearLoadedPlayerCache();
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             Player loaded = UserHandler.Instance.CurrentUser.GetPlayer(player.playerID);
             Assert.NotNull(loaded);
             Assert.NotSame(player, loaded);
@@ -120,6 +122,7 @@ namespace QuateVia.Tests
             UserHandler.Instance.SaveToFile();
 
             DataStorage.CreateInstance(new LaunchConfig(GameID.Ekapeli));
+            NewStart.ReadUsersAgain();
             User loaded = UserHandler.Instance.FindUser("TEACHER@example.com");
             Assert.NotNull(loaded);
             Assert.NotSame(user, loaded);

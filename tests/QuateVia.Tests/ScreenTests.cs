@@ -52,6 +52,7 @@ namespace QuateVia.Tests
             Application.logMessageReceived += OnLog;
             GameStart.Prepare(dataPath);
             DataStorage.CreateInstance(LaunchConfig.Instance);
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             // A player left selected by an earlier test is left as the game leaves one.
             PlayerHandler.ExitPlayer();

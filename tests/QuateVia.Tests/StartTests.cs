@@ -29,6 +29,7 @@ namespace QuateVia.Tests
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
             // A fresh start reads its users and players from the new data folder, not from memory.
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             Application.logMessageReceived += OnLog;
         }
@@ -144,6 +145,7 @@ namespace QuateVia.Tests
 
             // A restart from the same data folder: the player manager's card shows the language.
             EngineLoop.Reset();
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             GameStart.Prepare(dataPath);
             SceneManager.LoadScene(GameStart.FirstScene);

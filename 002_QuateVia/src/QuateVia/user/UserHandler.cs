@@ -26,11 +26,9 @@ namespace QuateVia.user
 
         private readonly List<User> users = new List<User>();
         private User currentUser;
-        private DataStorage storage;
 
         /// <summary>
-        /// The users of the data storage in use: read from its users file on first use, and again
-        /// once the game has made a new storage (GameSettings.LoadSettings, at the start).
+        /// The users of the data storage: read from its users file on first use.
         /// </summary>
         public static UserHandler Instance
         {
@@ -38,7 +36,7 @@ namespace QuateVia.user
             {
                 lock (instanceLock)
                 {
-                    if (_instance == null || _instance.storage != DataStorage.Instance)
+                    if (_instance == null)
                     {
                         _instance = new UserHandler();
                         _instance.LoadFromFile();
@@ -180,7 +178,6 @@ namespace QuateVia.user
 
         private void LoadFromFile()
         {
-            storage = DataStorage.Instance;
             FileInfo file = GetFile();
             try
             {
