@@ -349,21 +349,15 @@ namespace QuateVia.Tests
             Assert.True(ErrorShown(Language.Get("sharing_failedToGetShare")));
             Click("ErrorDialog/CloseButton");
 
-            bool loaded = false;
-            DefaultDelegate onLoaded = () => loaded = true;
-            ShareBaseMenu.SharedPlayersLoaded += onLoaded;
-            try
-            {
-                codeField.text = code;
-                Click("EnterSharedCodeDialog/acceptButton");
-                WaitFor(() => Shown("ConfirmShareDialog/acceptButton") != null);
-                Click("ConfirmShareDialog/acceptButton");
-                WaitFor(() => loaded);
-            }
-            finally
-            {
-                ShareBaseMenu.SharedPlayersLoaded -= onLoaded;
-            }
+            codeField.text = code;
+            Click("EnterSharedCodeDialog/acceptButton");
+            WaitFor(() => Shown("ConfirmShareDialog/acceptButton") != null);
+            Click("ConfirmShareDialog/acceptButton");
+            // Once the shared players are loaded, the manager lists the user's own players again,
+            // and its groups tab shows the group shared by the teacher.
+            WaitFor(() => Card(manager, "Ville") == null);
+            Click("PlayerManager/Tabs/GroupsTab");
+            Assert.NotNull(Card(manager, teacher));
             Player shared = parent.GetPlayer("Ville");
             Assert.NotNull(shared);
             Assert.Equal(villeID, shared.playerID);

@@ -15,11 +15,6 @@ namespace QuateVia.ui.menus
     public abstract class ShareBaseMenu : BaseMenu
     {
         /// <summary>
-        /// Raised once the groups and players of an accepted share have been loaded.
-        /// </summary>
-        public static event DefaultDelegate SharedPlayersLoaded;
-
-        /// <summary>
         /// After an accepted share, reloads the user's groups and players from the server; a
         /// declined share changes nothing.
         /// </summary>
@@ -90,10 +85,6 @@ namespace QuateVia.ui.menus
             {
                 // Player selection shows the new groups (its group list) and players when it opens.
                 PlayerSelector.StartPlayerSelector();
-            }
-            if (SharedPlayersLoaded != null)
-            {
-                SharedPlayersLoaded();
             }
         }
     }
