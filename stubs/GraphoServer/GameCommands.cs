@@ -18,12 +18,16 @@ namespace GraphoServer
         /// <summary>User settings larger than this answer toomuchdata.</summary>
         public const int MAX_USER_SETTINGS = 65536;
 
+        /// <summary>The environment variable naming the research codes that the server knows, separated by commas.</summary>
+        public const string RESEARCH_CODES_VARIABLE = "QUATEVIA_RESEARCH_CODES";
+
         private readonly Dictionary<long, GroupRecord> groups = new Dictionary<long, GroupRecord>();
         /// <summary>Who may do what with which group, in the game's own rights record.</summary>
         private readonly List<ProtoPlayerGroupRights> rights = new List<ProtoPlayerGroupRights>();
         private readonly Dictionary<long, PlayerRecord> players = new Dictionary<long, PlayerRecord>();
         private readonly Dictionary<string, ShareRecord> shares = new Dictionary<string, ShareRecord>();
-        private readonly HashSet<string> researchCodes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> researchCodes = new HashSet<string>((Environment.GetEnvironmentVariable(RESEARCH_CODES_VARIABLE) ?? "")
+            .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
         private long nextGroupID = 5000;
         private long nextPlayerID = 10000;
 
@@ -53,11 +57,11 @@ namespace GraphoServer
         }
 
         /// <summary>
-        /// The user's default group (or, by name, the archived one), named as the game names it
-        /// (User.GetDefaultPlayerGroupName), made with owner rights when missing: every player that
-        /// the user registers is in it.
+        /// The user's own group of that name (the default group "#default", where every player
+        /// that the user registers goes, or the archived "#archived", as the game names them:
+        /// User.GetDefaultPlayerGroupName), made with owner rights when missing.
         /// </summary>
-        private GroupRecord DefaultGroupOf(UserRecord user, string name = "#default")
+        private GroupRecord OwnGroupOf(UserRecord user, string name)
         {
             foreach (GroupRecord g in GroupsOf(user.id))
             {
@@ -287,7 +291,7 @@ namespace GraphoServer
             player.createdTicks = p.GetParameter<long>(9);
             player.passCode = p.GetParameter<string>(10);
             if (player.ownerUserID == user.id)
-                toGroups.Add(DefaultGroupOf(user));
+                toGroups.Add(OwnGroupOf(user, "#default"));
             foreach (GroupRecord g in toGroups)
             {
                 if (!g.players.Contains(player.id))
@@ -323,8 +327,8 @@ namespace GraphoServer
         // at least): ID, name, rights, shared, player count, player IDs
         private GraphoResponsePacket GetPlayerGroups(GraphoRequestPacket p, UserRecord user)
         {
-            DefaultGroupOf(user);
-            DefaultGroupOf(user, "#archived");
+            OwnGroupOf(user, "#default");
+            OwnGroupOf(user, "#archived");
             GraphoResponsePacket r = Reply(p, GraphoStatusCode.success);
             r.AddParameter(PendingSharesFor(user).Count > 0 ? (byte)1 : (byte)0);
             List<GroupRecord> list = GroupsOf(user.id);

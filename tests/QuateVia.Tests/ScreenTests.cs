@@ -52,6 +52,7 @@ namespace QuateVia.Tests
             Application.logMessageReceived += OnLog;
             GameStart.Prepare(dataPath);
             DataStorage.CreateInstance(LaunchConfig.Instance);
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             // A player left selected by an earlier test is left as the game leaves one.
             PlayerHandler.ExitPlayer();
@@ -370,21 +371,15 @@ namespace QuateVia.Tests
             Assert.True(ErrorShown(Language.Get("sharing_failedToGetShare")));
             Click("ErrorDialog/CloseButton");
 
-            bool loaded = false;
-            DefaultDelegate onLoaded = () => loaded = true;
-            ShareBaseMenu.SharedPlayersLoaded += onLoaded;
-            try
-            {
-                codeField.text = code;
-                Click("EnterSharedCodeDialog/acceptButton");
-                WaitFor(() => Shown("ConfirmShareDialog/acceptButton") != null);
-                Click("ConfirmShareDialog/acceptButton");
-                WaitFor(() => loaded);
-            }
-            finally
-            {
-                ShareBaseMenu.SharedPlayersLoaded -= onLoaded;
-            }
+            codeField.text = code;
+            Click("EnterSharedCodeDialog/acceptButton");
+            WaitFor(() => Shown("ConfirmShareDialog/acceptButton") != null);
+            Click("ConfirmShareDialog/acceptButton");
+            // Once the shared players are loaded, the manager lists the user's own players again,
+            // and its groups tab shows the group shared by the teacher.
+            WaitFor(() => Card(manager, "Ville") == null);
+            Click("PlayerManager/Tabs/GroupsTab");
+            Assert.NotNull(Card(manager, teacher));
             Player shared = parent.GetPlayer("Ville");
             Assert.NotNull(shared);
             Assert.Equal(villeID, shared.playerID);
@@ -439,15 +434,16 @@ namespace QuateVia.Tests
             Player local = LocalPlayer("Aino", null);
             Assert.False(local.IsRegistered);
             User user = LoggedInUser();
-            PlayerAdopter.PlayersSelectedByDefault = false;
 
-            // Opened as player selection opens it for a user with local players.
-            MenuManager.Instance.SwitchMenu("PlayerAdoption");
+            // Player selection opens it for a user with local players, each selected.
+            PlayerSelector.StartPlayerSelector();
+            WaitFor(() => Shown("PlayerAdoption/adoptButton") != null);
             PlayerAdopter adopter = UnityEngine.Object.FindObjectOfType<PlayerAdopter>();
             List<AdoptablePlayerEntry> entries = new List<AdoptablePlayerEntry>(adopter.playersHolder.GetComponentsInChildren<AdoptablePlayerEntry>());
             Assert.Single(entries);
             Assert.Equal(local.playerID, entries[0].PlayerID);
             Button adopt = Shown("PlayerAdoption/adoptButton").GetComponent<Button>();
+            Click(entries[0].toggle);
             Assert.False(adopt.interactable);
             Click(entries[0].toggle);
             Assert.True(adopt.interactable);
@@ -459,6 +455,8 @@ namespace QuateVia.Tests
             }
             WaitFor(() => !MenuManager.Instance.InMenus());
 
+            // Player selection, opened again, lists the adopted player.
+            WaitFor(() => VisiblePlayerNames().Contains("Aino"));
             PlayerHandler.ClearLoadedPlayerCache();
             Player adopted = user.GetPlayer("Aino");
             Assert.NotNull(adopted);
@@ -675,6 +673,28 @@ namespace QuateVia.Tests
             Click("MessageDialog/CloseButton");
             EngineLoop.RunFrames(2);
             Assert.Equal(SceneName.LoginScreen, Game.Instance.CurrentSceneName);
+        }
+
+        // ---- The server test screen ----
+
+        [Fact]
+        public void TheServerScreensResearchCodeIsTakenWhenTheServerKnowsIt()
+        {
+            LoggedInUser();
+            SceneManager.LoadScene("ConnectionTest");
+            EngineLoop.RunFrames(2);
+            // A known code (in any case), then a code the server does not know.
+            string[] typedCodes = { "r-17", "x" };
+            List<string> results = new List<string>();
+            for (int i = 0; i < typedCodes.Length; i++)
+            {
+                Click("ConnectionTest/newPlayerCodeField");
+                Input.TypeText(typedCodes[i]);
+                EngineLoop.RunFrames(2);
+                Click("ConnectionTest/ValidateResearchCodeButton");
+                WaitFor(() => { lock (log) { results = log.FindAll(line => line.StartsWith("Validation result: ")); } return results.Count > i; });
+            }
+            Assert.Equal(new[] { "Validation result: SUCCESS", "Validation result: IncorrectResearchID" }, results);
         }
 
         // ---- Players and users ----

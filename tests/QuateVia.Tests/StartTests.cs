@@ -29,6 +29,7 @@ namespace QuateVia.Tests
             EngineLoop.Reset();
             GameStart.Prepare(dataPath);
             // A fresh start reads its users and players from the new data folder, not from memory.
+            NewStart.ReadUsersAgain();
             PlayerHandler.ClearLoadedPlayerCache();
             Application.logMessageReceived += OnLog;
         }
@@ -120,6 +121,65 @@ namespace QuateVia.Tests
             RunUntilModule<BaseLevelSelector>();
             Assert.Equal(selectorScene, Game.Instance.CurrentSceneName);
             Assert.Null(GameHandler.Instance.CurrentLevel);
+            Assert.True(exceptions.Count == 0, "the game logged exceptions:\n" + string.Join("\n", exceptions));
+        }
+
+        [Fact]
+        public void TheContentLanguageChosenForANewPlayerIsShownAfterARestart()
+        {
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            HostScreen.Click("NewPlayerButton");
+            RunUntilModule<QuateVia.playercreation.NewPlayerForm>();
+            HostScreen.Click("PlayerInfoEdit/nameAndGenderGroup/playerNameField");
+            Input.TypeText("Aino");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            HostScreen.Click("PlayerInfoEdit/contentLanguageGroup/languageGroupContents/fa");
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            HostScreen.Click("PlayerInfoEdit/createButton");
+            RunUntilModule<QuateVia.avatar.customization.PlayerAvatarCustomization>();
+            HostScreen.Click("PLAYER_CREATION/applyButton");
+            RunUntilModule<PlayerSelector>();
+
+            // A restart from the same data folder: the player manager's card shows the language.
+            EngineLoop.Reset();
+            NewStart.ReadUsersAgain();
+            PlayerHandler.ClearLoadedPlayerCache();
+            GameStart.Prepare(dataPath);
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/buttonsCanvas/ButtonsPanel/playerManagerButton");
+            RunUntilModule<PlayerManager>();
+            Assert.Equal("fa", GameObject.Find("PlayerManager/Scroll/Viewport/PlayersList/PlayerCard(Clone)/languageText").GetComponent<TMPro.TMP_Text>().text);
+        }
+
+        [Fact]
+        public void FeedbackWithNoServerFailsAsARequestAndTheFormUnlocks()
+        {
+            SceneManager.LoadScene(GameStart.FirstScene);
+            RunUntilModule<PlayerSelector>();
+            HostScreen.Click("PlayerSelector/eulaScreen/AcceptButton");
+            HostScreen.Click("PlayerSelector/buttonsCanvas/ButtonsPanel/FeedbackButton");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("FeedbackScreen/feedbackInput");
+            Input.TypeText("The bird is too fast");
+            EngineLoop.RunFrames(2);
+            HostScreen.Click("FeedbackScreen/submitButton");
+            FeedbackScreen feedback = UnityEngine.Object.FindObjectOfType<FeedbackScreen>();
+            for (int i = 0; i < 1000 && GameObject.Find("ErrorDialog") == null; i++)
+            {
+                EngineLoop.RunFrames(1);
+                System.Threading.Thread.Sleep(2);
+            }
+
+            // The form's failure dialog; closed, the form is back with its fields and back button open.
+            Assert.True(GameObject.Find("ErrorDialog") != null, "the failure dialog shows");
+            HostScreen.Click("ErrorDialog/CloseButton");
+            Assert.True(feedback.isActiveAndEnabled && feedback.feedbackInput.interactable && feedback.backButton.interactable, "the form unlocks");
+            HostScreen.Click("FeedbackScreen/backButton");
+            Assert.False(feedback.isActiveAndEnabled);
             Assert.True(exceptions.Count == 0, "the game logged exceptions:\n" + string.Join("\n", exceptions));
         }
     }
