@@ -56,7 +56,6 @@ public class InventoryHandler : BaseInventory
     private readonly List<Button> cardButtons = new List<Button>();
 
     private InventoryTab currentTab = InventoryTab.Cards;
-    private readonly List<Card> tabCards = new List<Card>();
 
     public override InventoryTab CurrentTab
     {
@@ -83,7 +82,6 @@ public class InventoryHandler : BaseInventory
     /// </summary>
     public void Refresh()
     {
-        tabCards.Clear();
         foreach (Button button in cardButtons)
         {
             Destroy(button.gameObject);
@@ -99,7 +97,7 @@ public class InventoryHandler : BaseInventory
                 if ((info.cardCategory & category) != 0)
                 {
                     Card card = CardsMap.Instance.GetCard(info);
-                    if (card != null) { tabCards.Add(card); AddCardButton(card); }
+                    if (card != null) { AddCardButton(card); }
                 }
             }
         }
