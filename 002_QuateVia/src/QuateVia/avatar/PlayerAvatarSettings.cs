@@ -340,7 +340,7 @@ namespace QuateVia.avatar
 
         #region ISaveDataSerializer
 
-        public override void Deserialize( byte[] bytes )
+        public void Deserialize( byte[] bytes )
         {
             // Null or empty input keeps the current data instead of clearing it.
             if ( bytes != null && bytes.Length > 0 )

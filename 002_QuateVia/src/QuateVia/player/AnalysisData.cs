@@ -67,7 +67,7 @@ namespace QuateVia.player
         /// <summary>
         /// Replaces the data with the bytes of Serialize; null or empty bytes keep it.
         /// </summary>
-        public override void Deserialize(byte[] bytes)
+        public void Deserialize(byte[] bytes)
         {
             if (bytes == null || bytes.Length == 0)
             {

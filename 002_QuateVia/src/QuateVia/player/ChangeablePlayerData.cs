@@ -20,8 +20,6 @@ namespace QuateVia.player
 
         public abstract byte[] Serialize();
 
-        public abstract void Deserialize(byte[] bytes);
-
         public abstract void SaveToDisk(byte[] data);
 
         /// <summary>
