@@ -202,12 +202,15 @@ namespace QuateVia.Tests
 
             // The level node next to the quest node R (the last of the path A-R) is clicked.
             Vector3 questNode = AdventureMap.Instance.NodeManager.FindMapNodeByID(NODE_R).transform.position;
-            BaseTrialGame game = StartNodeLevel(UnityEngine.Object.FindObjectsOfType<MapLevelNode>().OrderBy(n => (n.transform.position - questNode).sqrMagnitude).First());
+            StartNodeLevel(UnityEngine.Object.FindObjectsOfType<MapLevelNode>().OrderBy(n => (n.transform.position - questNode).sqrMagnitude).First());
             Assert.NotNull(GameHandler.Instance.CurrentLevel);
 
-            // The level ends in Ekapeli's own selector, which leaves it to the map: opened again, the
-            // map clears the node, R wakes and its quest starts; its object found ends it with coins.
-            typeof(BaseTrialGame).GetMethod("EndLevel", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, new object[] { 0f });
+            // The level, played to its end by the test robot, ends in Ekapeli's own selector, which
+            // leaves it to the map: opened again, the map clears the node, R wakes and its quest
+            // starts; its object found ends it with coins.
+            Ekapeli.EkapeliInstance.ToggleTestRobot();
+            for (int i = 0; i < 6000 && player.playedLevels.GetTimesTriedAllLevels() == 0; i++) EngineLoop.RunFrames(1);
+            Ekapeli.EkapeliInstance.ToggleTestRobot();
             for (int i = 0; i < 600 && GameModule.FindModule<BaseTrialGame>() != null; i++) EngineLoop.RunFrames(1);
             OpenAdventureMap();
             EngineLoop.RunFrames(120);
