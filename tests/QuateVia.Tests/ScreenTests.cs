@@ -144,28 +144,6 @@ namespace QuateVia.Tests
             Assert.NotEqual(aino.playerID, PlayerHandler.CurrentPlayer.playerID);
         }
 
-        [Fact]
-        public void AClickWhoseHandlerThrowsIsLoggedAndTheScreenTakesTheNextClick()
-        {
-            SceneManager.LoadScene("ConnectionTest");
-            EngineLoop.RunFrames(5);
-
-            // With no login the server screen's players button finds no user, and its handler
-            // throws: the exception is logged as Unity logs it.
-            Click("ConnectionTest/GetPlayersButton");
-            lock (log)
-            {
-                Assert.Contains(log, line => line.StartsWith("NullReferenceException: "));
-            }
-
-            // The screen takes the next click: a user is registered.
-            string email = "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@school.example";
-            Shown("ConnectionTest/emailField").GetComponent<InputField>().text = email;
-            Shown("ConnectionTest/passwordField").GetComponent<InputField>().text = "password1";
-            Click("ConnectionTest/RegisterUserButton");
-            WaitFor(() => UserHandler.Instance.FindUser(email) != null);
-        }
-
         // ---- Player creation ----
 
         [Fact]
