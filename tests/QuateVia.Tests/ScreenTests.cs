@@ -449,6 +449,21 @@ namespace QuateVia.Tests
         {
             LaunchConfig.Instance = new LaunchConfig(GameID.Pseudo_GAME);
             Player player = LocalPlayer("Aino", null);
+            // Aino plays: chosen in player selection, a minute at the level selector (a key held, so
+            // that it does not pause), out by its exit button; then chosen again and out at once, so
+            // that the minute is the time of a module ended.
+            PlayerSelector.StartPlayerSelector();
+            for (int minutes = 1; minutes >= 0; minutes--)
+            {
+                EngineLoop.RunFrames(30);
+                Click("PlayerSelector/playersCanvas/ScrollPanel/Viewport/playersHolder/Aino");
+                WaitFor(() => GameModule.FindModule<BaseLevelSelector>() != null);
+                Input.SetKeyDown(KeyCode.LeftShift);
+                EngineLoop.RunFrames(minutes * 3700);
+                Input.SetKeyUp(KeyCode.LeftShift);
+                Click(BaseLevelSelector.DefaultLevelSelectorType + "/exitButton");
+                WaitFor(() => GameModule.FindModule<PlayerSelector>() != null);
+            }
             PlayerManager manager = OpenPlayerManager();
             PlayerManagerElement card = Card(manager, "Aino");
 
@@ -461,6 +476,7 @@ namespace QuateVia.Tests
             string[] stats = { "CreatedDate", "LastPlayed", "PlayTime" };
             for (int i = 0; i < stats.Length; i++) Assert.Equal(stats[i], rows.GetChild(i).Find("label").GetComponent<TMP_Text>().text);
             Assert.Equal(DateTime.Now.ToString("d"), rows.GetChild(0).Find("value").GetComponent<TMP_Text>().text);
+            Assert.Equal("0:01", rows.GetChild(2).Find("value").GetComponent<TMP_Text>().text);
             Click("PlayerManagerExpandedCard/settingsButton");
             PlayerSettingsMenu settings = UnityEngine.Object.FindObjectOfType<PlayerSettingsMenu>();
             Assert.True(settings != null && settings.isActiveAndEnabled, "the settings are shown");

@@ -1,11 +1,13 @@
 using System;
+using QuateVia.player;
 using UnityEngine;
 
 namespace QuateVia
 {
     /// <summary>
     /// Measures, in real time, how long the current module has been played (pauses left out) and
-    /// how long the latest pause lasted. Lives on the persistent object.
+    /// how long the latest pause lasted; as a module ends, its time goes to the current player's
+    /// analysis data. Lives on the persistent object.
     /// </summary>
     public class ModuleTime : MonoBehaviour
     {
@@ -48,6 +50,20 @@ namespace QuateVia
             {
                 Game.Instance.PauseEvent += OnPause;
                 Game.Instance.SceneStartedEvent += OnSceneStarted;
+                Game.Instance.SceneEndedEvent += OnSceneEnded;
+            }
+        }
+
+        /// <summary>
+        /// The module ends: its time goes to the current player, who is still the module's player
+        /// here (player selection clears it before its scene starts).
+        /// </summary>
+        private void OnSceneEnded(string sceneName)
+        {
+            Player player = PlayerHandler.CurrentPlayer;
+            if (player != null && player.analysisData != null)
+            {
+                player.analysisData.AddModuleTime(sceneName, elapsedModuleTime);
             }
         }
 
@@ -83,6 +99,7 @@ namespace QuateVia
             {
                 Game.Instance.PauseEvent -= OnPause;
                 Game.Instance.SceneStartedEvent -= OnSceneStarted;
+                Game.Instance.SceneEndedEvent -= OnSceneEnded;
             }
             if (instance == this)
             {

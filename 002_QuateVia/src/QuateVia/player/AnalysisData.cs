@@ -56,6 +56,24 @@ namespace QuateVia.player
             Changed(DataChangeImportance.Normal);
         }
 
+        /// <summary>
+        /// Adds the time played in a module to the game's total and to the module's own time.
+        /// </summary>
+        public void AddModuleTime(string moduleName, TimeSpan time)
+        {
+            long milliseconds = (long)time.TotalMilliseconds;
+            lock (protoData)
+            {
+                protoData.totalGameTime += milliseconds;
+                ProtoModuleTime moduleTime;
+                protoData.moduleTimes.TryGetValue(moduleName, out moduleTime);
+                moduleTime.moduleName = moduleName;
+                moduleTime.totalModuleTime += milliseconds;
+                protoData.moduleTimes[moduleName] = moduleTime;
+            }
+            Changed(DataChangeImportance.Normal);
+        }
+
         public override byte[] Serialize()
         {
             lock (protoData)

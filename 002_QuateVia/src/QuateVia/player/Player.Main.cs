@@ -346,8 +346,8 @@ namespace QuateVia.player
         }
 
         /// <summary>
-        /// Stamps the overview with the time played so far and now as the last play time, and
-        /// saves it.
+        /// Stamps the overview with the time played so far (the modules ended and the running one)
+        /// and now as the last play time, and saves it.
         /// </summary>
         public void UpdateProgressOverviewTimes()
         {
@@ -357,7 +357,7 @@ namespace QuateVia.player
             }
             if (analysisData != null)
             {
-                progressOverview.totalPlayTime = (long)analysisData.TotalGameTimeSeconds;
+                progressOverview.totalPlayTime = (long)(analysisData.TotalGameTimeSeconds + ModuleTime.instance.elapsedModuleTime.TotalSeconds);
             }
             progressOverview.lastPlayedTimeStamp = DateTime.UtcNow;
             progressOverview.SaveToDisk(playerID);
