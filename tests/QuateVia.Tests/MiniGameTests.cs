@@ -214,16 +214,26 @@ namespace QuateVia.Tests
         {
             HurdlingGame game = StartLevel<HurdlingGame>("Testing:HurdlingGame");
             bool wrongGiven = false;
+            var scoreBar = new List<string>();
             PlayUntilLevelEnds(game, () =>
             {
                 BaseTrialObject item = ItemObject(game, wrongGiven);
                 if (item == null) return;
+                // The score bar as the screen shows it at each answer: the trials done and right.
+                string shown = GameObject.Find("HurdlingGame/ScoreBar/done").GetComponent<TMP_Text>().text + " " + GameObject.Find("HurdlingGame/ScoreBar/right").GetComponent<TMP_Text>().text;
+                if (scoreBar.LastOrDefault() != shown) scoreBar.Add(shown);
                 Click(item.gameObject);
                 wrongGiven = true;
             }, 6000);
 
             Assert.True(wrongGiven);
             Assert.Equal(1, game.wrongTrialsInLevel);
+            // The wrong answer's item is put back in the queue: the bar's total grows with it. The
+            // bar is read before each answer, once a trial.
+            int trials = scoreBar.Count;
+            Assert.Equal("0/" + (trials - 1) + " 0/" + (trials - 1), scoreBar[0]);
+            Assert.Equal("1/" + trials + " 0/" + trials, scoreBar[1]);
+            Assert.Equal((trials - 1) + "/" + trials + " " + (trials - 2) + "/" + trials, scoreBar.Last());
             AssertLevelSaved(1, 1);
         }
 

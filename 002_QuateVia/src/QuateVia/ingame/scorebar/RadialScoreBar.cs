@@ -6,8 +6,9 @@ using UnityEngine;
 namespace QuateVia.ingame.scorebar {
     /// <summary>
     /// The level's score meter (ScoreMeterType.RADIAL) in its plainest form: the trials done and
-    /// the trials right, each out of the level's trial count. A level whose meter type is NONE (or
-    /// GAME_DEFAULT in a game whose uiSettings.ScoreMeterType is NONE) shows none.
+    /// the trials right, each out of the trials done and left (a trial cancelled as the level ends
+    /// is not counted). A level whose meter type is NONE (or GAME_DEFAULT in a game whose
+    /// uiSettings.ScoreMeterType is NONE) shows none.
     /// </summary>
     public class RadialScoreBar : MonoBehaviour, ScoreBarSystem {
         [SerializeField] private TMP_Text doneText;
@@ -29,10 +30,14 @@ namespace QuateVia.ingame.scorebar {
         }
 
         public void EndTrial(TrialResult result, bool isMultipleChoiseTrial, TrialCorrectFeedback correctFeedback, TrialWrongFeedback wrongFeedback, int trialsLeft) {
+            if (result == TrialResult.Canceled) {
+                return;
+            }
             trialsDone++;
             if (result == TrialResult.CorrectOnFirst) {
                 trialsRight++;
             }
+            trialCount = trialsDone + trialsLeft;
             Show();
         }
 
