@@ -44,8 +44,8 @@ public class BirdFlyAway : SaveableScript
 
         float alpha = 2.5f;
         float time = 0;
-        // time only falls while the bird is visible, so the loop ends only once the bird has been
-        // off-screen for more than one second in total.
+        // time falls while the bird is visible and rises while it is off-screen, so the loop ends
+        // once its off-screen time exceeds its visible time by more than one second.
         while(time < 1)
         {
             time -= Time.deltaTime;
@@ -59,7 +59,7 @@ public class BirdFlyAway : SaveableScript
             renderer.material.color = new Color(1, 1, 1, System.Math.Min(1, alpha));
 
             if (!renderer.isVisible)
-                time += Time.deltaTime;
+                time += 2 * Time.deltaTime;
             yield return null;
         }
         gameObject.SetActive(false);
