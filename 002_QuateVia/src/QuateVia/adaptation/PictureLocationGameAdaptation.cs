@@ -119,6 +119,8 @@ namespace QuateVia.adaptation
 						string line = needsBackground.hintLines[i];
 
 						int categoryIndex = line.IndexOf("CATEGORY_");
+						if (categoryIndex < 0)
+							continue;
 						// Ten is the length of "CATEGORY_" plus one, so the tag name must be at
 						// least one character.
 						int categoryEnd = categoryIndex + 10;
@@ -242,8 +244,8 @@ namespace QuateVia.adaptation
 			else
 			{
 				// The upper bound is exclusive, so index 0 is never chosen here; with only one
-				// line this returns index 1 and throws.
-				hint = start.hintLines[UnityEngine.Random.Range(1, start.hintLines.Count)];
+				// line, that line is used.
+				hint = start.hintLines[start.hintLines.Count > 1 ? UnityEngine.Random.Range(1, start.hintLines.Count) : 0];
 			}
 
 			if (PlayerHandler.CurrentPlayer.progress.GetLetterCase() == ItemCase.Uppercase)
