@@ -158,7 +158,7 @@ namespace QuateVia.adaptation
 				textEnd = s.IndexOf(' ');
 				int tabIndex = s.IndexOf('\t');
 				// Text ends at the first space or tab, whichever comes first.
-				if (tabIndex < textEnd && tabIndex >= 0)
+				if (tabIndex >= 0 && (textEnd < 0 || tabIndex < textEnd))
 				{
 					textEnd = tabIndex;
 				}
