@@ -1283,7 +1283,7 @@ namespace QuateVia.adaptation
                 lastChar = s.IndexOf(' ');
                 int tab = s.IndexOf('\t');
                 // An unquoted name ends at whichever comes first, a space or a tab.
-                if (tab < lastChar && tab >= 0)
+                if (tab >= 0 && (lastChar < 0 || tab < lastChar))
                 {
                     lastChar = tab;
                 }
