@@ -52,6 +52,7 @@ namespace QuateVia.adventuremap {
         private int walkableMask;
 
         private MapObjectClickable navigationTargetClickable;
+        private int navigationCount;
 
         public MapObjectClickable GetNavigationTargetClickable() {
             return navigationTargetClickable;
@@ -161,15 +162,19 @@ namespace QuateVia.adventuremap {
 
             // The listener runs before the fields are cleared, so it can still read
             // navigationTargetClickable.
+            int countBefore = navigationCount;
             CallFinishedListener();
 
-            onNavigationFinished = null;
-            navigationTargetClickable = null;
+            if (navigationCount == countBefore) {
+                onNavigationFinished = null;
+                navigationTargetClickable = null;
+            }
         }
 
         public bool NavigateTo(
             Vector3 targetPos, MapObjectClickable clickedObject, float stoppingDistance = -1, DefaultDelegate navigationFinishedListener = null, float activationRadius = -1) {
 
+            navigationCount++;
             navigationTargetClickable = clickedObject;
 
             // Zero disables avoidance look-ahead for all agents, because this setting is global
