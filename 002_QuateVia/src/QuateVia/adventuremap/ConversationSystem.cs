@@ -203,6 +203,7 @@ namespace QuateVia.adventuremap
         private void OnDestroy()
         {
             _instance = null;
+            GInput.OnEscapePressedEvent -= OnEscPressed;
             StopTweens();
             if (leftPortraitRT != null)
             {
@@ -471,13 +472,21 @@ namespace QuateVia.adventuremap
                     Debug.LogWarning("Conversation includes reading level split, but game does not implement it.");
                     canRead = false;
                 }
+                bool titleShown = title.activeSelf;
+                bool parsed;
                 if (canRead)
                 {
                     // Remove non-readable first part
-                    return ParseDialogue(dialogue.Substring(splitStart + readingLevelLongDelimiter.Length));
+                    parsed = ParseDialogue(dialogue.Substring(splitStart + readingLevelLongDelimiter.Length));
                 }
-                // Remove readable second part meant for splitting the text
-                return ParseDialogue(dialogue.Substring(0, splitStart));
+                else
+                {
+                    // Remove readable second part meant for splitting the text
+                    parsed = ParseDialogue(dialogue.Substring(0, splitStart));
+                }
+                if (parsed && titleShown)
+                    title.SetActive(true);
+                return parsed;
             }
 
             dialogue = dialogue.Trim();
