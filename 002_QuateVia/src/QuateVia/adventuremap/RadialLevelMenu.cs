@@ -59,10 +59,11 @@ namespace QuateVia.adventuremap {
 		}
 
 		private void OnDestroy() {
-			Close(false);
 			if (tweenID != 0 && GoKitLite.HasInstance) {
 				GoKitLite.instance.stopTween(tweenID, false);
 			}
+			tweenID = 0;
+			Close(false);
 		}
 
 		public void PresentLevels(List<GameLevel> levels, LevelChosen onLevelChosen, Vector3 worldPos, Camera mapCamera, Transform followTransform = null, float delay = 0) {
@@ -194,8 +195,8 @@ namespace QuateVia.adventuremap {
 
 
 		public void Close(bool animated = true) {
-			// Also returns while the opening tween runs, so closing mid-open is ignored. In that
-			// case OnDestroy's Close(false) does nothing, and the tween is stopped below.
+			// Also returns while the opening tween runs, so closing mid-open is ignored. OnDestroy
+			// stops the tween and clears its id first, so its Close(false) still runs.
 			if (tweenID != 0) {
 				return;
 			}
