@@ -147,7 +147,7 @@ namespace QuateVia.avatar.customization
 
                 // If the current colour is not in the list, the first button is selected and its
                 // colour is applied to the avatar.
-                activeColorTransform = colorsHolder.GetChild(0);
+                activeColorTransform = colorsHolder.GetChild(colorsHolder.childCount - unlockedColors.Count);
             }
 
             SetSelected(activeColorTransform);
