@@ -278,6 +278,7 @@ namespace QuateVia.connection
         internal void GetAuthToken(User user, AuthListener listener) {
             if (!ServerConnectionAvailable) {
                 listener(GraphoStatusCode.TEST_NO_RESPONSE);
+                return;
             }
             if (Game.IsDebugBuild) {
                 Debug.Log("Get auth token");
