@@ -182,6 +182,20 @@ public class ServerConnectionTests : IClassFixture<ServerFixture>
         Assert.Equal(100, other.progress.CoinCount);
         Assert.Equal(5L, other.LocalGraphoPoints);
         Assert.Equal(player.LoadedServerDataTimeStamp, other.LoadedServerDataTimeStamp);
+
+        // A user without rights to the player: the refused save answers once and makes the
+        // player read-only.
+        LoggedInUser();
+        Player refused = new Player(playerID);
+        refused.progress.ChangeCoinCount(1);
+        refused.ChangeGraphoPointsCount(6);
+        List<GraphoStatusCode> answers = new List<GraphoStatusCode>();
+        GameServer.Instance.QueueNetworkCall(() => GameServer.Instance.SetGameState(refused, (r, p, lv, lt, lp, sv, serverTime, sp) => { lock (answers) answers.Add(r); }));
+        Wait(() => answers.Count > 0 ? answers : null);
+        Thread.Sleep(100);
+        UnityEngine.EngineLoop.RunFrames(2);
+        Assert.Single(answers);
+        Assert.True(refused.readOnly);
     }
 
     [Fact]

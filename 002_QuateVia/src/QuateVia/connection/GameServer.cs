@@ -978,10 +978,13 @@ namespace QuateVia.connection
                         // The player is marked read-only on the server's refusal, so later
                         // SetGameState calls return early without sending.
                         player.readOnly = true; // Make player readonly
-                        
-                        callback(GraphoStatusCode.success, player, 
-                            4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, 
-                            4, DateTime.MinValue, 0);
+                        Loom.QueueOnMainThread((() =>
+                        {
+                            callback(GraphoStatusCode.success, player,
+                                4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints,
+                                4, DateTime.MinValue, 0);
+                        }));
+                        return;
                     }
 
                     if (serverResult != GraphoStatusCode.success )
