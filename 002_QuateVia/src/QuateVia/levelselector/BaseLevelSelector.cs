@@ -329,15 +329,15 @@ namespace QuateVia.levelselector
 
 		/// <summary>
 		/// Moves the scheduled level for the current player into that player's previous-levels
-		/// list, without duplicates. The indexer throws if nextLevels exists but has no entry for
-		/// this player.
+		/// list, without duplicates. A missing entry for this player means there is no last
+		/// level.
 		/// </summary>
 		protected internal virtual void UpdateLastLevel()
 		{
 			string lastLevel = null;
 			if (nextLevels != null)
 			{
-				lastLevel = nextLevels[PlayerHandler.CurrentPlayer.playerID];
+				nextLevels.TryGetValue(PlayerHandler.CurrentPlayer.playerID, out lastLevel);
 				nextLevels.Remove(PlayerHandler.CurrentPlayer.playerID);
 			}
 
