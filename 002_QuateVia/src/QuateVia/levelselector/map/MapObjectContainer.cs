@@ -125,22 +125,22 @@ namespace QuateVia.levelselector.map
             GoKitLite.instance.stopTween(alphaTween, false);
             alphaTargets = new List<T>(targetObjects);
 
-            // A zero duration sets alpha at once and never destroys, even when destroyAfter is
-            // set.
+            // A zero duration sets alpha at once without a tween.
             if (duration == 0) {
+                currentAlpha = GetAlpha(alphaTargets[0]);
                 Alpha = alpha;
-                yield break;
-            }
+            } else {
 			
-            // The tween starts from the first target's alpha, so targets are assumed to share one
-            // alpha.
-            currentAlpha = GetAlpha(alphaTargets[0]);
+                // The tween starts from the first target's alpha, so targets are assumed to share
+                // one alpha.
+                currentAlpha = GetAlpha(alphaTargets[0]);
 				
-			alphaTween = GoKitLite.instance.propertyTween(new FloatTweenProperty(this, "Alpha", alpha, false), duration)
-			.setEaseFunction(GoKitLiteEasing.Linear.EaseNone).getId();
+                alphaTween = GoKitLite.instance.propertyTween(new FloatTweenProperty(this, "Alpha", alpha, false), duration)
+                .setEaseFunction(GoKitLiteEasing.Linear.EaseNone).getId();
 
-            while (GoKitLite.instance.isTweenActive(alphaTween)) {
-                yield return null;
+                while (GoKitLite.instance.isTweenActive(alphaTween)) {
+                    yield return null;
+                }
             }
 
             // Runs backwards so RemoveAt does not shift the objects still to be checked.
