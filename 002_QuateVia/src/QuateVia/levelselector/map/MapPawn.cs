@@ -70,9 +70,8 @@ namespace QuateVia.levelselector.map
         #region Stuff
         public virtual Bounds GetPawnBoundsOnGrid(MapScreenGrid grid)
         {
-            // Uses the cached positioner field, which stays null until Positioner has been read
-            // once.
-            return GetPawnBoundsOnGrid(grid, m_positioner.GetPosition());
+            // Uses the Positioner property, which fetches the component when not yet cached.
+            return GetPawnBoundsOnGrid(grid, Positioner.GetPosition());
         }
 
         public virtual Bounds GetPawnBoundsOnGrid(MapScreenGrid grid, MapScreenGrid.Coordinate coordinates)
