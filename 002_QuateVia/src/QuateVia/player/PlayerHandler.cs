@@ -974,6 +974,7 @@ namespace QuateVia.player
                                 {
                                     UnityEngine.Debug.LogError("Failed to load minilogs of player " + player.playerID);
                                     UnityEngine.Debug.LogException(e);
+                                    callback(true);
                                 }
                             }
                             else
