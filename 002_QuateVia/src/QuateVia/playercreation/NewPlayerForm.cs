@@ -220,8 +220,8 @@ namespace QuateVia.playercreation {
                 && researchCodeField != null
                 && GameSettings.onlineSettings.useServers
                 && !UserHandler.Instance.CurrentUser.isLocal) {
-                // Input stays disabled while the server call runs; on success it is left off for
-                // the next step to handle.
+                // Input stays disabled while the server call runs and is enabled again when the
+                // call returns.
                 GInput.inputEnabled = false;
 
                 ProgressDialogUI.ShowProgressDialog("Validating player code...", true, false);
@@ -230,6 +230,7 @@ namespace QuateVia.playercreation {
                         result => {
                             ProgressDialogUI.CloseProgressDialog();
                             if (result == GraphoStatusCode.OK) {
+                                GInput.inputEnabled = true;
                                 ProceedWithPlayerCreation();
                             }
                             else {
