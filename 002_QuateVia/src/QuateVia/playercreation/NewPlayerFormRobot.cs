@@ -16,18 +16,18 @@ public class NewPlayerFormRobot : Robot {
 
     public override void Awake() {
         base.Awake();
-        if (module != null) {
-            // The form is replaced only when one was assigned, by the form found on the object
+        if (module == null) {
+            // The form is looked up only when none was assigned, as the form found on the object
             // tagged GameController.
             GameObject controller = GameObject.FindGameObjectWithTag("GameController");
             if(controller != null) {
                 module = controller.GetComponent<BasePlayerCreationForm>();
-                if (researchCodeField == null)
-                    researchCodeField = module.researchCodeField;
             }
                
             
         }
+        if (module != null && researchCodeField == null)
+            researchCodeField = module.researchCodeField;
     }
 
     private void OnEnable() {
