@@ -541,8 +541,11 @@ namespace QuateVia.playerselector
 
             // Restores the physics step saved in Start, which slowed it to 10 s while this screen
             // is open.
-            Time.fixedDeltaTime = physicsDeltaTimeWas;
-            Time.maximumDeltaTime = physicsDeltaTimeWas * 20f;
+            if (physicsDeltaTimeWas > 0f)
+            {
+                Time.fixedDeltaTime = physicsDeltaTimeWas;
+                Time.maximumDeltaTime = physicsDeltaTimeWas * 20f;
+            }
             MenuManager.Instance.OnEnteringMenusListener -= OnEnterOrLeaveMenus;
             MenuManager.Instance.OnLeavingMenusListener -= OnEnterOrLeaveMenus;
             MenuManager.Instance.OnTakeFeedbackScreenshot -= OnTakeFeedbackScreenshot;
