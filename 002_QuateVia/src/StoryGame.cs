@@ -402,7 +402,7 @@ public class StoryGame : BaseTrialGame
         string[] parts = text.Split('-');
         for (int i = 0; i < parts.Length; i++) {
             sb.Append("<#");
-            sb.Append(ColorUtility.ToHtmlStringRGB(wordColors[colorIndex % wordColors.Length]));
+            sb.Append(ColorUtility.ToHtmlStringRGB(wordColors[(colorIndex + i) % wordColors.Length]));
             sb.Append('>');
             sb.Append(parts[i]);
             if (i < parts.Length - 1) {

@@ -286,6 +286,12 @@ namespace QuateVia.Tests
                     trials++;
                     // A frame line is the sentence's picture, not a word.
                     Assert.DoesNotContain(game.itemTextPanel.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains("frame"));
+                    // With syllable marks on (the default), a word's syllables take turns in colour.
+                    foreach (TMP_Text word in game.itemTextPanel.GetComponentsInChildren<TMP_Text>().Where(t => t.text.Contains("·")))
+                    {
+                        string[] syllables = word.text.Split("<#000000>·");
+                        Assert.NotEqual(syllables[0].Substring(0, 9), syllables[1].Substring(0, 9));
+                    }
                     game.skipButton.GetComponent<Button>().OnPointerClick(new PointerEventData(null));
                 }
             }, 3000);
