@@ -271,6 +271,10 @@ public class EventDispatcher : MonoBehaviour
         {
             evDisp.MouseClicked -= listener as GameEventListener<MouseClickedEvent>;
         }
+        else if (type == typeof(QuateVia.game.UGUIButtonPressedEvent))
+        {
+            evDisp.uguiButtonPressed -= listener as GameEventListener<UGUIButtonPressedEvent>;
+        }
         else
             throw new System.Exception("Event type " + type + " not implemented yet!");
     }
