@@ -29,12 +29,12 @@ public static class GraphicsTools {
 	}
 
 	/// <summary>
-	/// antiAlias is not used. Only segments-1 lines are drawn, reaching t = (segments-1)/segments,
-	/// so the curve stops short of end.
+	/// antiAlias is not used. The curve is drawn as segments lines, from start (t = 0) to end
+	/// (t = 1).
 	/// </summary>
 	public static void DrawBezierLine(Vector2 start, Vector2 startTangent, Vector2 end, Vector2 endTangent, Color color, float width, bool antiAlias, int segments) {
 		Vector2 last = CubeBezier(start, startTangent, end, endTangent, 0);
-		for (int i = 1; i < segments; i++) {
+		for (int i = 1; i <= segments; i++) {
 			Vector2 current = CubeBezier(start, startTangent, end, endTangent, (float)i / segments);
 			DrawLine(last, current, color, width);
 			last = current;
