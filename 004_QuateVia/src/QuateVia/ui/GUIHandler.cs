@@ -89,11 +89,11 @@ namespace QuateVia.ui
                 for (int i = 0; i < raycasters.Count; i++)
                 {
                     StoredRayCaster rswe = raycasters[i];
-                    if (rswe.rayCaster != null && rswe.rayCaster.enabled)
+                    // Records the raycaster's state at the moment input is blocked, so
+                    // EndModalObject restores only the ones that were on.
+                    rswe.wasEnabled = rswe.rayCaster != null && rswe.rayCaster.enabled;
+                    if (rswe.wasEnabled)
                     {
-                        // Records the raycaster's state at the moment input is blocked, so
-                        // EndModalObject restores only the ones that were on.
-                        rswe.wasEnabled = rswe.rayCaster.enabled;
                         rswe.rayCaster.enabled = false;
                     }
                 }
