@@ -31,25 +31,28 @@ public class RunningTimer : MonoBehaviour
     private char[] buf;
     private static readonly char[] numbers = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
     private float _customDT = 1f / 60f;
+    private bool startRequested = false;
 
     void Start()
     {
         // Nine characters fits the longest output "999:59.99".
         buf = new char[9];
         // Timer is stopped until StartTimer; disabling the component is what pauses Update.
-        enabled = false;
+        enabled = startRequested;
         ResetTimer();
     }
 
     [ContextMenu("Start timer")]
     public void StartTimer()
     {
+        startRequested = true;
         enabled = true;
     }
 
     [ContextMenu("Stop timer")]
     public void StopTimer()
     {
+        startRequested = false;
         enabled = false;
     }
 

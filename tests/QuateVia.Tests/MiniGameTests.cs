@@ -215,6 +215,7 @@ namespace QuateVia.Tests
             HurdlingGame game = StartLevel<HurdlingGame>("Testing:HurdlingGame");
             bool wrongGiven = false;
             var scoreBar = new List<string>();
+            string raceTime = null;
             PlayUntilLevelEnds(game, () =>
             {
                 BaseTrialObject item = ItemObject(game, wrongGiven);
@@ -222,11 +223,14 @@ namespace QuateVia.Tests
                 // The score bar as the screen shows it at each answer: the trials done and right.
                 string shown = GameObject.Find("HurdlingGame/ScoreBar/done").GetComponent<TMP_Text>().text + " " + GameObject.Find("HurdlingGame/ScoreBar/right").GetComponent<TMP_Text>().text;
                 if (scoreBar.LastOrDefault() != shown) scoreBar.Add(shown);
+                raceTime = GameObject.Find("HurdlingGame/raceTimer/timerText").GetComponent<TMP_Text>().text;
                 Click(item.gameObject);
                 wrongGiven = true;
             }, 6000);
 
             Assert.True(wrongGiven);
+            // The race timer runs from the start of the race.
+            Assert.NotEqual("00:00.00", raceTime);
             Assert.Equal(1, game.wrongTrialsInLevel);
             // The wrong answer's item is put back in the queue: the bar's total grows with it. The
             // bar is read before each answer, once a trial.
