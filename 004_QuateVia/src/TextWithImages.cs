@@ -72,7 +72,7 @@ public class TextWithImages : MonoBehaviour
     public void LayoutText()
     {
         ClearLayout();
-        var rowLayoutGroup = rowModel.GetComponentInChildren<FlowLayoutGroup>();
+        var rowLayoutGroup = rowModel.GetComponentInChildren<FlowLayoutGroup>(true);
         if (rowLayoutGroup == null)
         {
             Debug.LogError("Row model needs to contain FlowLayoutGroup!");
