@@ -1,199 +1,614 @@
 using System;
-using System.Collections.Generic;
-using QuateVia.adaptation;
-using QuateVia.adaptation.dimension;
-using QuateVia.game;
-using QuateVia.ingame;
+using System.IO;
+using QuateVia.avatar;
+using QuateVia.files;
+using QuateVia.GraphoTools.serialization;
+using QuateVia.player.alerts;
+using QuateVia.Protobuf.Player;
+using QuateVia.user;
 using UnityEngine;
 
-namespace QuateVia.player {
+namespace QuateVia.player
+{
     /// <summary>
-    /// Enum for differentiating the significance of certain data changes. Used to determine safe times for saving to server.
+    /// A player (a child) with a profile and game data. The profile is a ProtoPlayer saved with
+    /// the player's server sync state in the player file (see PlayerHandler.SavePlayerToDisk);
+    /// the progress, avatar settings, analysis data, progress overview, mini logs and thumbnail
+    /// each have a file of their own in the player's folder and are loaded by the Load* calls.
+    /// A negative ID marks a local (unregistered) player, ID 0 the test player.
     /// </summary>
-    public enum DataChangeImportance {
+    public partial class Player : IGraphoSerializable
+    {
+        private const byte FILE_VERSION = 1;
+        private const string IMMIGRANT_LANGUAGE_KEY = "immigrantContentLang";
+        public const string THUMBNAIL_FILE_NAME = "thumbnail.png";
+
         /// <summary>
-        /// Critical and Normal changes can lead to a save to the server. DoesNotTriggerSaveToServer
-        /// changes do not.
+        /// Longest player name accepted.
         /// </summary>
-        Critical, Normal, DoesNotTriggerSaveToServer
+        public const int MAX_NAME_LENGTH = 30;
+
+        public long playerID;
+        public string playerName;
+        public Gender gender;
+        public bool excludedFromAnalysis;
+        public string passCode;
+        public bool isShared;
+        public DateTime createdTimeStamp;
+
+        /// <summary>
+        /// A read-only player's data is not saved to the server (the test player, or a player the
+        /// server reports the user may not change).
+        /// </summary>
+        public bool readOnly;
+
+        /// <summary>
+        /// The local ID that a registered player had before registration (0 if none).
+        /// </summary>
+        public long localPlayerID;
+
+        public PlayerProgress progress;
+        public PlayerAvatarSettings avatarSettings;
+        public AnalysisData analysisData;
+        public ProgressOverview progressOverview;
+        public AvatarColors avatarColors;
+        public PlayerAlerts alerts;
+
+        private string researchCode;
+        private string immigrantContentLanguage;
+        private long profileTimeStamp;
+        private PlayerMiniLogs miniLogs;
+
+        private long localGraphoPoints;
+        private long serverGraphoPoints;
+        private DateTime loadedServerDataTimeStamp;
+        private DateTime currentKnownServerDataTimeStamp;
+        private int currentKnownServerDataVersion;
+        private DateTime latestDownloadedLog;
+        private DateTime latestDownloadedMinilog;
+        private DateTime latestLogOnServer;
+        private DateTime latestMinilogOnServer;
+        private DateTime profileLoadedFromServerTimeStamp;
+
+        /// <summary>
+        /// An empty player, to be filled by Deserialize.
+        /// </summary>
+        public Player()
+        {
+        }
+
+        /// <summary>
+        /// A new player with fresh progress, avatar settings and analysis data.
+        /// </summary>
+        public Player(long playerID)
+        {
+            this.playerID = playerID;
+            createdTimeStamp = DateTime.UtcNow;
+            progress = new PlayerProgress(playerID);
+            avatarColors = new AvatarColors(progress);
+            avatarSettings = new PlayerAvatarSettings(playerID, gender);
+            analysisData = new AnalysisData(playerID);
+        }
+
+        public bool IsRegistered
+        {
+            get { return playerID > 0; }
+        }
+
+        public bool IsTestPlayer
+        {
+            get { return playerID == PlayerHandler.TEST_PLAYER_ID; }
+        }
+
+        public string ResearchCode
+        {
+            get { return researchCode; }
+            set { researchCode = value; ProfileChanged(); }
+        }
+
+        /// <summary>
+        /// Content language chosen for the immigrant edition (ISO code); read from the progress
+        /// overview when not set in memory.
+        /// </summary>
+        public string ImmigrantContentLanguage
+        {
+            get
+            {
+                if (immigrantContentLanguage == null && progressOverview != null)
+                {
+                    return progressOverview.GetString(IMMIGRANT_LANGUAGE_KEY);
+                }
+                return immigrantContentLanguage;
+            }
+            set { immigrantContentLanguage = value; }
+        }
+
+        public PlayedLevels playedLevels
+        {
+            get { return progress != null ? progress.playedLevels : null; }
+        }
+
+        public PlayerMiniLogs MiniLogs
+        {
+            get
+            {
+                if (miniLogs == null)
+                {
+                    miniLogs = new PlayerMiniLogs(this);
+                }
+                return miniLogs;
+            }
+        }
+
+        #region Server sync state
+
+        /// <summary>
+        /// Points counting the changes made on this device; data with more points than the
+        /// server's copy needs sending.
+        /// </summary>
+        public long LocalGraphoPoints
+        {
+            get { return localGraphoPoints; }
+            set { localGraphoPoints = value; ProfileChanged(); }
+        }
+
+        /// <summary>
+        /// Points of the data the server is known to have.
+        /// </summary>
+        public long ServerGraphoPoints
+        {
+            get { return serverGraphoPoints; }
+            set { serverGraphoPoints = value; ProfileChanged(); }
+        }
+
+        /// <summary>
+        /// Server time stamp of the game state this device last loaded or sent.
+        /// </summary>
+        public DateTime LoadedServerDataTimeStamp
+        {
+            get { return loadedServerDataTimeStamp; }
+            set { loadedServerDataTimeStamp = value; ProfileChanged(); }
+        }
+
+        /// <summary>
+        /// Newest server time stamp of the game state known on this device.
+        /// </summary>
+        public DateTime CurrentKnownServerDataTimeStamp
+        {
+            get { return currentKnownServerDataTimeStamp; }
+            set { currentKnownServerDataTimeStamp = value; ProfileChanged(); }
+        }
+
+        public int CurrentKnownServerDataVersion
+        {
+            get { return currentKnownServerDataVersion; }
+            set { currentKnownServerDataVersion = value; ProfileChanged(); }
+        }
+
+        public DateTime LatestDownloadedLog
+        {
+            get { return latestDownloadedLog; }
+            set { latestDownloadedLog = value; ProfileChanged(); }
+        }
+
+        public DateTime LatestDownloadedMinilog
+        {
+            get { return latestDownloadedMinilog; }
+            set { latestDownloadedMinilog = value; ProfileChanged(); }
+        }
+
+        public DateTime LatestLogOnServer
+        {
+            get { return latestLogOnServer; }
+            set { latestLogOnServer = value; ProfileChanged(); }
+        }
+
+        public DateTime LatestMinilogOnServer
+        {
+            get { return latestMinilogOnServer; }
+            set { latestMinilogOnServer = value; ProfileChanged(); }
+        }
+
+        public DateTime ProfileLoadedFromServerTimeStamp
+        {
+            get { return profileLoadedFromServerTimeStamp; }
+            set { profileLoadedFromServerTimeStamp = value; ProfileChanged(); }
+        }
+
+        public void ChangeGraphoPointsCount(int amount)
+        {
+            LocalGraphoPoints += amount;
+        }
+
+        /// <summary>
+        /// True when the data on this device is newer than the server's copy.
+        /// </summary>
+        public bool HasUnsynchedGameData()
+        {
+            return LocalGraphoPoints > ServerGraphoPoints;
+        }
+
+        public bool HasUnSynchedLogs()
+        {
+            return MiniLogs.HasUnsynchedLogs();
+        }
+
+        private void ProfileChanged()
+        {
+            PlayerDataSaver.ProfileChanged(this);
+        }
+
+        #endregion
+
+        #region Loading and saving
+
+        /// <summary>
+        /// Loads every part of the player's data from this device.
+        /// </summary>
+        public void LoadLocalData()
+        {
+            LoadLocalPlayerProgress();
+            LoadLocalAvatarSettings();
+            LoadLocalAnalysisData();
+            LoadLocalProgressOverview(false);
+            LoadAvatarColors();
+            LoadAlerts();
+        }
+
+        /// <summary>
+        /// Saves every loaded part of the player's data and the player file.
+        /// </summary>
+        public void SaveLocalData()
+        {
+            if (IsTestPlayer)
+            {
+                return;
+            }
+            PlayerHandler.SavePlayerToDisk(this);
+            if (progress != null)
+            {
+                progress.SaveToDisk(progress.Serialize());
+            }
+            if (avatarSettings != null)
+            {
+                avatarSettings.SaveToDisk(avatarSettings.Serialize());
+            }
+            if (analysisData != null)
+            {
+                analysisData.SaveToDisk(analysisData.Serialize());
+            }
+            if (progressOverview != null)
+            {
+                if (immigrantContentLanguage != null)
+                {
+                    progressOverview.SetString(IMMIGRANT_LANGUAGE_KEY, immigrantContentLanguage);
+                }
+                progressOverview.SaveToDisk(playerID);
+            }
+        }
+
+        /// <summary>
+        /// The Load* calls give the loaded part the player's ID, as its file may still hold the ID
+        /// the player had before registration.
+        /// </summary>
+        public void LoadLocalPlayerProgress()
+        {
+            progress = (IsTestPlayer ? null : PlayerProgress.LoadFromFile(playerID)) ?? new PlayerProgress(playerID);
+            progress.PlayerID = playerID;
+        }
+
+        public void LoadLocalAvatarSettings()
+        {
+            avatarSettings = PlayerAvatarSettings.LoadFromFile(playerID) ?? new PlayerAvatarSettings(playerID, gender);
+            avatarSettings.PlayerID = playerID;
+        }
+
+        public void LoadLocalAnalysisData()
+        {
+            analysisData = IsTestPlayer ? new AnalysisData(playerID) : AnalysisData.LoadFromFile(playerID);
+            analysisData.PlayerID = playerID;
+        }
+
+        /// <summary>
+        /// Loads the progress overview, and the alerts that depend on it when asked.
+        /// </summary>
+        public void LoadLocalProgressOverview(bool loadAlerts = true)
+        {
+            progressOverview = ProgressOverview.LoadFromFile(playerID);
+            if (loadAlerts)
+            {
+                LoadAlerts();
+            }
+        }
+
+        /// <summary>
+        /// Works out the alerts from the progress overview with the alert processors of the game.
+        /// </summary>
+        public void LoadAlerts()
+        {
+            if (progressOverview == null)
+            {
+                LoadLocalProgressOverview(false);
+            }
+            alerts = PlayerAlerts.Evaluate(this);
+        }
+
+        /// <summary>
+        /// Reads the unlocked avatar colours from the progress; call after the progress changes.
+        /// </summary>
+        public void LoadAvatarColors()
+        {
+            if (progress == null)
+            {
+                LoadLocalPlayerProgress();
+            }
+            avatarColors = new AvatarColors(progress);
+        }
+
+        /// <summary>
+        /// Stamps the overview with the time played so far (the modules ended and the running one)
+        /// and now as the last play time, and saves it.
+        /// </summary>
+        public void UpdateProgressOverviewTimes()
+        {
+            if (progressOverview == null)
+            {
+                LoadLocalProgressOverview(false);
+            }
+            if (analysisData != null)
+            {
+                progressOverview.totalPlayTime = (long)(analysisData.TotalGameTimeSeconds + ModuleTime.instance.elapsedModuleTime.TotalSeconds);
+            }
+            progressOverview.lastPlayedTimeStamp = DateTime.UtcNow;
+            progressOverview.SaveToDisk(playerID);
+        }
+
+        /// <summary>
+        /// The profile and sync state as saved in the player file: a version byte, the
+        /// ProtoPlayer bytes, then the sync state.
+        /// </summary>
+        public byte[] Serialize()
+        {
+            ProtoPlayer proto = new ProtoPlayer();
+            proto.playerID = playerID;
+            proto.playerName = playerName ?? string.Empty;
+            proto.gender = (byte)gender;
+            proto.excludeFromAnalysis = excludedFromAnalysis;
+            proto.timeStamp = profileTimeStamp = DateTime.UtcNow.Ticks;
+            proto.additionalText = researchCode;
+            proto.created = createdTimeStamp.Ticks;
+            proto.localPlayerID = localPlayerID;
+            proto.passCode = passCode;
+            proto.isShared = isShared;
+
+            using (MemoryStream stream = new MemoryStream())
+            using (BinaryWriter writer = new BinaryWriter(stream))
+            {
+                byte[] protoBytes = proto.SerializeProtoObject();
+                writer.Write(FILE_VERSION);
+                writer.Write(protoBytes.Length);
+                writer.Write(protoBytes);
+                writer.Write(localGraphoPoints);
+                writer.Write(serverGraphoPoints);
+                writer.Write(loadedServerDataTimeStamp.Ticks);
+                writer.Write(currentKnownServerDataTimeStamp.Ticks);
+                writer.Write(currentKnownServerDataVersion);
+                writer.Write(latestDownloadedLog.Ticks);
+                writer.Write(latestDownloadedMinilog.Ticks);
+                writer.Write(latestLogOnServer.Ticks);
+                writer.Write(latestMinilogOnServer.Ticks);
+                writer.Write(profileLoadedFromServerTimeStamp.Ticks);
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Reads the bytes of Serialize into this player.
+        /// </summary>
+        public void Deserialize(byte[] data)
+        {
+            using (MemoryStream stream = new MemoryStream(data))
+            using (BinaryReader reader = new BinaryReader(stream))
+            {
+                byte version = reader.ReadByte();
+                if (version != FILE_VERSION)
+                {
+                    throw new InvalidDataException("Unknown player file version " + version);
+                }
+                ProtoPlayer proto = reader.ReadBytes(reader.ReadInt32()).DeserializeProtoObject<ProtoPlayer>();
+                playerID = proto.playerID;
+                playerName = proto.playerName;
+                gender = (Gender)proto.gender;
+                excludedFromAnalysis = proto.excludeFromAnalysis;
+                profileTimeStamp = proto.timeStamp;
+                researchCode = proto.additionalText;
+                createdTimeStamp = new DateTime(proto.created);
+                localPlayerID = proto.localPlayerID;
+                passCode = proto.passCode;
+                isShared = proto.isShared;
+
+                localGraphoPoints = reader.ReadInt64();
+                serverGraphoPoints = reader.ReadInt64();
+                loadedServerDataTimeStamp = new DateTime(reader.ReadInt64());
+                currentKnownServerDataTimeStamp = new DateTime(reader.ReadInt64());
+                currentKnownServerDataVersion = reader.ReadInt32();
+                latestDownloadedLog = new DateTime(reader.ReadInt64());
+                latestDownloadedMinilog = new DateTime(reader.ReadInt64());
+                latestLogOnServer = new DateTime(reader.ReadInt64());
+                latestMinilogOnServer = new DateTime(reader.ReadInt64());
+                profileLoadedFromServerTimeStamp = new DateTime(reader.ReadInt64());
+            }
+        }
+
+        /// <summary>
+        /// Moves the player to a new ID: its folder and files, its data parts, the groups that
+        /// list it and the loaded-player cache. A new research code given here replaces the old.
+        /// </summary>
+        public void ChangePlayerID(long oldPlayerID, long newPlayerID, string oldResearchCode = null, string newResearchCode = null)
+        {
+            if (oldPlayerID == newPlayerID)
+            {
+                return;
+            }
+
+            DirectoryInfo oldDir = DataStorage.Instance.GetPlayerDir(oldPlayerID);
+            DirectoryInfo newDir = DataStorage.Instance.GetPlayerDir(newPlayerID);
+            if (oldDir.Exists)
+            {
+                if (newDir.Exists)
+                {
+                    FileOperations.DelTree(true, newDir);
+                    newDir.Refresh();
+                }
+                if (!newDir.Parent.Exists)
+                {
+                    newDir.Parent.Create();
+                }
+                oldDir.MoveTo(newDir.FullName);
+                FileInfo movedPlayerFile = new FileInfo(Path.Combine(newDir.FullName, PlayerHandler.GetPlayerFileName(oldPlayerID)));
+                if (movedPlayerFile.Exists)
+                {
+                    movedPlayerFile.Delete();
+                }
+            }
+
+            playerID = newPlayerID;
+            if (oldPlayerID < 0 && newPlayerID > 0)
+            {
+                localPlayerID = oldPlayerID;
+            }
+            if (newResearchCode != null && newResearchCode != oldResearchCode)
+            {
+                researchCode = newResearchCode;
+            }
+            if (progress != null)
+            {
+                progress.PlayerID = newPlayerID;
+            }
+            if (avatarSettings != null)
+            {
+                avatarSettings.PlayerID = newPlayerID;
+            }
+            if (analysisData != null)
+            {
+                analysisData.PlayerID = newPlayerID;
+            }
+            miniLogs = null;
+
+            UserHandler.Instance.ReplacePlayerIDInGroups(oldPlayerID, newPlayerID);
+
+            PlayerHandler.CachePlayer(this);
+            if (newPlayerID != PlayerHandler.TEST_PLAYER_ID && oldPlayerID != PlayerHandler.TEST_PLAYER_ID)
+            {
+                SaveLocalData();
+            }
+        }
+
+        #endregion
+
+        #region Thumbnail
+
+        /// <summary>
+        /// True when there is no thumbnail, or the avatar has been saved since it was made.
+        /// </summary>
+        public bool ThumbnailNeedsUpdating
+        {
+            get
+            {
+                FileInfo thumbnail = GetThumbnailFile();
+                if (!thumbnail.Exists)
+                {
+                    return true;
+                }
+                FileInfo avatarFile = PlayerAvatarSettings.GetFile(playerID);
+                return avatarFile.Exists && avatarFile.LastWriteTimeUtc > thumbnail.LastWriteTimeUtc;
+            }
+        }
+
+        public void SaveThumbnail(Texture2D texture)
+        {
+            if (texture == null || IsTestPlayer)
+            {
+                return;
+            }
+            FileInfo file = GetThumbnailFile();
+            if (!file.Directory.Exists)
+            {
+                file.Directory.Create();
+            }
+            File.WriteAllBytes(file.FullName, texture.EncodeToPNG());
+        }
+
+        /// <summary>
+        /// The saved thumbnail, or null when there is none.
+        /// </summary>
+        public Texture2D LoadThumbnail()
+        {
+            FileInfo file = GetThumbnailFile();
+            if (!file.Exists)
+            {
+                return null;
+            }
+            Texture2D texture = new Texture2D(2, 2);
+            return texture.LoadImage(File.ReadAllBytes(file.FullName)) ? texture : null;
+        }
+
+        private FileInfo GetThumbnailFile()
+        {
+            return DataStorage.Instance.GetPlayerGameFile(playerID, THUMBNAIL_FILE_NAME);
+        }
+
+        #endregion
+
+        public GraphoSerializableID GetSerializableID()
+        {
+            return GraphoSerializableID.Player;
+        }
+
+        public override string ToString()
+        {
+            return "[Player " + playerID + " " + playerName + "]";
+        }
+
+        /// <summary>
+        /// The name with control characters removed, runs of white space made one space, and the
+        /// ends trimmed.
+        /// </summary>
+        public static string CleanPlayerName(string name)
+        {
+            if (name == null)
+            {
+                return string.Empty;
+            }
+            System.Text.StringBuilder cleaned = new System.Text.StringBuilder(name.Length);
+            bool lastWasSpace = false;
+            foreach (char c in name)
+            {
+                if (char.IsWhiteSpace(c))
+                {
+                    if (!lastWasSpace && cleaned.Length > 0)
+                    {
+                        cleaned.Append(' ');
+                    }
+                    lastWasSpace = true;
+                }
+                else if (!char.IsControl(c))
+                {
+                    cleaned.Append(c);
+                    lastWasSpace = false;
+                }
+            }
+            return cleaned.ToString().TrimEnd();
+        }
+
+        /// <summary>
+        /// True for a name that is not empty once cleaned and fits MAX_NAME_LENGTH.
+        /// </summary>
+        public static bool IsPlayerNameOK(string name)
+        {
+            string cleaned = CleanPlayerName(name);
+            return cleaned.Length > 0 && cleaned.Length <= MAX_NAME_LENGTH;
+        }
     }
-
-    /// <summary>
-    /// Currently supported genders
-    /// </summary>
-    [Serializable]
-    public enum Gender : byte {
-        /// <summary>
-        /// Stored as a byte. The member boy is 0, so an unset gender reads as boy.
-        /// </summary>
-        boy = 0,
-        girl = 1
-    }
-
-    public enum PINType {
-        /// <summary>
-        /// None is -1, so a default-initialized value is Default, not None.
-        /// </summary>
-        None = -1,
-        Default = 0,
-        HousePassCode = 1
-    }
-
-    /// <summary>
-    /// Ids for progresses saved by Player class
-    /// 
-    /// Note: changing progress id causes some previously saved progress being lost for everyone! All id changes and modifications should be documented to avoid mistakes.
-    /// If list size overflows be sure to change file version
-    /// 
-    /// ABSOLUTELY DO NOT CHANGE BLOCK SIZES (255 is maximum block size)
-    /// </summary>
-    [Serializable]
-    public enum ProgressID : ushort { // For this enum, use ushort if its maximum value exceeds 255
-        // Changing above enum value causes arbitrary changes to existing save files. Do not change keys or enum values.
-        itemCase = 1, // List<ContentGameData>
-
-        /// <summary>
-        /// Each id keys one saved value. The trailing comment names the type expected under that id
-        /// when loading.
-        /// </summary>
-        levelQueue = 2, // List<string>
-
-        lastAssessment = 3, // DateTime
-
-        disallowedLevels = 4, // HashSet<string>
-        
-        helpPlayed = 5, // Bool
-
-        /// <summary>
-        /// Obsolete ids stay declared so that new progress does not reuse their numbers.
-        /// </summary>
-        [Obsolete] rewardLevels = 6, // RewardLevels
-
-        [Obsolete] taskCoinCount = 7, // Int
-
-        flowGameProgress = 8, // FlowGameProgress
-
-        starGameProgress = 9, // List<bool>
-        starGamePatterId = 10, // int
-
-        mapScreenProgress = 11, // int
-        mapScreenPlayerPosition = 12, // MapScreenPosition
-
-        playerInventory = 13, // PlayerInventory
-
-        unlockedHairColors = 14, // bool[]
-        unlockedClothesColors = 15, // bool[]
-
-        levelsPlayedWhenVisitedShopScreen = 16, // int
-
-        avatarScalerData = 17, // AvatarScalerData
-
-        /// <summary>
-        /// Both shop screen ids are superseded by shopProgressData (27) but keep their numbers for
-        /// existing saves.
-        /// </summary>
-        [Obsolete("Use shopProgressData instead!")]
-        shopScreenProgress = 18, // int
-        [Obsolete("Use shopProgressData instead!")]
-        playersShopScreenProgress = 19, // UserProgress
-
-        levelsPlayedBeforeShowingNextShopScreen = 20, // int
-
-        adaptationItemKnowledgeLimit = 21, // Dictionary<String,int>
-
-        adaptationTrigger = 22, // Bool
-
-        stickerBook = 23, // StickerBook
-        hasPlayed = 24, // Bool
-        pendingCoins = 25, //Int
-        gameFinished = 26, // Bool
-        shopProgressData = 27, // ShopInventoryProgress
-        treasureChest = 28, // bool
-        playerPicture = 29, // Texture2D
-        playerPictureTimeStamp = 30, // int
-
-        letterCase = 31, // LetterSetData
-
-        playerTutorial = 32, // TutorialProgress
-        
-        /// <see cref="EkapeliAlkuWordAdaptation"></see>
-        EkapeliAlkuWordAdaptationIndex = 33, // int
-        SeenDemosCount = 34, // int
-        readingLevelSetting = 35, // ReadingLevelSetting
-        
-        /// <see cref="EkapeliAlkuWordAdaptation"></see>
-        EkapeliAlkuWordAdaptationDistractorCount = 36, // int
-        AdaptiveReadingSpeed = 37, // int
-
-        /// <summary>
-        /// User choice on EkapeliMaahanmuuttaja (Refugee version of Ekapeli) which content langauge is chosen and whether to apply hyphenation for words or not
-        /// </summary>
-        /// <see cref="EkapeliMaahanmuuttajaLevelChooser"/>
-        EkapeliMaahanmuuttajaContentLanguage = 38, // EkapeliMaahanmuuttajaLanguageSettings
-
-        LevelToBeRemovedFromQueue = 39, // string
-        MapHasQueuedLevel = 40, // string
-
-        AuditoryDurationAnswerHistory = 41, // AuditoryDurationLevel
-
-        FreestyleFormingProgress = 42,
-        LevelSelectorShouldResetLevels = 43, // bool
-
-        DimensionOn = 44, // Dictionary <string, bool>
-
-        LevelsFile = 45, // string    -- levels file currently in use. If none is saved, use default
-
-        /// <summary>
-        /// The value is in seconds.
-        /// </summary>
-        extraActivityTimeRemaining = 46, // int (seconds)
-        AuditoryDurationWritingAdaptationIndex = 47, // int
-
-        AdventureState = 48,            // Adventure state per user
-
-        AdventureMapSaves = 49,         // All adventure maps per user
-
-        ShopAvailableInventories = 50, // files that have been made available for player to buy
-
-        TempleGameDifficultyProgress = 51, // TempleGameDifficultyProgress
-
-        PictureLocationGameIndex = 52, // int
-        syllablesEnabledSetting = 53, // bool 
-        adventureMapEnabledSetting = 54,
-        AdventureQuestState = 55, // adventure quest state per user
-        FlashingWordsProgress = 56, // FlashingWordsProgress
-
-        showAdventureMapGuideArrowsSetting = 57,
-        /// <summary>
-        /// Replaced by shownLevelFeedback (71). Number 58 stays reserved.
-        /// </summary>
-        [Obsolete] shownLevelFeedbackBroken = 58, // replaced by 71
-
-        SoundAssemblyProgress = 59,// sound assembly
-
-        seenPricesInShop = 60, // Dictionary<int, bool>
-
-        score = 61, // player score
-
-        PlayerCurrentPetID = 62, // id of the current pet
-        CollectiblesFromMap = 63, // amount of collectibles in the current map node for storing novelty status
-        HideAndSeekMushroomTalk = 64, // bool
-        PlayerCurrentPetAssetID = 65, // asset id of the current pet
-
-        ProgressFeedback = 66, // bool used to tell if progress feedback is enabled or not
-
-        BirdFeathers = 67, // current bird feather count
-        LastVisitedStickerBookPage = 68, // int
-
-        AdventureCurrentMapOverride = 69, // int, used to save the sub map where a pet surprise is given
-
-        LevelSetName = 70, // string
-
-        /// <summary>
-        /// The highest id is 71. A new id takes the next free number and never reuses one listed
-        /// here.
-        /// </summary>
-        shownLevelFeedback = 71, // string (fixed version of shownLevelFeedbackBroken 58)
-
-    }
-} // namespace
+}
