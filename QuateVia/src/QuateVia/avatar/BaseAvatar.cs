@@ -169,37 +169,37 @@ namespace QuateVia.avatar
 				newAvatarResources.ApplyMaterials(modelInstance, out newSkinMaterial);
 				NewAvatarCustomization newAvatarCustomization = modelInstance.GetComponentInChildren<NewAvatarCustomization>();
 				this.newAvatarCustomization = newAvatarCustomization;
-				int num = (int)avatarCustomization.HeadModel;
-				int num2 = (int)avatarCustomization.EarsModel;
-				int num3 = (int)avatarCustomization.EyeBrowsModel;
-				if (PlayerHandler.IsTestPlayerSelected && num == 0 && num2 == 0 && num3 == 0)
+				int headIndex = (int)avatarCustomization.HeadModel;
+				int earsIndex = (int)avatarCustomization.EarsModel;
+				int browsIndex = (int)avatarCustomization.EyeBrowsModel;
+				if (PlayerHandler.IsTestPlayerSelected && headIndex == 0 && earsIndex == 0 && browsIndex == 0)
 				{
 					// Random.Range with int arguments excludes the upper bound, so the head is
 					// 0–5, the ears 0–4 and the brows 0–5. This only happens for the test player
 					// when all three values are 0.
-					num = UnityEngine.Random.Range(0, 6);
-					num2 = UnityEngine.Random.Range(0, 5);
-					num3 = UnityEngine.Random.Range(0, 6);
+					headIndex = UnityEngine.Random.Range(0, 6);
+					earsIndex = UnityEngine.Random.Range(0, 5);
+					browsIndex = UnityEngine.Random.Range(0, 6);
 					if (Game.IsDebugBuild)
 					{
 						UnityEngine.Debug.Log("Randomizing test player head..");
 					}
 				}
-				newAvatarCustomization.ActivateHead(num);
-				newAvatarCustomization.ActivateEars(num2);
-				newAvatarCustomization.ActivateBrows(num3);
-				AvatarExpressions component = GetComponent<AvatarExpressions>();
-				if (component != null)
+				newAvatarCustomization.ActivateHead(headIndex);
+				newAvatarCustomization.ActivateEars(earsIndex);
+				newAvatarCustomization.ActivateBrows(browsIndex);
+				AvatarExpressions legacyExpressions = GetComponent<AvatarExpressions>();
+				if (legacyExpressions != null)
 				{
-					component.enabled = false;
+					legacyExpressions.enabled = false;
 					// DestroyImmediate removes the legacy expression component straight away,
 					// rather than at the end of the frame, before the new model is set up.
-					UnityEngine.Object.DestroyImmediate(component);
+					UnityEngine.Object.DestroyImmediate(legacyExpressions);
 				}
-				NewAvatarExpressions component2 = GetComponent<NewAvatarExpressions>();
-				if (component2 != null)
+				NewAvatarExpressions newExpressions = GetComponent<NewAvatarExpressions>();
+				if (newExpressions != null)
 				{
-					component2.SetupSkins(newAvatarCustomization.GetActiveHead().GetComponent<SkinnedMeshRenderer>(), newAvatarCustomization.GetActiveBrows().GetComponent<SkinnedMeshRenderer>());
+					newExpressions.SetupSkins(newAvatarCustomization.GetActiveHead().GetComponent<SkinnedMeshRenderer>(), newAvatarCustomization.GetActiveBrows().GetComponent<SkinnedMeshRenderer>());
 				}
 				headBone = modelInstance.transform.FindTransformInChildren("head").gameObject;
 				hipBone = modelInstance.transform.FindTransformInChildren("hip").gameObject;
@@ -213,12 +213,12 @@ namespace QuateVia.avatar
 				rightFootBone = modelInstance.transform.FindTransformInChildren("foot.R").gameObject;
 				leftPupil = newAvatarCustomization.eyes[0];
 				rightPupil = newAvatarCustomization.eyes[1];
-				EyeFollower component3 = GetComponent<EyeFollower>();
+				EyeFollower newModelEyeFollower = GetComponent<EyeFollower>();
 				// The limit is overwritten only when the component already has a positive limit,
 				// so a limit of 0 stays at 0.
-				if (component3 != null && component3.eyeVerticalLimit > 0f)
+				if (newModelEyeFollower != null && newModelEyeFollower.eyeVerticalLimit > 0f)
 				{
-					component3.eyeVerticalLimit = newAvatarCustomization.GetEyeVerticalLimit();
+					newModelEyeFollower.eyeVerticalLimit = newAvatarCustomization.GetEyeVerticalLimit();
 				}
 			}
 			else if (avatarModelType == AvatarModelType.LegacyAvatar)
@@ -235,43 +235,43 @@ namespace QuateVia.avatar
 				rightFootBone = modelInstance.transform.FindTransformInChildren("RightFoot").gameObject;
 				leftPupil = modelInstance.transform.FindTransformInChildren("left_pupil").gameObject;
 				rightPupil = modelInstance.transform.FindTransformInChildren("right_pupil").gameObject;
-				GameObject gameObject = modelInstance.transform.FindTransformInChildren("MicroMaleOriginal").gameObject;
-				gameObject.SetActive(value: false);
-				Renderer component4 = leftPupil.GetComponent<Renderer>();
-				component4.material = ((LegacyAvatarResources)avatarResources).pupilMaterial;
-				component4.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-				component4.receiveShadows = false;
-				component4 = rightPupil.GetComponent<Renderer>();
-				component4.material = ((LegacyAvatarResources)avatarResources).pupilMaterial;
-				component4.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-				component4.receiveShadows = false;
+				GameObject originalMaleModel = modelInstance.transform.FindTransformInChildren("MicroMaleOriginal").gameObject;
+				originalMaleModel.SetActive(value: false);
+				Renderer pupilRenderer = leftPupil.GetComponent<Renderer>();
+				pupilRenderer.material = ((LegacyAvatarResources)avatarResources).pupilMaterial;
+				pupilRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+				pupilRenderer.receiveShadows = false;
+				pupilRenderer = rightPupil.GetComponent<Renderer>();
+				pupilRenderer.material = ((LegacyAvatarResources)avatarResources).pupilMaterial;
+				pupilRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+				pupilRenderer.receiveShadows = false;
 				for (int i = 0; i < modelInstance.transform.childCount; i++)
 				{
-					GameObject gameObject2 = modelInstance.transform.GetChild(i).gameObject;
+					GameObject child = modelInstance.transform.GetChild(i).gameObject;
 					// On the legacy model only the skeleton root and the head mesh stay active.
 					// Clothing meshes are switched on later by the items that use them.
-					if (!(gameObject2.name == "Root") && !(gameObject2.name == "HeadModel"))
+					if (!(child.name == "Root") && !(child.name == "HeadModel"))
 					{
-						gameObject2.SetActive(value: false);
+						child.SetActive(value: false);
 					}
 				}
-				GameObject gameObject3 = modelInstance.transform.FindTransformInChildren("morphtargets").gameObject;
-				UnityEngine.Object.Destroy(gameObject3);
-				NewAvatarExpressions component5 = GetComponent<NewAvatarExpressions>();
-				if (component5 != null)
+				GameObject morphTargets = modelInstance.transform.FindTransformInChildren("morphtargets").gameObject;
+				UnityEngine.Object.Destroy(morphTargets);
+				NewAvatarExpressions newExpressions = GetComponent<NewAvatarExpressions>();
+				if (newExpressions != null)
 				{
-					UnityEngine.Object.DestroyImmediate(component5);
+					UnityEngine.Object.DestroyImmediate(newExpressions);
 				}
 			}
-			EyeFollower component6 = GetComponent<EyeFollower>();
-			if (component6 != null)
+			EyeFollower eyeFollower = GetComponent<EyeFollower>();
+			if (eyeFollower != null)
 			{
-				component6.leftEye = leftPupil.transform;
-				component6.rightEye = rightPupil.transform;
-				component6.head = headBone.transform;
-				component6.headModel = headModel;
+				eyeFollower.leftEye = leftPupil.transform;
+				eyeFollower.rightEye = rightPupil.transform;
+				eyeFollower.head = headBone.transform;
+				eyeFollower.headModel = headModel;
 				// The height of the eyes above the head bone, measured in world space at setup.
-				component6.eyeHeight = leftPupil.transform.position.y - headBone.transform.position.y;
+				eyeFollower.eyeHeight = leftPupil.transform.position.y - headBone.transform.position.y;
 			}
 			if (animator.runtimeAnimatorController == null)
 			{
@@ -375,10 +375,10 @@ namespace QuateVia.avatar
 						}
 						if (forbiddenSlots != AvatarSlot.none)
 						{
-							WearableItem component = prefab.GetComponent<WearableItem>();
+							WearableItem wearableItem = prefab.GetComponent<WearableItem>();
 							// Skips the item when it has no WearableItem, or when every bit of its
 							// slot is in forbiddenSlots.
-							if (component == null || (forbiddenSlots & component.slot) == component.slot)
+							if (wearableItem == null || (forbiddenSlots & wearableItem.slot) == wearableItem.slot)
 							{
 								continue;
 							}
@@ -440,14 +440,14 @@ namespace QuateVia.avatar
 		{
 			// The slot bits are gathered first because UnWearItem removes entries from
 			// equippedItemsVisible, and that cannot happen while its keys are being enumerated.
-			int num = 0;
+			int slotBits = 0;
 			foreach (AvatarSlot key in equippedItemsVisible.Keys)
 			{
-				num |= (int)key;
+				slotBits |= (int)key;
 			}
 			for (int i = 0; i < avatarSlotValues.Length; i++)
 			{
-				if ((num & (int)avatarSlotValues[i]) != 0)
+				if ((slotBits & (int)avatarSlotValues[i]) != 0)
 				{
 					UnWearItem(avatarSlotValues[i], saveToProfile: false);
 				}
@@ -509,25 +509,25 @@ namespace QuateVia.avatar
 
 		public GameObject WearItem(GameObject itemPrefab, bool saveToProfile, bool updateColors = true)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(itemPrefab);
-			WearableItem component = gameObject.GetComponent<WearableItem>();
-			if (component == null)
+			GameObject itemObject = UnityEngine.Object.Instantiate(itemPrefab);
+			WearableItem wearableItem = itemObject.GetComponent<WearableItem>();
+			if (wearableItem == null)
 			{
-				throw new Exception("Item \"" + gameObject.name + "\" does not contain WearableItem component!");
+				throw new Exception("Item \"" + itemObject.name + "\" does not contain WearableItem component!");
 			}
-			DestroyUnneededModels(component);
-			gameObject.SetLayerRecursively(base.gameObject.layer);
-			SyncBones(component, bodyModel);
-			// The old item is removed before the new one is registered. flag records that anything
-			// was taken off, so the default items can refill the slots that were emptied.
-			bool flag = UnWearItem(component.slot, saveToProfile);
+			DestroyUnneededModels(wearableItem);
+			itemObject.SetLayerRecursively(base.gameObject.layer);
+			SyncBones(wearableItem, bodyModel);
+			// The old item is removed before the new one is registered. slotsEmptied records that
+			// anything was taken off, so the default items can refill the slots that were emptied.
+			bool slotsEmptied = UnWearItem(wearableItem.slot, saveToProfile);
 			for (int i = 0; i < avatarSlotValues.Length; i++)
 			{
 				AvatarSlot avatarSlot = avatarSlotValues[i];
-				if (avatarSlot != component.slot && (component.hideSlots & avatarSlot) != 0)
+				if (avatarSlot != wearableItem.slot && (wearableItem.hideSlots & avatarSlot) != 0)
 				{
 					UnWearItem(avatarSlot, saveToProfile);
-					flag = true;
+					slotsEmptied = true;
 					if (avatarSlot == AvatarSlot.ears && IsNewAvatarModel)
 					{
 						newAvatarCustomization.GetActiveEars().SetActive(value: false);
@@ -539,7 +539,7 @@ namespace QuateVia.avatar
 				// Slots are collected in removeSlots first, so the dictionary is not changed while
 				// it is being enumerated. The Contains check keeps each slot from being unworn
 				// twice.
-				if ((item.Value.UsedSlots & component.UsedSlots) != 0 && !removeSlots.Contains(item.Key))
+				if ((item.Value.UsedSlots & wearableItem.UsedSlots) != 0 && !removeSlots.Contains(item.Key))
 				{
 					removeSlots.Add(item.Key);
 				}
@@ -547,36 +547,36 @@ namespace QuateVia.avatar
 			for (int j = 0; j < removeSlots.Count; j++)
 			{
 				UnWearItem(removeSlots[j], saveToProfile);
-				flag = true;
+				slotsEmptied = true;
 			}
 			removeSlots.Clear();
-			GameObject bone = GetBone(component.slot);
+			GameObject bone = GetBone(wearableItem.slot);
 			if (bone != null)
 			{
-				gameObject.transform.parent = bone.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localRotation = Quaternion.identity;
-				gameObject.transform.localScale = Vector3.one;
+				itemObject.transform.parent = bone.transform;
+				itemObject.transform.localPosition = Vector3.zero;
+				itemObject.transform.localRotation = Quaternion.identity;
+				itemObject.transform.localScale = Vector3.one;
 			}
 			// Gloves and shoes are attached to the right bone and get a mirrored copy on the left
 			// one. The copy is skipped only for a new-model item that is synced to the body bones,
 			// since that item already covers both sides.
-			if (component.slot == AvatarSlot.gloves || component.slot == AvatarSlot.shoes)
+			if (wearableItem.slot == AvatarSlot.gloves || wearableItem.slot == AvatarSlot.shoes)
 			{
-				if (!component.syncWithAvatarBones || !IsNewAvatarModel)
+				if (!wearableItem.syncWithAvatarBones || !IsNewAvatarModel)
 				{
-					WearMirrorItem(component.slot, itemPrefab);
+					WearMirrorItem(wearableItem.slot, itemPrefab);
 				}
 			}
-			if (!IsNewAvatarModel && component is DefaultModelItem)
+			if (!IsNewAvatarModel && wearableItem is DefaultModelItem)
 			{
-				DefaultModelItem defaultModelItem = (DefaultModelItem)component;
+				DefaultModelItem defaultModelItem = (DefaultModelItem)wearableItem;
 				if (defaultModelItem.defaultModel != 0)
 				{
 					GameObject clothModel = GetClothModel(defaultModelItem.defaultModel);
 					if (clothModel == null)
 					{
-						throw new Exception("Item \"" + gameObject.name + "\" cloth model not found!");
+						throw new Exception("Item \"" + itemObject.name + "\" cloth model not found!");
 					}
 					if (defaultModelItem.clothMaterial != null)
 					{
@@ -590,17 +590,17 @@ namespace QuateVia.avatar
 			}
 			// The item is registered before CheckHairClipping and WearDefaultItems run, because
 			// both of them read equippedItemsVisible.
-			equippedItemsVisible[component.slot] = component;
+			equippedItemsVisible[wearableItem.slot] = wearableItem;
 			if (saveToProfile && itemEquipListener != null)
 			{
-				itemEquipListener(component, equipped: true);
+				itemEquipListener(wearableItem, equipped: true);
 			}
-			if (component.slot == AvatarSlot.hat || component.slot == AvatarSlot.hair)
+			if (wearableItem.slot == AvatarSlot.hat || wearableItem.slot == AvatarSlot.hair)
 			{
 				CheckHairClipping();
 			}
 			// Refills with defaults the slots that this item freed but does not itself use.
-			if (flag)
+			if (slotsEmptied)
 			{
 				WearDefaultItems(updateColors: false);
 			}
@@ -610,20 +610,20 @@ namespace QuateVia.avatar
 			}
 			// The head and eyes are hidden last, after colours are applied, so that a head item
 			// replaces the built-in head.
-			if (component.slot == AvatarSlot.head)
+			if (wearableItem.slot == AvatarSlot.head)
 			{
 				SetHeadActive(active: false);
 			}
-			if (component.slot == AvatarSlot.hair)
+			if (wearableItem.slot == AvatarSlot.hair)
 			{
-				hairCollider = gameObject.GetComponentInChildren<Collider>();
+				hairCollider = itemObject.GetComponentInChildren<Collider>();
 			}
 			// Runs after hairCollider is set above, so the hat is fitted against the new hair.
-			if (component.slot == AvatarSlot.hat || component.slot == AvatarSlot.hair)
+			if (wearableItem.slot == AvatarSlot.hat || wearableItem.slot == AvatarSlot.hair)
 			{
 				SetHeadItemPosition();
 			}
-			return gameObject;
+			return itemObject;
 		}
 
 		private void DestroyUnneededModels(WearableItem itemDefinition)
@@ -751,26 +751,26 @@ namespace QuateVia.avatar
 				return;
 			}
 			WearableItem wearableItem = equippedItemsVisible[AvatarSlot.hat];
-			Transform transform = wearableItem.transform.FindTransformInChildren("Raycast");
-			if (!(transform != null))
+			Transform raycastMarker = wearableItem.transform.FindTransformInChildren("Raycast");
+			if (!(raycastMarker != null))
 			{
 				return;
 			}
-			RaycastHit hitInfo = default(RaycastHit);
-			RaycastHit hitInfo2 = default(RaycastHit);
-			bool flag = false;
-			bool flag2 = false;
-			float num = wearableItem.transform.lossyScale.x;
+			RaycastHit hairHitInfo = default(RaycastHit);
+			RaycastHit headHitInfo = default(RaycastHit);
+			bool hairHit = false;
+			bool headHit = false;
+			float scale = wearableItem.transform.lossyScale.x;
 			// The ray starts 10 × scale behind the "Raycast" marker and reaches 100 × scale along
 			// its forward axis. For example, with a scale of 2 it starts 20 units back and reaches
 			// 200.
-			Ray worldRay = new Ray(transform.position - transform.forward * 10f * num, transform.forward);
+			Ray worldRay = new Ray(raycastMarker.position - raycastMarker.forward * 10f * scale, raycastMarker.forward);
 			if (hairCollider != null)
 			{
 				// Colliders are enabled only for the duration of the cast, so they take no part in
 				// physics the rest of the time.
 				hairCollider.enabled = true;
-				flag = hairCollider.Raycast(worldRay, out hitInfo, 100f * num);
+				hairHit = hairCollider.Raycast(worldRay, out hairHitInfo, 100f * scale);
 				hairCollider.enabled = false;
 			}
 			if (headCollider == null)
@@ -790,40 +790,40 @@ namespace QuateVia.avatar
 				}
 			}
 			headCollider.enabled = true;
-			flag2 = headCollider.Raycast(worldRay, out hitInfo2, 100f * num);
+			headHit = headCollider.Raycast(worldRay, out headHitInfo, 100f * scale);
 			headCollider.enabled = false;
-			Vector3 p = Vector3.zero;
-			if (flag)
+			Vector3 hitPoint = Vector3.zero;
+			if (hairHit)
 			{
-				p = hitInfo.point;
+				hitPoint = hairHitInfo.point;
 			}
 			// Of the hair and head hits, the one nearer the ray origin wins, so the hat rests on
 			// whichever surface is outermost.
-			if (flag2)
+			if (headHit)
 			{
-				if (flag)
+				if (hairHit)
 				{
-					float sqrMagnitude = (p - worldRay.origin).sqrMagnitude;
-					float sqrMagnitude2 = (hitInfo2.point - worldRay.origin).sqrMagnitude;
-					if (sqrMagnitude2 < sqrMagnitude)
+					float hairHitSqrDistance = (hitPoint - worldRay.origin).sqrMagnitude;
+					float headHitSqrDistance = (headHitInfo.point - worldRay.origin).sqrMagnitude;
+					if (headHitSqrDistance < hairHitSqrDistance)
 					{
-						p = hitInfo2.point;
+						hitPoint = headHitInfo.point;
 					}
 				}
 				else
 				{
-					p = hitInfo2.point;
+					hitPoint = headHitInfo.point;
 				}
 			}
-			if (flag2 || flag)
+			if (headHit || hairHit)
 			{
-				Transform transform2 = FindModelTransform(wearableItem.transform);
+				Transform model = FindModelTransform(wearableItem.transform);
 				// Moves the model so that the marker lands on the hit point. The marker keeps its
 				// distance from the model, measured along the ray direction.
-				Vector3 vector = transform.position - transform2.position;
-				vector = worldRay.direction * vector.magnitude;
-				transform2.position = p - vector;
-				transform.position = transform2.position + vector;
+				Vector3 markerOffset = raycastMarker.position - model.position;
+				markerOffset = worldRay.direction * markerOffset.magnitude;
+				model.position = hitPoint - markerOffset;
+				raycastMarker.position = model.position + markerOffset;
 			}
 			else if (Game.IsDebugBuild)
 			{
@@ -833,13 +833,13 @@ namespace QuateVia.avatar
 
 		private Transform FindModelTransform(Transform itemTrans)
 		{
-			Transform transform = itemTrans.FindTransformInChildren("Model");
-			if (transform == null)
+			Transform model = itemTrans.FindTransformInChildren("Model");
+			if (model == null)
 			{
 				// Falls back to the first child. A hat with no children would throw here.
-				transform = itemTrans.GetChild(0);
+				model = itemTrans.GetChild(0);
 			}
-			return transform;
+			return model;
 		}
 
 		private void SetHeadActive(bool active)
@@ -859,19 +859,19 @@ namespace QuateVia.avatar
 
 		private void WearMirrorItem(AvatarSlot slot, GameObject itemPrefab)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(itemPrefab);
-			WearableItem component = gameObject.GetComponent<WearableItem>();
-			DestroyUnneededModels(component);
-			gameObject.SetLayerRecursively(base.gameObject.layer);
-			SyncBones(component, bodyModel);
+			GameObject itemObject = UnityEngine.Object.Instantiate(itemPrefab);
+			WearableItem wearableItem = itemObject.GetComponent<WearableItem>();
+			DestroyUnneededModels(wearableItem);
+			itemObject.SetLayerRecursively(base.gameObject.layer);
+			SyncBones(wearableItem, bodyModel);
 			GameObject mirrorBone = GetMirrorBone(slot);
 			if (mirrorBone != null)
 			{
-				gameObject.transform.parent = mirrorBone.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localRotation = Quaternion.identity;
+				itemObject.transform.parent = mirrorBone.transform;
+				itemObject.transform.localPosition = Vector3.zero;
+				itemObject.transform.localRotation = Quaternion.identity;
 				// A negative x scale mirrors the right-side item so it fits the left bone.
-				gameObject.transform.localScale = new Vector3(-1f, 1f, 1f);
+				itemObject.transform.localScale = new Vector3(-1f, 1f, 1f);
 			}
 		}
 
@@ -893,30 +893,30 @@ namespace QuateVia.avatar
 			{
 				wearableHairItem.WearHairWithHat(hatWorn: false);
 			}
-			SkinnedMeshRenderer componentInChildren = wearableItem.GetComponentInChildren<SkinnedMeshRenderer>(includeInactive: false);
-			if (componentInChildren != null && componentInChildren.sharedMesh.blendShapeCount > 0)
+			SkinnedMeshRenderer hairMesh = wearableItem.GetComponentInChildren<SkinnedMeshRenderer>(includeInactive: false);
+			if (hairMesh != null && hairMesh.sharedMesh.blendShapeCount > 0)
 			{
-				componentInChildren.SetBlendShapeWeight(0, 0f);
+				hairMesh.SetBlendShapeWeight(0, 0f);
 			}
 		}
 
 		private void CheckHairClipping()
 		{
-			bool flag = equippedItemsVisible.ContainsKey(AvatarSlot.hat);
-			bool flag2 = equippedItemsVisible.ContainsKey(AvatarSlot.hair);
-			if (!flag)
+			bool hatWorn = equippedItemsVisible.ContainsKey(AvatarSlot.hat);
+			bool hairWorn = equippedItemsVisible.ContainsKey(AvatarSlot.hair);
+			if (!hatWorn)
 			{
-				if (flag2 && hairClipper != null && hairClipper.clipped)
+				if (hairWorn && hairClipper != null && hairClipper.clipped)
 				{
 					hairClipper.RestoreMesh();
 				}
-				if (flag2 && IsNewAvatarModel)
+				if (hairWorn && IsNewAvatarModel)
 				{
 					InflateHair();
 				}
 				return;
 			}
-			if (!flag2)
+			if (!hairWorn)
 			{
 				if (hairClipper != null && hairClipper.clipped)
 				{
@@ -925,44 +925,44 @@ namespace QuateVia.avatar
 				return;
 			}
 			// A hat with no children has no model to clip against, so the hair is left as it is.
-			WearableItem wearableItem = equippedItemsVisible[AvatarSlot.hat];
-			if (wearableItem.transform.childCount == 0)
+			WearableItem hat = equippedItemsVisible[AvatarSlot.hat];
+			if (hat.transform.childCount == 0)
 			{
 				return;
 			}
-			WearableItem wearableItem2 = equippedItemsVisible[AvatarSlot.hair];
-			if (wearableItem2.newModel == null && (wearableItem2.legacyModels == null || wearableItem2.legacyModels.Length <= 0))
+			WearableItem hair = equippedItemsVisible[AvatarSlot.hair];
+			if (hair.newModel == null && (hair.legacyModels == null || hair.legacyModels.Length <= 0))
 			{
 				return;
 			}
 			if (IsNewAvatarModel)
 			{
-				bool flag3 = true;
+				bool adjustHair = true;
 				// A hat flagged dontMessWithHair still tells the hair it is worn with a hat, but
 				// the hair is neither deflated nor clipped.
-				if (wearableItem is WearableHatItem wearableHatItem && wearableHatItem.dontMessWithHair)
+				if (hat is WearableHatItem wearableHatItem && wearableHatItem.dontMessWithHair)
 				{
-					flag3 = false;
+					adjustHair = false;
 				}
-				if (wearableItem2 is WearableHairItem wearableHairItem)
+				if (hair is WearableHairItem wearableHairItem)
 				{
-					wearableHairItem.WearHairWithHat(flag3);
+					wearableHairItem.WearHairWithHat(adjustHair);
 				}
-				if (!flag3)
+				if (!adjustHair)
 				{
 					return;
 				}
-				SkinnedMeshRenderer componentInChildren = wearableItem2.GetComponentInChildren<SkinnedMeshRenderer>(includeInactive: false);
-				if (componentInChildren != null && componentInChildren.sharedMesh.blendShapeCount > 0)
+				SkinnedMeshRenderer hairMesh = hair.GetComponentInChildren<SkinnedMeshRenderer>(includeInactive: false);
+				if (hairMesh != null && hairMesh.sharedMesh.blendShapeCount > 0)
 				{
-					DeflateHair(componentInChildren);
+					DeflateHair(hairMesh);
 					return;
 				}
 			}
 			// The hair is clipped only when the hat provides a "ClipMesh" child. Without one, any
 			// earlier clipping is reset.
-			Transform transform = wearableItem.transform.FindTransformInChildren("ClipMesh");
-			if (transform == null)
+			Transform clipMesh = hat.transform.FindTransformInChildren("ClipMesh");
+			if (clipMesh == null)
 			{
 				if (hairClipper != null && hairClipper.clipped)
 				{
@@ -970,7 +970,7 @@ namespace QuateVia.avatar
 				}
 				return;
 			}
-			if (wearableItem2.transform.childCount == 0)
+			if (hair.transform.childCount == 0)
 			{
 				return;
 			}
@@ -978,14 +978,14 @@ namespace QuateVia.avatar
 			{
 				hairClipper = base.gameObject.AddOrGetComponent<HairClipper>();
 			}
-			Renderer componentInChildren2 = wearableItem2.GetComponentInChildren<Renderer>(includeInactive: false);
-			if (componentInChildren2 == null)
+			Renderer hairRenderer = hair.GetComponentInChildren<Renderer>(includeInactive: false);
+			if (hairRenderer == null)
 			{
-				UnityEngine.Debug.LogWarning("Didn't find hair renderer in " + wearableItem2.name, wearableItem2);
+				UnityEngine.Debug.LogWarning("Didn't find hair renderer in " + hair.name, hair);
 			}
 			else
 			{
-				hairClipper.ClipMesh(transform, componentInChildren2.transform);
+				hairClipper.ClipMesh(clipMesh, hairRenderer.transform);
 			}
 		}
 
@@ -1045,19 +1045,19 @@ namespace QuateVia.avatar
 			}
 			if (avatarModelType == AvatarModelType.LegacyAvatar)
 			{
-				SkinnedMeshRenderer component = headModel.GetComponent<SkinnedMeshRenderer>();
+				SkinnedMeshRenderer headMesh = headModel.GetComponent<SkinnedMeshRenderer>();
 				LegacyAvatarResources legacyAvatarResources = (LegacyAvatarResources)avatarResources;
 				if (avatarCustomization.Gender == Gender.boy)
 				{
 					// Legacy head blend shape 5 is set to 0 for male and to 100 for female, and
 					// the head material is swapped to match.
-					component.SetBlendShapeWeight(5, 0f);
-					component.material = legacyAvatarResources.maleHeadMaterial;
+					headMesh.SetBlendShapeWeight(5, 0f);
+					headMesh.material = legacyAvatarResources.maleHeadMaterial;
 				}
 				else
 				{
-					component.SetBlendShapeWeight(5, 100f);
-					component.material = legacyAvatarResources.femaleHeadMaterial;
+					headMesh.SetBlendShapeWeight(5, 100f);
+					headMesh.material = legacyAvatarResources.femaleHeadMaterial;
 				}
 			}
 			if ((updated & UpdateType.Items) == UpdateType.Items)
@@ -1108,8 +1108,8 @@ namespace QuateVia.avatar
 			// On the new model the eyebrows use the hair colour.
 			if (IsNewAvatarModel && newAvatarCustomization != null)
 			{
-				Renderer componentInChildren = newAvatarCustomization.GetActiveBrows().GetComponentInChildren<Renderer>();
-				SetMaterialColors("_Color", avatarCustomization.HairColor, componentInChildren);
+				Renderer browsRenderer = newAvatarCustomization.GetActiveBrows().GetComponentInChildren<Renderer>();
+				SetMaterialColors("_Color", avatarCustomization.HairColor, browsRenderer);
 			}
 		}
 
@@ -1117,14 +1117,14 @@ namespace QuateVia.avatar
 		{
 			if (IsNewAvatarModel)
 			{
-				int num = avatarCustomization.NewSkinColorPrefabID;
-				if (num == 0)
+				int skinColorID = avatarCustomization.NewSkinColorPrefabID;
+				if (skinColorID == 0)
 				{
 					// A prefab ID of 0 means no new-model skin card is stored, so the nearest card
 					// to the stored RGB skin colour is used.
-					num = ChooseNearestSkinColor(avatarCustomization.SkinColor, skinColors);
+					skinColorID = ChooseNearestSkinColor(avatarCustomization.SkinColor, skinColors);
 				}
-				ColorCardInfo colorCardInfo = ColorsMap.Instance.GetColorCardInfo(num);
+				ColorCardInfo colorCardInfo = ColorsMap.Instance.GetColorCardInfo(skinColorID);
 				newSkinMaterial.SetColor("_ColorBase", colorCardInfo.colorARGB.ARGBUIntToColor());
 				newSkinMaterial.SetColor("_ColorHilight", colorCardInfo.color2ARGB.ARGBUIntToColor());
 				newSkinMaterial.SetColor("_ColorShadow", colorCardInfo.color3ARGB.ARGBUIntToColor());
@@ -1172,8 +1172,8 @@ namespace QuateVia.avatar
 			if (equippedItemsVisible.ContainsKey(AvatarSlot.hat))
 			{
 				WearableItem wearableItem = equippedItemsVisible[AvatarSlot.hat];
-				Renderer componentInChildren = wearableItem.gameObject.GetComponentInChildren<Renderer>();
-				SetMaterialColors("_ItemColor", avatarCustomization.ClothesColor, componentInChildren);
+				Renderer itemRenderer = wearableItem.gameObject.GetComponentInChildren<Renderer>();
+				SetMaterialColors("_ItemColor", avatarCustomization.ClothesColor, itemRenderer);
 			}
 		}
 
@@ -1310,12 +1310,12 @@ namespace QuateVia.avatar
 			GetComponentsInChildren(includeInactive: false, renderers);
 			// Walks backwards so RemoveAt does not shift entries that have not been checked yet.
 			// Eye and pupil renderers are excluded so skin and clothes colours never reach them.
-			for (int num = renderers.Count - 1; num >= 0; num--)
+			for (int i = renderers.Count - 1; i >= 0; i--)
 			{
-				Renderer renderer = renderers[num];
+				Renderer renderer = renderers[i];
 				if (renderer.name.Contains("eye") || renderer.name.Contains("pupil"))
 				{
-					renderers.RemoveAt(num);
+					renderers.RemoveAt(i);
 				}
 			}
 			return renderers;
@@ -1326,20 +1326,20 @@ namespace QuateVia.avatar
 			GetComponentsInChildren(includeInactive: false, renderers);
 			if (renderers.Count > 0)
 			{
-				// After a RemoveAt the next renderer moves into the same index, so num is stepped
+				// After a RemoveAt the next renderer moves into the same index, so i is stepped
 				// back to check it too.
-				for (int num = 0; num < renderers.Count; num++)
+				for (int i = 0; i < renderers.Count; i++)
 				{
-					if (renderers[num].GetType() == typeof(ParticleSystemRenderer))
+					if (renderers[i].GetType() == typeof(ParticleSystemRenderer))
 					{
-						renderers.RemoveAt(num);
-						num--;
+						renderers.RemoveAt(i);
+						i--;
 					}
 				}
 				Bounds result = renderers[0].bounds;
-				for (int num2 = 1; num2 < renderers.Count; num2++)
+				for (int i = 1; i < renderers.Count; i++)
 				{
-					result.Encapsulate(renderers[num2].bounds);
+					result.Encapsulate(renderers[i].bounds);
 				}
 				return result;
 			}
@@ -1370,10 +1370,10 @@ namespace QuateVia.avatar
 			{
 				return default(Bounds);
 			}
-			Renderer componentInChildren = gameObject.GetComponentInChildren<Renderer>();
-			if (componentInChildren != null)
+			Renderer renderer = gameObject.GetComponentInChildren<Renderer>();
+			if (renderer != null)
 			{
-				return (componentInChildren.bounds);
+				return (renderer.bounds);
 			}
 			return default(Bounds);
 		}
@@ -1433,18 +1433,18 @@ namespace QuateVia.avatar
 				skinColors = (List<ColorCardInfo>)ColorsMap.Instance.GetColors(ColorUnlockType.Skin, true);
 			}
 			int index = 0;
-			float num = float.MaxValue;
+			float nearestDifference = float.MaxValue;
 			for (int i = 0; i < skinColors.Count; i++)
 			{
-				Color color = skinColors[i].colorARGB.ARGBUIntToColor();
-				Color color2 = skinColors[i].color2ARGB.ARGBUIntToColor();
-				Color color3 = skinColors[i].color3ARGB.ARGBUIntToColor();
-				float colorDifference = ColorDifference(col, color);
-				colorDifference += ColorDifference(col, color2) / 10f;
-				colorDifference += ColorDifference(col, color3) / 100f;
-				if (colorDifference < num)
+				Color baseColor = skinColors[i].colorARGB.ARGBUIntToColor();
+				Color highlightColor = skinColors[i].color2ARGB.ARGBUIntToColor();
+				Color shadowColor = skinColors[i].color3ARGB.ARGBUIntToColor();
+				float colorDifference = ColorDifference(col, baseColor);
+				colorDifference += ColorDifference(col, highlightColor) / 10f;
+				colorDifference += ColorDifference(col, shadowColor) / 100f;
+				if (colorDifference < nearestDifference)
 				{
-					num = colorDifference;
+					nearestDifference = colorDifference;
 					index = i;
 				}
 			}
@@ -1464,12 +1464,12 @@ namespace QuateVia.avatar
 			float r2 = col2.r;
 			float g2 = col2.g;
 			float b2 = col2.b;
-			float num = (r - r2) * (r - r2);
-			float num2 = (g - g2) * (g - g2);
-			float num3 = (b - b2) * (b - b2);
+			float redDifference = (r - r2) * (r - r2);
+			float greenDifference = (g - g2) * (g - g2);
+			float blueDifference = (b - b2) * (b - b2);
 			// Channel weights favour green, then red, then blue. Identical colours give 0 and
 			// black against white gives 0.4 + 0.59 + 0.11 = 1.
-			return 0.4f * num + 0.59f * num2 + 0.11f * num3;
+			return 0.4f * redDifference + 0.59f * greenDifference + 0.11f * blueDifference;
 		}
 	}
 }
