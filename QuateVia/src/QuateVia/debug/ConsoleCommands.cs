@@ -69,23 +69,23 @@ namespace Quatevia.debug
 			// Only the first word is completed; once the trimmed input holds a space after its
 			// first character, the input comes back unchanged. The test uses the trimmed text but
 			// the prefix match below does not, so a leading space keeps any command from matching.
-			int num = partialCommand.Trim().IndexOf(' ');
-			if (num > 0)
+			int spaceIndex = partialCommand.Trim().IndexOf(' ');
+			if (spaceIndex > 0)
 			{
 				return partialCommand;
 			}
 			// Completion happens only when exactly one command starts with the input, or when the
 			// input already equals a command name ignoring case. A second match returns the input
 			// as typed, and no match at all returns null, so callers must handle a null result.
-			foreach (BaseCommand value in commands.Values)
+			foreach (BaseCommand command in commands.Values)
 			{
-				if (!value.commandName.StartsWith(partialCommand, StringComparison.OrdinalIgnoreCase))
+				if (!command.commandName.StartsWith(partialCommand, StringComparison.OrdinalIgnoreCase))
 				{
 					continue;
 				}
 				if (result == null)
 				{
-					result = value.commandName;
+					result = command.commandName;
 					if (partialCommand.Equals(result, StringComparison.OrdinalIgnoreCase))
 					{
 						return result;
@@ -96,10 +96,6 @@ namespace Quatevia.debug
 					return partialCommand;
 				}
 			}
-			if (result != null)
-			{
-				return result;
-			}
 			return result;
 		}
 
@@ -108,26 +104,26 @@ namespace Quatevia.debug
 			// The space index comes from the trimmed text but is applied to the untrimmed line.
 			// With leading spaces the split lands in the wrong place. For example, " fps x" trims
 			// to "fps x", giving index 3, and Substring(0, 3) yields " fp".
-			int num = commandLine.Trim().IndexOf(' ');
-			string text = null;
+			int spaceIndex = commandLine.Trim().IndexOf(' ');
+			string name = null;
 			string commandParams = null;
-			if (num > 0)
+			if (spaceIndex > 0)
 			{
-				text = commandLine.Substring(0, num);
-				commandParams = commandLine.Substring(num + 1);
+				name = commandLine.Substring(0, spaceIndex);
+				commandParams = commandLine.Substring(spaceIndex + 1);
 			}
 			else
 			{
-				text = commandLine;
+				name = commandLine;
 			}
 			// Lookup ignores case through the dictionary's comparer, so "FPS" finds "fps". When no
 			// parameters follow, commandParams stays null, so each command must accept a null
 			// argument.
-			if (!commands.ContainsKey(text))
+			if (!commands.ContainsKey(name))
 			{
-				return "<color=\"red\">Command " + text + " not found</color>";
+				return "<color=\"red\">Command " + name + " not found</color>";
 			}
-			BaseCommand baseCommand = commands[text];
+			BaseCommand baseCommand = commands[name];
 			return baseCommand.Execute(commandParams);
 		}
 
@@ -148,20 +144,20 @@ namespace Quatevia.debug
 
 			public override string Execute(string commandParams)
 			{
-				PlayerInventory settingValue = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
-				List<CardInfo> list = new List<CardInfo>();
-				CardsMap.Instance.GetFilteredCardInfoList(ref list);
-				for (int i = 0; i < list.Count; i++)
+				PlayerInventory inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
+				List<CardInfo> cards = new List<CardInfo>();
+				CardsMap.Instance.GetFilteredCardInfoList(ref cards);
+				for (int i = 0; i < cards.Count; i++)
 				{
-					CardInfo cardInfo = list[i];
-					if (cardInfo.cardCategory == CardCategory.PETS && !settingValue.HasCard(cardInfo.prefabID))
+					CardInfo cardInfo = cards[i];
+					if (cardInfo.cardCategory == CardCategory.PETS && !inventory.HasCard(cardInfo.prefabID))
 					{
-						settingValue.AddCard(cardInfo);
+						inventory.AddCard(cardInfo);
 					}
 				}
 				// The inventory is written back as a whole after all cards are added, then the
 				// avatar buttons are refreshed so the new cards become selectable.
-				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, settingValue, DataChangeImportance.Normal);
+				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, inventory, DataChangeImportance.Normal);
 				AvatarButtonManager.UpdateButtonsAvailability();
 				return "All pets added to player inventory";
 			}
@@ -175,15 +171,15 @@ namespace Quatevia.debug
 
 			public override string Execute(string commandParams)
 			{
-				PlayerInventory settingValue = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
-				List<CardInfo> list = new List<CardInfo>();
-				CardsMap.Instance.GetFilteredCardInfoList(ref list);
-				for (int i = 0; i < list.Count; i++)
+				PlayerInventory inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
+				List<CardInfo> cards = new List<CardInfo>();
+				CardsMap.Instance.GetFilteredCardInfoList(ref cards);
+				for (int i = 0; i < cards.Count; i++)
 				{
 					// Unlike allPets, this loop does not check HasCard before adding each card.
-					settingValue.AddCard(list[i]);
+					inventory.AddCard(cards[i]);
 				}
-				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, settingValue, DataChangeImportance.Normal);
+				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, inventory, DataChangeImportance.Normal);
 				AvatarButtonManager.UpdateButtonsAvailability();
 				return "All items added to player inventory";
 			}
@@ -201,31 +197,31 @@ namespace Quatevia.debug
 				{
 					return "No parameters";
 				}
-				PlayerInventory settingValue = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
-				string[] array = commandParams.Split(' ', ',');
-				foreach (string text in array)
+				PlayerInventory inventory = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory());
+				string[] cardKeys = commandParams.Split(' ', ',');
+				foreach (string cardKey in cardKeys)
 				{
 					// Any token that fails to parse, or parses to 0, is looked up by name instead.
 					// A separator such as ", " yields empty tokens, which then go through the name
 					// lookup.
-					int.TryParse(text, out int result);
+					int.TryParse(cardKey, out int cardID);
 					CardInfo cardInfo;
-					if (result != 0)
+					if (cardID != 0)
 					{
-						cardInfo = CardsMap.Instance.GetCardInfo(result);
+						cardInfo = CardsMap.Instance.GetCardInfo(cardID);
 					}
 					else
 					{
-						cardInfo = CardsMap.Instance.FindCardInfoByName(text);
+						cardInfo = CardsMap.Instance.FindCardInfoByName(cardKey);
 					}
 					// A prefabID of 0 marks a card that was not found, and that token is skipped.
 					// The cardInfo value is dereferenced without a null check.
 					if (cardInfo.prefabID != 0)
 					{
-						settingValue.AddCard(cardInfo);
+						inventory.AddCard(cardInfo);
 					}
 				}
-				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, settingValue, DataChangeImportance.Normal);
+				PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.playerInventory, inventory, DataChangeImportance.Normal);
 				return "Added cards to player inventory";
 			}
 		}
@@ -247,11 +243,11 @@ namespace Quatevia.debug
 				}
 				// If the parameter is not a number, or is 0, the player is looked up by the raw
 				// parameter text instead of by ID.
-				long.TryParse(commandParams, out long result);
+				long.TryParse(commandParams, out long playerID);
 				Player player = null;
 				// Both lookups go through the current user's players, and a miss is reported
 				// rather than thrown.
-				player = ((result != 0) ? UserHandler.Instance.CurrentUser.GetPlayer(result) : UserHandler.Instance.CurrentUser.GetPlayer(commandParams));
+				player = ((playerID != 0) ? UserHandler.Instance.CurrentUser.GetPlayer(playerID) : UserHandler.Instance.CurrentUser.GetPlayer(commandParams));
 				if (player == null)
 				{
 					return "Could not find player " + commandParams;
@@ -291,10 +287,10 @@ namespace Quatevia.debug
 				// double.Parse throws on a missing or malformed value and uses the current
 				// culture. For example, 1.5 seconds is added as 1500 milliseconds to both the
 				// level and the session timers.
-				double num = double.Parse(commandParams);
-				PlayerHandler.CurrentPlayerSessionTimes.IncreaseSessionLevelPlayTime((long)(num * 1000.0));
-				PlayerHandler.CurrentPlayerSessionTimes.IncreaseSessionPlayTime((long)(num * 1000.0));
-				return $"Increased player's session play time by {num:0.0} seconds";
+				double seconds = double.Parse(commandParams);
+				PlayerHandler.CurrentPlayerSessionTimes.IncreaseSessionLevelPlayTime((long)(seconds * 1000.0));
+				PlayerHandler.CurrentPlayerSessionTimes.IncreaseSessionPlayTime((long)(seconds * 1000.0));
+				return $"Increased player's session play time by {seconds:0.0} seconds";
 			}
 		}
 
@@ -359,12 +355,12 @@ namespace Quatevia.debug
 
 			public override string Execute(string commandParams)
 			{
-				int result = 0;
+				int coins = 0;
 				// Negative counts are passed through to ChangeCoinCount, so they lower the total.
-				if (int.TryParse(commandParams, out result))
+				if (int.TryParse(commandParams, out coins))
 				{
 					PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
-					progress.ChangeCoinCount(result);
+					progress.ChangeCoinCount(coins);
 					return $"Player coint count: {progress.CoinCount}";
 				}
 				return "Usage:\n\taddCoins [COIN_COUNT]\nOptions:\n\tCOIN_COUNT\tThe amount of silver coins.";
@@ -382,8 +378,8 @@ namespace Quatevia.debug
 				if (PlayerHandler.CurrentPlayer != null)
 				{
 					PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
-					List<string> settingValue = progress.GetSetting(ProgressID.levelQueue, new List<string>());
-					return $"Level queue is: {settingValue.ListToString(",")}";
+					List<string> levelQueue = progress.GetSetting(ProgressID.levelQueue, new List<string>());
+					return $"Level queue is: {levelQueue.ListToString(",")}";
 				}
 				return "No player loaded!";
 			}
@@ -469,59 +465,59 @@ namespace Quatevia.debug
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.AppendLine("Available commands:");
-				string text = null;
-				string[] array = null;
+				string namePrefix = null;
+				string[] tokens = null;
 				ListParams listParams = ListParams.listCommands;
 				if (!string.IsNullOrEmpty(commandParamsStr))
 				{
-					array = commandParamsStr.Split(' ');
+					tokens = commandParamsStr.Split(' ');
 					// A leading "$" token sets a name prefix for filtering. The optional mode word
 					// then comes second, so "$gi cards" has two tokens and "$gi" alone has one.
-					if (array[0].StartsWith("$"))
+					if (tokens[0].StartsWith("$"))
 					{
-						text = array[0].Substring(1);
+						namePrefix = tokens[0].Substring(1);
 					}
-					if (array.Length >= 1)
+					if (tokens.Length >= 1)
 					{
-						string text2 = null;
-						if (text == null)
+						string mode = null;
+						if (namePrefix == null)
 						{
-							if (array.Length > 1)
+							if (tokens.Length > 1)
 							{
 								return "Max 1 parameter allowed with optional search limit";
 							}
-							text2 = array[0];
+							mode = tokens[0];
 						}
-						else if (array.Length > 1)
+						else if (tokens.Length > 1)
 						{
-							if (array.Length > 2)
+							if (tokens.Length > 2)
 							{
 								return "Max 1 parameter allowed with optional search limit";
 							}
-							text2 = array[1];
+							mode = tokens[1];
 						}
-						if (text2 != null)
+						if (mode != null)
 						{
 							// The mode name must match a ListParams member exactly, such as
 							// "players", or Enum.Parse throws.
-							listParams = (ListParams)Enum.Parse(typeof(ListParams), text2);
+							listParams = (ListParams)Enum.Parse(typeof(ListParams), mode);
 						}
 					}
 				}
 				switch (listParams)
 				{
 				case ListParams.listCommands:
-					foreach (BaseCommand value in commands.Values)
+					foreach (BaseCommand command in commands.Values)
 					{
 						// The prefix filter is case-sensitive, unlike command lookup, and it only
 						// applies to the command listing.
-						if (text != null && !value.commandName.StartsWith(text))
+						if (namePrefix != null && !command.commandName.StartsWith(namePrefix))
 						{
 							continue;
 						}
-						stringBuilder.Append(value.commandName);
+						stringBuilder.Append(command.commandName);
 						stringBuilder.Append(" - ");
-						stringBuilder.Append(value.info);
+						stringBuilder.Append(command.info);
 						stringBuilder.Append("\n");
 					}
 					break;
@@ -538,20 +534,20 @@ namespace Quatevia.debug
 					return stringBuilder.ToString();
 				case ListParams.scenes:
 				{
-					SceneName[] array2 = (SceneName[])Enum.GetValues(typeof(SceneName));
-					for (int i = 0; i < array2.Length; i++)
+					SceneName[] sceneNames = (SceneName[])Enum.GetValues(typeof(SceneName));
+					for (int i = 0; i < sceneNames.Length; i++)
 					{
-						stringBuilder.AppendLine(array2[i].ToString());
+						stringBuilder.AppendLine(sceneNames[i].ToString());
 					}
 					break;
 				}
 				case ListParams.cards:
 				{
-					List<CardInfo> list = new List<CardInfo>();
-					CardsMap.Instance.GetFilteredCardInfoList(ref list);
-					for (int j = 0; j < list.Count; j++)
+					List<CardInfo> cards = new List<CardInfo>();
+					CardsMap.Instance.GetFilteredCardInfoList(ref cards);
+					for (int j = 0; j < cards.Count; j++)
 					{
-						CardInfo cardInfo = list[j];
+						CardInfo cardInfo = cards[j];
 						stringBuilder.Append(cardInfo.name);
 						stringBuilder.Append(" - ");
 						stringBuilder.Append(cardInfo.prefabID);
